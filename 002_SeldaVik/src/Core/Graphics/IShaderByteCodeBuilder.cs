@@ -1,0 +1,15 @@
+using SlimDX.Direct3D11;
+
+namespace SeldaVik.Core.Graphics
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public interface IShaderByteCodeBuilder
+    {
+        /// <summary>
+        /// Both members take the same ShaderDescriptor, one for code, one for path.
+        /// </summary>
+        ShaderByteCode GetByteCode(ShaderDescriptor shaderDescriptor);
+
+        string ResolveShaderPath(ShaderDescriptor shaderDescriptor);
+    }
+}

@@ -1,0 +1,10 @@
+namespace SeldaVik.Core.Graphics.Lights
+{
+    /// <summary>
+    /// None disables the Fresnel term.
+    /// </summary>
+    public enum Fresnel
+    {
+        None, Schlick, CookTorrance
+    }
+}

@@ -1,0 +1,10 @@
+namespace SeldaVik.Core.Graphics.Lights
+{
+    public enum PbrModel
+    {
+        /// <summary>
+        /// Disney is the option that LightWorkflow does not list.
+        /// </summary>
+        Specular, Metallic, Disney
+    }
+}

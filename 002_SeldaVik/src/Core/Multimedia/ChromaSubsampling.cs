@@ -1,0 +1,13 @@
+using System.Resources;
+using SeldaVik.Core.Data;
+
+namespace SeldaVik.Core.Multimedia {
+	/// <summary>
+	/// Members describe how much the chroma planes are reduced relative to luma.
+	/// </summary>
+	public enum ChromaSubsampling {
+		None444,
+		HalfHorizontal422,
+		Half420,
+	}
+}

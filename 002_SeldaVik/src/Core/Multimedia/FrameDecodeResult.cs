@@ -1,0 +1,11 @@
+using System.Resources;
+using SeldaVik.Core.Data;
+
+namespace SeldaVik.Core.Multimedia {
+    /// <summary>
+    /// Fail is explicitly -1 while Success stays 0, so callers may test for negative results.
+    /// </summary>
+    public enum FrameDecodeResult {
+        Success, Fail = -1
+    }
+}

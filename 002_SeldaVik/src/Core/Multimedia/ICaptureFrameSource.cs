@@ -1,0 +1,11 @@
+using SeldaVik.Core.Data.Collections;
+using System.Resources;
+
+namespace SeldaVik.Core.Multimedia {
+	/// <summary>
+	/// Each call yields a separate reader that the caller owns and must dispose.
+	/// </summary>
+	public interface ICaptureFrameSource {
+		ICaptureFrameReader CreateReader( );
+	}
+}

@@ -1,0 +1,13 @@
+using SeldaVik.Core.Data;
+using SeldaVik.Core.Scripting;
+using SeldaVik.Graph.Model.Root;
+using System.Resources;
+
+namespace SeldaVik.Graph.Model.Root {
+	/// <summary>
+	/// Each call returns a RootPatch.
+	/// </summary>
+	public interface IRootPatchFactory {
+		RootPatch Create( );
+	}
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Runtime.InteropServices;
+using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+
+
+namespace SeldaVik.Graphics.Direct3D11.Algorithms
+{
+	/// <summary>
+	/// Curve shaders for the single entry point; same file as the array set, different entry point.
+	/// </summary>
+	[ShaderCollection("Apply Curve", SchaderCollectionStorage.PreferShared)]
+	[ComVisible(false)]
+	public class ApplyCurveShaders : IDisposable
+	{
+		/// <summary>
+		/// Built without a DATATYPE macro, relying on the shader file's default type.
+		/// </summary>
+		[ShaderDescriptor(Consts.BaseAlgorithmPath + "/buffers/processors/ApplyCurve.fx", "CS_Apply_Single",
+			ShaderByteCodeType.ComputeShader)]
+		private ComputeShaderResource csfloat;
+		
+		[ShaderDescriptor(Consts.BaseAlgorithmPath + "/buffers/processors/ApplyCurve.fx", "CS_Apply_Single",
+			ShaderByteCodeType.ComputeShader)]
+		[ShaderMacro("DATATYPE", "float2")]
+		private ComputeShaderResource csfloat2;
+		
+		[ShaderDescriptor(Consts.BaseAlgorithmPath + "/buffers/processors/ApplyCurve.fx", "CS_Apply_Single",
+			ShaderByteCodeType.ComputeShader)]
+		[ShaderMacro("DATATYPE", "float4")]
+		private ComputeShaderResource csfloat4;
+
+
+
+		public ComputeShaderResource CS1D { get { return csfloat; } }
+
+		public ComputeShaderResource CS2D { get { return csfloat2; } }
+		
+		public ComputeShaderResource CS4D { get { return csfloat4; } }
+
+
+
+		public void Dispose()
+		{
+			Utilities.SafeDispose(ref csfloat);
+
+			Utilities.SafeDispose(ref csfloat2);
+			
+			Utilities.SafeDispose(ref csfloat4);
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using SeldaVik.Core.Data.Types;
+using SeldaVik.Core.Dispatching;
+using SharpDX;
+using SharpDX.Direct3D;
+using SharpDX.Direct3D11;
+using System.Resources;
+
+namespace SeldaVik.Graphics.Direct3D11.Algorithms {
+    /// <summary>
+    /// Attach binds the generator on the graphics context before PixelShader is used.
+    /// </summary>
+    public interface IPixelDistanceFieldGenerator {
+        PixelShaderResource PixelShader { get; }
+        void Attach( Direct3D11GraphicsContext graphicsContext );
+    }
+}

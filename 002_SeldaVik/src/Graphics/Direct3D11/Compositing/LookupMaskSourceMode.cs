@@ -1,0 +1,9 @@
+using SharpDX.Direct3D;
+using SharpDX.Direct3D11;
+using System.Resources;
+
+namespace SeldaVik.Graphics.Direct3D11.Compositing {
+    public enum LookupMaskSourceMode {
+        None, LookupOnly, MaskAlpha, MaskRed, LookupMaskAlpha, LookupMaskRed, LookupPacked
+    }
+}

@@ -1,0 +1,7 @@
+using System.Resources;
+
+namespace SeldaVik.Graphics.Direct3D11.Compositing {
+    public enum MaskChannelOption {
+        Red, Alpha, Luminance
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Runtime.InteropServices;
+using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+using SharpDX.D3DCompiler;
+using SharpDX.Direct3D11;
+
+namespace SeldaVik.Graphics.Direct3D11.Compositing
+{
+    /// <summary>
+    /// The mixer uses this for every packed layout, with or without a mask enabled, so the variant
+    /// does not depend on the mask.
+    /// </summary>
+    [ShaderCollection("Blenders with uv map and mask (packed)", SchaderCollectionStorage.PreferIsolated)]
+    [ComVisible(false)]
+    public sealed class TypedLoadUAVShaders_LookupPacked : IDisposable
+    {
+        private const string basePath = "/fx/compositing/";
+        private const string baseBlendPath = "/fx/compositing/blends/";
+
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
+        private VertexShaderResource fullScreenTriangle;
+
+        /// <summary>
+        /// Built from a separate source file with no extra macros, unlike the unpacked lookup sets.
+        /// </summary>
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
+        [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
+        private PixelShaderResource[] ps_standardblend_constant;
+
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend_First", ShaderByteCodeType.PixelShader)]
+        [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
+        private PixelShaderResource[] ps_standardblend_previous;
+
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend_Second", ShaderByteCodeType.PixelShader)]
+        [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
+        private PixelShaderResource[] ps_standardblend_self;
+
+        public VertexShaderResource VS_FullScreenTriangle
+        {
+            get { return this.fullScreenTriangle; }
+        }
+
+        /// <summary>
+        /// Chooses the entry point by alpha mode and the variant by blend mode, as in the other
+        /// sets.
+        /// </summary>
+        public PipelineState GetPipelineState(ColorBlendMode colorBlendMode, AlphaFetchMode alphaFetchMode)
+        {
+            if (alphaFetchMode == AlphaFetchMode.Previous)
+            {
+                return PipelineState.VSPS(this.fullScreenTriangle, this.ps_standardblend_previous[(int)colorBlendMode]);
+            }
+            else if (alphaFetchMode == AlphaFetchMode.Self)
+            {
+                return PipelineState.VSPS(this.fullScreenTriangle, this.ps_standardblend_self[(int)colorBlendMode]);
+            }
+            else
+            {
+                return PipelineState.VSPS(this.fullScreenTriangle, this.ps_standardblend_constant[(int)colorBlendMode]);
+            }
+        }
+
+        public void Dispose()
+        {
+            Utilities.SafeDispose(ref this.fullScreenTriangle);
+            Utilities.SafeDisposeAll(this.ps_standardblend_constant);
+            Utilities.SafeDisposeAll(this.ps_standardblend_previous);
+            Utilities.SafeDisposeAll(this.ps_standardblend_self);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+using System.Resources;
+
+namespace SeldaVik.Graphics.Direct3D11 {
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+using SharpDX;
+
+using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Interop;
+
+namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
+{
+    /// <summary>
+    /// Per-frame render state shared by layers. Camera and opacity are stacks whose top value is
+    /// mirrored into GPU constant buffers on every push and pop.
+    /// </summary>
+    public sealed class RenderLayerContext : IDisposable
+    {
+        Direct3D11GraphicsDevice graphicsDevice;
+
+        DynamicConstantBuffer cameraBuffer;
+        CameraConstantBuffer cameraInnerData;
+
+        DynamicConstantBuffer worldBuffer;
+
+        DynamicConstantBuffer opacityBuffer;
+        Stack<float> opacityStack;
+        float opacity;
+
+        DynamicConstantBuffer textureSizeBuffer;
+
+        public Texture2dRenderView RenderView;
+        public Texture2dUnorderedView TextureWriteView;
+        public StructuredBufferWriteView StructuredBufferWriteView;
+        public StructuredBufferWriteView StructuredBufferWriteView2;
+        public RawBufferWriteView RawBufferWriteView;
+        public Texture3dUnorderedView VolumeWriteView;
+        public Texture3dRenderView VolumeRenderView;
+        public Texture2dReadView OpacityMask;
+        public Texture2dReadView DepthReadView;
+
+        public Size2 FrameBufferSize { get; private set; }
+
+        public RenderPhaseType RenderPhase
+        {
+            get { return renderPhase; }
+            set { renderPhase = value; }
+        }
+
+        public Dispatcher CustomDispatcher;
+
+        public Plane? ClipPlane;
+
+        public Direct3D11GraphicsContext GraphicsContext
+        {
+            get { return graphicsDevice.GraphicsContext; }
+        }
+
+        Stack<Camera> cameraStack;
+        Camera camera;
+
+        public Camera Camera
+        {
+            get { return camera; }
+        }
+
+        public float Opacity
+        {
+            get { return opacity; }
+        }
+
+        Camera defaultCamera;
+        RenderPhaseType renderPhase;
+
+        /// <summary>
+        /// Every PushCamera needs a matching PopCamera; the new camera is written to the GPU buffer
+        /// at once.
+        /// </summary>
+        public void PushCamera(Direct3D11GraphicsContext graphicsContext, Camera camera)
+        {
+            cameraStack.Push(camera);
+            this.camera = camera;
+            WriteCamera(graphicsContext);
+        }
+
+        public void PopCamera(Direct3D11GraphicsContext graphicsContext)
+        {
+            cameraStack.Pop();
+            // Peek throws on an empty stack, so popping the bottom camera fails. The stack must
+            // keep one base entry below every push.
+            camera = cameraStack.Peek();
+            WriteCamera(graphicsContext);
+        }
+
+        /// <summary>
+        /// Multiply and Add combine with the current opacity, and any other mode replaces it. For
+        /// example 0.5 with Multiply over 0.8 gives 0.4, and with Add gives 1.3, since the value is
+        /// not clamped.
+        /// </summary>
+        public void PushOpacity(Direct3D11GraphicsContext graphicsContext, float opacity, OpacityOperationMode mode)
+        {
+            float v;
+            if((mode == OpacityOperationMode.Multiply))
+                v = this.opacity * opacity;
+            else if((mode == OpacityOperationMode.Add))
+                v = this.opacity + opacity;
+            else
+                v = opacity;
+            opacityStack.Push(v);
+            this.opacity = v;
+            WriteOpacity(graphicsContext);
+        }
+
+        public void PopOpacity(Direct3D11GraphicsContext graphicsContext)
+        {
+            // As with cameras, the stack must keep a base entry, or the Peek after the last pop
+            // throws.
+            opacityStack.Pop();
+            opacity = opacityStack.Peek();
+            WriteOpacity(graphicsContext);
+        }
+
+        /// <summary>
+        /// Slots 8, 10, 11 and 12 are bound to all stages and must match the register numbers the
+        /// HLSL side declares for these buffers.
+        /// </summary>
+        public void AttachBuffers(Direct3D11GraphicsContext graphicsContext)
+        {
+            graphicsContext.ResourceBindings.AttachConstantBuffer(textureSizeBuffer, 8, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(worldBuffer, 11, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cameraBuffer, 12, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(opacityBuffer, 10, ResourceBindingStageFlags.All);
+        }
+
+        void WriteCamera(Direct3D11GraphicsContext graphicsContext)
+        {
+            camera.SetConstantBuffer(ref cameraInnerData, true);
+            graphicsContext.WriteConstantBuffer<CameraConstantBuffer>(cameraBuffer, ref cameraInnerData);
+        }
+
+        void WriteOpacity(Direct3D11GraphicsContext graphicsContext)
+        {
+            graphicsContext.WriteConstantBuffer<float>(opacityBuffer, ref opacity);
+        }
+
+        public void SetFrameBufferSize(Direct3D11GraphicsContext graphicsContext, Size2 outputSize)
+        {
+            FrameBufferSize = outputSize;
+            // Packs the size and its reciprocal. For example 1920x1080 gives (1920, 1080, 1/1920,
+            // 1/1080). A zero width or height gives an infinite reciprocal.
+            Vector4 v = new Vector4((float)(outputSize.Width), (float)(outputSize.Height), 1.0f / outputSize.Width, 1.0f / outputSize.Height);
+            graphicsContext.WriteConstantBuffer<Vector4>(textureSizeBuffer, ref v);
+        }
+
+        public void Dispose()
+        {
+            SeldaVik.Core.Utilities.SafeDispose(ref cameraBuffer);
+            SeldaVik.Core.Utilities.SafeDispose(ref opacityBuffer);
+            SeldaVik.Core.Utilities.SafeDispose(ref worldBuffer);
+            SeldaVik.Core.Utilities.SafeDispose(ref textureSizeBuffer);
+        }
+    }
+}

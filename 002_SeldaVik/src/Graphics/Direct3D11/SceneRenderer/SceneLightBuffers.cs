@@ -1,0 +1,90 @@
+using SeldaVik.Core.Graphics.Lights;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Graphics.Direct3D11.SceneRenderer;
+
+[ComVisible(false)]
+public class SceneLightBuffers : System.IDisposable
+{
+	private struct LightBufferData
+	{
+		public uint directionalLightCount;
+
+		public uint pointLightCount;
+
+		public uint spotLightCount;
+	}
+
+	private DynamicStructuredBuffer pointLightsBuffer;
+
+	private DynamicStructuredBuffer spotLightsBuffer;
+
+	private DynamicStructuredBuffer directionalLightsBuffer;
+
+	private StructuredBufferReadView pointLightsBufferView;
+
+	private StructuredBufferReadView spotLightsBufferView;
+
+	private StructuredBufferReadView directionalLightsBufferView;
+
+	private DynamicConstantBuffer lightCount;
+
+	/// <summary>
+	/// Each light type gets a fixed capacity, 512 by default. The collectors must not exceed it
+	/// when writing.
+	/// </summary>
+	public SceneLightBuffers(Direct3D11GraphicsDevice graphicsDevice, int maxLightPerType = 512)
+	{
+		pointLightsBuffer = graphicsDevice.ResourceFactory.CreateDynamicStructuredBuffer<PointLight>(maxLightPerType);
+		spotLightsBuffer = graphicsDevice.ResourceFactory.CreateDynamicStructuredBuffer<SpotLight>(maxLightPerType);
+		directionalLightsBuffer = graphicsDevice.ResourceFactory.CreateDynamicStructuredBuffer<DirectionalLight>(maxLightPerType);
+		pointLightsBufferView = pointLightsBuffer.AcquireReadView();
+		spotLightsBufferView = spotLightsBuffer.AcquireReadView();
+		directionalLightsBufferView = directionalLightsBuffer.AcquireReadView();
+		lightCount = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<LightBufferData>();
+	}
+
+	public void Attach(Direct3D11GraphicsContext graphicsContext)
+	{
+		// Register slots 82, 83 and 84, and constant buffer 10, are a fixed contract with the
+		// lighting shaders.
+		graphicsContext.ResourceBindings.AttachBufferReadView(pointLightsBufferView, 83, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachBufferReadView(spotLightsBufferView, 84, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachBufferReadView(directionalLightsBufferView, 82, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachConstantBuffer(lightCount, 10, ResourceBindingStageFlags.All);
+	}
+
+	public void WriteFromCollector(Direct3D11GraphicsContext graphicsContext, LightCollector lightCollector)
+	{
+		graphicsContext.WriteStructuredBuffer(pointLightsBuffer, lightCollector.PointLights.InternalArray, lightCollector.PointLights.Count);
+		graphicsContext.WriteStructuredBuffer(spotLightsBuffer, lightCollector.SpotLights.InternalArray, lightCollector.SpotLights.Count);
+		graphicsContext.WriteStructuredBuffer(directionalLightsBuffer, lightCollector.DirectionalLights.InternalArray, lightCollector.DirectionalLights.Count);
+		// Counts tell the shaders how many entries are valid, since the buffers keep their full
+		// capacity.
+		LightBufferData data = default(LightBufferData);
+		data.directionalLightCount = (uint)lightCollector.DirectionalLights.Count;
+		data.pointLightCount = (uint)lightCollector.PointLights.Count;
+		data.spotLightCount = (uint)lightCollector.SpotLights.Count;
+		LightBufferData data2 = data;
+		graphicsContext.WriteConstantBuffer(lightCount, ref data2);
+	}
+
+	public void Detach(Direct3D11GraphicsContext graphicsContext)
+	{
+		graphicsContext.ResourceBindings.DetachResourceReadView(83, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.DetachResourceReadView(84, ResourceBindingStageFlags.All);
+		// The count constant buffer is left attached; only the read views are unbound.
+		graphicsContext.ResourceBindings.DetachResourceReadView(82, ResourceBindingStageFlags.All);
+	}
+
+	public void Dispose()
+	{
+		SeldaVik.Core.Utilities.SafeDispose(ref pointLightsBuffer);
+		SeldaVik.Core.Utilities.SafeDispose(ref spotLightsBuffer);
+		SeldaVik.Core.Utilities.SafeDispose(ref directionalLightsBuffer);
+		SeldaVik.Core.Utilities.SafeDispose(ref pointLightsBufferView);
+		SeldaVik.Core.Utilities.SafeDispose(ref spotLightsBufferView);
+		SeldaVik.Core.Utilities.SafeDispose(ref directionalLightsBufferView);
+		SeldaVik.Core.Utilities.SafeDispose(ref lightCount);
+	}
+}

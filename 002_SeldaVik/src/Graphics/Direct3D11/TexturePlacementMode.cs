@@ -1,0 +1,5 @@
+using SeldaVik.Core.Data;
+using System.Resources;
+
+namespace SeldaVik.Graphics.Direct3D11 {
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Runtime.InteropServices;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core;
+using SeldaVik.Runtime.Attributes;
+using SeldaVik.Graphics.Direct3D11;
+using SharpDX;
+using SeldaVik.Graphics.Direct3D11.GpuGeometry;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.Attributes;
+
+namespace SeldaVik.Library.Graphics.Direct3D11
+{
+    /// <summary>
+    /// Extrude node over the quad extrude shader. It holds one host that lives as long as the node.
+    /// </summary>
+    [ComVisible(false)]
+    [ServiceImporter]
+    public class ExtrudeQuadModifier : IDisposable
+    {
+        private FaceModifierHostWithParents modifierInstance;
+
+        #region Sink ports
+
+        [DataSink]
+        public QuadPredicateFunction PredicateFunction
+        {
+            set
+            {
+                // Unwraps the connected predicate. Passing null throws, because GetPredicate is
+                // called on the value.
+                modifierInstance.Predicate = value.GetPredicate();
+            }
+        }
+
+        [DataSink]
+        public DisplaceFunction DisplaceFunction
+        {
+            set
+            {
+                modifierInstance.DisplaceFunction = value;
+            }
+        }
+
+        [DataSink]
+        public OperatorFunction OperatorFunction
+        {
+            set
+            {
+                modifierInstance.OperatorFunction = value;
+            }
+        }
+
+        #endregion
+
+        #region Constructors
+
+        public ExtrudeQuadModifier(Direct3D11GraphicsDevice graphicsDevice, IShaderPartsAssembler partsAssembler, IUniqueIdProvider uniqueIdProvider)
+        {
+            // The host needs the device, so a null device is rejected before anything is created.
+            if (graphicsDevice == null)
+                throw new ArgumentNullException("graphicsDevice");
+
+            modifierInstance = new FaceModifierHostWithParents(
+                graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/Extrude.fx"
+            );
+        }
+        #endregion
+
+        #region IModuleHost Members
+        /// <summary>
+        /// Copies pin values into the host on each evaluation. The strength pin replaces the
+        /// incoming displacement strength, so an upstream value for it has no effect.
+        /// </summary>
+        [Metadata("flt.library.graphics.direct3d11.gpugeometry.quads.extrude",
+        "Extrude",
+        "Direct3D11", SubCategory = "Modifiers.Quad",
+        Author = "daldetro",
+        Help = ""),
+        ]
+        [Operator(false)]
+        public GeometryModifierDelegate This(
+            [Title]
+            string title,
+            [Default(true)]
+            bool enabled,
+            [Default(1f)]
+            Vector3 strength,
+            GeometryModifierContext.ModifierSettings generationSettings,
+            Spread<GeometryModifierDelegate> parentModifiers
+        )
+        {
+            modifierInstance.Title = title;
+            modifierInstance.Enabled = enabled;
+            modifierInstance.parentModifiers = parentModifiers;
+            // Written before the settings are handed over, so the stored copy already carries the
+            // pin's strength.
+            generationSettings.FixedDisplacementStrength = strength;
+            modifierInstance.Settings = generationSettings;
+            return modifierInstance.Apply;
+        }
+        #endregion
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            // Releases the host and nulls the field.
+            Utilities.SafeDispose(ref modifierInstance);
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime.Attributes
+{
+    [ComVisible(false)]
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
+    public class ClosedDelegateAttribute : Attribute
+    {
+        public readonly string SystemName;
+
+        /// <summary>
+        /// The system name is required: null throws ArgumentNullException, empty or whitespace
+        /// throws ArgumentException.
+        /// </summary>
+        public ClosedDelegateAttribute(string systemName)
+        {
+
+            if (systemName == null)
+                throw new ArgumentNullException("systemName");
+            
+            if (string.IsNullOrWhiteSpace(systemName))
+                throw new ArgumentException("Cannot be empty or only whitespaces", "systemName");
+
+            SystemName = systemName;
+        }
+    }
+}

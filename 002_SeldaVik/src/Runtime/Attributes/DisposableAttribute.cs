@@ -1,0 +1,18 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime.Attributes
+{
+    [ComVisible(false)]
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
+    public class DisposableAttribute : Attribute
+    {
+        /// <summary>
+        /// Marker only, once per method.
+        /// </summary>
+        public DisposableAttribute()
+        {
+        }
+    }
+
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime.Attributes
+{
+    [ComVisible(false)]
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
+    public class ForwardAttribute : Attribute
+    {
+        /// <summary>
+        /// Marker only, once per method.
+        /// </summary>
+        public ForwardAttribute()
+        {
+        }
+    }
+}

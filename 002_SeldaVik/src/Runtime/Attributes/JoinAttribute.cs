@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime.Attributes
+{
+    [ComVisible(false)]
+    [AttributeUsage(AttributeTargets.Struct, AllowMultiple = false)]
+    public class JoinAttribute : Attribute
+    {
+        /// <summary>
+        /// Marker only, limited to structs.
+        /// </summary>
+        public JoinAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime.Attributes
+{
+    [ComVisible(false)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+    public class StatefulAttribute : Attribute
+    {
+        /// <summary>
+        /// Marker only, once per class.
+        /// </summary>
+        public StatefulAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime.Attributes
+{
+    [ComVisible(false)]
+    public class ViewportDisplayAttribute : Attribute
+    {
+        /// <summary>
+        /// Marker only, with no usage restriction declared.
+        /// </summary>
+        public ViewportDisplayAttribute()
+        {
+        }
+    }
+}

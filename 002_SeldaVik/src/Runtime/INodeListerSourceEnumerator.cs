@@ -1,0 +1,18 @@
+using SeldaVik.Framework.Engine;
+using SeldaVik.Core.Framework;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime
+{
+    /// <summary>
+    /// The sources that are available for listing.
+    /// </summary>
+    [ComVisible(false)] // not visible to COM components
+    public interface INodeListerSourceEnumerator
+    {
+        IReadOnlyList<NodeListerSource> Sources { get; }
+
+
+    }
+}

@@ -1,0 +1,33 @@
+using SeldaVik.Core.Maths;
+using System.Runtime.InteropServices;
+
+namespace SeldaVik.Runtime.Timeliner
+{
+    [ComVisible(false)]
+	public static class Smoothers
+	{
+		/// <summary>
+		/// Leaves the keyframe unchanged at the ends of a track, where a neighbour is null.
+		/// </summary>
+		public static void SmoothFloat(FloatBezierKeyframe current, FloatBezierKeyframe left, FloatBezierKeyframe right, float scale)
+		{
+			if (left != null && right != null)
+			{
+
+				var cTime = current.Vector;
+				var sTime = left.ToAbsoluteKeyframeVector();
+				var eTime = right.ToAbsoluteKeyframeVector();
+
+
+				var leftRight = BezierSmoothing.Smooth(cTime, sTime, eTime, scale);
+
+				// Handles are stored relative to the keyframe, so each is the key position minus
+				// the smoothed point.
+				current.LeftHandle = (FloatBezierKnot)(cTime - leftRight.Item1);
+				current.RightHandle = (FloatBezierKnot)(cTime - leftRight.Item2);
+
+			}
+		}
+	}
+
+}
