@@ -1,4 +1,4 @@
-using VFSCachedShaderBuilder;
+using static SeldaVik.Core.D3DCompiler.VFSCachedShaderBuilder;
 
 namespace SeldaVik.Core.D3DCompiler
 {

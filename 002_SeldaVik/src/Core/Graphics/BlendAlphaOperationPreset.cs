@@ -1,4 +1,3 @@
-using SlimDX.Direct3D11;
 
 namespace SeldaVik.Core.Graphics
 {

@@ -1,5 +1,4 @@
 using System.Resources;
-using SeldaVik.Core.Data;
 
 namespace SeldaVik.Core.Multimedia {
 	/// <summary>

@@ -1,4 +1,3 @@
-using SeldaVik.Core.Data.Collections;
 using System;
 using System.Resources;
 

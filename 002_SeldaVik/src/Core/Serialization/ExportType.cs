@@ -1,6 +1,5 @@
 using System;
 using System.Resources;
-using SeldaVik.Core.Data;
 
 namespace SeldaVik.Core.Serialization {
 	/// <summary>

@@ -1,4 +1,3 @@
-using SlimDX.D3DCompiler;
 
 namespace SeldaVik.Core.D3DCompiler.Reflection
 {
