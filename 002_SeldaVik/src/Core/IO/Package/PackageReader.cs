@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SharpDX;
 using SharpDX.IO;
-using SharpDX.Serialization;
 using SharpDX.Multimedia;
 using System.Runtime.InteropServices;
 namespace SeldaVik.Core.IO.Package
@@ -77,6 +76,26 @@ namespace SeldaVik.Core.IO.Package
             }
 
             throw new InvalidOperationException("asset Not found");
+        }
+
+        private byte[] Read(int index)
+        {
+            var info = items[index];
+            var location = assetPointerTable[index];
+            stream.Position = location.Location;
+            var data = stream.ReadRange<byte>((int)location.Size);
+
+            switch (info.CompressionMode)
+            {
+                case PackageCompressionMode.LZ:
+                    var uncompressed = new byte[info.UncompressedLength];
+                    lzf.Decompress(data, data.Length, uncompressed, uncompressed.Length);
+                    return uncompressed;
+                case PackageCompressionMode.Snappy:
+                    return SeldaVik.Core.IO.Compression.SnappyCodec.Uncompress(data, 0, data.Length);
+                default:
+                    return data;
+            }
         }
 
         public void Dispose()

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using SharpDX;
 using SharpDX.IO;
-using SharpDX.Serialization;
 
 namespace SeldaVik.Core.IO.Package
 {
