@@ -1,5 +1,4 @@
 using SharpDX;
-using SharpDX.D3DCompiler;
 using SharpDX.Direct2D1;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;

@@ -40,11 +40,31 @@ namespace Zio.FileSystems
             throw new IOException(FileSystemIsReadOnly);
         }
 
-        protected override bool TryGetLastModifiedImpl(UPath path, out DateTime dateTime)
+        protected override DateTime GetLastWriteTimeImpl(UPath path)
         {
-            // Resources carry no timestamp, so false is returned and the out value only satisfies
-            // the signature.
-            dateTime = DateTime.Now;
+            // Resources carry no timestamp.
+            return DefaultFileTime;
+        }
+
+        protected override DateTime GetCreationTimeImpl(UPath path) => DefaultFileTime;
+
+        protected override DateTime GetLastAccessTimeImpl(UPath path) => DefaultFileTime;
+
+        protected override FileAttributes GetAttributesImpl(UPath path) => FileAttributes.ReadOnly;
+
+        protected override void SetAttributesImpl(UPath path, FileAttributes attributes) => throw new IOException(FileSystemIsReadOnly);
+
+        protected override void SetCreationTimeImpl(UPath path, DateTime time) => throw new IOException(FileSystemIsReadOnly);
+
+        protected override void SetLastAccessTimeImpl(UPath path, DateTime time) => throw new IOException(FileSystemIsReadOnly);
+
+        protected override void SetLastWriteTimeImpl(UPath path, DateTime time) => throw new IOException(FileSystemIsReadOnly);
+
+        protected override void CreateSymbolicLinkImpl(UPath path, UPath pathToTarget) => throw new IOException(FileSystemIsReadOnly);
+
+        protected override bool TryResolveLinkTargetImpl(UPath linkPath, out UPath resolvedPath)
+        {
+            resolvedPath = default;
             return false;
         }
 
@@ -118,9 +138,9 @@ namespace Zio.FileSystems
             return assembly.GetManifestResourceStream(ConvertPathToInternal(path))!;
         }
 
-        protected override IFileWatcher CreateWatcherImpl(UPath path)
+        protected override IFileSystemWatcher WatchImpl(UPath path)
         {
-            return new NullFileWatcher(path);
+            return new FileSystemWatcher(this, path);
         }
 
         protected override IEnumerable<UPath> EnumeratePathsImpl(UPath path, string searchPattern, SearchOption searchOption, SearchTarget searchTarget)
@@ -130,12 +150,17 @@ namespace Zio.FileSystems
             return this.ReadAllLines(path).Select(p => new UPath("/assets/" + p)).ToArray();
         }
 
+        protected override IEnumerable<FileSystemItem> EnumerateItemsImpl(UPath path, SearchOption searchOption, SearchPredicate searchPredicate)
+        {
+            return EnumeratePathsImpl(path, "*", searchOption, SearchTarget.File).Select(p => new FileSystemItem(this, p, false));
+        }
+
         protected override string ConvertPathToInternalImpl(UPath path)
         {
             // Maps a path to a resource name by prefixing the root namespace and turning every '/'
             // into '.'. For example, root "App" and "/img/a.png" give "App.img.a.png", so the root
             // namespace is given without a trailing dot.
-            var sb = UPath.GetSharedStringBuilder();
+            var sb = new System.Text.StringBuilder();
             sb.Append(rootNamespace);
             sb.Append(path.ToString().Replace("/", "."));
             return sb.ToString();
