@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using SharpDX;
 using SharpDX.Direct3D;
-using Core;
 using SeldaVik.Core;
 
 

@@ -3,10 +3,7 @@ using System.Runtime.InteropServices;
 using SharpDX;
 using SharpDX.Direct3D;
 using SeldaVik.Core;
-using SeldaVik.Core.Contracts;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.States;
-using SeldaVik.Math;
 
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms

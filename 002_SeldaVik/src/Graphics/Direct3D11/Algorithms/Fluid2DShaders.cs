@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core;
-using SeldaVik.Core.ComponentModel;
 using SeldaVik.Core.Graphics;
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {

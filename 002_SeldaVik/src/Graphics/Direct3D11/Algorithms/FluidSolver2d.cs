@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core;
-using SeldaVik.Core.ComponentModel;
 using SeldaVik.Core.Graphics;
 using SharpDX;
 using SharpDX.Direct3D;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.States;
 
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.States;
 
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms

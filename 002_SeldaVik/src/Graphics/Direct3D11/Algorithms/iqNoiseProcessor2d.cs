@@ -2,9 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using SharpDX;
 using SeldaVik.Core;
-using SeldaVik.Core.Contracts;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.States;
 
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms

@@ -1,6 +1,5 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Math;
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,5 +1,4 @@
 using System.Resources;
-using SeldaVik.Core.Data.Collections;
 
 namespace SeldaVik.Graphics.Direct3D11.Compositing {
 	/// <summary>

@@ -1,7 +1,6 @@
 namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     using SeldaVik.Core.Graphics;
-    using SeldaVik.Core.Math;
     using SharpDX;
     using System;
     using System.Drawing;

@@ -2,7 +2,6 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     using SeldaVik.Core;
     using SeldaVik.Core.Graphics;
-    using SeldaVik.Core.Math;
     using System;
     using System.Runtime.InteropServices;
 

@@ -3,14 +3,9 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using SharpDX;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Vertices;
-using SeldaVik.Core.Util.Extensions;
-using SeldaVik.Core.Analysis;
-using SeldaVik.Graphics.Direct3D11.Primitives;
 using SharpDX.Direct3D;
 using SharpDX.DXGI;
 using SeldaVik.Core;
-using SeldaVik.Core.Compositing;
 
 namespace SeldaVik.Graphics.Direct3D11.Compositing
 {

@@ -5,12 +5,7 @@ using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.DXGI;
 using SeldaVik.Core;
-using SeldaVik.Core.Analysis;
-using SeldaVik.Core.Compositing;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Vertices;
-using SeldaVik.Graphics.Direct3D11.Primitives;
-using SeldaVik.Core.Util.Extensions;
 
 namespace SeldaVik.Graphics.Direct3D11.Compositing {
 	/// <summary>

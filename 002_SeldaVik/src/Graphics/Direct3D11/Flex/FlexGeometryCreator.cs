@@ -1,6 +1,4 @@
 using SeldaVik.Core.D3DCompiler;
-using SeldaVik.Core.D3DCompiler.Collections;
-using SeldaVik.Core.D3DCompiler.Compiler;
 using SharpDX;
 using SharpDX.Direct3D11;
 

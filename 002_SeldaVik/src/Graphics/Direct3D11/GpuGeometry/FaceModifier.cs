@@ -1,7 +1,6 @@
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {
     using Direct3D11;
-    using SeldaVik.Graphics.Direct3D11.Resources;
     using System.IO;
 
     /// <summary>

@@ -2,7 +2,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.D3DCompiler.Reflection;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11.Functional;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,10 +3,8 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SeldaVik.Core;
-using SeldaVik.Core.Buffers;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Display;
 using SeldaVik.Core.Graphics.Geometry;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry

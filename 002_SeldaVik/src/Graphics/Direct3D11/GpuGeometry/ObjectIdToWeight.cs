@@ -3,12 +3,9 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SeldaVik.Core;
-using SeldaVik.Core.Buffers;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Display;
 using SeldaVik.Core.Graphics.Geometry;
-using SeldaVik.Core.Graphics.Direct3D;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {

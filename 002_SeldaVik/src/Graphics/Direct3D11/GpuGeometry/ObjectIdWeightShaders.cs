@@ -6,7 +6,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Geometry;
-using SeldaVik.Core.Parameters;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {

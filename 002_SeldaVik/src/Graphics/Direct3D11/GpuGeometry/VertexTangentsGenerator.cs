@@ -2,12 +2,8 @@ using System;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Imaging;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Mathematics;
-using SeldaVik.Graphics.Direct3D11.GpuGeometry.Evaluation;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders;
-using SeldaVik.Graphics.Direct3D11.GpuGeometry.GeometryConditions;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {

@@ -1,6 +1,5 @@
 namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 {
-    using SeldaVik.Graphics.Direct3D11.Satie;
 
     /// <summary>
     /// Shader register slots shared by the layer renderer. Values must match the register

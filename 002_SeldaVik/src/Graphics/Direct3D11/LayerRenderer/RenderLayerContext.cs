@@ -7,7 +7,6 @@ using SharpDX;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Interop;
 
 namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 {

@@ -5,7 +5,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Direct3D;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

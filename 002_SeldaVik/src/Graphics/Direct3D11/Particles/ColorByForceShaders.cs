@@ -2,8 +2,6 @@ using System;
 using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Assets;
-using SeldaVik.Core.Assets.Scripts;
 using SeldaVik.Core.Graphics;
 using SharpDX.Direct3D11;
 

@@ -3,8 +3,6 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Direct3D;
-using SeldaVik.Core.Graphics.Direct3D.Shaders;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

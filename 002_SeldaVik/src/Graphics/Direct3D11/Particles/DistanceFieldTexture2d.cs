@@ -3,7 +3,6 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Direct3D;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

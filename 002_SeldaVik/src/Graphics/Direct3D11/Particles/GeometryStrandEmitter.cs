@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Media.Media3D;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths.Generators;

@@ -1,9 +1,6 @@
 using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.Graphics.Toolbox;
-using SeldaVik.Graphics.Direct3D11.Uber;
-using SeldaVik.Graphics.Direct3D11.Uber.Shaders;
 using SharpDX;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;

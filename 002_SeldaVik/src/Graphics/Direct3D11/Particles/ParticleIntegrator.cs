@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SeldaVik.Core;
-using SeldaVik.Graphics.Commands;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

@@ -2,10 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Maths.Generators;
-using SeldaVik.Graphics.Direct3D11.Resources.Implementation;
-using SeldaVik.Graphics.Direct3D11.Services;
-using SeldaVik.Graphics.Direct3D11.Uber;
-using SeldaVik.Primitives.Culling;
 using SharpDX;
 using SharpDX.Direct3D11;
 

@@ -3,15 +3,6 @@ using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths.Generators;
-using SeldaVik.Graphics.Direct3D11.Resources.Implementation;
-using SeldaVik.Graphics.Direct3D11.Resources.ShaderResourceFactory;
-using SeldaVik.Graphics.Direct3D11.Resources.UnorderedAccessResourceFactory;
-using SeldaVik.Graphics.Direct3D11.Services;
-using SeldaVik.Graphics.Direct3D11.Uber;
-using SeldaVik.Graphics.Direct3D11.Uber.Shaders;
-using SeldaVik.Graphics.Direct3D11.Uber.Shaders.Coloring;
-using SeldaVik.Graphics.Direct3D11.Uber.Shaders.Vertexing;
-using SeldaVik.Primitives.Culling;
 using SharpDX;
 using SharpDX.Direct3D11;
 

@@ -6,7 +6,6 @@ using SeldaVik.Core.Graphics.Lights;
 using SeldaVik.Core.Collections;
 using SeldaVik.Library.Graphics.Direct3D11.RenderScene;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Library.Graphics.Direct3D11.Effects;
 
 using SharpDX;
 using SharpDX.Direct3D11;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Lighting;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX;
 using SharpDX.DXGI;

@@ -4,7 +4,6 @@ using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
-using SeldaVik.Math;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {

@@ -1,6 +1,5 @@
 using SharpDX;
 using SharpDX.D3DCompiler;
-using SharpDX.Windows;
 using SharpDX.DXGI;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

@@ -1,10 +1,8 @@
 using SharpDX;
 using SharpDX.D3DCompiler;
-using SharpDX.Windows;
 using SharpDX.DXGI;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
-using SeldaVik.Core.Graphics.ConstantBuffers;
 using SeldaVik.Core.Graphics.Lights;
 
 using Buffer = SharpDX.Direct3D11.Buffer;
