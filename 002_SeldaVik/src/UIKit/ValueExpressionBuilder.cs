@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Ciloci.Flee;
-using SeldaVik.Hud.Base.Controls;
-using SeldaVik.Hud.Base.Positioning;
+using Flee.PublicTypes;
 
 namespace SeldaVik.UIKit
 {
