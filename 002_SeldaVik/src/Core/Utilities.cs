@@ -124,8 +124,8 @@ namespace SeldaVik.Core
         /// </summary>
         public static IntPtr AllocateMemoryZero(int sizeInBytes, int align = 16)
         {
-            IntPtr memory = SharpDX.Utilities.AllocateMemory(sizeInBytes, align);
-            SharpDX.Utilities.ClearMemory(memory, 0, sizeInBytes);
+            IntPtr memory = AllocateMemory(sizeInBytes, align);
+            ClearMemory(memory, sizeInBytes);
             return memory;
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using SharpDX;
 using Color = SharpDX.Color;
-using SeldaVik.Core.Graphics.Interop;
 
 namespace SeldaVik.Core.Graphics
 {
