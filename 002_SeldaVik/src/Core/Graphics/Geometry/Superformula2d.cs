@@ -7,7 +7,7 @@ namespace SeldaVik.Core.Graphics.Geometry
     /// Disc-like outline settings plus the A, B, M, N1, N2 and N3 values. Each setter notifies only
     /// on an actual change.
     /// </summary>
-    public class Superformula2d : PrimitiveDescriptorBase, IEquatable<Disc>
+    public class Superformula2d : PrimitiveDescriptorBase, IEquatable<Superformula2d>
     {
         private float phase;
         private float cycles;
@@ -211,7 +211,7 @@ namespace SeldaVik.Core.Graphics.Geometry
             get { return "Superformula2d"; }
         }
 
-        public bool Equals(Disc o)
+        public bool Equals(Superformula2d o)
         {
             if (o == null)
                 return false;
