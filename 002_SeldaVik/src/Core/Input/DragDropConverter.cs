@@ -57,7 +57,7 @@ namespace SeldaVik.Core.Input
             {
                 case DrapDropOperation.Copy: return DragDropEffects.Copy;
                 case DrapDropOperation.Move: return DragDropEffects.Move;
-                case DrapDropOperation.Link: return DragDropEffects.Link;
+                case DrapDropOperation.ShortCut: return DragDropEffects.Link;
                 default: return DragDropEffects.None;
             }
         }

@@ -13,7 +13,7 @@ namespace SeldaVik.Core.IO.Package
             return PackageReader.FromByteArray(fileSystem.ReadAllBytes(path));
         }
 
-        public static void WriteToFile(IFileSystem fileSystem, UPath path, params PackageItem[] items)
+        public static void WriteToFile(this IFileSystem fileSystem, UPath path, params PackageItem[] items)
         {
             fileSystem.WriteAllBytes(path, PackageWriter.PackItems(items));
         }

@@ -1,6 +1,5 @@
 using System;
 using SharpDX;
-using SeldaVik.Core.Utils;
 
 namespace SeldaVik.Core.Maths.Animation
 {
