@@ -1,6 +1,3 @@
-using SeldaVik.Core.Graphics.Splines;
-using SeldaVik.Core.Graphics.Meshes.Dynamic;
-using SeldaVik.Core.Graphics.Culling;
 using SeldaVik.Core.Attributes;
 using SharpDX;
 

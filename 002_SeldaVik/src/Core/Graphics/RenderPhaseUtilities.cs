@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SeldaVik.Core.Services.Resources;
 
 namespace SeldaVik.Core.Graphics
 {

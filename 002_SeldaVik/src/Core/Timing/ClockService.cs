@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using SeldaVik.WindowsCore;
 using SeldaVik.Core.Timing;
 using SeldaVik.Core.Services;
 

@@ -1,4 +1,3 @@
-using SeldaVik.Core.Model.Scene;
 using SharpDX;
 
 namespace SeldaVik.Core.Graphics.Lights

@@ -1,7 +1,5 @@
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Utilities;
-using SeldaVik.Core.Utilities.Logging;
 using SharpDX;
 using System;
 using System.Linq;

@@ -1,7 +1,6 @@
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Rendering.Lights;
-using SeldaVik.Core.Utilities.Logging;
+using SharpDX;
 
 namespace SeldaVik.Core.Graphics.Lights
 {

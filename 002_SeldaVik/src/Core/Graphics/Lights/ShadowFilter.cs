@@ -1,5 +1,4 @@
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Model.Scene;
 using SharpDX;
 
 namespace SeldaVik.Core.Graphics.Lights

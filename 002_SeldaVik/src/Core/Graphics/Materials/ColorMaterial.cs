@@ -1,7 +1,5 @@
 using System.Runtime.InteropServices;
 using SharpDX;
-using SeldaVik.Core.Graphics.Meshes.Dynamic;
-using SeldaVik.Core.Graphics.Culling;
 
 namespace SeldaVik.Core.Graphics.Materials
 {

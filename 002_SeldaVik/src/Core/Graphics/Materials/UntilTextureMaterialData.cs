@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Graphics.Meshes.Dynamic;
-using SeldaVik.Core.Graphics.Culling;
 using SharpDX;
 
 namespace SeldaVik.Core.Graphics.Materials

@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.Core.Rendering.Materials;
 
 namespace SeldaVik.Core.Graphics.Materials
 {
