@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace SeldaVik.Core
 {
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class StopwatchClock : IClock
+    public class StopwatchClock : IClock, IClock2
     {
         /// <summary>
         /// Counting starts at construction. CurrentTime is elapsed time plus the offset, e.g. 5 s
@@ -30,7 +30,34 @@ namespace SeldaVik.Core
             } 
         }
 
+        public TimeSpan Elapsed
+        {
+            get
+            {
+                return stopwatch.Elapsed - playStart;
+            }
+        }
+
+        public void Play()
+        {
+            stopwatch.Start();
+            playStart = stopwatch.Elapsed;
+        }
+
+        public void Pause()
+        {
+            stopwatch.Stop();
+        }
+
+        public void Stop()
+        {
+            stopwatch.Reset();
+            playStart = TimeSpan.Zero;
+        }
+
         private readonly TimeSpan initial;
+
+        private TimeSpan playStart;
         
         private readonly Stopwatch stopwatch;
     }
