@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using SeldaVik.Player.Composition;
 using Autofac;
-using SeldaVik.Runtime.Graph.VirtualMachine;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Nodes.Root.Generic;
 using SeldaVik.Nodes.Automaton;
@@ -23,8 +22,6 @@ using SeldaVik.Nodes.Automaton.Generic;
 using SeldaVik.Nodes.Direct3D11;
 using SeldaVik.Nodes.RootPatch;
 using SeldaVik.Library.Graphics.Direct3D11;
-using SeldaVik.Runtime.Graph.BufferGraph;
-using SeldaVik.Engine.ShaderGraph.VirtualMachine;
 
 namespace SeldaVik.App.Bootstrapper
 {

@@ -3,8 +3,6 @@ using SeldaVik.Core.IO.Package;
 using SeldaVik.Core.Library;
 using SeldaVik.Core.Profiling;
 using SeldaVik.Core.Serialization.Graph;
-using SeldaVik.Core.Serialization.Patching;
-using SeldaVik.Core.Types;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph.Model;

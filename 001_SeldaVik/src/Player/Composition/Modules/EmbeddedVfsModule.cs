@@ -1,4 +1,5 @@
 using Autofac;
+using Module = Autofac.Module;
 using SeldaVik.Core;
 using SeldaVik.Core.IO;
 using SeldaVik.Player.Composition.FileSystem;

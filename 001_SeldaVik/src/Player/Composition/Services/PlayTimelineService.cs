@@ -1,7 +1,6 @@
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Input;
 using SeldaVik.Core.Library;
-using SeldaVik.Core.Math;
 using SeldaVik.Core.Services;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;

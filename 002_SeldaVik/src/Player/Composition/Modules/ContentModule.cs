@@ -1,5 +1,6 @@
 using System.Linq;
 using Autofac;
+using Module = Autofac.Module;
 using SeldaVik.Core;
 using SeldaVik.Core.Library;
 using System.Reflection;

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Autofac;
+using Module = Autofac.Module;
 using SeldaVik.Core;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Core.Services;
