@@ -1,28 +1,35 @@
-// Stand-in for the render loop of SharpDX.Desktop (namespace SharpDX.Windows), which no package
-// registry serves here: only the members the player calls, run on the Windows Forms message pump.
+// Stand-in for SharpDX.Windows (SharpDX.Desktop), which no package registry serves:
+// RenderLoop with the members the player calls, over Windows Forms.
 using System;
 using System.Windows.Forms;
 
 namespace SharpDX.Windows
 {
-    public delegate void RenderCallback();
-
+    /// <summary>Runs a callback on each idle pass of the message loop while a form is open.</summary>
     public static class RenderLoop
     {
-        /// <summary>
-        /// Shows the control and calls the callback once per pass of the message pump, until the
-        /// control is disposed.
-        /// </summary>
+        public delegate void RenderCallback();
+
+        /// <summary>Shows the form and calls renderCallback whenever the message queue is empty, until the form closes.</summary>
         public static void Run(Control form, RenderCallback renderCallback, bool useApplicationDoEvents = false)
         {
-            if (form == null) throw new ArgumentNullException(nameof(form));
-            if (renderCallback == null) throw new ArgumentNullException(nameof(renderCallback));
+            if (form == null)
+                throw new ArgumentNullException("form");
+            if (renderCallback == null)
+                throw new ArgumentNullException("renderCallback");
+
+            bool closed = false;
+            form.Disposed += (sender, e) => closed = true;
+            var asForm = form as Form;
+            if (asForm != null)
+                asForm.FormClosed += (sender, e) => closed = true;
 
             form.Show();
-            while (!form.IsDisposed)
+            while (!closed && !form.IsDisposed)
             {
                 Application.DoEvents();
-                if (form.IsDisposed) break;
+                if (closed || form.IsDisposed)
+                    break;
                 renderCallback();
             }
         }
