@@ -432,7 +432,7 @@ namespace SeldaVik.App.Bootstrapper
             Add("flt.library.collections.generators.disccircle.operator.root", typeof(RootStatefulOperatorNode<>), typeof(Library.Collections.Generators.RandomGenerators2d), "GenerateDiscCircle");
             Add("flt.library.graphics.direct3d11.layers.stencilbits.operator.root", typeof(RootFunctionOperatorNode), typeof(Library.Graphics.Direct3D11.StencilBits), "Do");
             Add("flt.library.graphics.direct3d11.verterxsources.sprtie.operator.root", typeof(RootFunctionOperatorNode), typeof(Library.Graphics.Direct3D11.SpriteVertexSource), "Self");
-            Add("flt.library.collections.direct3d11.concattotexturearray.operator.root", typeof(RootFunctionOperatorNode), typeof(Library.Graphics.Direct3D11.Texture.ConcatToTextureArray), "DoMerge");
+            Add("flt.library.collections.direct3d11.concattotexturearray.operator.root", typeof(RootFunctionOperatorNode), typeof(Library.Graphics.Direct3D11.Texture.ConcatToTextureArray), "Do");
             Add("flt.library.direct3d11.pixelmaterial.Sprite_ArrayClip", typeof(Nodes.Direct3D11.PixelMaterialShaderNode), typeof(void), "null");
             Add("flt.library.graphics.builders.primitives.icosphere.operator.root", typeof(RootFunctionOperatorNode), typeof(Library.Graphics.Direct3D11.Generators3d), "IcoSphere");
             Add("flt.library.graphics.direct3d11.primitives.splinevertexgenerator.operator.root", typeof(RootFunctionOperatorNode), typeof(Library.Graphics.Direct3D11.SplineVertexGenerator), "Apply");
