@@ -50,4 +50,12 @@ namespace SeldaVik.API
         Guid UniqueId { get; }
         string TitleAsString { get; }
     }
+
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public interface INodeContainer<TPinFactory> : INodeContainer
+        where TPinFactory : IPinFactory
+    {
+        TPinFactory PinFactory { get; }
+        INodeInstance Instance { get; }
+    }
 }

@@ -1,4 +1,3 @@
-using SeldaVik.Runtime.Core;
 using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.API

@@ -27,4 +27,9 @@ namespace SeldaVik.API
 
         bool NonExposable { get; set; }
     }
+
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public interface INodeParameter<T> : INodeParameter, IParameter<T>
+    {
+    }
 }

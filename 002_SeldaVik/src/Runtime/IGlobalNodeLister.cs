@@ -1,11 +1,6 @@
 using SeldaVik.API;
-using SeldaVik.Core.Constraints;
-using SeldaVik.Core.Registry;
-using SeldaVik.Framework.Engine;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Core;
-using SeldaVik.Core.Runtime;
-using SeldaVik.Core.Docs;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Runtime

@@ -1,5 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Framework.Engine;
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,4 +1,3 @@
-using SeldaVik.Framework.Engine;
 
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

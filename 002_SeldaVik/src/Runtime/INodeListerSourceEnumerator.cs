@@ -1,5 +1,3 @@
-using SeldaVik.Framework.Engine;
-using SeldaVik.Core.Framework;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 

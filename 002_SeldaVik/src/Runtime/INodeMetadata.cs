@@ -1,4 +1,3 @@
-using SeldaVik.Core.Docs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

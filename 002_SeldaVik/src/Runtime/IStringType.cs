@@ -1,4 +1,3 @@
-using SeldaVik.Core.Framework;
 using System;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;

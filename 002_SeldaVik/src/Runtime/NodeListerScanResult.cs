@@ -4,8 +4,6 @@ using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Logging;
-using SeldaVik.Core.Factories;
-using SeldaVik.Core.Subscription;
 using SeldaVik.Runtime.Reflection;
 using SeldaVik.Core.Attributes;
 

@@ -1,6 +1,5 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.IO;
-using SeldaVik.Core.Labeling;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

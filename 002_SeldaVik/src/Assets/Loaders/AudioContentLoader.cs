@@ -1,7 +1,6 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Library;
 using SeldaVik.Core.Multimedia;
-using SeldaVik.Library.Custom.Assets;
 
 namespace SeldaVik.Assets.Loaders
 {

@@ -1,10 +1,6 @@
 using SeldaVik.API;
 using SeldaVik.Core;
-using SeldaVik.Core.Data;
-using SeldaVik.Core.Data.Collections;
-using SeldaVik.Core.Dispatching;
 using SeldaVik.Core.Model.Graph;
-using SeldaVik.Core.Resources;
 using SeldaVik.Graph;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;

@@ -1,7 +1,5 @@
 using SeldaVik.API;
 using SeldaVik.Core;
-using SeldaVik.Core.Dispatching;
-using SeldaVik.Core.Scripting;
 using SeldaVik.Graph;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;

@@ -1,6 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Core.Resources;
-using SeldaVik.Runtime.Generic;
 using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Interface {

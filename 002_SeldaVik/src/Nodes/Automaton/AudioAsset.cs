@@ -7,7 +7,6 @@ using SeldaVik.Core.Logging;
 using SeldaVik.Core.Multimedia;
 using SeldaVik.Core.Multimedia.Audio;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Library.Custom.Assets;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
 

@@ -1,7 +1,6 @@
 using SeldaVik.App;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Execution;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.UIKit;
 

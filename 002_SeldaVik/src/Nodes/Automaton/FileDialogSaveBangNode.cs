@@ -2,7 +2,6 @@ using SeldaVik.API;
 using SeldaVik.App;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Execution;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.UIKit;
 

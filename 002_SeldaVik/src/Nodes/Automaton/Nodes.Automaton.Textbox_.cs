@@ -2,15 +2,11 @@ using System.Linq;
 using SharpDX;
 using SharpDX.Direct2D1;
 using SeldaVik.Core;
-using SeldaVik.Core.AttributeMetaData;
-using SeldaVik.Dependencies.Windows;
 using SeldaVik.UIKit;
-using SeldaVik.UIKit.Base;
 using SeldaVik.UIKit.Controllers;
 using SeldaVik.Nodes.Automaton;
 using SeldaVik.Properties;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Resource;
 using SeldaVik.Graph.Interface;
 using SeldaVik.API;
 

@@ -4,7 +4,6 @@ using SharpDX.DXGI;
 
 using VVVV.Utils.VMath;
 
-using SeldaVik.Utils;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.API;
@@ -16,7 +15,6 @@ using SeldaVik.Graphics.Direct3D11.ComputeShaders;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime.Scripting;
-using SeldaVik.Graph.Interface.PinTypes;
 
 namespace SeldaVik.Nodes.Direct3D11
 {

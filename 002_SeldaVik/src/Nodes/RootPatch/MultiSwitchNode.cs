@@ -5,7 +5,6 @@ using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Utils;
 using SeldaVik.Core.Collections;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;

@@ -3,7 +3,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Commands;
 using SeldaVik.Core.Services;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Execution;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.UIKit;
 

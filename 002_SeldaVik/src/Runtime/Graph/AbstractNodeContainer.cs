@@ -91,6 +91,11 @@ namespace SeldaVik.Runtime.Graph
 			if(Renamed != null) Renamed(this, System.EventArgs.Empty);
 		}
 
+		public TPinFactory PinFactory
+		{
+			get { return pinFactory; }
+		}
+
 		public INodeInstance Instance
 		{
 			get{

@@ -6,12 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using SeldaVik.API;
-using SeldaVik.API.Graph;
-using SeldaVik.Runtime.FlareSystem.Architecture;
-using SeldaVik.Runtime.FlareSystem;
-using SeldaVik.Core.PatchEditing;
-using SeldaVik.Core.AssetManagement;
-using SeldaVik.Runtime.Exceptions;
 namespace SeldaVik.Runtime.Graph
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Reflection;
-using SeldaVik.Runtime.FlareSystem;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -54,6 +54,7 @@ namespace SeldaVik.Runtime.Graph
         public T Value
         {
             get { return getValueAction(); }
+            set { setValueAction(value); }
         }
 
         public event EventHandler ValueChanged;

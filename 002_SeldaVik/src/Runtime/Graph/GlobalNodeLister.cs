@@ -1,10 +1,8 @@
 using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Model.Graph;
-using SeldaVik.Core.PatchEditing;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.FlareSystem;
 using SeldaVik.Runtime.Reflection;
 using System;
 using System.Collections.Generic;

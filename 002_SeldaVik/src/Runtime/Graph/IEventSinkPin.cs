@@ -2,6 +2,11 @@ using System.Runtime.InteropServices;
 
 namespace SeldaVik.Runtime.Graph
 {
+    [ComVisible(false)] // not visible to COM components
+    public interface IEventSinkPin : IEventPinInstance, IPinInstance
+    {
+    }
+
     /// <summary>
     /// Gives typed state on connect and disconnect.
     /// </summary>

@@ -1,6 +1,4 @@
 using SeldaVik.Core;
-using SeldaVik.Core.Design.Nodes;
-using SeldaVik.Core.Docs;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Runtime.Graph

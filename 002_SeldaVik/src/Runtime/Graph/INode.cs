@@ -1,6 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Core.Docs;
-using SeldaVik.Core.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

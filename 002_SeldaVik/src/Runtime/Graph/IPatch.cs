@@ -1,7 +1,6 @@
 using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Model.Graph;
-using SeldaVik.Core.Runtime;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 

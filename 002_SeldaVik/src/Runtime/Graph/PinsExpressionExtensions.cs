@@ -3,12 +3,10 @@ using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 
 using SeldaVik.API;
-using SeldaVik.API.Graph;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Packaging;
 
 namespace SeldaVik.Runtime.Graph
 {

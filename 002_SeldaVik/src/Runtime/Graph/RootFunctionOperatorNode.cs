@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using SeldaVik.API;
 using SeldaVik.Core;
-using SeldaVik.Core.Graph;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime.Attributes;

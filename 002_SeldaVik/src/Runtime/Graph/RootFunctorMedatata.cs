@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
-using SeldaVik.API.Graph;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Reflection;

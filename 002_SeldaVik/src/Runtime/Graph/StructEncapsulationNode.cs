@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using SeldaVik.API;
-using SeldaVik.API.Graph;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graph.Interface;

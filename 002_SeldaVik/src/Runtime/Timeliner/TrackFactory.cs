@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Interfaces;
 using SeldaVik.Runtime.Timeliner.Evaluators;
 
 namespace SeldaVik.Runtime.Timeliner

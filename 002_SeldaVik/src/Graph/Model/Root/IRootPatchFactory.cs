@@ -1,5 +1,3 @@
-using SeldaVik.Core.Data;
-using SeldaVik.Core.Scripting;
 using SeldaVik.Graph.Model.Root;
 using System.Resources;
 

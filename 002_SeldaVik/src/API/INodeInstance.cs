@@ -1,0 +1,7 @@
+namespace SeldaVik.API
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public interface INodeInstance
+    {
+    }
+}
