@@ -13,7 +13,7 @@ namespace SeldaVik.Runtime.Timeliner
 	[ComVisible(false)]
 	public class ClipManagerBase
 	{
-		private List<ITrackEvaluator> evaluators = new List<ITrackEvaluator>();
+		protected List<ITrackEvaluator> evaluators = new List<ITrackEvaluator>();
 		private readonly Timeline timeline;
 
 		public Timeline Timeline

@@ -54,6 +54,10 @@ namespace SeldaVik.Core.Model.Graph
         /// </summary>
         public IReadOnlyList<IPin> Pins { get { return new IPin[] {}; } }
 
+        public float PositionX { get { return position.X; } }
+
+        public float PositionY { get { return position.Y; } }
+
         internal void RaisedRename()
         {
             if (Renamed != null)

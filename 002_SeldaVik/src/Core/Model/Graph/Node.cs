@@ -5,10 +5,9 @@ using SeldaVik.Runtime;
 using SharpDX;
 using System.Runtime.InteropServices;
 
-using SeldaVik.App;
 using SeldaVik.API;
-using SeldaVik.Core.Runtime.Reflection;
 using SeldaVik.Graph.Interface;
+using IInspectable = SeldaVik.Runtime.IInspectable;
 
 namespace SeldaVik.Core.Model.Graph
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using SeldaVik.Runtime.Graph;
 using SharpDX;
 using System.Runtime.InteropServices;
-using SeldaVik.Core.Runtime.Reflection;
 
 namespace SeldaVik.Core.Model.Graph
 {

@@ -15,6 +15,19 @@ namespace SeldaVik.Runtime.Converters.Spreads
             /// The output spread is reused across calls.
             /// </summary>
             Spread<Vector4> spf = new Spread<Vector4>();
+            public object Convert(object from)
+            {
+                var inputSpread = (Spread<Color4>)from;
+                spf.SliceCount = inputSpread.SliceCount;
+                var buffFrom = inputSpread.Buffer;
+                var buffTo = spf.Buffer;
+                for (int i = 0; i < inputSpread.SliceCount; i++)
+                {
+                    buffTo[i] = buffFrom[i].ToVector4();
+                }
+                return spf;
+            }
+
             public bool Warning
             {
                 get {
