@@ -30,7 +30,7 @@ namespace SeldaVik.Graph.Interface
 	}
 
 	[global::System.Runtime.InteropServices.ComVisible(false)]
-	public abstract class AbstractGenericSinkPin<T> : SeldaVik.Core.IDataSink<T>
+	public abstract class AbstractGenericSinkPin<T> : SeldaVik.Core.IDataSink<T>, SeldaVik.Runtime.Graph.IDataSinkPinInstance
 	{
 		private string name;
 		
@@ -372,7 +372,7 @@ namespace SeldaVik.Graph.Interface
 	}
 	
 	[global::System.Runtime.InteropServices.ComVisible(false)]
-	public abstract class AbstractGenericSourcePin<T> : SeldaVik.Core.IDataSource<T>
+	public abstract class AbstractGenericSourcePin<T> : SeldaVik.Core.IDataSource<T>, SeldaVik.Runtime.Graph.IDataSourcePinInstance
 	{
 		private string name;
 		private int connectioncount;

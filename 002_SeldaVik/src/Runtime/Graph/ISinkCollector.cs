@@ -6,7 +6,7 @@ namespace SeldaVik.Runtime.Graph
     /// Marks a sink pin that collects any number of sources.
     /// </summary>
     [ComVisible(false)] // not visible to COM components
-    public interface ISinkCollector
+    public interface ISinkCollector : IDataPinInstance
     {
     }
 }

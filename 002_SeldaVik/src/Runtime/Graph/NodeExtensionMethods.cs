@@ -128,9 +128,9 @@ namespace SeldaVik.Runtime.Graph
                 result.Add(node);
 	            foreach (var pin in node.Pins)
 	            {
-	                // Only normal sink pins count as inputs here, so links on other pin types do
+	                // Only data sink pins count as inputs here, so links on event pins do
 	                // not make a node upstream.
-	                if (pin.Direction == PinDirection.Sink && pin.PinType == PinType.Normal)
+	                if (pin.Direction == PinDirection.Sink && pin.PinType == PinType.Data)
 	                {
 	                    foreach (var p in pin.ConnectedPins)
 	                    {
@@ -149,7 +149,7 @@ namespace SeldaVik.Runtime.Graph
                 foreach (var pin in node.Pins)
                 {
                     // Mirrors ProcessUp, following normal source pins to the nodes they feed.
-                    if (pin.Direction == PinDirection.Source && pin.PinType == PinType.Normal)
+                    if (pin.Direction == PinDirection.Source && pin.PinType == PinType.Data)
                     {
                         foreach (var p in pin.ConnectedPins)
                         {
@@ -169,7 +169,7 @@ namespace SeldaVik.Runtime.Graph
             result.Remove(node);
 			foreach(var pin in node.Pins)
             {
-                if (pin.Direction == PinDirection.Sink && pin.PinType == PinType.Normal)
+                if (pin.Direction == PinDirection.Sink && pin.PinType == PinType.Data)
                 {
                     foreach(var p in pin.ConnectedPins)
                     {
@@ -187,7 +187,7 @@ namespace SeldaVik.Runtime.Graph
         {
             foreach (var pin in node.Pins)
             {
-                if (pin.PinType == PinType.Normal && processPredicate(pin))
+                if (pin.PinType == PinType.Data && processPredicate(pin))
                 {
                     var dataType = (Type)null;
                     if (pin.RawInstance is IDataSinkPinInstance)

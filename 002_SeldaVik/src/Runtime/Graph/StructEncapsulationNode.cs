@@ -46,7 +46,7 @@ namespace SeldaVik.Runtime.Graph
         public void AssignType()
         {
             //Output
-            PropertyMetadata childMetadata = new PropertyMetadata("Output", PropertyKind.DataProperty);
+            PropertyMetadata childMetadata = new PropertyMetadata("Output");
             // Assumes the container also implements IDataPinFactory. If it does not, this cast
             // throws.
             output = ((IDataPinFactory)container).CreateDataSource<T>(childMetadata);
@@ -68,9 +68,9 @@ namespace SeldaVik.Runtime.Graph
                     // IDataPinFactory can select the wrong method.
                     int methodIndex = defaultAttribute == null ? 2 : 1;
                     //Dertermine what reflection method should be invoked
-                    var createPinInstanceMethodGeneric = typeof(API.Graph.IDataPinFactory).GetMethods()[methodIndex].MakeGenericMethod(item.FieldType);
+                    var createPinInstanceMethodGeneric = typeof(IDataPinFactory).GetMethods()[methodIndex].MakeGenericMethod(item.FieldType);
 
-                    PropertyMetadata childMetadata1 = new PropertyMetadata(item.Name, PropertyKind.DataProperty);
+                    PropertyMetadata childMetadata1 = new PropertyMetadata(item.Name);
                     // The argument array must match the chosen overload: metadata only, or
                     // metadata plus the default value. A mismatch throws a
                     // TargetParameterCountException.
@@ -126,7 +126,7 @@ namespace SeldaVik.Runtime.Graph
         public void AssignType()
         {
             //Input
-            PropertyMetadata childMetadata = new PropertyMetadata("Input", PropertyKind.DataProperty);
+            PropertyMetadata childMetadata = new PropertyMetadata("Input");
             input = ((IDataPinFactory)container).CreateDataSink<T>(childMetadata);
 
             //Outputs
@@ -139,9 +139,9 @@ namespace SeldaVik.Runtime.Graph
                 {
 
                     //Dertermine what reflection method should be invoked
-                    var createPinInstanceMethodGeneric = typeof(API.Graph.IDataPinFactory).GetMethods()[0].MakeGenericMethod(item.FieldType);
+                    var createPinInstanceMethodGeneric = typeof(IDataPinFactory).GetMethods()[0].MakeGenericMethod(item.FieldType);
 
-                    PropertyMetadata childMetadata1 = new PropertyMetadata(item.Name, PropertyKind.DataProperty);
+                    PropertyMetadata childMetadata1 = new PropertyMetadata(item.Name);
                     IDataSourcePinInstance outputPin = (IDataSourcePinInstance)createPinInstanceMethodGeneric.Invoke(container, new object[] { childMetadata1 });
                     // Builds pin.Value = this.data.<field>.
                     Expression expression = Expression.Assign(Expression.PropertyOrField(Expression.Constant(outputPin), "Value"), Expression.PropertyOrField(Expression.PropertyOrField(Expression.Constant(this), "data"), item.Name));

@@ -39,7 +39,7 @@ namespace SeldaVik.Runtime.Reflection
         /// <param name="parameterInfo"></param>
         /// <param name="defaultOrder"></param>
         /// <returns></returns>
-        public static int ParameterOrder(this ParameterInfo parameterInfo, int defaultOrder)
+        public static int ParameterOrder(this ParameterInfo parameterInfo, int defaultOrder = 0)
         {
             // Only an OrderAttribute changes the order; otherwise the caller's default is returned
             // unchanged.

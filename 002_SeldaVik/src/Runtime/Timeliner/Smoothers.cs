@@ -15,8 +15,8 @@ namespace SeldaVik.Runtime.Timeliner
 			{
 
 				var cTime = current.Vector;
-				var sTime = left.ToAbsoluteKeyframeVector();
-				var eTime = right.ToAbsoluteKeyframeVector();
+				var sTime = left.Vector;
+				var eTime = right.Vector;
 
 
 				var leftRight = BezierSmoothing.Smooth(cTime, sTime, eTime, scale);
