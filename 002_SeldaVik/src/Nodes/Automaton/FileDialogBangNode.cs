@@ -1,4 +1,3 @@
-using SeldaVik.App;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime.Graph;

@@ -1,5 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.App;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime.Graph;

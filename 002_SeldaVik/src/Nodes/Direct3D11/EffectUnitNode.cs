@@ -5,7 +5,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Effects;
 using SeldaVik.Graphics.Direct3D11.LayerShaders;
 using SeldaVik.UIKit;
-using SlimDX;
 
 namespace SeldaVik.Nodes.Direct3D11 {
   [ComVisible(false)]

@@ -2,7 +2,6 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 
-using VVVV.Utils.VMath;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;

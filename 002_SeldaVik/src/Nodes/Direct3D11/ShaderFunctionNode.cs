@@ -8,7 +8,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11.Functional;
-using DirectCore.Interface;
 
 namespace SeldaVik.Nodes.Direct3D11
 {

@@ -3,7 +3,6 @@ using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
-using OpenTK.Input;
 
 namespace SeldaVik.Nodes.Automaton.UI
 {
