@@ -6,7 +6,6 @@ using SeldaVik.Core;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 
-using SeldaVik.Library.Types;
 
 using SharpDX;
 

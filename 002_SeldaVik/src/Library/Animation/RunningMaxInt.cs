@@ -21,7 +21,7 @@ namespace SeldaVik.Library.Animation
             Author = "Seldavik" ,
             Help = "Computes Min/Max and Average for every frame" )]
         [Slicewise( false )]
-        [Operator( useWorkers: false )]
+        [Operator(false)]
         public void ApplyAllTime( int input
             , [Default( true )]bool reset
             , [Default( DefaultElementCount )]int elementCount

@@ -292,7 +292,7 @@ namespace SeldaVik.Library.AssimpImporter
             {
                 // The index wraps in both directions. For example, with 5 files, index 7 gives 2,
                 // assuming InfiniteModIndexer is a true modulo.
-                int i = MathUtils.InfiniteModIndexer(index.Value, geometries.Count);
+                int i = Utilities.InfiniteModIndexer(index.Value, geometries.Count);
                 outputs.Value = geometries[i];
                 outputTag.Value = tags[i];
             }

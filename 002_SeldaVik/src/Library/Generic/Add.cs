@@ -89,14 +89,14 @@ namespace SeldaVik.Library.Generic
         {
             // A null or empty list returns default(TItem), so the index is never used against an
             // empty list.
-            if (input.IsNullOrEmpty())
+            if (Utilities.IsNullOrEmpty(input))
             {
                 return default(TItem);
             }
 
             // The index wraps, so an out-of-range or negative index maps onto an existing element
             // rather than throwing.
-            return input[index.InfiniteModIndexer(input.Count)];
+            return input[Utilities.InfiniteModIndexer(index, input.Count)];
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace SeldaVik.Library.Generic
         /// <summary>
         /// Starts with 10 slots, matching the default of elementCount.
         /// </summary>
-        PushQueue<TItem> queue = new PushQueue<TItem>(10);
+        PushQueue<TItem> queue = new PushQueue<TItem>(10, default(TItem));
 
         /// <summary>
         /// Pushes item into a queue
@@ -34,7 +34,7 @@ namespace SeldaVik.Library.Generic
             // skipped that frame even if append is true.
             if (queue.Data.Length != elementCount || reset)
             {
-                queue = new PushQueue<TItem>(elementCount);
+                queue = new PushQueue<TItem>(elementCount, default(TItem));
             }
             else if (append)
             {

@@ -152,7 +152,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false), Operator(false)]
         public static float SliceIndex(int input, int elementCount)
         {
-            return input.InfiniteModIndexer(elementCount);
+            return Core.Utilities.InfiniteModIndexer(input, elementCount);
         }
 
         [Metadata("flt.library.base.arithmetic.frac", "Frac", "Value", Author = "Seldavik")]

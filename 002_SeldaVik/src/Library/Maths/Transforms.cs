@@ -387,7 +387,7 @@ namespace SeldaVik.Library.Maths
         public static float GetElement(Matrix transformIn, int index)
         {
             // The index wraps modulo 16, so 16 reads element 0 and -1 reads element 15.
-            return transformIn[Core.Maths.MathUtils.InfiniteModIndexer(index, 16)];
+            return transformIn[Core.Utilities.InfiniteModIndexer(index, 16)];
         }
 
         [Metadata("flt.library.maths.transforms.setelement", "SetMatrixElement", "Matrix", SubCategory = "", Author = "Seldavik")]

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Collections;
 

@@ -1,7 +1,5 @@
 using System.Runtime.InteropServices;
 
-using SeldaVik.Core.Utils;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Sys {

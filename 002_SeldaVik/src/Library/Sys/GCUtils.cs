@@ -1,9 +1,7 @@
 using System;
 
 using SeldaVik.Core.Collections;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Core.Utils;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Library.Sys {

@@ -3,9 +3,7 @@ using System.Threading;
 using System.Runtime.InteropServices;
 
 using SeldaVik.Core.Collections;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Core.Utils;
 
 namespace SeldaVik.Library.Sys {
 	[FunctionLibrary("GC Utils")]

@@ -43,7 +43,7 @@ namespace SeldaVik.Library.Timeline
 			if (clips.Timeline.Groups.Count == 0)
 				return null;
 			// Any index wraps into range, so out-of-range and negative indices still pick a group.
-			int calcIndex = MathUtils.InfiniteModIndexer(index, clips.Timeline.Groups.Count);
+			int calcIndex = Utilities.InfiniteModIndexer(index, clips.Timeline.Groups.Count);
 			return clips.Timeline.Groups[calcIndex];
 		}
 
@@ -73,7 +73,7 @@ namespace SeldaVik.Library.Timeline
 		{
 			if (linearTimeline.Timeline.Groups.Count == 0)
 				return null;
-			int calcIndex = MathUtils.InfiniteModIndexer(index,linearTimeline.Timeline.Groups.Count);
+			int calcIndex = Utilities.InfiniteModIndexer(index,linearTimeline.Timeline.Groups.Count);
 			return linearTimeline.Timeline.Groups[calcIndex];
 		}
 
@@ -106,7 +106,7 @@ namespace SeldaVik.Library.Timeline
 			if (group.Tracks.Count == 0)
 				return null;
 			// Wraps like the group lookup; the empty check above keeps the modulus nonzero.
-			int calcIndex = MathUtils.InfiniteModIndexer(index, group.Tracks.Count);
+			int calcIndex = Utilities.InfiniteModIndexer(index, group.Tracks.Count);
 			return group.Tracks[calcIndex];
 		}
 

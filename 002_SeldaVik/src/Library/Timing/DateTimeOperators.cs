@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 
 using SeldaVik.Core.Collections;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Timing

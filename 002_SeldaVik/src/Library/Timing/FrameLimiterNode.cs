@@ -64,7 +64,7 @@ namespace SeldaVik.Library.Timing
             "Animation",
             SubCategory="Timing",
             Author="Seldavik" )]
-        [Operator( applyToEverySlice: true )]
+        [Operator(true)]
         public void Do( [Default( true )] bool Enabled, float fps=60.0f )
         {
             this.enabled = Enabled;

@@ -17,7 +17,7 @@ namespace SeldaVik.Library.Collections.Constants
         public string Path = "";
 
         [Metadata("flt.library.collections.constants.filesave", "FileSave", "Constant", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         public void Constant(out string output)
         {
             // Starts as an empty string until a path is set.

@@ -17,7 +17,7 @@ namespace SeldaVik.Library.Collections.Constants
 		public string Font = "";
 
 		[Metadata("flt.library.collections.constants.font", "Font", "Constant", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-		[Operator(auto:false)]
+		[Operator(false)]
 		public void Constant(out string output)
 		{
 			output = this.Font;

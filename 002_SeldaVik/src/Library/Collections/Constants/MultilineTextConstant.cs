@@ -17,7 +17,7 @@ namespace SeldaVik.Library.Collections.Constants
 		public string Text = "";
 
 		[Metadata("flt.library.collections.constants.multiline", "Multiline", "Constant", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-		[Operator(auto:false)]
+		[Operator(false)]
 		public void Constant(out string output)
 		{
 			output = this.Text;

@@ -16,7 +16,7 @@ namespace SeldaVik.Library.Collections.Generators
     public class BarycentricGeneratorNode
     {
         [Metadata("flt.library.collections.generators.barycentric", "Barycentric", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<Vector3> Generate(int seed, [Default(1)] int count)
         {

@@ -7,7 +7,6 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime;
 using SeldaVik.Core.Attributes;
 using SharpDX;
-using SeldaVik.Core.Primitives;
 using SeldaVik.Core.Maths;
 
 namespace SeldaVik.Library.Collections.Generators
@@ -16,7 +15,7 @@ namespace SeldaVik.Library.Collections.Generators
 	public static class BlueNoiseGeneratorNoseNode
 	{
 		[Metadata("flt.library.collections.generators.bluenoise2", "BlueNoise", "Generators", Author = "daldetro", HeaderKey="LambdaProcessor", SubCategory = "2d")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public static void Generate2([Default(1)] int count, [Default(1)] int sampleMultiplier, int seed, ref Spread<Vector2> output)
         {
@@ -34,7 +33,7 @@ namespace SeldaVik.Library.Collections.Generators
 		/// output for equal inputs.
 		/// </summary>
 		[Metadata("flt.library.collections.generators.bluenoise3", "BlueNoise3", "Generators", Author = "daldetro", HeaderKey="LambdaProcessor", SubCategory = "2d")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public static void Generate3([Default(1)] int count, [Default(1)] int sampleMultiplier, int seed, ref Spread<Vector2> output)
         {

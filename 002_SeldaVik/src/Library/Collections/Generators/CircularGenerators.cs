@@ -13,7 +13,7 @@ namespace SeldaVik.Library.Collections.Generators
     public class CircularGenerators
     {
         [Metadata("flt.library.collections.generators.circular", "Circular", "Generators", Author = "daldetro", HeaderKey="LambdaProcessor", SubCategory = "2d")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<Vector2> CircularGenerator2(Vector2 center, [Default(0.5f,0.5f)] Vector2 size, float phase, [Default(1f)] float cycles, [Default(1)] int count)
         {

@@ -15,7 +15,7 @@ namespace SeldaVik.Library.Collections.Generators
     public class ConnectAllGenerators
     {
         [Metadata("flt.library.collections.generators.connectallindices", "ConnectIndices", "Generators", Author="daldetro", HeaderKey="")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public void Indices([Default(2)] int count, out Spread<int> from, out Spread<int> to)
         {

@@ -11,7 +11,7 @@ namespace SeldaVik.Library.Collections.Generators
     public class ConnectNextGenerators
     {
         [Metadata("flt.library.collections.generic.connectnext", "ConnectNext", "Generic", SubCategory = "", Author = "daldetro", HeaderKey = "LambdaProcessor")]
-        [Operator(auto: false)]
+        [Operator(false)]
         public static void ConnectNext<T>(Spread<T> input, ref Spread<T> outputFrom, ref Spread<T> outputTo)
         {
             // Each adjacent pair of slices gives one segment, so n inputs produce n-1 outputs; for

@@ -13,7 +13,7 @@ namespace SeldaVik.Library.Collections.Generators
     public static class IncrementGenerators
     {
         [Metadata("flt.library.collections.generators.step", "Step", "Generators", Author = "daldetro", SubCategory = "Incremental", HeaderKey = "LambdaProcessor")]
-        [Operator(auto: false)]
+        [Operator(false)]
         [IfAnyChanged]
         public static void FloatIncrementalGenerator(ref Spread<float> output, float start, float step = 0.1f, int count = 1)
         {
@@ -31,7 +31,7 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.evenbetween", "Step", "Generators", Author = "daldetro", Help = "Evenly distributes points along two values", SubCategory = "Range", HeaderKey = "")]
-        [Operator(auto: false)]
+        [Operator(false)]
         [IfAnyChanged]
         public static void StepRangeGenerator(ref Spread<float> output, [Default(0f)] float from, [Default(1f)] float to, [Default(1)] int count)
         {
@@ -49,7 +49,7 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.hexagonalgrid", "HexagonalGrid", "Generators", Author = "daldetro", SubCategory = "", HeaderKey = "LambdaProcessor")]
-        [Operator(auto: false)]
+        [Operator(false)]
         [IfAnyChanged]
         public static void HexagonalGridGenerator(ref Spread<Vector2> output, Vector2 origin, float radius = 1, int countX = 6, int countY = 6)
         {

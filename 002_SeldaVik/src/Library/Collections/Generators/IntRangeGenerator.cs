@@ -12,7 +12,7 @@ namespace SeldaVik.Library.Collections.Generators
     public class IntRangeGenerator
     {
         [Metadata("flt.library.collections.generators.range", "Range", "Generators", Author = "daldetro", HeaderKey = "", SubCategory = "Value")]
-        [Operator(auto: false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<int> Generate(int from, [Default(1)] int to, bool inclusive)
         {

@@ -21,14 +21,14 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.peak", "Peak", "Generators", Author = "daldetro", HeaderKey = "")]
-        [Operator(auto: false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<bool> Peak(int input, [Default(1)] int count)
         {
             data.SliceCount = count;
             // The input wraps into 0..count-1 through InfiniteModIndexer, so any integer selects a
             // slot.
-            var selected = MathUtils.InfiniteModIndexer(input, count);
+            var selected = Core.Utilities.InfiniteModIndexer(input, count);
             for (int i = 0; i < count; i++)
             {
                 // Exactly one flag is true, at the wrapped index.
@@ -38,11 +38,11 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.bar", "Bar", "Generators", Author = "daldetro", HeaderKey = "")]
-        [Operator(auto: false)]
+        [Operator(false)]
         public Spread<bool> Bar(int input, [Default(1)] int count)
         {
             data.SliceCount = count;
-            var selected = MathUtils.InfiniteModIndexer(input, count);
+            var selected = Core.Utilities.InfiniteModIndexer(input, count);
             for (int i = 0; i < count; i++)
             {
                 // Every slot up to and including the wrapped index is true, so slot 0 is always
@@ -53,7 +53,7 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.histo", "Histo", "Generators", Author = "daldetro", HeaderKey = "")]
-        [Operator(auto: false)]
+        [Operator(false)]
         public Spread<bool> Histo(int input, [Default(1)] int count, Mode mode)
         {
             if (mode == Mode.Peak)

@@ -12,7 +12,7 @@ namespace SeldaVik.Library.Collections.Generators
 	public class RandomGenerators1d
 	{
 		[Metadata("flt.library.collections.generators.randomfloat", "RandomValues", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<float> FloatRandomGenerator(float input, [Default(1f)] float width, int seed, [Default(1)] int count)
         {
@@ -24,7 +24,7 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.gaussianfloat", "GaussianValues", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<float> FloatGaussianGenerator(float input, [Default(1f)] float standardDeviation, int seed, [Default(1)] int count)
         {

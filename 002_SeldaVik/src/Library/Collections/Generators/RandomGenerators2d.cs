@@ -7,7 +7,6 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime;
 using SharpDX;
 using System;
-using SeldaVik.Core.Primitives;
 
 namespace SeldaVik.Library.Collections.Generators
 {
@@ -15,7 +14,7 @@ namespace SeldaVik.Library.Collections.Generators
 	public class RandomGenerators2d
 	{
 		[Metadata("flt.library.collections.generators.randomvector2", "RandomVector2", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<Vector2> Generate(Vector2 input, [Default(1f)] Vector2 width, int seed, [Default(1)] int count)
         {
@@ -27,7 +26,7 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.disccircle", "PoissonDiscCircle", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<Vector2> GenerateDiscCircle(Vector2 center, [Default(0.1f)] float radius, float minimumDistance, Func<Vector2, float> modulation, int seed)
         {
@@ -43,7 +42,7 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.discellipse", "PoissonDiscEllipse", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<Vector2> GenerateDiscEllipse(Vector2 center, [Default(0.1f)] Vector2 radius, float minimumDistance, Func<Vector2, float> modulation, int seed)
         {
@@ -57,7 +56,7 @@ namespace SeldaVik.Library.Collections.Generators
         }
 
         [Metadata("flt.library.collections.generators.discrectangle", "PoissonDiscRectangle", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<Vector2> GenerateDiscRectangle(Vector2 center, [Default(0.1f)] Vector2 size, float minimumDistance, Func<Vector2, float> modulation, int seed)
         {

@@ -14,7 +14,7 @@ namespace SeldaVik.Library.Collections.Generators
 	public class RandomGenerators3d
 	{
 		[Metadata("flt.library.collections.generators.randomvector3", "RandomVector3", "Generators", SubCategory = "", Author = "daldetro", HeaderKey="LambdaProcessor")]
-        [Operator(auto:false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Spread<Vector3> Generate(Vector3 input, [Default(1f)] Vector3 width, int seed, [Default(1)] int count)
         {

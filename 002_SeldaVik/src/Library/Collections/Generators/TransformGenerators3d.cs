@@ -15,7 +15,7 @@ namespace SeldaVik.Library.Collections.Generators
     public class TransformGenerators3d
     {
         [Metadata("flt.library.collections.generators.distributor3d", "Distributor3d", "Generators", SubCategory = "", Author = "daldetro", HeaderKey = "LambdaProcessor")]
-        [Operator(auto: false)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public Spread<Matrix> Generate(
             [Default(1)] int elementCount,

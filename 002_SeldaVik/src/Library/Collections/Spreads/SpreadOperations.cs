@@ -7,7 +7,6 @@ using SharpDX.Direct2D1;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Spatial;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
