@@ -224,7 +224,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.maths.vectors.3d.transformcoordinatevector", "TransformCoordinate", "3d", SubCategory = "Vector", Author = "Seldavik")]
         [Operator(false)]
         [Slicewise(false)]
-        public static Vector3 TransformCoordinate(Matrix transformIn, Vector3 position)
+        public static Vector3 TransformCoordinateVector(Matrix transformIn, Vector3 position)
         { return Vector3.TransformCoordinate(position, transformIn); }
 
         /// <summary>
