@@ -49,6 +49,17 @@ namespace SeldaVik.Core.Maths
             return dx * dx + dy * dy;
         }
 
+        public static float ToroidalDistanceSquared(Vector3 a, Vector3 b)
+        {
+            float dx = Math.Abs(a.X - b.X);
+            float dy = Math.Abs(a.Y - b.Y);
+            float dz = Math.Abs(a.Z - b.Z);
+            if (dx > 0.5f) dx = 1.0f - dx;
+            if (dy > 0.5f) dy = 1.0f - dy;
+            if (dz > 0.5f) dz = 1.0f - dz;
+            return dx * dx + dy * dy + dz * dz;
+        }
+
         /// <summary>
         /// p0 to p1 is the u edge at v 0, p3 to p2 the u edge at v 1.
         /// </summary>

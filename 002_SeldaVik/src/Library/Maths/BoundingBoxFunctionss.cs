@@ -7,6 +7,7 @@ using SeldaVik.Runtime;
 
 using SharpDX; 
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Spatial;
 using SeldaVik.Runtime.Attributes; 
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
