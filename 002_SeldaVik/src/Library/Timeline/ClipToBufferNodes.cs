@@ -130,21 +130,21 @@ namespace SeldaVik.Library.Timeline
 			return currentClip;
 		}
 
-		[Metadata("flt.library.graphics.cliptobufferfloat","ClipToBuffer", name2:"Float", SubCategory = "", Author = "jdoe")]
+		[Metadata("flt.library.graphics.cliptobufferfloat","ClipToBuffer", "Float", SubCategory = "", Author = "jdoe")]
 		[Operator(false)]
 		public StructuredBufferReadView GetClipBufferValue([Runtime.Timeliner.Attributes.Clip] Guid clipId, Mode mode = Mode.ZeroToLast, float framesPerSecond = 60)
 		{
 			return this.GetClipTexture<float>(clipId, mode, framesPerSecond);
 		}
 
-		[Metadata("flt.library.graphics.cliptobuffer2d", "ClipToBuffer", name2: "Vector2", SubCategory = "", Author = "jdoe")]
+		[Metadata("flt.library.graphics.cliptobuffer2d", "ClipToBuffer", "Vector2", SubCategory = "", Author = "jdoe")]
 		[Operator(false)]
 		public StructuredBufferReadView GetClipBufferVector2([Runtime.Timeliner.Attributes.Clip] Guid clipId, Mode mode = Mode.ZeroToLast, float framesPerSecond = 60)
 		{
 			return this.GetClipTexture<Vector2>(clipId, mode, framesPerSecond);
 		}
 
-		[Metadata("flt.library.graphics.cliptobuffer3d", "ClipToBuffer", name2: "Vector.", SubCategory = "", Author = "jdoe")]
+		[Metadata("flt.library.graphics.cliptobuffer3d", "ClipToBuffer", "Vector.", SubCategory = "", Author = "jdoe")]
 		[Operator(false)]
 		public StructuredBufferReadView GetClipBufferVector3([Runtime.Timeliner.Attributes.Clip] Guid clipId, Mode mode = Mode.ZeroToLast, float framesPerSecond = 60)
 		{
@@ -152,7 +152,7 @@ namespace SeldaVik.Library.Timeline
 		}
 
 
-		[Metadata("flt.library.graphics.cliptobuffercolor", "ClipToBuffer", name2: "Color", SubCategory = "", Author = "jdoe")]
+		[Metadata("flt.library.graphics.cliptobuffercolor", "ClipToBuffer", "Color", SubCategory = "", Author = "jdoe")]
 		[Operator(false)]
 		public StructuredBufferReadView GetClipBufferColor([Runtime.Timeliner.Attributes.Clip] Guid clipId, Mode mode = Mode.ZeroToLast, float framesPerSecond = 60)
 		{

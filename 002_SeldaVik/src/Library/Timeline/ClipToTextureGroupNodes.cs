@@ -117,7 +117,7 @@ namespace SeldaVik.Library.Timeline
 			return this.currentClip;
 		}
 
-		[Metadata("flt.library.graphics.grouptotexture1d", "GroupToTexture", name2: "Value", SubCategory = "", Author = "jdoe")]
+		[Metadata("flt.library.graphics.grouptotexture1d", "GroupToTexture", "Value", SubCategory = "", Author = "jdoe")]
 		[Operator(false)]
 		[FlowControl("Apply", true)]
 		public Texture1dReadView GetClipTextureValue([Runtime.Timeliner.Attributes.ClipGroup] Guid groupId, float framesPerSecond = 60)
@@ -125,7 +125,7 @@ namespace SeldaVik.Library.Timeline
 			return this.GetClipTexture<float>(groupId, Format.R32_Float, framesPerSecond);
 		}
 
-		[Metadata("flt.library.graphics.grouptotexture2d", "GroupToTexture", name2: "Vector2", SubCategory = "", Author = "jdoe")]
+		[Metadata("flt.library.graphics.grouptotexture2d", "GroupToTexture", "Vector2", SubCategory = "", Author = "jdoe")]
 		[Operator(false)]
 		[FlowControl("Apply", true)]
 		public Texture1dReadView GetClipTextureVector2([Runtime.Timeliner.Attributes.ClipGroup] Guid groupId, float framesPerSecond = 60)
@@ -133,7 +133,7 @@ namespace SeldaVik.Library.Timeline
 			return this.GetClipTexture<Vector2>(groupId, Format.R32G32_Float, framesPerSecond);
 		}
 
-		[Metadata("flt.library.graphics.grouptotexturecolor", "GroupToTexture", name2: "Color", SubCategory = "", Author = "jdoe")]
+		[Metadata("flt.library.graphics.grouptotexturecolor", "GroupToTexture", "Color", SubCategory = "", Author = "jdoe")]
 		[Operator(false)]
 		[FlowControl("Apply", true)]
 		public Texture1dReadView GetClipTextureColor([Runtime.Timeliner.Attributes.ClipGroup] Guid groupId, float framesPerSecond = 60)

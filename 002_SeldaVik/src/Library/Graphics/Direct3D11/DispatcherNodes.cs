@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcher", "Dispatcher", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcher", "Dispatcher", "Direct3D11", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcher(
@@ -49,7 +49,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(groupX, groupY, groupZ));
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherX", "DispatcherX", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherX", "DispatcherX", "Direct3D11", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherX(
@@ -63,7 +63,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(countX, groupSizeX), 1, 1));
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherXY", "DispatcherXY", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherXY", "DispatcherXY", "Direct3D11", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXY(
@@ -78,7 +78,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(countX, groupSizeX), MathUtils.iDivUp(countY, groupSizeY), 1));
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyz", "DispatcherXYZ", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyz", "DispatcherXYZ", "Direct3D11", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZ(
@@ -93,7 +93,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(countX, groupSizeX), MathUtils.iDivUp(countY, groupSizeY), MathUtils.iDivUp(countZ, groupSizeZ))); 
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyzuniform", "DispatcherXYZ", Category = "Direct3D11", SubCategory = "Uniform", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyzuniform", "DispatcherXYZ", "Direct3D11", SubCategory = "Uniform", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZUniform(
@@ -107,7 +107,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(count, groupSize), MathUtils.iDivUp(count, groupSize), MathUtils.iDivUp(count, groupSize))); 
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyztexture3d", "DispatcherXYZ", Category = "Direct3D11", SubCategory = "Texture3D", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyztexture3d", "DispatcherXYZ", "Direct3D11", SubCategory = "Texture3D", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZTexture3d(

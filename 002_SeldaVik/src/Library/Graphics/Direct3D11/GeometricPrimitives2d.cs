@@ -38,7 +38,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         #region meshes
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.rectangle", "Rectangle", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.rectangle", "Rectangle", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Rectangle(
@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateQuad(quad, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.grid", "Grid", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.grid", "Grid", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Grid(
@@ -75,7 +75,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateGrid(grid, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.icogrid", "IcoGrid", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.icogrid", "IcoGrid", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry IcoGrid(
@@ -94,7 +94,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateIcoGrid(grid, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.disc", "Disc", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.disc", "Disc", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Disc(
@@ -115,7 +115,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateDisc(disc, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.superformula2d", "Superformula2d", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.superformula2d", "Superformula2d", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Superformula2d(
@@ -154,7 +154,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateSuperformula2d(formula2d, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.roundedrectangle", "RoundedRectangle", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.roundedrectangle", "RoundedRectangle", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry RoundedRectangle(
@@ -173,7 +173,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateRoundedRectangle(roundRect, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.bezierPatch2d", "BezierPatch", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.bezierPatch2d", "BezierPatch", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         [FlowControl("Apply", true)]
         public SeldaVik.Graphics.Direct3D11.Geometry BezierPatch(
@@ -209,7 +209,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateBezierPatch(patch, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.bezierSurface", "BezierSurface", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Metadata("flt.library.graphics.direct3d11.primitives.bezierSurface", "BezierSurface", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(SpreadMode = false)]
         public SeldaVik.Graphics.Direct3D11.Geometry BezierSurface(
             BicubicBezierSurface surface,
