@@ -1,13 +1,10 @@
 using System.Runtime.InteropServices;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.ExtensionMethods.General;
-using SeldaVik.ExtensionMethods.Graphics;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Attributes; 
 using  SeldaVik.Core.Input;
-using SeldaVik.Core.Events;
 using SeldaVik.Core;
 
 namespace SeldaVik.Library.Graphics

@@ -2,15 +2,12 @@ using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.ExtensionMethods.General;
-using SeldaVik.ExtensionMethods.Graphics;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core;
 using System.Collections.Generic;
-using SeldaVik.Core.Events;
 using SharpDX;
 
 namespace SeldaVik.Library.Graphics.Scene
