@@ -6,7 +6,6 @@ using SeldaVik.Core.Logging;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Core;
 using SeldaVik.Library.Graphics.Direct3D11;
 
 namespace SeldaVik.Library.Assets

@@ -1,11 +1,9 @@
 using System;
 using SharpDX.DirectWrite;
-using SeldaVik.Common;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Library;
 using SeldaVik.Core.Logging;
-using SeldaVik.Core.Resources;
 using SeldaVik.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics;

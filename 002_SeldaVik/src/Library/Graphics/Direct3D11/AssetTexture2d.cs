@@ -1,15 +1,11 @@
 using System;
 
 using SeldaVik.Core.Library;
-using SeldaVik.Runtime.Configuration;
 using SeldaVik.Core.Logging;
 using SeldaVik.Runtime;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Core.Resource;
-using SeldaVik.Core.Library.Resource;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Library.Graphics.Resource;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

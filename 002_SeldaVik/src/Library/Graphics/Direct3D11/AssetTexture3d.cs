@@ -4,13 +4,9 @@ using SeldaVik.Core.Library;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 
-using SeldaVik.Runtime.Configuration;
 using SeldaVik.Core.Logging;
 using SeldaVik.Runtime;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Core.Resource;
-using SeldaVik.Core.Library.Resource;
-using SeldaVik.Library.Graphics.Resource;
 
 using System.Runtime.InteropServices;
 

@@ -3,7 +3,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Nodes;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;

@@ -4,19 +4,13 @@ using System.Runtime.InteropServices;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Shaders;
-using SeldaVik.Core.Runtime;
 using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Graphics.Direct3D11.ShaderCompilation;
-using SeldaVik.Graphics.Shaders.Reflection;
-using SeldaVik.Core.ExtensionMethods;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.Direct3D;
 using fi = SeldaVik;
-using SeldaVik.Graphics.Direct3D11.ShaderCompilation.Intermediate;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

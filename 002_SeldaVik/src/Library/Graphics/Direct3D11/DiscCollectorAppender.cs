@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Core.Attributes;
 using System.Runtime.InteropServices;
 

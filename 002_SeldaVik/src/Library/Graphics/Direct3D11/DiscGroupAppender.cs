@@ -3,7 +3,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Core.Attributes;
 using System.Runtime.InteropServices;
 

@@ -6,7 +6,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Core;
 using Buffer = SeldaVik.Graphics.Direct3D11.Buffer;
 using System.Runtime.InteropServices;

@@ -6,7 +6,6 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
-using SeldaVik.Common.Numerics;
 using SeldaVik.Core.Maths.Surfaces;
 
 using SeldaVik.Runtime.Attributes;

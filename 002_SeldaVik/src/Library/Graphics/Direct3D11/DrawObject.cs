@@ -9,11 +9,7 @@ using SharpDX.DXGI;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.ShaderCompilation;
-using SeldaVik.Core.Properties;
 
-using SeldaVik.Graphics.Direct3D11.ImageProcessing;
-using SeldaVik.Graphics.Direct3D11.Geometries;
 using SharpDX.Direct3D;
 using SeldaVik.Runtime.Attributes;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using SeldaVik.Configuration;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Imaging;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;

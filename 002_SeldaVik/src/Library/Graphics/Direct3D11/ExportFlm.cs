@@ -5,7 +5,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Common.Diagnostics;
 
 using Material = SeldaVik.Core.Graphics.Material.Material;
 using SeldaVik.Graphics.Direct3D11;

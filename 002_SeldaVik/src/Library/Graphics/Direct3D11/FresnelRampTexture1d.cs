@@ -6,7 +6,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.IO;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Textures;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Library.Graphics.Direct3D11.Algorithms;
 

@@ -1,6 +1,5 @@
 using System;
 using SeldaVik.API;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Queries;

@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct3D11.Compositing;
 using SharpDX.Direct3D;
 using SeldaVik.Core.Graphics;
 using SharpDX;
-using SeldaVik.Library.Mathematics;
 using SeldaVik.Core;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

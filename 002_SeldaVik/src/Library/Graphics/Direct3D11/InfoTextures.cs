@@ -5,7 +5,6 @@ using SharpDX.DXGI;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Textures;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.Configuration;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graphics.Direct3D11;

@@ -9,7 +9,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Viewer;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders;
 using SeldaVik.Runtime.Attributes;

@@ -5,7 +5,6 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Flow;
 using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using SharpDX.Direct3D11;

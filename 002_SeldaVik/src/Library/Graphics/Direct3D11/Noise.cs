@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Nodes;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;

@@ -1,6 +1,5 @@
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Buffers;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;

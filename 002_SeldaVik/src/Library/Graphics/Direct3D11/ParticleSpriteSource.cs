@@ -3,7 +3,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.Particles;
-using SeldaVik.Library.Graphics.Direct3D11.Properties;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.Direct3D;
 using System;

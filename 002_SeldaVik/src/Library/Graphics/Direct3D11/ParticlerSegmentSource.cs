@@ -2,7 +2,6 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.Particles;
-using SeldaVik.Library.Graphics.Direct3D11.Properties;
 using SeldaVik.Runtime.Attributes;
 using System;
 using System.Runtime.InteropServices;

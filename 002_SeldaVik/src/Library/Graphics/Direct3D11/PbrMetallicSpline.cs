@@ -5,7 +5,6 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Flow;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX;
@@ -18,8 +17,6 @@ using System.Drawing;
 using SharpDX.Direct3D;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Core.Graphics.Lights;
-using SeldaVik.Core.Collections.Mixin;
-using SeldaVik.Runtime.Graphics.Forms;
 using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

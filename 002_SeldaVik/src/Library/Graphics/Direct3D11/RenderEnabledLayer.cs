@@ -2,8 +2,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Shaders;
-using SeldaVik.Core.Runtime;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
@@ -13,7 +11,6 @@ using System.Runtime.InteropServices;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX;
-using SeldaVik.Core.Graphics.Shaders.Layouts;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using SharpDX;
 
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Attributes.Nodes;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
@@ -12,7 +11,6 @@ using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Graphics.Direct3D11.Utils;
 
 using D3D = SharpDX.Direct3D;
 using SeldaVik.Core.Graphics.Lights;

@@ -3,14 +3,12 @@ using System.Runtime.InteropServices;
 using SharpDX;
 
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Attributes.Nodes;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Graphics.Direct3D11.Utils;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using SharpDX;
 
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Attributes.Nodes;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;

@@ -4,7 +4,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Nodes;
 using SharpDX;
 using System;
 using System.Runtime.InteropServices;

@@ -25,17 +25,13 @@ using SeldaVik.Core.IO;
 
 using SeldaVik.Core.Logging;
 
-using SeldaVik.Core.Threading;
 
 using SeldaVik.Graph.Interface;
 
 using SeldaVik.Graphics.Direct3D11;
 
-using SeldaVik.Graphics.Direct3D11.Textures;
 
-using SeldaVik.Library.Graphics.Direct3D11.ImageSource;
 
-using SeldaVik.Library.Graphics.Direct3D11.ImageSource.Texture;
 
 using SeldaVik.Runtime;
 

@@ -4,9 +4,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Library;
 using SeldaVik.Core.Logging;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Configuration;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Library.Graphics.Resource;
 
 using SharpDX;
 using System.Runtime.InteropServices;

@@ -2,7 +2,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Services;
 using SharpDX;
 using System;
 using System.Runtime.InteropServices;

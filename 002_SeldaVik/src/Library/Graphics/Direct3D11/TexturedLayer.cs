@@ -3,7 +3,6 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Services;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;

@@ -13,7 +13,6 @@ using SeldaVik.Core.Collections;
 
 using SeldaVik.Graphics.Direct3D11;
 
-using SeldaVik.Graphics.Direct3D11.Textures;
 
 using SeldaVik.Runtime.Attributes;
 

@@ -2,7 +2,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Attributes.Nodes;
 using System;
 using System.Runtime.InteropServices;
 

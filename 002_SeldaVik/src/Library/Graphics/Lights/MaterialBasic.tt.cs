@@ -3,7 +3,6 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Materials;
 using SeldaVik.Core.Graphics.Lights;
-using SeldaVik.Core.Graphics.Cameras;
 using SeldaVik.Core.Attributes;
 using SharpDX;
 

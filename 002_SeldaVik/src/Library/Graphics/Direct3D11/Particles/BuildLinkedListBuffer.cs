@@ -6,7 +6,6 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;

@@ -6,7 +6,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
-using SeldaVik.Runtime.Mutators;
 using SeldaVik.Runtime;
 using SeldaVik.Core.Graphics.Geometry;
 

@@ -3,11 +3,9 @@ using System.Runtime.InteropServices;
 
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Data;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;

@@ -6,7 +6,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
-using SeldaVik.Graphics.Direct3D11.GpuGeometry.Triangles;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.Direct3D11;
 using InputLayout = SeldaVik.Graphics.Direct3D11.InputLayout;

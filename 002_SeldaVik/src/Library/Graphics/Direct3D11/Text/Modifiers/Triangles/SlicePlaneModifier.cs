@@ -7,7 +7,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
-using SeldaVik.Library.Graphics.Direct3D11.Text.Types;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;

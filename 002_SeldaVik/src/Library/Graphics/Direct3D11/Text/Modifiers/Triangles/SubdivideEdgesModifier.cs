@@ -9,7 +9,6 @@ using SeldaVik.Runtime.Attributes;
 using SharpDX.Direct3D11;
 using SeldaVik.Core.Collections;
 using BufferLoadingIntent = SeldaVik.Core.Graphics.BufferLoadingIntent;
-using SeldaVik.Library.Graphics.Direct3D11.Text.Types;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
 {
