@@ -6,6 +6,8 @@ using Utilities = SeldaVik.Core.Utilities;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
+using SceneRenderer = SeldaVik.Graphics.Direct3D11.SceneRenderer;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using Color = System.Drawing.Color;
 using System.Runtime.InteropServices;

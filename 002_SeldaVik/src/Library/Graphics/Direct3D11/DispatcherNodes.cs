@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.dispatcher", "Dispatcher", "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcher(
             [Default(1)] int groupX,
@@ -49,7 +49,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherX", "DispatcherX", "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherX(
             [Default(1)] int countX,
@@ -63,7 +63,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherXY", "DispatcherXY", "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXY(
             [Default(1)]  int countX,
@@ -78,7 +78,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyz", "DispatcherXYZ", "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZ(
             [Default(1)]  int countX,
@@ -93,7 +93,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyzuniform", "DispatcherXYZ", "Direct3D11", SubCategory = "Uniform", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZUniform(
             [Default(1)]  int count,
@@ -107,7 +107,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyztexture3d", "DispatcherXYZ", "Direct3D11", SubCategory = "Texture3D", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZTexture3d(
             SeldaVik.Graphics.Direct3D11.Texture3dReadView texture,

@@ -3,6 +3,7 @@ using System;
 
 using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 
 using SeldaVik.Runtime.Attributes;

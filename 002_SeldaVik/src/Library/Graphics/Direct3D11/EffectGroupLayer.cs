@@ -11,7 +11,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		private Spread<EffectLayerDelegate>[] parentLayers;
 
 		[Metadata("flt.library.graphics.direct3d11.layers.effectgroup", "EffectGroup", "Direct3D11", SubCategory = "EffectUnit", Author = "daldetro", HeaderKey = "layers")]
-		[Operator(ExecuteWhenDisabled = false)]
+		[Operator(false)]
 		public EffectLayerDelegate Group(params Spread<EffectLayerDelegate>[] parentLayers)
 		{
 			// Only the last call's spreads are kept; the returned delegate reads this field when

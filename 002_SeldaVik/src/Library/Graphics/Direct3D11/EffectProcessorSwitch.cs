@@ -31,7 +31,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		}
 
 		[Metadata("flt.library.graphics.direct3d11.renderers.effectswitcher", "EffectSwitcher", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
-		[Operator(ExecuteWhenDisabled = false)]
+		[Operator(false)]
 		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ApplyEffects(
 			Texture2dReadView input,

@@ -30,7 +30,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         /// Returns true only after the file is written; false means nothing was written.
         /// </summary>
         [Metadata("flt.library.graphics.direct3d11.geometry.exportflm", "MeshExporter", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(ForceInvokationInNodeContext = Internal.ATrue, SpreadMode = Internal.AFalse)]
+        [Operator(true)]
         [FlowControl("Apply", false)]
         public bool ObjExporter(
             [StringType(Runtime.StringType.FileSave)] String path,

@@ -9,7 +9,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Graphics.Direct3D11.SceneRenderer.FxaaShaders;
+using static SeldaVik.Graphics.Direct3D11.SceneRenderer.FxaaShaders;
 using SeldaVik.Runtime.Attributes;
 
 using SeldaVik;

@@ -38,7 +38,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         #region meshes
 
         [Metadata("flt.library.graphics.direct3d11.primitives.rectangle", "Rectangle", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Rectangle(
             [Default(1.0f)] Vector2 size,
@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.grid", "Grid", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Grid(
             [Default(1.0f)] Vector2 size,
@@ -75,7 +75,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.icogrid", "IcoGrid", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry IcoGrid(
             [Default(1.0f)] Vector2 size,
@@ -94,7 +94,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.disc", "Disc", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Disc(
             [Default(1.0f)] float cycles,
@@ -115,7 +115,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.superformula2d", "Superformula2d", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Superformula2d(
             [Default(1.0f)] float a,
@@ -154,7 +154,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.roundedrectangle", "RoundedRectangle", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry RoundedRectangle(
             Vector2 innerRadius,
@@ -173,7 +173,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.bezierPatch2d", "BezierPatch", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public SeldaVik.Graphics.Direct3D11.Geometry BezierPatch(
             Spread<Vector2> controlPoints,
@@ -209,7 +209,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.primitives.bezierSurface", "BezierSurface", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Operator(false)]
         public SeldaVik.Graphics.Direct3D11.Geometry BezierSurface(
             BicubicBezierSurface surface,
             bool buildTangents = false)

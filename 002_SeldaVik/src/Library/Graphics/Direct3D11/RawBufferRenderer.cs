@@ -5,6 +5,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using System.Runtime.InteropServices;
 

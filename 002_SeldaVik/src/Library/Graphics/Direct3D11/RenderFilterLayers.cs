@@ -2,6 +2,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using System.Runtime.InteropServices;
 

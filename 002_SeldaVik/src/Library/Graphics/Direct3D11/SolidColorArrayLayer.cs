@@ -4,6 +4,7 @@ using Buffer = SharpDX.Direct3D11.Buffer;
 using Utilities = SeldaVik.Core.Utilities;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using System.Runtime.InteropServices;
 

@@ -3,6 +3,7 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;

@@ -9,7 +9,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Graphics.Direct3D11.SceneRenderer.FogShaders;
+using static SeldaVik.Graphics.Direct3D11.SceneRenderer.FogShaders;
 using SeldaVik.Runtime.Attributes;
 
 using SeldaVik;

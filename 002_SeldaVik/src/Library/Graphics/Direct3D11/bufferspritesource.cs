@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Core.Collections;
 
 using SharpDX;
