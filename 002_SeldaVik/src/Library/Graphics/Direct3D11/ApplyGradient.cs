@@ -2,6 +2,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;

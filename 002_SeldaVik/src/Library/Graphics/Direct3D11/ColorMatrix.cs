@@ -1,8 +1,10 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
+using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;

@@ -1,7 +1,9 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
+using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using System;
 using System.Runtime.InteropServices;
