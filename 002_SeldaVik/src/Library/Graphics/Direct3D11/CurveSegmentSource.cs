@@ -7,7 +7,6 @@ using SharpDX;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using Resource = SharpDX.Direct3D11.Resource;
-using Buffer = SeldaVik.Graphics.Direct3D11.Buffer;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

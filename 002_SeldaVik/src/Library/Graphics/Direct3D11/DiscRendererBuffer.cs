@@ -7,7 +7,6 @@ using SharpDX;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core;
-using Buffer = SeldaVik.Graphics.Direct3D11.Buffer;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

@@ -6,7 +6,6 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
 
-using Material = SeldaVik.Core.Graphics.Material.Material;
 using SeldaVik.Graphics.Direct3D11;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

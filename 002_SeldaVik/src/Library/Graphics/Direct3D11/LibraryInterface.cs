@@ -120,22 +120,22 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     [ServiceImporter] [System.Runtime.InteropServices.ComVisible(false)]
     public class RenderEllipsoids : IDisposable {
         private Direct3D11GraphicsDevice graphicsDevice;
-        private Particles.FlexFluidRenderingShaders shaders;
+        private SeldaVik.Graphics.Direct3D11.Particles.FlexFluidRenderingShaders shaders;
         private RenderState renderState;
-        private Particles.ParticleReader particleSystem;
+        private SeldaVik.Graphics.Direct3D11.Particles.ParticleReader particleSystem;
         private bool useSmoothedPosition;
         private SharpDX.Matrix world;
 
         public RenderEllipsoids(Direct3D11GraphicsDevice graphicsDevice) {
             if (graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
             this.graphicsDevice = graphicsDevice;
-            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new Particles.FlexFluidRenderingShaders(graphicsDevice));
+            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new SeldaVik.Graphics.Direct3D11.Particles.FlexFluidRenderingShaders(graphicsDevice));
             renderState = graphicsDevice.RenderStates.Combined.GetState(SeldaVik.Core.Graphics.RenderStatePreset.Default3dNoCull);
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.flex.ellipsoids", "RenderEllipsoids", "Direct3D11", SubCategory = "Flex", Author = "Alex Doe", Help = "")]
         [Operator(false)]
-        public LayerRenderer.RenderLayerItem Ellipsoids(Particles.ParticleReader particleSystem, SharpDX.Matrix world, bool useSmoothedPosition = true) {
+        public LayerRenderer.RenderLayerItem Ellipsoids(SeldaVik.Graphics.Direct3D11.Particles.ParticleReader particleSystem, SharpDX.Matrix world, bool useSmoothedPosition = true) {
             this.particleSystem = particleSystem;
             this.useSmoothedPosition = useSmoothedPosition;
             this.world = world;
@@ -186,7 +186,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     [ServiceImporter] [System.Runtime.InteropServices.ComVisible(false)]
     public class RenderFluids : IDisposable {
         private Direct3D11GraphicsDevice graphicsDevice;
-        private Particles.FlexFluidRenderingShaders shaders;
+        private SeldaVik.Graphics.Direct3D11.Particles.FlexFluidRenderingShaders shaders;
 
         private BlitShaders blitShaders;
         private SceneRenderer.DepthMapShaders depthMapShaders;
@@ -200,7 +200,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         private float blurScale = 1;
         private float blurFalloff = 1;
 
-        private Particles.ParticleReader particleSystem;
+        private SeldaVik.Graphics.Direct3D11.Particles.ParticleReader particleSystem;
         private bool useSmoothedPosition;
         private SharpDX.Matrix world;
         private bool enableBlur;
@@ -209,7 +209,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public RenderFluids(Direct3D11GraphicsDevice graphicsDevice) {
             if (graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
             this.graphicsDevice = graphicsDevice;
-            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new Particles.FlexFluidRenderingShaders(graphicsDevice));
+            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new SeldaVik.Graphics.Direct3D11.Particles.FlexFluidRenderingShaders(graphicsDevice));
             blitShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new BlitShaders(graphicsDevice));
             depthMapShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new SceneRenderer.DepthMapShaders(graphicsDevice));
 
@@ -222,7 +222,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.layers.flex.renderfluids", "RenderFluids", "Direct3D11", SubCategory = "Flex", Author = "Alex Doe", Help = "")]
         [Operator(false)]
-        public LayerRenderer.RenderLayerItem Ellipsoids(Particles.ParticleReader particleSystem, SharpDX.Matrix world, bool useSmoothedPosition = true, bool enableBlur = true, float blurRadiusWorld = 10, float blurScale = 1, float blurFalloff = 1, SceneRenderer.IDirect3D11PixelMaterial pixelMaterial = null) {
+        public LayerRenderer.RenderLayerItem Ellipsoids(SeldaVik.Graphics.Direct3D11.Particles.ParticleReader particleSystem, SharpDX.Matrix world, bool useSmoothedPosition = true, bool enableBlur = true, float blurRadiusWorld = 10, float blurScale = 1, float blurFalloff = 1, SceneRenderer.IDirect3D11PixelMaterial pixelMaterial = null) {
             this.particleSystem = particleSystem;
             this.useSmoothedPosition = useSmoothedPosition;
             this.world = world;
@@ -396,7 +396,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
         [Metadata("flt.library.graphics.direct3d11.particles.flex.geometrysprings", "GeometrySprings", "Flex", SubCategory = "Direct3D11", Author = "Alex Doe", Help = "")]
         [Operator(false)]
-        public Action<Solver, Particles.ParticleBehaviourContext> This([Default(true)] bool enabled, Geometry geometry, bool pushTriangles = false, float stiffness = 1) {
+        public Action<Solver, SeldaVik.Graphics.Direct3D11.Particles.ParticleBehaviourContext> This([Default(true)] bool enabled, Geometry geometry, bool pushTriangles = false, float stiffness = 1) {
             this.geometry = geometry;
             this.enabled = enabled;
             this.stiffness = stiffness;
@@ -408,7 +408,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
         /// Rebuilds every spring from the current geometry on each call while enabled; nothing is
         /// cached, so the readbacks and lists are paid for each time the solver runs this action.
         /// </summary>
-        private void Apply(Solver solver, Particles.ParticleBehaviourContext behaviourContext) {
+        private void Apply(Solver solver, SeldaVik.Graphics.Direct3D11.Particles.ParticleBehaviourContext behaviourContext) {
             if (enabled) {
                 int stride = geometry.ReadVertexCountDebug(graphicsDevice.GraphicsContext);
                 int indexCount = geometry.ReadIndexCountDebug(graphicsDevice.GraphicsContext);

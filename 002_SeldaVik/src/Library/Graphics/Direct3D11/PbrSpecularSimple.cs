@@ -10,7 +10,6 @@ using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;
-using PixelFormat=SeldaVik.Core.Graphics.PixelFormat;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -10,6 +10,7 @@ using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.Direct3D11;
 using SharpDX;
+using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {

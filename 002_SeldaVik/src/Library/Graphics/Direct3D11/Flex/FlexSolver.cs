@@ -11,6 +11,7 @@ using SharpDX;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {

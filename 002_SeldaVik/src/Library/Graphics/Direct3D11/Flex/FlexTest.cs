@@ -13,6 +13,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Collections;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using SeldaVik.Core.Attributes;
+using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {

@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.Direct3D11;
-using InputLayout = SeldaVik.Graphics.Direct3D11.InputLayout;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
 {

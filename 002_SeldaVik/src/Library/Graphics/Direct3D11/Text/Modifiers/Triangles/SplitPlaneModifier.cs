@@ -11,7 +11,6 @@ using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;
 
-using BufferLoadingIntent = SeldaVik.Core.Graphics.BufferLoadingIntent;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
 {
