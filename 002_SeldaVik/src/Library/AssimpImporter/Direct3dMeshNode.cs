@@ -13,6 +13,7 @@ using SeldaVik.API;
 using SeldaVik.Runtime;
 using System.Runtime.InteropServices;
 using Zio;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.AssimpImporter
 {

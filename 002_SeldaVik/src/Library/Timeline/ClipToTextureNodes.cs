@@ -8,6 +8,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SharpDX.DXGI;
 using SharpDX;
 using SeldaVik.Runtime.Timeliner.Attributes;
+using Utilities = SeldaVik.Core.Utilities;
 
 #endregion Using Directives
 

@@ -8,6 +8,7 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using Resource = SharpDX.Direct3D11.Resource;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -12,6 +12,7 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using System;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 
 namespace SeldaVik.Library.Graphics.Direct3D11

@@ -10,6 +10,7 @@ using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

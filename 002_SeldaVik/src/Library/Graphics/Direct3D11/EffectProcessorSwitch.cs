@@ -10,6 +10,7 @@ using SharpDX;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -7,6 +7,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -9,6 +9,7 @@ using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SceneRenderer = SeldaVik.Graphics.Direct3D11.SceneRenderer;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11 {
 

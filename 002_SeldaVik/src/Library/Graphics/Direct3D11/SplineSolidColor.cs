@@ -18,6 +18,7 @@ using SharpDX.Direct3D;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Core.Graphics.Lights;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -16,6 +16,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     using SharpDX;
     using SharpDX.Direct3D;
     using System.Runtime.InteropServices;
+    using Utilities = SeldaVik.Core.Utilities;
 
     [ComVisible(false)]
     [ServiceImporter]

@@ -8,6 +8,7 @@ using SharpDX;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Attributes;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

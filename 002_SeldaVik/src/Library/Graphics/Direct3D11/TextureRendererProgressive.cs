@@ -16,6 +16,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 	using SharpDX.DXGI;
 	using System.Runtime.InteropServices;
 	using SeldaVik.Runtime;
+	using Utilities = SeldaVik.Core.Utilities;
 
     [ComVisible(false)]
     [ServiceImporter]

@@ -11,6 +11,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using System;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -11,6 +11,7 @@ using SeldaVik.Runtime.Attributes;
 using SharpDX.Direct3D11;
 using SharpDX;
 using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {

@@ -14,6 +14,7 @@ using SeldaVik.Core.Collections;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using SeldaVik.Core.Attributes;
 using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {

@@ -9,6 +9,7 @@ using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {

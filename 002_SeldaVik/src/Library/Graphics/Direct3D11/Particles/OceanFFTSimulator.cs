@@ -10,6 +10,7 @@ using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.Multimedia;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {

@@ -4,6 +4,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {

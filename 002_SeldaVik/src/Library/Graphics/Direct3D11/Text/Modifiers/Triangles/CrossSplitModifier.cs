@@ -10,6 +10,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
     using System.Runtime.InteropServices;
     using SharpDX;
     using Core;
+    using Utilities = SeldaVik.Core.Utilities;
     
     /// <summary>
     /// Node wrapper that forwards graph inputs to a face modifier host running the CrossSplit

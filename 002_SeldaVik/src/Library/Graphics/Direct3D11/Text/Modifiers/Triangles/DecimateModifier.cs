@@ -11,6 +11,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
     using SharpDX;
     using System.Runtime.InteropServices;
     using Core;
+    using Utilities = SeldaVik.Core.Utilities;
     
     /// <summary>
     /// Wraps the Decimate effect in a face modifier host. Unlike the other triangle modifiers here,

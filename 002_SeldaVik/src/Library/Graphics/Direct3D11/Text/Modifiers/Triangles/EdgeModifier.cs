@@ -11,6 +11,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
     using SharpDX;
     using System.Runtime.InteropServices;
     using Core;
+    using Utilities = SeldaVik.Core.Utilities;
     
     /// <summary>
     /// Wraps the Edge effect and adds one setting of its own, preserve center, which is uploaded to

@@ -10,6 +10,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
     using SharpDX;
     using System.Runtime.InteropServices;
     using Core;
+    using Utilities = SeldaVik.Core.Utilities;
     
     /// <summary>
     /// Wraps the UnfoldPyramid effect and adds two floats, maximum height and maximum rotation,

@@ -10,6 +10,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
     using SeldaVik.Graphics.Direct3D11;
     using SeldaVik.Graphics.Direct3D11.GpuGeometry;
     using Core;
+    using Utilities = SeldaVik.Core.Utilities;
     
     /// <summary>
     /// Wraps the ShrinkStar effect. Besides the shared settings, it uploads four values of its own
