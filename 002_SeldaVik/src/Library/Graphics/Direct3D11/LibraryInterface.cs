@@ -146,28 +146,28 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (particleSystem != null) {
                 // All three anisotropy attributes are needed by the ellipsoid pipeline; if any one
                 // is missing, nothing is drawn.
-                if (!particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Aniso1)) {
+                if (!particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso1)) {
                     return;
                 }
-                if (!particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Aniso2)) {
+                if (!particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso2)) {
                     return;
                 }
-                if (!particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Aniso3)) {
+                if (!particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso3)) {
                     return;
                 }
                 Direct3D11GraphicsContext graphicsContext = layerContext.GraphicsContext;
                 layerContext.SetWorldMatrix(graphicsContext, ref world);
-                Particles.ParticleAttribute positionAttribute = Particles.ParticleAttribute.Position;
+                SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute positionAttribute = SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Position;
                 // The smoothed position is used only when it is both requested and present.
                 // Otherwise the pipeline variant for raw positions is chosen below.
-                if (useSmoothedPosition && particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Smooth_Position)) {
-                    positionAttribute = Particles.ParticleAttribute.Flex_Smooth_Position;
+                if (useSmoothedPosition && particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Smooth_Position)) {
+                    positionAttribute = SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Smooth_Position;
                 }
                 graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(positionAttribute), 0, ResourceBindingStageFlags.Vertex);
-                graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(Particles.ParticleAttribute.Flex_Aniso1), 1, ResourceBindingStageFlags.Vertex);
-                graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(Particles.ParticleAttribute.Flex_Aniso2), 2, ResourceBindingStageFlags.Vertex);
-                graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(Particles.ParticleAttribute.Flex_Aniso3), 3, ResourceBindingStageFlags.Vertex);
-                graphicsContext.SetPipelineState(shaders.EllipsoidsPipelineState(positionAttribute == Particles.ParticleAttribute.Flex_Smooth_Position));
+                graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso1), 1, ResourceBindingStageFlags.Vertex);
+                graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso2), 2, ResourceBindingStageFlags.Vertex);
+                graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso3), 3, ResourceBindingStageFlags.Vertex);
+                graphicsContext.SetPipelineState(shaders.EllipsoidsPipelineState(positionAttribute == SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Smooth_Position));
                 graphicsContext.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.PointList);
                 graphicsContext.PushState(renderState);
                 particleSystem.DrawPoints(layerContext.GraphicsContext);
@@ -237,13 +237,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         void Draw(LayerRenderer.RenderLayerContext layerContext) {
             var graphicsContext = layerContext.GraphicsContext;
             if (particleSystem != null) {
-                if (!particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Aniso1)) {
+                if (!particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso1)) {
                     return;
                 }
-                if (!particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Aniso2)) {
+                if (!particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso2)) {
                     return;
                 }
-                if (!particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Aniso3)) {
+                if (!particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso3)) {
                     return;
                 }
                 // The shadow map only needs particle depth from the light, so the ellipsoids are
@@ -336,15 +336,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         private void DrawEllipsoids(LayerRenderer.RenderLayerContext layerContext) {
             var graphicsContext = layerContext.GraphicsContext;
             layerContext.SetWorldMatrix(graphicsContext, ref world);
-            Particles.ParticleAttribute positionAttribute = Particles.ParticleAttribute.Position;
-            if (useSmoothedPosition && particleSystem.HasAttribute(Particles.ParticleAttribute.Flex_Smooth_Position)) {
-                positionAttribute = Particles.ParticleAttribute.Flex_Smooth_Position;
+            SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute positionAttribute = SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Position;
+            if (useSmoothedPosition && particleSystem.HasAttribute(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Smooth_Position)) {
+                positionAttribute = SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Smooth_Position;
             }
             graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(positionAttribute), 0, ResourceBindingStageFlags.Vertex);
-            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(Particles.ParticleAttribute.Flex_Aniso1), 1, ResourceBindingStageFlags.Vertex);
-            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(Particles.ParticleAttribute.Flex_Aniso2), 2, ResourceBindingStageFlags.Vertex);
-            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(Particles.ParticleAttribute.Flex_Aniso3), 3, ResourceBindingStageFlags.Vertex);
-            graphicsContext.SetPipelineState(shaders.EllipsoidsPipelineState(positionAttribute == Particles.ParticleAttribute.Flex_Smooth_Position));
+            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso1), 1, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso2), 2, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Aniso3), 3, ResourceBindingStageFlags.Vertex);
+            graphicsContext.SetPipelineState(shaders.EllipsoidsPipelineState(positionAttribute == SeldaVik.Graphics.Direct3D11.Particles.ParticleAttribute.Flex_Smooth_Position));
             graphicsContext.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.PointList);
             graphicsContext.PushState(ellipsoidRenderState);
             particleSystem.DrawPoints(layerContext.GraphicsContext);
