@@ -1,16 +1,14 @@
 using System;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Matrix;
-using SeldaVik.Core.Spatial;
 using Resource = SharpDX.Direct3D11.Resource;
-using Buffer = SeldaVik.Graphics.Direct3D11.Buffer;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

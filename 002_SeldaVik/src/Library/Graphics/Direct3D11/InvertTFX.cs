@@ -1,7 +1,9 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
+using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using System;
 using System.Runtime.InteropServices;
@@ -28,7 +30,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Metadata("flt.library.graphics.direct3d11.compositing.invert", "Invert", 
 			"Direct3D11", 
 			SubCategory = "Compositing", Author = "daldetro", Help = "")]
-		[Operator(ExecuteWhenDisabled = false)]
+		[Operator(false)]
 		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Apply(
 			[Default(true)]bool enabled,

@@ -1,8 +1,8 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
+using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Services;
 using SharpDX;
 using System;
 using System.Runtime.InteropServices;

@@ -6,9 +6,6 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Textures;
-using SeldaVik.Library.Graphics.Direct3D11.Textures.BuiltinTextures;
-using SeldaVik.Runtime.ShaderConversion;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
@@ -56,7 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 
         [Operator(false)]
 
-        public Texture2dReadView Do([Default(true)]bool enabled, [Default(true)]bool useFirst, params Texture2dReadView[] input)
+        public Texture2dReadView DoMerge([Default(true)]bool enabled, [Default(true)]bool useFirst, params Texture2dReadView[] input)
 
         {
 
