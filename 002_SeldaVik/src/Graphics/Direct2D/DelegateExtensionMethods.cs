@@ -1,6 +1,5 @@
 using System;
 using Sn = System.Numerics;
-using SharpDX.Direct3D9;
 using SeldaVik.Core.Collections;
 using SharpDX;
 using SharpDX.Direct2D1;

@@ -1,9 +1,7 @@
 using SharpDX.Direct2D1;
 using SharpDX.DirectWrite;
 using System.Resources;
-using WpfIntegration.Direct2D;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Resources;
 using SeldaVik.Graphics.Direct2D;
 
 namespace SeldaVik.Graphics.Direct2D {

@@ -1,6 +1,7 @@
 using System;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Buffer = SharpDX.Direct3D11.Buffer;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

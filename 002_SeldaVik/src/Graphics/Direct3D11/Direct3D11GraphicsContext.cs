@@ -1,4 +1,4 @@
-namespace SeldaVik.Graphics.Direct3D11
+﻿namespace SeldaVik.Graphics.Direct3D11
 {
 	using System;
 	using System.Collections.Generic;
@@ -781,6 +781,16 @@ namespace SeldaVik.Graphics.Direct3D11
 			public void EndOcclusion(OcclusionQuery query)
 			{
 				query.End(this.deviceContext);
+			}
+
+			/// <summary>
+			/// Tries to read the number of samples that passed between begin and end
+			/// </summary>
+			/// <param name="query">An OcclusionQuery object</param>
+			/// <param name="result">The sample count</param>
+			public bool TryGetOcclusion(OcclusionQuery query, out long result)
+			{
+				return query.TryGetData(deviceContext, out result);
 			}
 
 			/// <summary>

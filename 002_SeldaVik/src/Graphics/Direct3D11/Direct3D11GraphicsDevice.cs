@@ -1,12 +1,6 @@
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Resources;
-using SeldaVik.Core.Graphics.Resources.Data;
 using SeldaVik.Graphics.Direct3D11.Queries;
-using SeldaVik.Graphics.Direct3D11.Resources;
-using SeldaVik.Graphics.Direct3D11.Resources.Data;
-using SeldaVik.Graphics.Direct3D11.Shaders;
-using SeldaVik.Graphics.Direct3D11.Shaders.Interfaces;
 using SeldaVik.Graphics.Direct3D11.Texture;
 using SharpDX;
 using SharpDX.Direct3D;

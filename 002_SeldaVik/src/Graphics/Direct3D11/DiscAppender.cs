@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Mathematics;
 using SharpDX;
 
 namespace SeldaVik.Graphics.Direct3D11

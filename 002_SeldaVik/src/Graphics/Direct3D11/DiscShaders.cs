@@ -2,7 +2,6 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using Buffer = SeldaVik.Graphics.Direct3D11.Buffer;
 using SharpDX;
 

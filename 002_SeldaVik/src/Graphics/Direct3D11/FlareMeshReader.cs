@@ -8,14 +8,11 @@ namespace SeldaVik.Graphics.Direct3D11
     using SeldaVik.Core.IO;
     using SeldaVik.Core.IO.Compression;
     using SharpDX;
-    using SharpDX.ComponentModel;
     using SharpDX.Direct3D;
     using SharpDX.Direct3D11;
     using SharpDX.Multimedia;
-    using ProcUtils;
     using System.IO.Compression;
     using SharpDX.DXGI;
-    using Snappy;
 
     [ComVisible(false)]
 	public class FlareMeshReader

@@ -15,7 +15,6 @@ using MapFlags = SharpDX.Direct3D11.MapFlags;
 using Color4 = SharpDX.Color4;
 using Utilities = SeldaVik.Core.Utilities;
 
-using SeldaVik.Graphics.Presentation;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

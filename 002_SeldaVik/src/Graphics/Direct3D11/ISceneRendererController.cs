@@ -1,14 +1,10 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Data;
-using SeldaVik.Core.Data.Events;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Linq;
 using SharpDX.Direct3D11;
 using System.Resources;
 
 namespace SeldaVik.Graphics.Direct3D11 {
-    using SeldaVik.Graphics.Direct3D11.Common;
     using SeldaVik.Graphics.Direct3D11.SceneRenderer;
     using SceneRenderData = SeldaVik.Graphics.Direct3D11.SceneRenderer.SceneRenderData;
 

@@ -1,6 +1,4 @@
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Data.Types;
-using SeldaVik.Core.Dispatching;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

@@ -1,5 +1,3 @@
-using SeldaVik.Core.Data.Types;
-using SeldaVik.Core.Dispatching;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX;
 using SharpDX.Direct3D;

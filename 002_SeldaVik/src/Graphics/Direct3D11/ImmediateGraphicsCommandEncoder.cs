@@ -4,7 +4,6 @@ using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
 using System.Collections.Concurrent;
 using SharpDX.Direct3D11;
-using General.Graphics;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Graphics.Direct3D11

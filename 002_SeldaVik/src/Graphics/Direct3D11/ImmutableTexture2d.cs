@@ -3,6 +3,7 @@ using SeldaVik.Core;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

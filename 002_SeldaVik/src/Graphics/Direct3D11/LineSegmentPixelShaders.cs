@@ -1,7 +1,6 @@
 using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Numerics;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

@@ -1,5 +1,3 @@
-using SeldaVik.Core.Data.Types;
-using SeldaVik.Core.Dispatching;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

@@ -3,6 +3,7 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System;
 using System.Runtime.InteropServices;
+using Resource = SharpDX.Direct3D11.Resource;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

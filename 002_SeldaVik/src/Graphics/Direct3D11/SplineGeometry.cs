@@ -12,8 +12,6 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.Graphics.Geometry.Splines;
-using SeldaVik.Core.Resources.Sources.Graphics;
-using SeldaVik.Core.Resources.Sources.Graphics.Splines;
 
 using Buffer = SharpDX.Direct3D11.Buffer;
 using DxVector3 = SharpDX.Vector3;

@@ -2,6 +2,7 @@ using System;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Buffer = SharpDX.Direct3D11.Buffer;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

@@ -4,6 +4,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System.Runtime.InteropServices;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

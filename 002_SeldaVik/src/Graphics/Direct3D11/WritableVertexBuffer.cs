@@ -2,9 +2,9 @@ using System;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SeldaVik.Core;
-using General.Graphics;
 using System.Runtime.InteropServices;
 using Buffer = SharpDX.Direct3D11.Buffer;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

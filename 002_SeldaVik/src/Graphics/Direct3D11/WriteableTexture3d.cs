@@ -9,7 +9,6 @@ using Format = SharpDX.DXGI.Format;
 using Device = SharpDX.Direct3D11.Device;
 using Utilities = SeldaVik.Core.Utilities;
 
-using SeldaVik.Graphics.Presentation;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

@@ -1,5 +1,4 @@
 using SharpDX.Direct3D;
-using SharpDX.Direct3D.D3DCompiler;
 using SharpDX.Direct3D11;
 using System.Resources;
 

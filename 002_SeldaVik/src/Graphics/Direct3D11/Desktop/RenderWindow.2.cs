@@ -1,7 +1,3 @@
-using SeldaVik.Core.Data;
-using SeldaVik.Core.Data.Primitives;
-using SeldaVik.Core.Graphics.Primitives;
-using SeldaVik.Core.Linq;
 using SeldaVik.Core.Serialization;
 using SharpDX;
 using SharpDX.Direct3D;

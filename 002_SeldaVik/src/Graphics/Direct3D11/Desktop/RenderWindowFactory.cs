@@ -11,7 +11,6 @@ using SharpDX.Direct3D;
 using SharpDX.D3DCompiler;
 using Matrix = SharpDX.Matrix;
 using Device = SharpDX.Direct3D11.Device;
-using System.Windows.Threading;
 using SeldaVik.Core.Collections;
 using System.Collections.Generic;
 using SharpDX.Direct2D1;

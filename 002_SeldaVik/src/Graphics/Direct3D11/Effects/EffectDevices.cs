@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using SeldaVik.Core;
-using SeldaVik.Features.Preview;
 using SeldaVik.Graph.Interface;
 using SharpDX.Direct3D11;
 

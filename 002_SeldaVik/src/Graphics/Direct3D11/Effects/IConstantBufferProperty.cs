@@ -1,4 +1,3 @@
-using SeldaVik.Core.Data.Collections;
 using System.Resources;
 
 namespace SeldaVik.Graphics.Direct3D11.Effects {

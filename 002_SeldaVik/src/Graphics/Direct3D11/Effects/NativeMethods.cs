@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Security;
 
 using SeldaVik.Core;
-using SeldaVik.Core.Collection;
 using SharpDX;
 using SharpDX.Direct3D11;
 

@@ -7,8 +7,6 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.OldNode;
-using SeldaVik.Runtime.Primitives;
 using SharpDX;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;

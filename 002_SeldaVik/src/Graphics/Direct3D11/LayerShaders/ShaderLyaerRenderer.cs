@@ -5,8 +5,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.OldNode;
-using SeldaVik.Runtime.Primitives;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

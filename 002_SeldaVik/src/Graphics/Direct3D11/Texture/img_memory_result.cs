@@ -1,5 +1,4 @@
 using System;
-using DirectXTexLib;
 using SharpDX;
 using SharpDX.DXGI;
 

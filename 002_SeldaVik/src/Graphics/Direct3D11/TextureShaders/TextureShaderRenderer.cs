@@ -6,8 +6,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.OldNode;
-using SeldaVik.Runtime.Primitives;
 using SharpDX;
 using SharpDX.DXGI;
 using Buffer = SharpDX.Direct3D11.Buffer;

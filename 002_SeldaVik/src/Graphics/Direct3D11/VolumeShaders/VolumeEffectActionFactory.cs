@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using SharpDX;
-using VVVV.Utils.VMath;
 
 using SeldaVik.Core;
 using SeldaVik.Graph;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graph.Interface.PinTypes;
 using SeldaVik.Runtime.Graph;
 
 using SeldaVik.Graphics.Direct3D11.Effects;

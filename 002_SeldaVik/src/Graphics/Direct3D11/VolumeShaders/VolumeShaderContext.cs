@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
-using SeldaVik.Runtime.Utils;
 
 namespace SeldaVik.Graphics.Direct3D11.VolumeShaders
 {

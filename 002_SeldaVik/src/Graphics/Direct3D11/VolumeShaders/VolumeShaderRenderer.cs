@@ -7,7 +7,6 @@ using SharpDX.DXGI;
 using SeldaVik.Core;
 using SeldaVik.Graph;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graph.Interface.PinTypes;
 using SeldaVik.Runtime.Graph;
 
 using SeldaVik.Graphics.Direct3D11.Effects;
