@@ -10,7 +10,6 @@ using SharpDX.DXGI;
 using SharpDX.IO;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
-using SharpDX.D3DCompiler;
 using SharpDX.Mathematics;
 
 #endregion // SharpDX
