@@ -23,7 +23,7 @@ namespace SeldaVik.Core.Graphics
         /// </summary>
         public readonly Mode ApplyMode;
 
-        public ShaderBoolMacro(string name, Mode mode)
+        public ShaderBoolMacro(string name, Mode mode = Mode.Define)
         {
             Name = name;
             ApplyMode = mode;

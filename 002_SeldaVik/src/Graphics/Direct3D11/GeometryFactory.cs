@@ -26,7 +26,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			
 			// Appenders are pooled with app.Reset as their cleanup action, so a reused appender
 			// starts without the previous shape's data.
-			this.appenderPool = Core.Collections.ManagedObjectPool<TriangleGeometryAppender>.CreateNew(app => app.Reset(), 4);
+			this.appenderPool = Core.Collections.ManagedObjectPool<TriangleGeometryAppender>.CreateNew<TriangleGeometryAppender>(app => app.Reset(), 4);
 		}
 		
 		/// <summary>
