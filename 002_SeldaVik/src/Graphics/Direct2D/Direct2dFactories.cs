@@ -2,7 +2,6 @@ using System;
 using SharpDX.Direct2D1;
 using SharpDX.Windows;
 using SharpDX.DXGI;
-using Device = SharpDX.Direct3D10.Device;
 using SharpDX.Direct3D;
 using System.Runtime.InteropServices;
 using SharpDX.DirectWrite;

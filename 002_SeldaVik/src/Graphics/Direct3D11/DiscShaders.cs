@@ -2,7 +2,6 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using Buffer = SeldaVik.Graphics.Direct3D11.Buffer;
 using SharpDX;
 
 namespace SeldaVik.Graphics.Direct3D11
