@@ -214,14 +214,14 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
         }
 
         /// <summary>
-        /// Only WindowCompositionMode.None is handled. Any other mode throws, which also makes the
+        /// Only WindowCompositionMode.Disabled is handled. Any other mode throws, which also makes the
         /// constructor throw.
         /// </summary>
         private void CreateSwapChain(RenderWindowCreationOptions creationOptions)
         {
             switch (creationOptions.CompositionMode)
             {
-                case WindowCompositionMode.None:
+                case WindowCompositionMode.Disabled:
                     this.swapChain = this.graphicsDevice.ResourceFactory.CreateSwapchainWithDirect2DSupport(this.graphicsDevice, this.renderForm.Handle, this.d2dContext.DeviceContext, creationOptions.PreferFlipSequential);
                     break;
                 default:

@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
     public class RenderWindowForm : Form
     {
         /// <summary>
-        /// Used as the whole extended style, and only when CompositionMode is not None.
+        /// Used as the whole extended style, and only when CompositionMode is not Disabled.
         /// </summary>
         const int NoRedirect = 0x00200000;
         
@@ -78,7 +78,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
             get
             {
                 CreateParams parameters = base.CreateParams;
-                if (this.CompositionMode != WindowCompositionMode.None)
+                if (this.CompositionMode != WindowCompositionMode.Disabled)
                     parameters.ExStyle = NoRedirect;
                 return parameters;
             }
