@@ -1,5 +1,6 @@
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Compositing;
 using SharpDX;
 using System;
 using System.Runtime.InteropServices;

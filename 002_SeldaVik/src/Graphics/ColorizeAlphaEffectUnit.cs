@@ -1,5 +1,6 @@
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Compositing;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

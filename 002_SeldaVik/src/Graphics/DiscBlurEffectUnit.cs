@@ -1,4 +1,5 @@
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Compositing;
 using SharpDX;
 using System;
 using System.Runtime.InteropServices;

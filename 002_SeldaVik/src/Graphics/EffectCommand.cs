@@ -7,6 +7,7 @@ namespace SeldaVik.Graphics
 {
     using SeldaVik.Core.Collections;
     using SeldaVik.Graphics.Direct3D11;
+    using SeldaVik.Graphics.Direct3D11.Compositing;
 
     [ComVisible(false)]
     public struct EffectCommand

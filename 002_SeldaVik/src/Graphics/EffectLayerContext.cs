@@ -10,6 +10,7 @@ namespace SeldaVik.Graphics
 {
     using SeldaVik.Core.Collections;
     using SeldaVik.Graphics.Direct3D11;
+    using SeldaVik.Graphics.Direct3D11.Compositing;
 
     [ComVisible(false)]
     public class EffectLayerContext:IEffectLayerContext

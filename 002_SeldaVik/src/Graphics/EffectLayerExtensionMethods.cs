@@ -1,5 +1,6 @@
 using SeldaVik.Core.Collections;
 using System.Runtime.InteropServices;
+using SeldaVik.Graphics.Direct3D11.Compositing;
 
 namespace SeldaVik.Graphics
 {

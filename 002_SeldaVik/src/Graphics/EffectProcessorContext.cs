@@ -10,6 +10,7 @@ using Buffer = SharpDX.Direct3D11.Buffer;
 namespace SeldaVik.Graphics
 {
     using SeldaVik.Graphics.Direct3D11;
+    using SeldaVik.Graphics.Direct3D11.Compositing;
 
     [ComVisible(false)]
     public class EffectProcessorContext : IEffectProcessorContext, IDisposable

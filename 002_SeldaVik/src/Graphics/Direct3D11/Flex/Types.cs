@@ -4,13 +4,6 @@ using SeldaVik.Graphics.Direct3D11.Flex.Interop;
 
 namespace SeldaVik.Graphics.Direct3D11.Flex
 {
-    public enum ClothConstraintKind
-    {
-        Stretch,
-        Bend,
-        Shear
-    }
-
     public struct ClothConstraint
     {
         public ClothConstraintKind Kind;
