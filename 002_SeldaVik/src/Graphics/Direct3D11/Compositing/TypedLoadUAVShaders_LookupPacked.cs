@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SharpDX.D3DCompiler;
 using SharpDX.Direct3D11;
 
 namespace SeldaVik.Graphics.Direct3D11.Compositing

@@ -1,7 +1,6 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SharpDX;
-using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using System;

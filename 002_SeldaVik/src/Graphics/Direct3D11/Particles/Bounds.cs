@@ -2,7 +2,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SharpDX;
-using Color = SeldaVik.Core.Color;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

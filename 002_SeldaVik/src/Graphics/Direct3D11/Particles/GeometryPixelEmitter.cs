@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using SeldaVik.Core.Graphics;
 using SharpDX;
-using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;

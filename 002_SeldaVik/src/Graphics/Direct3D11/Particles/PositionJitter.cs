@@ -3,7 +3,6 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Generators;
 using SharpDX;
-using Color = SeldaVik.Core.Color;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

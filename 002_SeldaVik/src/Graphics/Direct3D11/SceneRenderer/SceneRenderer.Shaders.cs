@@ -1,5 +1,4 @@
 using SharpDX;
-using SharpDX.D3DCompiler;
 using SharpDX.DXGI;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

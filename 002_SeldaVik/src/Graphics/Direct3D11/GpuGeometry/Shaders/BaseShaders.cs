@@ -2,7 +2,6 @@ using System;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SharpDX.D3DCompiler;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders
 {
