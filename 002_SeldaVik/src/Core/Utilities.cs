@@ -22,7 +22,7 @@ namespace SeldaVik.Core
         /// <summary>
         /// A null array is ignored; each slot is disposed and then cleared in place.
         /// </summary>
-        public static void SafeDisposeAll<T>(T[] disposableArray) where T : IDisposable
+        public static void SafeDisposeAll<T>(this T[] disposableArray) where T : IDisposable
         {
             if (disposableArray == null)
             {
