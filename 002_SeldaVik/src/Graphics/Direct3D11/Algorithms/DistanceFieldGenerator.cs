@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using SharpDX;
 using SharpDX.Direct3D;
 using SeldaVik.Core;
+using Utilities = SeldaVik.Core.Utilities;
 
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms

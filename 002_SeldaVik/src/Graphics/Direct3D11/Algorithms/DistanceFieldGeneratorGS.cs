@@ -4,6 +4,7 @@ using SharpDX;
 using SharpDX.Direct3D;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms

@@ -6,6 +6,7 @@ using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using DXGIFormat = SharpDX.DXGI.Format;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
@@ -284,7 +285,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             graphicsContext.ResourceBindings.AttachTextureReadView(velocity1.ReadView, SourceTextureSlot, ResourceBindingStageFlags.Pixel);
             graphicsContext.DrawPoints(3, 0);
             // From here on, velocity1 is the advected velocity that later passes read.
-            Utilities.Swap(ref velocity1, ref velocity2);
+            SharpDX.Utilities.Swap(ref velocity1, ref velocity2);
 
             //----------------------------
             // Advect temperature
@@ -295,7 +296,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             AttachVelocity(graphicsContext);
             graphicsContext.ResourceBindings.AttachTextureReadView(temperature1.ReadView, SourceTextureSlot, ResourceBindingStageFlags.Pixel);
             graphicsContext.DrawPoints(3, 0);
-            Utilities.Swap(ref temperature1, ref temperature2);
+            SharpDX.Utilities.Swap(ref temperature1, ref temperature2);
 
             //----------------------------
             // Advect density
@@ -306,7 +307,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             AttachVelocity(graphicsContext);
             graphicsContext.ResourceBindings.AttachTextureReadView(density1.ReadView, SourceTextureSlot, ResourceBindingStageFlags.Pixel);
             graphicsContext.DrawPoints(3, 0);
-            Utilities.Swap(ref density1, ref density2);
+            SharpDX.Utilities.Swap(ref density1, ref density2);
 
             //----------------------------
             // Apply buoyancy
@@ -322,7 +323,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             AttachDensity(graphicsContext);
             AttachTemperature(graphicsContext);
             graphicsContext.DrawPoints(3, 0);
-            Utilities.Swap(ref velocity1, ref velocity2);
+            SharpDX.Utilities.Swap(ref velocity1, ref velocity2);
             // Unbinds slots 0–2 (velocity, density, temperature). The emit step binds those same
             // textures as render targets, and Direct3D 11 cannot have one resource bound both
             // ways.
@@ -373,7 +374,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
                 shaderContext.OutputMerger.SetRenderTargets(pressure2.RenderView);
                 AttachPressure(graphicsContext);
                 graphicsContext.DrawPoints(3, 0);
-                Utilities.Swap(ref pressure1, ref pressure2);
+                SharpDX.Utilities.Swap(ref pressure1, ref pressure2);
                 // After the swap, the texture still bound on slot 3 is the next render target, so
                 // it must be unbound first.
                 graphicsContext.ResourceBindings.DetachResourceReadViews(PressureTextureSlot, 1, ResourceBindingStageFlags.Pixel);
@@ -389,7 +390,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             AttachVelocity(graphicsContext);
             AttachPressure(graphicsContext);
             graphicsContext.DrawPoints(3, 0);
-            Utilities.Swap(ref velocity1, ref velocity2);
+            SharpDX.Utilities.Swap(ref velocity1, ref velocity2);
 
             // Matches the push of the standard state at the start of Apply.
             graphicsContext.PopState();

@@ -3,6 +3,7 @@ using SharpDX;
 using SharpDX.DXGI;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {

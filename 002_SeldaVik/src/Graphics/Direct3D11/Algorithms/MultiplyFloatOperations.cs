@@ -35,7 +35,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			{
 				ComputeShader = this.shaders.Multiply,
 				GroupSize = 128,
-				OutputStride = Utilities.SizeOf<float>(),
+				OutputStride = SharpDX.Utilities.SizeOf<float>(),
 				InputCount = 2,
 				IgnoreData = true
 			});

@@ -5,6 +5,7 @@ using SharpDX.DXGI;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {

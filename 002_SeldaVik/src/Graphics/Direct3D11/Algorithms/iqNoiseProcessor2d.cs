@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
@@ -52,7 +53,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			{
 				ComputeShader = this.shaders.CS2D,
 				GroupSize = 128,
-				OutputStride = Utilities.SizeOf<float>(),
+				OutputStride = SharpDX.Utilities.SizeOf<float>(),
 				InputCount = 1
 			});
 		}

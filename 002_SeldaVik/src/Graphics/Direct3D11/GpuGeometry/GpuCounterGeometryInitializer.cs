@@ -4,6 +4,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using System;
 using System.Collections.Concurrent;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {

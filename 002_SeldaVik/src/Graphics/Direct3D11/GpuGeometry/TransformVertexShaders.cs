@@ -6,6 +6,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Geometry;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {

@@ -6,6 +6,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {
@@ -150,7 +151,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
                 new WriteableStructuredBufferDesc()
                 {
                     ElementCount = geoData.Description.MaxVertexCount * MaxConnectionCount, // max 8 connections
-                    ElementSize = Utilities.SizeOf<SharpDX.Int3>(),
+                    ElementSize = SharpDX.Utilities.SizeOf<SharpDX.Int3>(),
                     WriteViewOption = StructuredBufferWriteViewOption.Default
                 });
 

@@ -5,6 +5,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

@@ -4,6 +4,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SharpDX.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;
+using Utilities = SeldaVik.Core.Utilities;
 
 #endregion using directives
 

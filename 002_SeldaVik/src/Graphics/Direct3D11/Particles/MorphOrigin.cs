@@ -3,6 +3,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
     /// <summary>

@@ -9,6 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     using SeldaVik.Runtime.Attributes;
     using SharpDX;
     using SharpDX.Direct3D11;
+    using Utilities = SeldaVik.Core.Utilities;
 
     public class MultiBufferPositionEmitter : IParticleEmitter
     {

@@ -4,6 +4,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     using SeldaVik.Core;
     using SharpDX;
     using SharpDX.Direct3D11;
+    using Utilities = SeldaVik.Core.Utilities;
 
     /// <summary>
     /// Post-integrate behaviour that writes particle size from age. The shader is linear, or

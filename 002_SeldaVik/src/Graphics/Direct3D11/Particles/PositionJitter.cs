@@ -3,6 +3,7 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Generators;
 using SharpDX;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

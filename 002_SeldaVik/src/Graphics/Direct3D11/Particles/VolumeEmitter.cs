@@ -4,6 +4,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Maths.Generators;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths.Generators;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

@@ -7,6 +7,7 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Lights;
 
 using SharpDX;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer {
 
