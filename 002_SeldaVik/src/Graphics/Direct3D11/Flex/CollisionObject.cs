@@ -554,7 +554,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
 
         public CollisionGeometry Geometry
         {
-            get { return CollisionGeometry.DistanceField(field.Id, Size); }
+            get { return CollisionGeometry.DistanceField(this.field.Id, Size); }
         }
     }
     public class TriangleMesh : IDisposable

@@ -2,6 +2,7 @@ using System;
 using SeldaVik.Graphics.Direct3D11;
 using SharpDX.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Flex;
+using SeldaVik.Graphics.Direct3D11.Flex.Interop;
 using SeldaVik.Core;
 using Buffer = SharpDX.Direct3D11.Buffer;
 

@@ -197,7 +197,7 @@ public class FlexRigidBodyHost {
                 positionsBuffer = FlexHostBuffer.Create<Vector3F>(solver.Library, RigidCount);
                 rotationsBuffer = FlexHostBuffer.Create<QuaternionF>(solver.Library, RigidCount);
             }
-            solver.GetRigidBodies(null, null, null, null, null, null, null, null, rotationsBuffer, positionsBuffer);
+            solver.GetRigidBodies(null, null, null, null, null, null, null, rotationsBuffer, positionsBuffer);
         }
     }
 

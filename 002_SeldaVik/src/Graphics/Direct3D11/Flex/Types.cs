@@ -77,11 +77,11 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             // Plain assignment is fine here because particleFlags is still zero; the next two
             // checks OR further flags in.
             if ( InterationOptions.HasFlag( ParticleInteractionOptions.SelfCollide ) )
-                particleFlags = (int)eFlexPhase.SelfCollide;
+                particleFlags = (int)FlexPhase.SelfCollide;
             if ( InterationOptions.HasFlag( ParticleInteractionOptions.SelfCollideFilter ) )
-                particleFlags |= (int)eFlexPhase.SelfCollideFilter;
+                particleFlags |= (int)FlexPhase.SelfCollideFilter;
             if ( InterationOptions.HasFlag( ParticleInteractionOptions.Fluid ) )
-                particleFlags |= (int)eFlexPhase.Fluid;
+                particleFlags |= (int)FlexPhase.Fluid;
 
             // Passes the already shifted channel mask, which the mask in
             // NvFlexMakePhaseWithChannels keeps unchanged, enabling all seven channels.

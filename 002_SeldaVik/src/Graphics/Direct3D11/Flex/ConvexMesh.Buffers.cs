@@ -1,0 +1,19 @@
+using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+using SharpDX;
+
+namespace SeldaVik.Graphics.Direct3D11.Flex
+{
+    public partial class ConvexMesh
+    {
+        /// <summary>
+        /// Expects a buffer of planeCount planes; the bounds enclose the mesh.
+        /// </summary>
+        public void Update(IFlexBuffer planeBuffer, int planeCount, Vector3 lowerBounds, Vector3 upperBounds)
+        {
+            unsafe
+            {
+                FlexImports.NvFlexUpdateConvexMesh(library.LibraryPointer, meshId, planeBuffer.NativePointer, planeCount, &lowerBounds, &upperBounds);
+            }
+        }
+    }
+}
