@@ -7,6 +7,7 @@ using SharpDX;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Interop;
 
 namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 {

@@ -1,5 +1,6 @@
 using SharpDX;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Interop;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System.Drawing;
