@@ -97,7 +97,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             // 65536 random values are generated once and stay fixed for the emitter's lifetime;
             // the shader gets their count through RandomCount.
-            var randomOffsets = RandomGenerator.GenerateUInt(OffsetCount);
+            var randomOffsets = RandomGenerator.GenerateUInt(OffsetCount, 0);
 
             // The read view is kept after the using block disposes the buffer, so the view alone
             // holds the data.

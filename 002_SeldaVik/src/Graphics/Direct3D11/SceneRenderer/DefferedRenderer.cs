@@ -221,7 +221,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                             if (light.LightType == LightType.Directional)
                             {
                                 Camera directionalCamera;
-                                if (light.ShadowMapSettings.FitMode == ShadowFitMode.SplitFrustumScene || light.ShadowMapSettings.FitMode == ShadowFitMode.Depth)
+                                if (light.ShadowMapSettings.FitMode == ShadowFitMode.Camera || light.ShadowMapSettings.FitMode == ShadowFitMode.Depth)
                                     directionalCamera = ShadowMapUtilities.CreateOrthographicShadowCamera(light.Direction, camera.ViewMatrix * camera.ProjectionMatrix, light.ShadowMapSettings.InflateBounds);
                                 else
                                     directionalCamera = ShadowMapUtilities.CreateOrthographicShadowCamera(light.Direction, light.ShadowMapSettings.FitUserBoundingBox, light.ShadowMapSettings.InflateBounds);
@@ -264,7 +264,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     // This uses layerContext.Camera, while the shadow branch above uses the camera
                     // parameter. The two fitted volumes only match when both refer to the same
                     // camera.
-                    if (light.ShadowMapSettings.FitMode == ShadowFitMode.SplitFrustumScene || light.ShadowMapSettings.FitMode == ShadowFitMode.Depth)
+                    if (light.ShadowMapSettings.FitMode == ShadowFitMode.Camera || light.ShadowMapSettings.FitMode == ShadowFitMode.Depth)
                         directionalCamera = ShadowMapUtilities.CreateOrthographicShadowCamera(light.Direction, layerContext.Camera.ViewMatrix * layerContext.Camera.ProjectionMatrix, light.ShadowMapSettings.InflateBounds);
                     else
                         directionalCamera = ShadowMapUtilities.CreateOrthographicShadowCamera(light.Direction, light.ShadowMapSettings.FitUserBoundingBox, light.ShadowMapSettings.InflateBounds);

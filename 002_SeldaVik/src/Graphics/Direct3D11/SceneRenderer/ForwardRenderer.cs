@@ -73,7 +73,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             if (frameBuffer == null)
             {
-                frameBuffer = new ForwardFrameBuffer(graphicsDevice, size, sampleCount, enableDepth: true, format);
+                frameBuffer = new ForwardFrameBuffer(graphicsDevice, size, sampleCount, allowDepthRead: true, format);
             }
         }
 
@@ -86,7 +86,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             // Clears to black with depth 1, the far plane, so LessEqual tests pass for the first
             // geometry drawn.
-            frameBuffer.BeginPass(layerContext.GraphicsContext, clearColor: Color4.Black, clearDepth: 1f);
+            frameBuffer.BeginPass(layerContext.GraphicsContext, clearColor: Color4.Black, clearDepthValue: 1f);
 
 
             // The binder receives the frame-buffer size, so an auto aspect ratio follows the

@@ -65,8 +65,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // A null input layout suits a full-screen triangle built from vertex IDs.
             context.AttachNullLayout( PrimitiveTopology.TriangleList );
 
-            context.ResourceBindings.AttachTextureReadView( input , index: 0 , stageFlags: ResourceBindingStageFlags.Pixel );
-            context.ResourceBindings.AttachConstantBuffer( constantBuffer , index: 0 , stageFlags: ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachTextureReadView( input , slot: 0 , stageFlags: ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachConstantBuffer( constantBuffer , slot: 0 , stageFlags: ResourceBindingStageFlags.Pixel );
             
             // The output frame buffer is pushed before drawing and popped afterwards, keeping the
             // stack balanced.
@@ -88,7 +88,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             context.PopFrameBuffer();
             // Unbinds the input so it can be used as a render target later without a read/write
             // hazard.
-            context.ResourceBindings.DetachResourceReadView( index: 0 , stageFlags: ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.DetachResourceReadView( slot: 0 , stageFlags: ResourceBindingStageFlags.Pixel );
         }
 
         public void Dispose() {

@@ -262,7 +262,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             {
                 Camera overlayRenderCamera = overlayCamera;
 
-                if (renderData.overlayLayerRenderSpace == RenderSpace.World)
+                if (renderData.overlayLayerRenderSpace == RenderSpace.Default)
                 {
                     // A null camera leaves the currently bound scene camera in effect for
                     // world-space overlays.

@@ -13,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// format change, then records the depth pre-pass, opaque, transparent/post-process, editor and
     /// overlay stages in that order.
     /// </summary>
-    public class SceneForwardRenderer : ISceneRenderer
+    public class SceneForwardRenderer : ISceneRenderer, IDisposable
     {
         /// <summary>
         /// These fields keep state across frames, so one instance renders one scene at a time.
@@ -145,7 +145,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // reuse that depth.
             if (renderData.renderOptions.EnableDepthPrepass)
             {
-                frameBuffer.BeginDepthPass(layerContext.GraphicsContext);
+                frameBuffer.BeginDepthPass(layerContext.GraphicsContext, 1.0f);
 
                 // Depth pre-pass
                 layerContext.RenderPhase = RenderPhaseType.DepthPrepass;

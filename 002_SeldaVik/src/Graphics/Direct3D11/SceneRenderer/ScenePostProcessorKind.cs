@@ -17,5 +17,6 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         Tonemap,
         Bloom,
         Antialias,
+        ResetAlpha,
     }
 }
