@@ -29,7 +29,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
         /// <param name="camera">Camera to use for rendering. May be null, in which case no camera is pushed.</param>
         /// <param name="activeLayers">Graphical layers to render</param>
         /// <param name="renderState">Render state to use, may be null</param>
-        public LayerRenderPass(Direct3D11GraphicsDevice graphicsDevice, FrameBufferView frameBuffer, RenderPhaseType renderPhaseType, Camera camera, Spread<RenderLayerItem> activeLayers, RenderState renderState)
+        public LayerRenderPass(Direct3D11GraphicsDevice graphicsDevice, FrameBufferView frameBuffer, RenderPhaseType renderPhaseType, Camera camera, Spread<RenderLayerItem> activeLayers, RenderState renderState = null)
         {
             this.frameBuffer = frameBuffer;
             this.renderPhaseType = renderPhaseType;

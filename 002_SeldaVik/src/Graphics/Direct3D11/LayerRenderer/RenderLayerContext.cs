@@ -74,6 +74,29 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
         RenderPhaseType renderPhase;
 
         /// <summary>
+        /// Creates the camera, world, opacity and frame-size buffers. A default camera and an
+        /// opacity of 1 are the base entries of their stacks.
+        /// </summary>
+        public RenderLayerContext(Direct3D11GraphicsDevice graphicsDevice, Direct3D11GraphicsContext graphicsContext)
+        {
+            this.graphicsDevice = graphicsDevice;
+
+            cameraBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<CameraConstantBuffer>();
+            worldBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
+            opacityBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<float>();
+            textureSizeBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector4>();
+
+            graphicsContext.WriteConstantBuffer(worldBuffer, Matrix.Identity);
+
+            defaultCamera = new Camera();
+            cameraStack = new Stack<Camera>();
+            PushCamera(graphicsContext, defaultCamera);
+
+            opacityStack = new Stack<float>();
+            PushOpacity(graphicsContext, 1f, OpacityOperationMode.Replace);
+        }
+
+        /// <summary>
         /// Every PushCamera needs a matching PopCamera; the new camera is written to the GPU buffer
         /// at once.
         /// </summary>
