@@ -20,7 +20,7 @@ namespace SeldaVik.Core.Graphics
         /// </summary>
         /// <param name="name">Name of the collection.</param>
         /// <param name="storage">Storage mode of the collection.</param>
-        public ShaderCollectionAttribute(string name, SchaderCollectionStorage storage)
+        public ShaderCollectionAttribute(string name, SchaderCollectionStorage storage = SchaderCollectionStorage.Default)
         {
             this.Name = name;
             this.Storage = storage;

@@ -125,15 +125,15 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// </summary>
     public class CopyShaders : IDisposable
     {
-        [ShaderDescriptor(compiledPath: "/fx/modifiers/Copy.fx",
+        [ShaderDescriptor(effectPath: "/fx/modifiers/Copy.fx",
             entryPoint: "CS_GenerateCountBuffer", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_generatecall = null!;
 
-        [ShaderDescriptor(compiledPath: "/fx/modifiers/Copy.fx",
+        [ShaderDescriptor(effectPath: "/fx/modifiers/Copy.fx",
             entryPoint: "CS_Copy_Vertices", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_vertex = null!;
 
-        [ShaderDescriptor(compiledPath: "/fx/modifiers/Copy.fx",
+        [ShaderDescriptor(effectPath: "/fx/modifiers/Copy.fx",
             entryPoint: "CS_Copy_Indices", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_index = null!;
         public void Dispose()

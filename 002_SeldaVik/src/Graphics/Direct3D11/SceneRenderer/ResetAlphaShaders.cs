@@ -9,7 +9,7 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection( name: "Post : Reset Alpha" , hotSwapStorageMode: SchaderCollectionStorage.PreferShared )]
+    [ShaderCollection( name: "Post : Reset Alpha" , storage: SchaderCollectionStorage.PreferShared )]
     [ComVisible( false )]
     public sealed class ResetAlphaShaders : IDisposable {
         const String baseEffectPath = "/fx/scene/postprocessing/";

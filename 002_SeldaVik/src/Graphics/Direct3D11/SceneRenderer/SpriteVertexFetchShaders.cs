@@ -8,23 +8,23 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection( name: "Sprite vertex fetch" , hotSwapStorageMode: SchaderCollectionStorage.PreferShared )]
+    [ShaderCollection( name: "Sprite vertex fetch" , storage: SchaderCollectionStorage.PreferShared )]
     [ComVisible( false )]
     public class SpriteVertexFetchShaders : IDisposable {
         protected Direct3D11GraphicsDevice graphicsDevice;
 
         [ShaderDescriptor( effectPath: @"/fx/scene/vertexfetch/SpriteGeometryFetch.fx" , entryPoint: "VS" , shaderType: ShaderByteCodeType.VertexShader )]
-        [ShaderBoolMacro( macro: "ENABLE_COLOR" , mode: ShaderBoolMacro.Mode.ZeroOne )]
-        [ShaderBoolMacro( macro: "ENABLE_SIZE" , mode: ShaderBoolMacro.Mode.ZeroOne )]
-        [ShaderBoolMacro( macro: "ENABLE_OBJECT_ID" , mode: ShaderBoolMacro.Mode.ZeroOne )]
-        [ShaderBoolMacro( macro: "ENABLE_CUSTOM_OBJECT_ID" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_COLOR" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_SIZE" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_OBJECT_ID" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_CUSTOM_OBJECT_ID" , mode: ShaderBoolMacro.Mode.ZeroOne )]
         protected VertexShaderResource[] vs;
 
         [ShaderDescriptor( effectPath: @"/fx/scene/vertexfetch/SpriteGeometryFetch.fx" , entryPoint: "GS" , shaderType: ShaderByteCodeType.GeometryShader )]
-        [ShaderBoolMacro( macro: "ENABLE_COLOR" , mode: ShaderBoolMacro.Mode.ZeroOne )]
-        [ShaderBoolMacro( macro: "ENABLE_SIZE" , mode: ShaderBoolMacro.Mode.ZeroOne )]
-        [ShaderBoolMacro( macro: "ENABLE_OBJECT_ID" , mode: ShaderBoolMacro.Mode.ZeroOne )]
-        [ShaderBoolMacro( macro: "ENABLE_TEXCOORD" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_COLOR" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_SIZE" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_OBJECT_ID" , mode: ShaderBoolMacro.Mode.ZeroOne )]
+        [ShaderBoolMacro( name: "ENABLE_TEXCOORD" , mode: ShaderBoolMacro.Mode.ZeroOne )]
         protected GeometryShaderResource[] gs;
 
         /// <summary>
