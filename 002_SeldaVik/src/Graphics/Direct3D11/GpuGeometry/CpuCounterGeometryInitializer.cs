@@ -21,8 +21,8 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
         {
             // Only the first vertex buffer's count is used; every attribute copied below is
             // assumed to hold this many elements.
-            int vertexCount = initialGeometry.SourceGeometry.VertexBuffers[0].VertexCountView.VertexCount;
-            int indexCount = initialGeometry.SourceGeometry.IndexBufferView!.Value.IndicesView.IndexCount;
+            int vertexCount = initialGeometry.VertexBuffers[0].VertexCountView.VertexCount;
+            int indexCount = initialGeometry.IndexBufferView!.Value.IndicesView.IndexCount;
             // Quads use four indices per face, so 8 indices give 2 faces; any remainder from a
             // count not divisible by 4 is dropped.
             int faceCount = indexCount / 4;
@@ -55,9 +55,9 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
             // The results of these lookups are not checked, so position and normal views must
             // exist or the copies below fail.
-            initialGeometry.TryGetView(VertexAttributes.Position.Name, out var pui);
-            initialGeometry.TryGetView(VertexAttributes.Normal.Name, out var nui);
-            var indexBufferView = initialGeometry.IndexBufferView!.Value.BufferView;
+            initialGeometry.TryGetReadView(GeometryLayoutPresets.PositionSemantic, out var pui);
+            initialGeometry.TryGetReadView(GeometryLayoutPresets.NormalSemantic, out var nui);
+            var indexBufferView = initialGeometry.IndexBufferReadView;
 
             // Positions and normals are three 4-byte floats per vertex, so 100 vertices copy 1200
             // bytes each.
@@ -65,12 +65,12 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             graphicsContext.CopyBufferRegion(nui.ParentBuffer, 0, dataStore.GetVertexBuffer(GeometryVertexAttribute.Normal).Buffer, 0, vertexCount * 3 * 4);
             // Optional attributes are copied only when the store enables them and the source has
             // them; otherwise the store's buffer is left as it was.
-            if (dataStore.Description.EnableTexCoord && initialGeometry.TryGetView(VertexAttributes.TexCoord.Name, out var tui))
+            if (dataStore.Description.EnableTexCoord && initialGeometry.TryGetReadView(GeometryLayoutPresets.TexCoordSemantic, out var tui))
             {
                 // Texture coordinates are two floats per vertex, 8 bytes each.
                 graphicsContext.CopyBufferRegion(tui.ParentBuffer, 0, dataStore.GetVertexBuffer(GeometryVertexAttribute.Texcoord).Buffer, 0, vertexCount * 2 * 4);
             }
-            if (dataStore.Description.EnableObjectId && initialGeometry.TryGetView(VertexAttributes.ObjectId.Name, out var oi))
+            if (dataStore.Description.EnableObjectId && initialGeometry.TryGetReadView(GeometryLayoutPresets.ObjectIdSemantic, out var oi))
             {
                 // Object ids take one 4-byte value per vertex.
                 graphicsContext.CopyBufferRegion(oi.ParentBuffer, 0, dataStore.GetVertexBuffer(GeometryVertexAttribute.ObjectId).Buffer, 0, vertexCount * 4);
@@ -129,17 +129,17 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             graphicsContext.CopyToBuffer(faceCount, dataStore.readCountBuffer.Buffer, 15 * 4);
 
             // As in the quad path, these lookups are unchecked and must succeed.
-            initialGeometry.TryGetView<RawBufferReadView>(VertexAttributes.Position.Name, out var pui);
-            initialGeometry.TryGetView<RawBufferReadView>(VertexAttributes.Normal.Name, out var nui);
+            initialGeometry.TryGetReadView(GeometryLayoutPresets.PositionSemantic, out var pui);
+            initialGeometry.TryGetReadView(GeometryLayoutPresets.NormalSemantic, out var nui);
             initialGeometry.TryGetIndexBufferReadView(out var indexBufferView);
 
             graphicsContext.CopyBufferRegion(pui.ParentBuffer, 0, dataStore.GetVertexBuffer(GeometryVertexAttribute.Position).Buffer, 0, vertexCount * 3 * 4);
             graphicsContext.CopyBufferRegion(nui.ParentBuffer, 0, dataStore.GetVertexBuffer(GeometryVertexAttribute.Normal).Buffer, 0, vertexCount * 3 * 4);
-            if (dataStore.Description.EnableTexCoord && initialGeometry.TryGetView<RawBufferReadView>(VertexAttributes.TexCoord.Name, out var tui))
+            if (dataStore.Description.EnableTexCoord && initialGeometry.TryGetReadView(GeometryLayoutPresets.TexCoordSemantic, out var tui))
             {
                 graphicsContext.CopyBufferRegion(tui.ParentBuffer, 0, dataStore.GetVertexBuffer(GeometryVertexAttribute.Texcoord).Buffer, 0, vertexCount * 2 * 4);
             }
-            if (dataStore.Description.EnableObjectId && initialGeometry.TryGetView<RawBufferReadView>(VertexAttributes.ObjectId.Name, out var oi))
+            if (dataStore.Description.EnableObjectId && initialGeometry.TryGetReadView(GeometryLayoutPresets.ObjectIdSemantic, out var oi))
             {
                 graphicsContext.CopyBufferRegion(oi.ParentBuffer, 0, dataStore.GetVertexBuffer(GeometryVertexAttribute.ObjectId).Buffer, 0, vertexCount * 4);
             }

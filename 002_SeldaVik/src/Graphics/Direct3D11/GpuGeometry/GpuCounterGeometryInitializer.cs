@@ -54,11 +54,11 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             GpuGeometryDataStore dataStore,
             Geometry initialGeometry)
         {
-            if (!initialGeometry.TryGetView(VertexAttributes.Position.Name, out var positionUav))
+            if (!initialGeometry.TryGetReadView(GeometryLayoutPresets.PositionSemantic, out var positionUav))
             {
                 return;
             }
-            if (!initialGeometry.TryGetView(VertexAttributes.Normal.Name, out var normalUav))
+            if (!initialGeometry.TryGetReadView(GeometryLayoutPresets.NormalSemantic, out var normalUav))
             {
                 return;
             }
