@@ -201,7 +201,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             // A null value skips clearing, so earlier depth is kept.
             if (clearDepthValue != null)
             {
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, 0);
             }
         }
  
@@ -210,7 +210,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             graphicsContext.PushFrameBuffer(this.depthOnlyFrameBuffer);
             if (clearDepthValue != null)
             {
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, 0);
             }
         }
  
