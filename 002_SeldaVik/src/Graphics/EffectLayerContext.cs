@@ -6,11 +6,10 @@ using System.Collections.Generic;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 
-namespace SeldaVik.Graphics
+namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     using SeldaVik.Core.Collections;
     using SeldaVik.Graphics.Direct3D11;
-    using SeldaVik.Graphics.Direct3D11.Compositing;
 
     [ComVisible(false)]
     public class EffectLayerContext:IEffectLayerContext

@@ -1,8 +1,7 @@
 using SeldaVik.Core.Collections;
 using System.Runtime.InteropServices;
-using SeldaVik.Graphics.Direct3D11.Compositing;
 
-namespace SeldaVik.Graphics
+namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     [ComVisible(false)]
     public static class EffectLayerExtensionMethods

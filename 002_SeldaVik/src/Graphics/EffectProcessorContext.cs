@@ -7,10 +7,9 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Buffer = SharpDX.Direct3D11.Buffer;
 
-namespace SeldaVik.Graphics
+namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     using SeldaVik.Graphics.Direct3D11;
-    using SeldaVik.Graphics.Direct3D11.Compositing;
 
     [ComVisible(false)]
     public class EffectProcessorContext : IEffectProcessorContext, IDisposable

@@ -1,7 +1,7 @@
 using SharpDX;
 using System.Runtime.InteropServices;
 
-namespace SeldaVik.Graphics
+namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     using SeldaVik.Graphics.Direct3D11;
 

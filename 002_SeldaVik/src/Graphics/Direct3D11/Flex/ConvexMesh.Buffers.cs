@@ -15,5 +15,21 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
                 FlexImports.NvFlexUpdateConvexMesh(library.LibraryPointer, meshId, planeBuffer.NativePointer, planeCount, &lowerBounds, &upperBounds);
             }
         }
+
+        /// <summary>
+        /// The bounds the native mesh holds, as given to the last Update.
+        /// </summary>
+        public BoundingBox Bounds
+        {
+            get
+            {
+                Vector3 lower, upper;
+                unsafe
+                {
+                    FlexImports.NvFlexGetConvexMeshBounds(library.LibraryPointer, meshId, &lower, &upper);
+                }
+                return new BoundingBox(lower, upper);
+            }
+        }
     }
 }

@@ -50,6 +50,8 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
         public Dispatcher CustomDispatcher;
 
+        public int FrameIndex;
+
         public Plane? ClipPlane;
 
         public Direct3D11GraphicsContext GraphicsContext
@@ -154,6 +156,15 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             graphicsContext.ResourceBindings.AttachConstantBuffer(worldBuffer, 11, ResourceBindingStageFlags.All);
             graphicsContext.ResourceBindings.AttachConstantBuffer(cameraBuffer, 12, ResourceBindingStageFlags.All);
             graphicsContext.ResourceBindings.AttachConstantBuffer(opacityBuffer, 10, ResourceBindingStageFlags.All);
+        }
+
+        /// <summary>
+        /// Writes the world matrix of the next draws, transposed for HLSL like the camera's.
+        /// </summary>
+        public void SetWorldMatrix(Direct3D11GraphicsContext graphicsContext, ref Matrix world)
+        {
+            Matrix transposed = Matrix.Transpose(world);
+            graphicsContext.WriteConstantBuffer(worldBuffer, ref transposed);
         }
 
         void WriteCamera(Direct3D11GraphicsContext graphicsContext)

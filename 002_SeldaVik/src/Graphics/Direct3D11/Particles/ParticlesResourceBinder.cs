@@ -15,14 +15,16 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             this.dataStore = dataStore;
         }
 
+        public IParticleDataStore DataStore => dataStore;
+
         public bool HasAttribute(ParticleAttribute attribute)
         {
             return dataStore.HasAttribute(attribute);
         }
 
-        public ParticlesReadBinderResult BindForRead(Direct3D11GraphicsContext graphicsContext, ParticleAttribute attributes, int startSlot = 0)
+        public ParticlesReadBinderResult BindForRead(Direct3D11GraphicsContext graphicsContext, ParticleAttribute attributes, int binderSlot = 0)
         {
-            int slot = startSlot;
+            int slot = binderSlot;
             for (int bit = 0; bit < 31; bit++)
             {
                 var attribute = (ParticleAttribute)(1 << bit);
@@ -32,16 +34,16 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                     slot++;
                 }
             }
-            return new ParticlesReadBinderResult(graphicsContext, startSlot, slot - startSlot);
+            return new ParticlesReadBinderResult(graphicsContext, binderSlot, slot - binderSlot);
         }
 
         /// <summary>
         /// The counter of a counted view (the position) starts again from 0, so after an emit pass
         /// it holds the number of particles that pass appended.
         /// </summary>
-        public ParticlesWriteBinderResult BindForWrite(Direct3D11GraphicsContext graphicsContext, ParticleAttribute attributes, int startSlot = 0)
+        public ParticlesWriteBinderResult BindForWrite(Direct3D11GraphicsContext graphicsContext, ParticleAttribute attributes, int binderSlot = 0)
         {
-            int slot = startSlot;
+            int slot = binderSlot;
             for (int bit = 0; bit < 31; bit++)
             {
                 var attribute = (ParticleAttribute)(1 << bit);
@@ -51,7 +53,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                     slot++;
                 }
             }
-            return new ParticlesWriteBinderResult(graphicsContext, startSlot, slot - startSlot);
+            return new ParticlesWriteBinderResult(graphicsContext, binderSlot, slot - binderSlot);
         }
 
         public ParticlesBinderResult Bind(Direct3D11GraphicsContext graphicsContext, ParticleAttribute readAttributes, int readStartSlot, ParticleAttribute writeAttributes, int writeStartSlot)

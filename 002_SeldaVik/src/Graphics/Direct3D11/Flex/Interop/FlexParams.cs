@@ -186,6 +186,8 @@ namespace SeldaVik.Graphics.Direct3D11.Flex.Interop
     [Flags]
     public enum FlexPhase
     {
+        None = 0,
+
         /// <summary>
         /// The low 20 bits hold the group index.
         /// </summary>
