@@ -216,6 +216,16 @@ public class FlexRigidBodyHost {
         translations.Clear();
         rigidBodies.Clear();
     }
+
+    /// <summary>
+    /// Moves one body to a new pose and uploads the rigid bodies again.
+    /// </summary>
+    public void SetRigidPose(Solver solver, int index, Vector3 position, Quaternion orientation) {
+        translations[index] = position;
+        rotations[index] = orientation;
+
+        solver.SetRigids(offsets.InternalArray, indices.InternalArray, restPositions.InternalArray, stiffness.InternalArray, translations.InternalArray, rotations.InternalArray, RigidCount, indices.Count);
+    }
 }
 
 public class FlexSpringListHost {
