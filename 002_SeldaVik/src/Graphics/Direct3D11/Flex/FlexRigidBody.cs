@@ -197,7 +197,7 @@ public class FlexRigidBodyHost {
                 positionsBuffer = FlexHostBuffer.Create<Vector3F>(solver.Library, RigidCount);
                 rotationsBuffer = FlexHostBuffer.Create<QuaternionF>(solver.Library, RigidCount);
             }
-            solver.GetRigidBodies(null, null, null, null, null, null, null, null, rotationsBuffer, positionsBuffer);
+            solver.GetRigidBodies(null, null, null, null, null, null, null, rotationsBuffer, positionsBuffer);
         }
     }
 
@@ -215,6 +215,16 @@ public class FlexRigidBodyHost {
         rotations.Clear();
         translations.Clear();
         rigidBodies.Clear();
+    }
+
+    /// <summary>
+    /// Moves one body to a new pose and uploads the rigid bodies again.
+    /// </summary>
+    public void SetRigidPose(Solver solver, int index, Vector3 position, Quaternion orientation) {
+        translations[index] = position;
+        rotations[index] = orientation;
+
+        solver.SetRigids(offsets.InternalArray, indices.InternalArray, restPositions.InternalArray, stiffness.InternalArray, translations.InternalArray, rotations.InternalArray, RigidCount, indices.Count);
     }
 }
 
