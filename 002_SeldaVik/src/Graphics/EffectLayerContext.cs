@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 
-namespace SeldaVik.Graphics
+namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     using SeldaVik.Core.Collections;
     using SeldaVik.Graphics.Direct3D11;

@@ -1,7 +1,7 @@
 using SeldaVik.Core.Collections;
 using System.Runtime.InteropServices;
 
-namespace SeldaVik.Graphics
+namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     [ComVisible(false)]
     public static class EffectLayerExtensionMethods

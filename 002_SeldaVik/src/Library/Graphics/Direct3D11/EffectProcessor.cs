@@ -1,12 +1,15 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
+using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -30,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		}
 
 		[Metadata("flt.library.graphics.direct3d11.renderers.effectProcessor", "EffectProcessor", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
-		[Operator(ExecuteWhenDisabled = false)]
+		[Operator(false)]
 		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ApplyEffects(
 			Spread<EffectLayerDelegate> effectLayers, 

@@ -1,13 +1,16 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
+using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -31,7 +34,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		}
 
 		[Metadata("flt.library.graphics.direct3d11.renderers.effectswitcher", "EffectSwitcher", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
-		[Operator(ExecuteWhenDisabled = false)]
+		[Operator(false)]
 		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ApplyEffects(
 			Texture2dReadView input,
