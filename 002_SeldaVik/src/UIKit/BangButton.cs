@@ -93,7 +93,7 @@ namespace SeldaVik.UIKit
 			RectangleF bounds = this.Bounds;
 			// The layout uses the bounds at rename time; later bound changes do not re-lay out the
 			// text.
-			this.textCache = base.InteractionContext.TextProvider.GetTextLayout(this.Name, ref bounds, Alignment.MiddleCenter);
+			this.textCache = InteractionContext.TextProvider.GetTextLayout(this.Name, ref bounds, Alignment.MiddleCenter);
 		}
 
 		// Properties

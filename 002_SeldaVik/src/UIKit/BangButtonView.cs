@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using SeldaVik.Core.UIKit;
 using SeldaVik.Hud.Base.Layout;
 
 namespace SeldaVik.UIKit

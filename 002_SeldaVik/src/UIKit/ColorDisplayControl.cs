@@ -26,7 +26,7 @@ namespace SeldaVik.UIKit
 		{
 			this.Color = defaultcolor;
 			base.Name = name;
-			base.SetBounds(x, y, w, h);
+			this.SetBounds(x, y, w, h);
 		}
 
 		protected override void OnDraw(IFlareUIRenderer renderer)

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Hud.Base.Controls;
-using SeldaVik.Hud.Base.Positioning;
 
 namespace SeldaVik.UIKit
 {

@@ -37,7 +37,7 @@ namespace SeldaVik.UIKit
         public CubicBezierView(string name,int x,int y)
         {
             Name = name;
-            SetBounds(x, y, 100, 100);
+            this.SetBounds(x, y, 100, 100);
             HandleRadius = 4f;
             UpdateView();
         }

@@ -112,7 +112,7 @@ namespace SeldaVik.UIKit {
 			var bounds = control.Bounds;
 			var innerBounds = control.InnerBounds; ;
 
-			if (control.Orientation == Orientation.Horizontal) {
+			if (control.Orientation == Hud.Base.Layout.Orientation.Horizontal) {
 				// Only the far edge moves. Example: NormalizedValue 0.25 and width 200 put Right
 				// 50 past Left.
 				innerBounds.Right = innerBounds.Left + (control.NormalizedValue * bounds.Width);

@@ -9,7 +9,7 @@ namespace SeldaVik.UIKit
     {
         public EmptySpace(float w,float h)
         {
-            Resize(w, h);
+            this.Resize(w, h);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using SharpDX;
 using SeldaVik.Hud.Base;
 using SeldaVik.Hud.Base.Layout;
-using SeldaVik.Hud.Base.Renderer;
 
 namespace SeldaVik.UIKit
 {

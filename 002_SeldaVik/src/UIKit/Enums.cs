@@ -30,7 +30,8 @@ namespace SeldaVik.UIKit
         WidgetError,
         WidgetHover,
         WidgetBackgroundLight,
-        WidgetFocusedBorder
+        WidgetFocusedBorder,
+        None
     }
 
     public enum BrushKind

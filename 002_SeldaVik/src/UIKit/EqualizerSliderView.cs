@@ -82,7 +82,7 @@ namespace SeldaVik.UIKit {
 				// The marker is centred on the value edge. Example: SliderWidth 6 spans 3 on each
 				// side.
 				var size = control.SliderWidth * 0.5f;
-				if (control.Orientation == Orientation.Horizontal) {
+				if (control.Orientation == Hud.Base.Layout.Orientation.Horizontal) {
 					RectangleF point = RectangleF.Empty;
 					// The marker is inset by the border width so the border lines stay visible.
 					point.Top = value.Top + borderLinw;

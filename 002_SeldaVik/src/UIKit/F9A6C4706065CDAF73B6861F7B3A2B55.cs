@@ -711,7 +711,7 @@ namespace SeldaVik.UIKit
 				}
 				num += 20f;
 			}
-			Resize((float)ColumnCount * children[0].Bounds.Width, num);
+			this.Resize((float)ColumnCount * children[0].Bounds.Width, num);
 			RaiseBoundsChanged();
 		}
 

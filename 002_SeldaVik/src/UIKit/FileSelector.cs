@@ -6,7 +6,6 @@ namespace SeldaVik.UIKit
     using Core.Input;
     using Hud.Base.Layout;
     using SharpDX;
-    using Filesystem;
 
     /// <summary>
     /// Button and label in a row; pressing the button opens an open or save dialog and stores the

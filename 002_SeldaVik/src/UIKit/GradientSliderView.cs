@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using SeldaVik.Core.UIKit;
 using SharpDX;
 using SharpDX.Direct2D1;
 using SharpDX.Mathematics.Interop;
@@ -80,7 +79,7 @@ namespace SeldaVik.UIKit
 		{
 			RectangleF bounds = control.Bounds;
 			RectangleF innerBounds = control.InnerBounds;
-			if (control.Orientation == SliderOrientation.Horizontal)
+			if (control.Orientation == Hud.Base.Layout.Orientation.Horizontal)
 			{
 				// The fill length uses the outer Width while its start uses the inner Left, so at
 				// a value of 1 the end reaches past the inner area by the border and padding.

@@ -61,7 +61,7 @@ namespace SeldaVik.UIKit
             ReferenceValueFunc = (data) => 0.5f;
 
             colorSelector = (f) => Color4.White;
-            Resize(120, 60);
+            this.Resize(120, 60);
         }
 
         protected override void OnDraw(IFlareUIRenderer renderer)

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.UIKit;
 using SeldaVik.UIKit.D2D;
 using SharpDX;
 using SharpDX.Direct2D1;
@@ -51,7 +50,7 @@ namespace SeldaVik.UIKit
 			RectangleF bounds = control.Bounds;
 			RectangleF innerBounds = control.InnerBounds;
 			RectangleF valueBounds = innerBounds;
-			if (control.Orientation == SliderOrientation.Horizontal)
+			if (control.Orientation == Hud.Base.Layout.Orientation.Horizontal)
 			{
 				// The value extent uses the outer size from the inner start, as in the gradient
 				// slider.
@@ -70,7 +69,7 @@ namespace SeldaVik.UIKit
 				ReleaseResources();
 			}
 			BuildBrush(flareD2DRenderer);
-			if (control.Orientation == SliderOrientation.Horizontal)
+			if (control.Orientation == Hud.Base.Layout.Orientation.Horizontal)
 			{
 				// Stretches the 360-pixel strip to the inner width; a width of 180 gives a scale
 				// of 0.5, starting at the inner left edge.

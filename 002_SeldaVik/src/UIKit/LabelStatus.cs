@@ -1,6 +1,5 @@
 using System;
 using SeldaVik.Hud.Base.Layout;
-using SeldaVik.UIKit.Abillity;
 using SharpDX;
 
 namespace SeldaVik.UIKit

@@ -72,7 +72,7 @@ namespace SeldaVik.UIKit
             // 1 that is mid-height.
             ReferenceValueFunc = data => 0.5f;
 
-            Resize(120, 60);
+            this.Resize(120, 60);
         }
         
         protected override void OnDraw(IFlareUIRenderer renderer)

@@ -1,5 +1,4 @@
 using SeldaVik.Core.Input;
-using SeldaVik.Core.UI;
 using SharpDX;
 using System;
 using System.Runtime.InteropServices;

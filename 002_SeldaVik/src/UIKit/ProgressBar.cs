@@ -2,7 +2,6 @@ using System;
 using SharpDX;
 using SeldaVik.Core.Input;
 using SeldaVik.Hud.Base.Layout;
-using SeldaVik.Hud.Base.Renderer;
 using SeldaVik.Hud.Base;
 
 namespace SeldaVik.UIKit
@@ -37,7 +36,7 @@ namespace SeldaVik.UIKit
                     this.orientation = value;
                     // Swapping width and height keeps the bar's long side along the new
                     // orientation.
-                    Resize(Bounds.Height, Bounds.Width);
+                    this.Resize(Bounds.Height, Bounds.Width);
                 }
             }
         }

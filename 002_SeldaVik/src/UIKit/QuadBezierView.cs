@@ -1,6 +1,5 @@
 using SharpDX;
 using SeldaVik.Core.Input;
-using SeldaVik.Hud.Base.Renderer;
 using SeldaVik.UIKit.D2D;
 using SharpDX.Mathematics.Interop;
 using SeldaVik.Hud.Base;

@@ -100,7 +100,7 @@ namespace SeldaVik.UIKit
                     {
                         // Cyclic mode wraps any index into range, for example -1 with 4 children
                         // gives 3, and 5 gives 1.
-                        value = Core.Maths.MathUtils.InfiniteModIndexer(value, Children.Count);
+                        value = Core.Utilities.InfiniteModIndexer(value, Children.Count);
                     }
                     else
                     {

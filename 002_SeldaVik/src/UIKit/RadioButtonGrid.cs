@@ -6,7 +6,6 @@ using SharpDX;
 using SharpDX.Mathematics.Interop;
 using SeldaVik.Core.Input;
 using SeldaVik.Hud.Base;
-using SeldaVik.Hud.Base.Renderer;
 
 namespace SeldaVik.UIKit
 {

@@ -108,7 +108,7 @@ namespace SeldaVik.UIKit
                 }
                 else tmpselected++;
 
-                tmpselected = MathUtils.InfiniteModIndexer(tmpselected, children.Count);
+                tmpselected = Core.Utilities.InfiniteModIndexer(tmpselected, children.Count);
                 Select(tmpselected);
                 this.Selected = tmpselected;
             }
@@ -119,7 +119,7 @@ namespace SeldaVik.UIKit
                     tmpselected--;
                 }
 
-                tmpselected = MathUtils.InfiniteModIndexer(tmpselected, children.Count);
+                tmpselected = Core.Utilities.InfiniteModIndexer(tmpselected, children.Count);
                 Select(tmpselected);
                 this.Selected = tmpselected;
             }
@@ -131,7 +131,7 @@ namespace SeldaVik.UIKit
                     tmpselected++;
                 }
 
-                tmpselected = MathUtils.InfiniteModIndexer(tmpselected, children.Count);
+                tmpselected = Core.Utilities.InfiniteModIndexer(tmpselected, children.Count);
                 Select(tmpselected);
                 this.Selected = tmpselected;
             }

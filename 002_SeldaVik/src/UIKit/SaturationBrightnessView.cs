@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.UIKit;
 using SeldaVik.UIKit.D2D;
 using SharpDX;
 using SharpDX.Direct2D1;

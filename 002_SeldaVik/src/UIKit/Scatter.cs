@@ -53,7 +53,7 @@ namespace SeldaVik.UIKit
             DotColor = (Color4)Color.Orange;
             DotWidth = 3.0f;
 
-            Resize(120, 60);
+            this.Resize(120, 60);
         }
         
         protected override void OnDraw(IFlareUIRenderer renderer)

@@ -91,7 +91,7 @@ namespace SeldaVik.UIKit {
                 int localIndex = offset + hitIndex;
                 // The item index wraps around the data count, so the list repeats endlessly in
                 // both directions.
-                localIndex = SeldaVik.Core.Maths.MathUtils.InfiniteModIndexer(localIndex, data.Count);
+                localIndex = SeldaVik.Core.Utilities.InfiniteModIndexer(localIndex, data.Count);
                 if (args.LeftButton) {
                     if (OnItemSelected != null) {
                         OnItemSelected(this, data[localIndex]);
@@ -122,7 +122,7 @@ namespace SeldaVik.UIKit {
 
                 if (data.Count > 0) {
                     int localIndex = offset + i;
-                    localIndex = SeldaVik.Core.Maths.MathUtils.InfiniteModIndexer(localIndex, data.Count);
+                    localIndex = SeldaVik.Core.Utilities.InfiniteModIndexer(localIndex, data.Count);
 
                     string text = renamer(data[localIndex]);
                     renderer.DrawText(text, scope, Alignment.MiddleCenter, eCustomBrush.WidgetText);

@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.Hud.Base.Bounds;
 using SharpDX;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Input;
@@ -163,7 +162,7 @@ namespace SeldaVik.UIKit
 
                 var box = this.Bounds;
 
-                textCache = this.InteractionContext.TextProvider.GetTextLayout(value.ToString(), ref box, Hud.Base.Layout.Alignment.MiddleCenter);
+                textCache = InteractionContext.TextProvider.GetTextLayout(value.ToString(), ref box, Hud.Base.Layout.Alignment.MiddleCenter);
             }
 
             if (this.ValueChanged != null)

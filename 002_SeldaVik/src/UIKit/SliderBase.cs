@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.Hud.Base.Bounds;
 using SharpDX;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Input;

@@ -10,6 +10,7 @@ namespace SeldaVik.UIKit
     using System.Runtime.InteropServices;
     using System.Text;
     using System.Windows.Forms;
+    using Point = System.Drawing.Point;
 
     [ComVisible(false)]
     public class SliderColorLabel : SingleControlBase

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using SeldaVik.Core.UIKit;
 
 namespace SeldaVik.UIKit
 {
@@ -24,7 +23,7 @@ namespace SeldaVik.UIKit
 			SharpDX.RectangleF innerBounds = control.InnerBounds;
 			SharpDX.RectangleF rect = innerBounds;
 			float borderWidth = renderer.CurrentStyle.BorderWidth;
-			if (control.Orientation == SliderOrientation.Horizontal)
+			if (control.Orientation == Hud.Base.Layout.Orientation.Horizontal)
 			{
 				// Here the fill is scaled by the inner size, so a value of 1 fills the inner area
 				// exactly.
@@ -45,7 +44,7 @@ namespace SeldaVik.UIKit
 			{
 				// The handle is centred on the value edge, half of it on each side.
 				float halfSliderWidth = control.SliderWidth * 0.5f;
-				if (control.Orientation == SliderOrientation.Horizontal)
+				if (control.Orientation == Hud.Base.Layout.Orientation.Horizontal)
 				{
 					SharpDX.RectangleF sliderRect = SharpDX.RectangleF.Empty;
 					sliderRect.Top = rect.Top + borderWidth;
@@ -67,7 +66,7 @@ namespace SeldaVik.UIKit
 			}
 			// The value caption is drawn only on horizontal sliders, and CachedText is used
 			// without a null check.
-			if (control.ShowValue && control.Orientation == SliderOrientation.Horizontal)
+			if (control.ShowValue && control.Orientation == Hud.Base.Layout.Orientation.Horizontal)
 			{
 				control.CachedText.MaxWidth = bounds.Width;
 				control.CachedText.MaxHeight = bounds.Height;

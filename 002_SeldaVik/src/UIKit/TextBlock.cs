@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Input;
-using SeldaVik.Hud.Base.Bounds;
 using SeldaVik.Hud.Base.Layout;
 using SharpDX;
 using SharpDX.DirectWrite;

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using SeldaVik.Core.UIKit;
 using SharpDX;
 
 namespace SeldaVik.UIKit

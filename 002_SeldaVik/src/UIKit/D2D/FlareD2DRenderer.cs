@@ -10,7 +10,6 @@ using SeldaVik.Hud.Base.Layout;
 using SeldaVik.Hud.Base.Shapes;
 using SeldaVik.Hud.Base.Text;
 using SeldaVik.UIKit.D2D.Settings;
-using SeldaVik.UIKit.Primitives;
 
 namespace SeldaVik.UIKit.D2D
 {
@@ -212,7 +211,7 @@ namespace SeldaVik.UIKit.D2D
 			// None falls back to the theme border colour, Preset looks up the theme colour, and
 			// any other kind uses the custom colour.
 			Color4 color =
-				drawOptions.BrushKind == BrushKind.None ?
+				drawOptions.BrushKind == BrushKind.Default ?
 					brushes.GetColor(eCustomBrush.WidgetBorder) :
 					drawOptions.BrushKind == BrushKind.Preset ? brushes.GetColor(drawOptions.FillBrush) : drawOptions.CustomFillColor;
 			
@@ -232,7 +231,7 @@ namespace SeldaVik.UIKit.D2D
 		public void DrawEllipse(ref SharpDX.Direct2D1.Ellipse ellipse, ref DrawShapeOptions drawOptions)
 		{
 			Color4 color =
-				drawOptions.BrushKind == BrushKind.None ?
+				drawOptions.BrushKind == BrushKind.Default ?
 					brushes.GetColor(eCustomBrush.WidgetBorder) :
 					drawOptions.BrushKind == BrushKind.Preset ? brushes.GetColor(drawOptions.FillBrush) : drawOptions.CustomFillColor;
 			
@@ -263,7 +262,7 @@ namespace SeldaVik.UIKit.D2D
 		public void DrawText(string text, ref RectangleF rectangle, ref DrawTextOptions drawOptions, Hud.Base.Layout.Alignment textAlignment)
 		{
 			Color4 color =
-				drawOptions.BrushKind == BrushKind.None ?
+				drawOptions.BrushKind == BrushKind.Default ?
 					brushes.GetColor(eCustomBrush.WidgetText) :
 					drawOptions.BrushKind == BrushKind.Preset ? brushes.GetColor(drawOptions.FillBrush) : drawOptions.CustomFillColor;
 			
@@ -335,7 +334,7 @@ namespace SeldaVik.UIKit.D2D
 		public void DrawLine(Vector2 from, Vector2 to, ref DrawShapeOptions drawOptions)
 		{
 			Color4 color =
-				drawOptions.BrushKind == BrushKind.None ?
+				drawOptions.BrushKind == BrushKind.Default ?
 					brushes.GetColor(eCustomBrush.WidgetBorder) :
 					drawOptions.BrushKind == BrushKind.Preset ? brushes.GetColor(drawOptions.FillBrush) : drawOptions.CustomFillColor;
 
