@@ -22,6 +22,21 @@ namespace SeldaVik.UIKit
         IReadOnlyList<TItem> data;
 
         public StackPanel<Label> Values {  get { return values; } }
+
+        /// <summary>
+        /// Starts with the index column shown and elementCount empty rows.
+        /// </summary>
+        public ArrayViewer(int elementCount)
+        {
+            indices = new StackPanel<Label>(Orientation.Vertical);
+            values = new StackPanel<Label>(Orientation.Vertical);
+            formatter = item => Convert.ToString(item);
+            data = new TItem[0];
+            showIndex = true;
+            AddChild(indices);
+            AddChild(values);
+            ElementCount = elementCount;
+        }
         
         public bool ShowIndex
         {

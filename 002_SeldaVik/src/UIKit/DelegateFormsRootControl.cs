@@ -168,13 +168,13 @@ namespace SeldaVik.UIKit
         /// </summary>
         private void ControlGotFocus(object sender, EventArgs e)
         {
-            InteractionContext.Keyboard.ReleaseFocus(forced: true);
+            InteractionContext.Keyboard.ReleaseFocus(sendSignal: true);
             InteractionContext.Mouse.ReleaseCapture();
         }
 
         private void ControlLostFocus(object sender, EventArgs e)
         {
-            InteractionContext.Keyboard.ReleaseFocus(forced: true);
+            InteractionContext.Keyboard.ReleaseFocus(sendSignal: true);
             InteractionContext.Mouse.ReleaseCapture();
         }
 

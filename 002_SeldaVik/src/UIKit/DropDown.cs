@@ -40,7 +40,7 @@ namespace SeldaVik.UIKit
             this.Name = "";
             this.ShowName = true;
             this.arrayView = new ArrayViewer<string>(maxElementCount);
-            this.resultList = new ResultList<string>(maxElementCount);
+            this.resultList = new ResultList<string>(maxElementCount, s => s);
             arrayView.ShowIndex = false;
 
 
@@ -153,7 +153,7 @@ namespace SeldaVik.UIKit
             {
 
                 this.arrayView.Values.Children[i].BackgroundBrush =
-                    i == resultList.SelectedRangeIndex ? eCustomBrush.WhiteRed : eCustomBrush.White;
+                    i == resultList.SelectedRangeIndex ? eCustomBrush.WidgetSelectionBackGround : eCustomBrush.WidgetBackground;
                 this.arrayView.Values.Children[i].Text = this.resultList.DisplayData[i];
                 this.arrayView.Values.Children[i].IsVisible = i < resultList.ElementCount;
 

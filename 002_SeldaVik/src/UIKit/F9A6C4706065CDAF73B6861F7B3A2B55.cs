@@ -474,7 +474,7 @@ namespace SeldaVik.UIKit
 			{
 				num = Math.Max(num, minStepSize.Value);
 			}
-			renderer.Move(currentTransform.X, currentTransform.Y, relative: true);
+			renderer.Move(currentTransform.X, currentTransform.Y, absolute: false);
 			RectangleF bounds = valueDragButton.Bounds;
 			// The readout box sits 2 px right of the drag button and is four button widths wide.
 			bounds.X += bounds.Width + 2f;
@@ -809,7 +809,7 @@ namespace SeldaVik.UIKit
 					children[i].Validate();
 					// Cyclic, so Shift+Tab on the first element goes to the last.
 					ValueEditor valueEditor = children.PreviousCyclic(i);
-					InteractionContext.Keyboard.Focus(valueEditor.TextField, fireEvents: true);
+					InteractionContext.Keyboard.Focus(valueEditor.TextField, sendSignal: true);
 					// Selecting all lets typing replace the old value directly.
 					valueEditor.TextField.SelectAll();
 					break;
@@ -826,7 +826,7 @@ namespace SeldaVik.UIKit
 					children[i].Validate();
 					// Cyclic, so Tab on the last element wraps to the first.
 					ValueEditor valueEditor = children.NextCyclic(i);
-					InteractionContext.Keyboard.Focus(valueEditor.TextField, fireEvents: true);
+					InteractionContext.Keyboard.Focus(valueEditor.TextField, sendSignal: true);
 					valueEditor.TextField.SelectAll();
 					break;
 				}

@@ -60,7 +60,7 @@ namespace SeldaVik.UIKit
         public LabelStatus(Vector2 origin) : base(origin, Orientation.Horizontal)
         {
 
-            toggleButton = new ToggleButton("", 0, 0);
+            toggleButton = new ToggleButton("", 0, 0, false);
             // Disabled so the status can be set only through code, not by clicking.
             toggleButton.Enabled = false;
             label = new Label("", 0, 0, "");

@@ -119,7 +119,7 @@ namespace SeldaVik.UIKit
 
         protected override FlopButton CreateControl(float x, float y, int index)
         {
-            var fb = new FlopButton("", new RectangleF((float)x, (float)y, 20, 20));
+            var fb = new FlopButton("", new RectangleF((float)x, (float)y, 20, 20), false);
             fb.ValueChanged += ButtonValueChanged;
             fb.ShowCaption = showCaption;
             fb.UserData = index;

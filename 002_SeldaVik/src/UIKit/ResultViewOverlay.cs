@@ -64,7 +64,7 @@ namespace SeldaVik.UIKit {
         /// </summary>
         public void Refresh() {
             for (int i = 0; i < resultList.MaxDisplayElements; i++) {
-                arrayView.Values.Children[i].BackgroundBrush = (i == resultList.SelectedRangeIndex) ? eCustomBrush.WidgetSelectedBackground : eCustomBrush.WidgetBackground;
+                arrayView.Values.Children[i].BackgroundBrush = (i == resultList.SelectedRangeIndex) ? eCustomBrush.WidgetSelectionBackGround : eCustomBrush.WidgetBackground;
                 arrayView.Values.Children[i].Text = resultList.DisplayData[i];
                 arrayView.Values.Children[i].IsVisible = i < resultList.ElementCount;
             }

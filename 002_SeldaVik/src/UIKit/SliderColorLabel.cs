@@ -11,6 +11,7 @@ namespace SeldaVik.UIKit
     using System.Text;
     using System.Windows.Forms;
     using Point = System.Drawing.Point;
+    using RectangleF = SharpDX.RectangleF;
 
     [ComVisible(false)]
     public class SliderColorLabel : SingleControlBase
@@ -196,7 +197,7 @@ namespace SeldaVik.UIKit
                 stb.Append(" A: " + Math.Round(colorHsv.Alpha, 2).ToString());
 
                 renderer.DrawText(stb.ToString(),
-                    position, Alignment.Upper,
+                    position, Alignment.TopCenter,
                     colorHsv.Blue > 0.5f ? Color4.Black : Color4.White);
             }
         } 
