@@ -75,7 +75,7 @@ namespace SeldaVik.UIKit
                 {
                     // The trailing backslash marks DefaultDirectory as a folder, so the stored
                     // path is relative to it, for example "tex\\a.png".
-                    path = PathNetCore.GetRelativePath(DefaultDirectory + "\\", path);
+                    path = System.IO.PathNetCore.GetRelativePath(DefaultDirectory + "\\", path);
                 }
 
                 if (Value != path)
