@@ -19,8 +19,8 @@ namespace SeldaVik.UIKit
 			{
 				return;
 			}
-			hBitmap = CreateBitmap(r.Target, new Size2(w, 1));
-			vBitmap = CreateBitmap(r.Target, new Size2(1, w));
+			hBitmap = CreateBitmap(r.Target, new Size2(w, 1), colorTable);
+			vBitmap = CreateBitmap(r.Target, new Size2(1, w), colorTable);
 			var properties = new BitmapBrushProperties
 			{
 				ExtendModeX = ExtendMode.Clamp,
@@ -31,9 +31,12 @@ namespace SeldaVik.UIKit
 			verticalBrush = new BitmapBrush(r.Target, vBitmap, properties);
 		}
 
-		private Bitmap CreateBitmap(RenderTarget target, Size2 size)
+		/// <summary>
+		/// A bitmap of the given size from the colours, row by row.
+		/// </summary>
+		internal static Bitmap CreateBitmap(RenderTarget target, Size2 size, Color[] colors)
 		{
-			using (var data = DataStream.Create(colorTable, true, false))
+			using (var data = DataStream.Create(colors, true, false))
 			{
 				return new Bitmap(target, size, new DataPointer(data.DataPointer, (int)data.Length), size.Width * 4,
 					new BitmapProperties(new PixelFormat(Format.R8G8B8A8_UNorm, AlphaMode.Premultiplied)));

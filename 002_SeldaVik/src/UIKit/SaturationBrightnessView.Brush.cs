@@ -1,9 +1,6 @@
 using SeldaVik.UIKit.D2D;
 using SharpDX;
 using SharpDX.Direct2D1;
-using SharpDX.DXGI;
-using AlphaMode = SharpDX.Direct2D1.AlphaMode;
-using PixelFormat = SharpDX.Direct2D1.PixelFormat;
 
 namespace SeldaVik.UIKit
 {
@@ -24,11 +21,7 @@ namespace SeldaVik.UIKit
 			colorTable[1] = (Color)baseColor;
 			colorTable[2] = Color.Black;
 			colorTable[3] = Color.Black;
-			using (var data = DataStream.Create(colorTable, true, false))
-			{
-				bitmap = new Bitmap(r.Target, new Size2(2, 2), new DataPointer(data.DataPointer, (int)data.Length), 2 * 4,
-					new BitmapProperties(new PixelFormat(Format.R8G8B8A8_UNorm, AlphaMode.Premultiplied)));
-			}
+			bitmap = HueSliderView.CreateBitmap(r.Target, new Size2(2, 2), colorTable);
 			brush = new BitmapBrush(r.Target, bitmap, new BitmapBrushProperties
 			{
 				ExtendModeX = ExtendMode.Clamp,

@@ -4,24 +4,19 @@ using SeldaVik.Hud.Base.Layout;
 namespace SeldaVik.Hud.Base.Text
 {
 	/// <summary>
-	/// Extension methods for DirectWrite text formats and layouts.
+	/// Extension methods for DirectWrite text formats.
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible(false)]
 	public static class TextFormatExtensions
 	{
 		/// <summary>
-		/// Sets the horizontal and vertical alignment of the format from one alignment value.
+		/// Sets the horizontal and vertical alignment of a format, or of a layout, from one
+		/// alignment value.
 		/// </summary>
 		public static void ApplyAlignment(this TextFormat textFormat, Alignment alignment)
 		{
 			textFormat.TextAlignment = ToTextAlignment(alignment.Horizontal());
 			textFormat.ParagraphAlignment = ToParagraphAlignment(alignment.Vertical());
-		}
-
-		public static void ApplyAlignment(this TextLayout textLayout, Alignment alignment)
-		{
-			textLayout.TextAlignment = ToTextAlignment(alignment.Horizontal());
-			textLayout.ParagraphAlignment = ToParagraphAlignment(alignment.Vertical());
 		}
 
 		private static TextAlignment ToTextAlignment(HorizontalAlignmnent alignment)
