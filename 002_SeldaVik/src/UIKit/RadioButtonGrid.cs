@@ -6,7 +6,6 @@ using SharpDX;
 using SharpDX.Mathematics.Interop;
 using SeldaVik.Core.Input;
 using SeldaVik.Hud.Base;
-using SeldaVik.Hud.Base.Renderer;
 
 namespace SeldaVik.UIKit
 {
@@ -120,7 +119,7 @@ namespace SeldaVik.UIKit
 
         protected override FlopButton CreateControl(float x, float y, int index)
         {
-            var fb = new FlopButton("", new RectangleF((float)x, (float)y, 20, 20));
+            var fb = new FlopButton("", new RectangleF((float)x, (float)y, 20, 20), false);
             fb.ValueChanged += ButtonValueChanged;
             fb.ShowCaption = showCaption;
             fb.UserData = index;

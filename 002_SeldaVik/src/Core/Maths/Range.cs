@@ -1,11 +1,9 @@
-using System.Runtime.InteropServices;
-
 namespace SeldaVik.Core.Maths
 {
     /// <summary>
-    /// A minimum and a maximum value, both open to change.
+    /// A pair of bounds; whether MaximumValue is inside the range is up to the user.
     /// </summary>
-    [ComVisible(false)]
+    [System.Runtime.InteropServices.ComVisible(false)]
     public struct Range<T>
     {
         public T MinimumValue;

@@ -7,6 +7,7 @@ using SharpDX;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Interop;
 
 namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 {
@@ -49,6 +50,8 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
         public Dispatcher CustomDispatcher;
 
+        public int FrameIndex;
+
         public Plane? ClipPlane;
 
         public Direct3D11GraphicsContext GraphicsContext
@@ -71,6 +74,29 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
         Camera defaultCamera;
         RenderPhaseType renderPhase;
+
+        /// <summary>
+        /// Creates the camera, world, opacity and frame-size buffers. A default camera and an
+        /// opacity of 1 are the base entries of their stacks.
+        /// </summary>
+        public RenderLayerContext(Direct3D11GraphicsDevice graphicsDevice, Direct3D11GraphicsContext graphicsContext)
+        {
+            this.graphicsDevice = graphicsDevice;
+
+            cameraBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<CameraConstantBuffer>();
+            worldBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
+            opacityBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<float>();
+            textureSizeBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector4>();
+
+            graphicsContext.WriteConstantBuffer(worldBuffer, Matrix.Identity);
+
+            defaultCamera = new Camera();
+            cameraStack = new Stack<Camera>();
+            PushCamera(graphicsContext, defaultCamera);
+
+            opacityStack = new Stack<float>();
+            PushOpacity(graphicsContext, 1f, OpacityOperationMode.Replace);
+        }
 
         /// <summary>
         /// Every PushCamera needs a matching PopCamera; the new camera is written to the GPU buffer
@@ -130,6 +156,15 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             graphicsContext.ResourceBindings.AttachConstantBuffer(worldBuffer, 11, ResourceBindingStageFlags.All);
             graphicsContext.ResourceBindings.AttachConstantBuffer(cameraBuffer, 12, ResourceBindingStageFlags.All);
             graphicsContext.ResourceBindings.AttachConstantBuffer(opacityBuffer, 10, ResourceBindingStageFlags.All);
+        }
+
+        /// <summary>
+        /// Writes the world matrix of the next draws, transposed for HLSL like the camera's.
+        /// </summary>
+        public void SetWorldMatrix(Direct3D11GraphicsContext graphicsContext, ref Matrix world)
+        {
+            Matrix transposed = Matrix.Transpose(world);
+            graphicsContext.WriteConstantBuffer(worldBuffer, ref transposed);
         }
 
         void WriteCamera(Direct3D11GraphicsContext graphicsContext)

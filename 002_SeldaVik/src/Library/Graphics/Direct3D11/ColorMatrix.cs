@@ -1,8 +1,10 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
+using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;
@@ -26,7 +28,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		}
 
 		[Metadata("flt.library.graphics.direct3d11.compositing.colormatrix", "ColorMatrix", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help="")]
-		[Operator(ExecuteWhenDisabled = false)]
+		[Operator(false)]
 		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Apply(
 			[Default(true)]bool enabled,

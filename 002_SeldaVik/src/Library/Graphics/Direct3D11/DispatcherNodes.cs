@@ -6,7 +6,6 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
-using SeldaVik.Common.Numerics;
 using SeldaVik.Core.Maths.Surfaces;
 
 using SeldaVik.Runtime.Attributes;
@@ -35,8 +34,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcher", "Dispatcher", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcher", "Dispatcher", "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcher(
             [Default(1)] int groupX,
@@ -49,8 +48,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(groupX, groupY, groupZ));
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherX", "DispatcherX", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherX", "DispatcherX", "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherX(
             [Default(1)] int countX,
@@ -63,8 +62,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(countX, groupSizeX), 1, 1));
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherXY", "DispatcherXY", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherXY", "DispatcherXY", "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXY(
             [Default(1)]  int countX,
@@ -78,8 +77,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(countX, groupSizeX), MathUtils.iDivUp(countY, groupSizeY), 1));
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyz", "DispatcherXYZ", Category = "Direct3D11", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyz", "DispatcherXYZ", "Direct3D11", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZ(
             [Default(1)]  int countX,
@@ -93,8 +92,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(countX, groupSizeX), MathUtils.iDivUp(countY, groupSizeY), MathUtils.iDivUp(countZ, groupSizeZ))); 
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyzuniform", "DispatcherXYZ", Category = "Direct3D11", SubCategory = "Uniform", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyzuniform", "DispatcherXYZ", "Direct3D11", SubCategory = "Uniform", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZUniform(
             [Default(1)]  int count,
@@ -107,8 +106,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return new SeldaVik.Graphics.Direct3D11.Dispatcher(new Int3(MathUtils.iDivUp(count, groupSize), MathUtils.iDivUp(count, groupSize), MathUtils.iDivUp(count, groupSize))); 
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyztexture3d", "DispatcherXYZ", Category = "Direct3D11", SubCategory = "Texture3D", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.dispatcherxyztexture3d", "DispatcherXYZ", "Direct3D11", SubCategory = "Texture3D", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Dispatcher CreateDispatcherXYZTexture3d(
             SeldaVik.Graphics.Direct3D11.Texture3dReadView texture,

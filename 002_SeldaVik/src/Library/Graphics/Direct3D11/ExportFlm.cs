@@ -5,9 +5,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Common.Diagnostics;
 
-using Material = SeldaVik.Core.Graphics.Material.Material;
 using SeldaVik.Graphics.Direct3D11;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
@@ -30,8 +28,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         /// <summary>
         /// Returns true only after the file is written; false means nothing was written.
         /// </summary>
-        [Metadata("flt.library.graphics.direct3d11.geometry.exportflm", "MeshExporter", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(ForceInvokationInNodeContext = Internal.ATrue, SpreadMode = Internal.AFalse)]
+        [Metadata("flt.library.graphics.direct3d11.geometry.exportflm", "MeshExporter", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(true)]
         [FlowControl("Apply", false)]
         public bool ObjExporter(
             [StringType(Runtime.StringType.FileSave)] String path,
