@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using SharpDX;
+using SeldaVik.Core.Maths.Spatial;
 
 namespace SeldaVik.Core.Graphics
 {
@@ -40,8 +41,8 @@ namespace SeldaVik.Core.Graphics
         /// </summary>
         public static void FitBoundingBox(this Camera camera, BoundingBox boundingBox)
         {
-            Vector3 center = boundingBox.Center;
-            var distance = boundingBox.GetCorners().Select(x => Vector3.Distance(x, boundingBox.Center)).Max();
+            Vector3 center = boundingBox.Center();
+            var distance = boundingBox.GetCorners().Select(x => Vector3.Distance(x, boundingBox.Center())).Max();
 
             AngleSingle fov = new AngleSingle(camera.FieldOfView, AngleType.Degree);
 
@@ -50,7 +51,7 @@ namespace SeldaVik.Core.Graphics
 
             var distanceFromCenter = camera.Direction;
 
-            var position = boundingBox.Center;
+            var position = boundingBox.Center();
             position -= distanceFromCenter * ((float)d);
 
             camera.Position = position;

@@ -1,5 +1,6 @@
 using System;
 using SharpDX;
+using SeldaVik.Core.Maths.Spatial;
 
 namespace SeldaVik.Core.Maths
 {
@@ -17,12 +18,12 @@ namespace SeldaVik.Core.Maths
             // Works on a copy moved so the box center is the origin; the struct's own points are
             // left unchanged.
             var tri = this;
-            tri.p1 -= aabb.Center;
-            tri.p2 -= aabb.Center;
-            tri.p3 -= aabb.Center;
+            tri.p1 -= aabb.Center();
+            tri.p2 -= aabb.Center();
+            tri.p3 -= aabb.Center();
 
             // Half sizes, because the box projection radius is measured from its center.
-            Vector3 aabbExtents = aabb.Size * 0.5f;
+            Vector3 aabbExtents = aabb.Size() * 0.5f;
 
             // Edges are normalized; a degenerate triangle with two equal points gives a NaN
             // direction, and a NaN comparison is never greater than r, so that axis never

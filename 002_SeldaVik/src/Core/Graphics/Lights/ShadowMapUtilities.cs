@@ -1,4 +1,5 @@
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Spatial;
 using SharpDX;
 
 namespace SeldaVik.Core.Graphics.Lights

@@ -3,30 +3,30 @@ namespace SeldaVik.Core.Graphics.RenderPipeline
     public static class RenderPipelineUtilities
     {
         /// <summary>
-        /// Returns false only for a Required and Forbidden clash. The enabled flag is true only
-        /// when neither side is Forbidden. For example, Optional with Optional gives enabled.
+        /// Returns false only for a Required and Disabled clash. The enabled flag is true only
+        /// when neither side is Disabled. For example, Optional with Optional gives enabled.
         /// </summary>
         private static bool TryMatchRequirement(FeatureRequirement r1, FeatureRequirement r2, out bool enabled)
         {
             enabled = false;
-            if (r1 == FeatureRequirement.Required && r2 == FeatureRequirement.Forbidden)
+            if (r1 == FeatureRequirement.Required && r2 == FeatureRequirement.Disabled)
             {
                 return false;
             }
-            else if (r1 == FeatureRequirement.Forbidden && r2 == FeatureRequirement.Required)
+            else if (r1 == FeatureRequirement.Disabled && r2 == FeatureRequirement.Required)
             {
                 return false;
             }
-            else if (r1 == FeatureRequirement.Forbidden && r2 == FeatureRequirement.Forbidden)
+            else if (r1 == FeatureRequirement.Disabled && r2 == FeatureRequirement.Disabled)
             {
-                // A Forbidden on either side disables the feature while still counting as a match.
+                // A Disabled on either side disables the feature while still counting as a match.
                 return true;
             }
-            else if (r1 == FeatureRequirement.Optional && r2 == FeatureRequirement.Forbidden)
+            else if (r1 == FeatureRequirement.Optional && r2 == FeatureRequirement.Disabled)
             {
                 return true;
             }
-            else if (r1 == FeatureRequirement.Forbidden && r2 == FeatureRequirement.Optional)
+            else if (r1 == FeatureRequirement.Disabled && r2 == FeatureRequirement.Optional)
             {
                 return true;
             }
