@@ -92,7 +92,7 @@ namespace SeldaVik.Core
             return index % count;
         }
 
-        public static void DisposeIfNeeded(object obj) 
+        public static void DisposeIfNeeded(this object obj) 
         {
             if (obj != null && obj is IDisposable)
             {

@@ -70,7 +70,7 @@ namespace SeldaVik.Core.Reflection
         /// <summary>
         /// Only the MethodInfo is returned; argument values written in the lambda are ignored.
         /// </summary>
-        public static MethodInfo SelectMethod(Expression<Action> methodSelector)
+        public static MethodInfo SelectMethod(this Expression<Action> methodSelector)
         {
             if (methodSelector == null)
                 throw new ArgumentNullException("methodSelector");
