@@ -9,8 +9,9 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
 {
     /// <summary>
     /// Evaluates the registered nodes of a patch once per frame. A node first pulls the nodes linked
-    /// to its sink pins; nodes registered with alwaysRun are the ones a frame starts from. A node
-    /// whose container has flow control switched off is skipped.
+    /// to its sink pins (of a lazy node only the inputs it needs after PreEvaluate); nodes
+    /// registered with alwaysRun are the ones a frame starts from. A node whose container has flow
+    /// control switched off is skipped.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
     public class SimplePatchEvaluator<TContainer> : INodeTimingRecorder where TContainer : class, INodeContainer
@@ -80,16 +81,16 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                 return;
             entry.Frame = frame;
 
+            var lazy = entry.Node.NodeInstance as ILazyEvaluator;
             foreach (var pin in entry.Node.Pins)
+                if (pin.Direction == PinDirection.Sink && (lazy == null || !lazy.IsLazy(pin.RawInstance)))
+                    Pull(pin);
+            if (lazy != null)
             {
-                if (pin.Direction != PinDirection.Sink)
-                    continue;
-                foreach (var connected in pin.ConnectedPins)
-                {
-                    Entry upstream;
-                    if (connected.ParentNode != null && nodes.TryGetValue(connected.ParentNode, out upstream))
-                        Run(upstream);
-                }
+                lazy.PreEvaluate();
+                foreach (var pin in entry.Node.Pins)
+                    if (pin.Direction == PinDirection.Sink && lazy.IsLazy(pin.RawInstance) && lazy.NeedsUpdate(pin.RawInstance))
+                        Pull(pin);
             }
 
             var flow = entry.Container as IFlowControl;
@@ -104,6 +105,16 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
             }
             else
                 entry.Evaluate();
+        }
+
+        void Pull(IPin pin)
+        {
+            foreach (var connected in pin.ConnectedPins)
+            {
+                Entry upstream;
+                if (connected.ParentNode != null && nodes.TryGetValue(connected.ParentNode, out upstream))
+                    Run(upstream);
+            }
         }
 
         public void AppendTiming(INode node)
