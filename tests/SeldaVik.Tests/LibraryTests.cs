@@ -1,0 +1,249 @@
+using System;
+using System.Linq;
+using SeldaVik.API;
+using SeldaVik.Core.Collections;
+using SeldaVik.Library.Animation;
+using SeldaVik.Library.Collections.Spreads;
+using SeldaVik.Library.Generic;
+using SeldaVik.Library.Maths;
+using SeldaVik.Library.Strings;
+using SeldaVik.Library.Timing;
+using SeldaVik.Runtime;
+using SharpDX;
+using Xunit;
+
+namespace SeldaVik.Tests
+{
+	public class LibraryMathsTests
+	{
+		[Fact]
+		public void Transform3dScalesThenRotatesThenTranslates()
+		{
+			var m = Transforms.Transform3d(new Vector3(10, 0, 0), new Vector3(2, 2, 2), new Vector3(0, 90, 0));
+			var p = Vector3.TransformCoordinate(new Vector3(1, 0, 0), m);
+			Assert.Equal(10f, p.X, 3);
+			Assert.Equal(0f, p.Y, 3);
+			Assert.Equal(-2f, p.Z, 3);
+
+			var back = Vector3.TransformCoordinate(p, Transforms.Invert(m));
+			Assert.Equal(1f, back.X, 3);
+			Assert.Equal(4f, Transforms.UniformScale(Transforms.Identity(), 4f).M22);
+		}
+
+		[Fact]
+		public void EulerSetAndGetRoundTripInDegrees()
+		{
+			var q = Quaternions.EulerSet(30f, -60f, 45f);
+			Quaternions.EulerGet(q, out float pitch, out float yaw, out float roll);
+			Assert.Equal(30f, pitch, 2);
+			Assert.Equal(-60f, yaw, 2);
+			Assert.Equal(45f, roll, 2);
+		}
+
+		[Theory]
+		[InlineData(0.5f, 0f, 1f, 10f, 0f, 5f)]
+		[InlineData(2f, 0f, 1f, 10f, 0f, 0f)]
+		[InlineData(-1f, 0f, 1f, 10f, 0f, 10f)]
+		[InlineData(3f, 1f, 1f, 0f, 10f, 0f)]
+		public void MapClampClampsToTheOrderedOutputRangeAndZeroWidthGivesZero(float input, float inMin, float inMax, float outMin, float outMax, float expected)
+		{
+			Assert.Equal(expected, ValueMaps.MapClamp(input, inMin, inMax, outMin, outMax), 4);
+		}
+
+		[Theory]
+		[InlineData(-1, 4, 3f)]
+		[InlineData(9, 4, 1f)]
+		[InlineData(5, 0, 0f)]
+		public void SliceIndexWrapsNegativeAndLargeIndices(int index, int count, float expected)
+		{
+			Assert.Equal(expected, Arithmetic.SliceIndex(index, count));
+		}
+
+		[Fact]
+		public void MatrixElementIndexWrapsModulo16()
+		{
+			var m = Matrix.Translation(1, 2, 3);
+			Assert.Equal(m.M44, Transforms.GetElement(m, -1));
+			Assert.Equal(m.M11, Transforms.GetElement(m, 16));
+		}
+	}
+
+	public class LibraryVectorJoinTests
+	{
+		[Fact]
+		public void JoinsPlaceTheirComponentsAndSplitsReadThemBack()
+		{
+			Assert.Equal(new Vector3(1, 5, 2), VectorsJoin.Vector3dxYzJoin(new Vector2(1, 2), 5));
+			Assert.Equal(new Vector3(1, 2, 3), VectorsJoin.Vector3dJoin(1, 2, 3));
+
+			VectorsSplit.Size2Split(VectorsJoin.Size2dJoin(640, 480), out int x, out int y);
+			Assert.Equal(640, x);
+			Assert.Equal(480, y);
+		}
+
+		[Fact]
+		public void TransformCoordinateVectorAppliesTheWholeMatrix()
+		{
+			var p = Vectors3Ops.TransformCoordinateVector(Matrix.Scaling(2) * Matrix.Translation(1, 0, 0), new Vector3(1, 1, 1));
+			Assert.Equal(new Vector3(3, 2, 2), p);
+		}
+	}
+
+	public class LibraryCollectionsTests
+	{
+		private static T[] Slices<T>(Spread<T> spread)
+		{
+			return spread.Buffer.Take(spread.SliceCount).ToArray();
+		}
+
+		[Fact]
+		public void SelectRepeatsEachItemAndClampsNegativeCounts()
+		{
+			var output = new Spread<string>();
+			var former = new Spread<int>();
+			SpreadOperations.Select(new Spread<string>(new[] { "a", "b", "c" }), new Spread<int>(new[] { 2, -1, 1 }), ref output, ref former);
+			Assert.Equal(new[] { "a", "a", "c" }, Slices(output));
+			Assert.Equal(new[] { 0, 0, 2 }, Slices(former));
+
+			SpreadOperations.Select(new Spread<string>(), new Spread<int>(), ref output, ref former);
+			Assert.Equal(0, output.SliceCount);
+			Assert.Equal(0, former.SliceCount);
+		}
+
+		[Fact]
+		public void ConcatScalarKeepsArgumentOrder()
+		{
+			var output = new Spread<int>();
+			SpreadOperations.ConcatScalar(ref output, 3, 1, 2);
+			Assert.Equal(new[] { 3, 1, 2 }, Slices(output));
+		}
+
+		[Fact]
+		public void ElementAtWrapsTheIndexAndEmptyListsGiveDefault()
+		{
+			var list = new[] { 10, 20, 30 };
+			Assert.Equal(30, Add.ElementAt(list, -1));
+			Assert.Equal(20, Add.ElementAt(list, 4));
+			Assert.Equal(0, Add.ElementAt(new int[0], 2));
+			Assert.Equal(0, Add.ElementAt<int>(null, 2));
+			Assert.Equal(0, Add.Count<int>(null));
+			Assert.Equal(3, Add.Count(list));
+		}
+
+		[Theory]
+		[InlineData(new float[] { 10, 3, 2 }, 5f, 60f)]
+		[InlineData(new float[0], 0f, 1f)]
+		public void GroupArithmeticFoldsAllInputs(float[] inputs, float difference, float product)
+		{
+			Assert.Equal(difference, GroupArithmetic.SubtractValue(inputs));
+			Assert.Equal(product, GroupArithmetic.MultiplyValue(inputs));
+		}
+
+		[Fact]
+		public void StaticValuePassesTheSameObject()
+		{
+			var o = new object();
+			Static.StaticValue(o, out object output);
+			Assert.Same(o, output);
+		}
+	}
+
+	public class LibraryStringsTests
+	{
+		[Fact]
+		public void JoinPutsTheSeparatorOnlyBetweenItems()
+		{
+			Assert.Equal("a-b-c", StringArraysFunctions.Join("-", "a", "b", "c"));
+			Assert.Equal("", StringArraysFunctions.Join("-"));
+			Assert.Equal("", StringArraysFunctions.Join((string[])null, ","));
+		}
+	}
+
+	public class LibraryTimingTests
+	{
+		private class FrameContext : IFlareContext
+		{
+			public AppMode AppMode => default(AppMode);
+			public TimeSpan Time { get; set; }
+			public TimeSpan Elapsed => TimeSpan.Zero;
+			public Core.ILogger LogConsole => null;
+			public event EventHandler OnBeginFrame;
+			public event EventHandler OnEndEvaluate;
+			public event EventHandler OnTimeSet;
+			public event EventHandler OnEndFrame;
+			public TimeSpan EvaluationTime => TimeSpan.Zero;
+			public bool IsTimeExternallyControlled { get; set; }
+			public void RegisterEndFrameAction(Action action) { }
+
+			public TimeSpan RunFrame()
+			{
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				OnBeginFrame?.Invoke(this, EventArgs.Empty);
+				OnEndFrame?.Invoke(this, EventArgs.Empty);
+				return watch.Elapsed;
+			}
+		}
+
+		[Fact]
+		public void FrameLimiterHoldsTheFrameUntilItsDurationOnlyWhenEnabled()
+		{
+			var context = new FrameContext();
+			using (var limiter = new FrameLimiterNode(context))
+			{
+				limiter.Do(true, 50f);
+				Assert.True(context.RunFrame().TotalMilliseconds >= 19.0);
+
+				limiter.Do(false, 1f);
+				Assert.True(context.RunFrame().TotalMilliseconds < 500.0);
+			}
+			Assert.True(context.RunFrame().TotalMilliseconds < 500.0);
+		}
+
+		[Fact]
+		public void StopwatchStartsAtZeroScalesBySpeedAndSkipsPausedTime()
+		{
+			var watch = new FloatTimeAnimations();
+			Assert.Equal(0f, watch.Stopwatch(5f, true, 2f));
+			Assert.Equal(2f, watch.Stopwatch(6f, true, 2f));
+			Assert.Equal(2f, watch.Stopwatch(9f, false, 2f));
+			Assert.Equal(4f, watch.Stopwatch(10f, true, 2f));
+			Assert.Equal(0f, watch.Stopwatch(11f, true, 2f, reset: true));
+		}
+	}
+
+	public class LibraryAnimationTests
+	{
+		[Fact]
+		public void FirstFrameIsTrueOnceThenFollowsForce()
+		{
+			var node = new BoolAnimations();
+			Assert.True(node.FirstFrame(false));
+			Assert.False(node.FirstFrame(false));
+			Assert.True(node.FirstFrame(true));
+		}
+
+		[Fact]
+		public void LinearFilterStartsAtTheInputAndMovesTowardsTheTarget()
+		{
+			var filter = new LinearFilterLibrary2();
+			var start = filter.Filter(TimeSpan.Zero, Vector3.Zero, 1f);
+			Assert.Equal(Vector3.Zero, start);
+
+			var half = filter.Filter(TimeSpan.FromSeconds(0.5), new Vector3(10, 0, 0), 1f);
+			Assert.InRange(half.X, 0.01f, 9.99f);
+
+			var reset = filter.Filter(TimeSpan.FromSeconds(0.6), new Vector3(-3, 0, 0), 1f, true);
+			Assert.Equal(new Vector3(-3, 0, 0), reset);
+		}
+
+		[Fact]
+		public void RandomHoldsItsLastValueWhileDisabled()
+		{
+			var node = new Randomize();
+			Assert.Equal(0f, node.Random(false));
+			var value = node.Random(true);
+			Assert.InRange(value, 0f, 1f);
+			Assert.Equal(value, node.Random(false));
+		}
+	}
+}
