@@ -9,6 +9,7 @@ using SeldaVik.Core.IO;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.API;
 using SeldaVik.Runtime;
 using System.Runtime.InteropServices;
