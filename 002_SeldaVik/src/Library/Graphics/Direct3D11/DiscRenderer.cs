@@ -46,7 +46,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             }
 
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<DiscShaders>(SchaderCollectionStorage.Default);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<DiscShaders>(Core.Graphics.SchaderCollectionStorage.Default);
         }
 
         [Operator(false)]
