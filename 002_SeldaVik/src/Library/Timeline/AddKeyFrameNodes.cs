@@ -28,7 +28,7 @@ namespace SeldaVik.Library.Timeline
 		{
 			if (track.SliceCount > 0 && track[0] != null)
 			{
-				var maxSize = time.SpreadMax(value);
+				var maxSize = SpreadUtilities.SpreadMax(time, value);
 
 				var tr = track[0];
 

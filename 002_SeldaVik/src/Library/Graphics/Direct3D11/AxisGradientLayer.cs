@@ -99,7 +99,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // The slice count is the largest of the spreads. axis is not part of it, so a shorter
             // axis spread is indexed by the spread's own wrap rules.
-            int count = geometry.SpreadMax(scale, offset, textureReadView, transform);
+            int count = SpreadUtilities.SpreadMax(geometry, scale, offset, textureReadView, transform);
 
             var ctx = layerContext.GraphicsContext;
 

@@ -48,7 +48,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			
 			// A fixed seed makes the point set reproducible for the same shape and spacing.
 			var rnd = new Random(seed);
-			var points = PoissonDiscGenerator.SampleRectangle(rectangle, minDistance, rnd: rnd).ToArray();
+			var points = PoissonDiscGenerator.SampleRectangle(rectangle, minDistance, null, rnd).ToArray();
 			// 2D samples are mapped onto the chosen plane, with elevation used as the third
 			// coordinate.
 			var arr = points.Select(p => plane.RemapFromXY(p.X, p.Y, elevation)).ToArray();
@@ -82,7 +82,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			Dispose();
 
 			var rnd = new Random(seed);
-			var points = PoissonDiscGenerator.SampleCircle(center, radius, minDistance, rnd: rnd).ToArray();
+			var points = PoissonDiscGenerator.SampleCircle(center, radius, minDistance, null, rnd).ToArray();
 			var arr = points.Select(p => plane.RemapFromXY(p.X, p.Y, elevation)).ToArray();
 			if (points.Length > 0) {
 				using (var buffer = graphicsDevice.ResourceFactory.CreateImmutableStructuredBuffer<Vector3>(arr, arr.Length))
@@ -110,7 +110,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			Dispose();
 
 			var rnd = new Random(seed);
-			var points = PoissonDiscGenerator.SampleEllipse(center, radius, minDistance, rnd: rnd).ToArray();
+			var points = PoissonDiscGenerator.SampleEllipse(center, radius, minDistance, PoissonDiscGenerator.DefaultPointsPerIteration, null, rnd).ToArray();
 			var arr = points.Select(p => plane.RemapFromXY(p.X, p.Y, elevation)).ToArray();
 			if (points.Length > 0) {
 				using (var buffer = graphicsDevice.ResourceFactory.CreateImmutableStructuredBuffer<Vector3>(arr, arr.Length))

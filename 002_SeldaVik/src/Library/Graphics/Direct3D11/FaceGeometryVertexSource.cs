@@ -82,7 +82,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
       // Loops over the longest of the three spreads, so shorter spreads are read for indices past
       // their length.
-      var count = geometry.SpreadMax(transform, textureTiling);
+      var count = SpreadUtilities.SpreadMax(geometry, transform, textureTiling);
 
       context.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
       cbuf constantBuffer = new cbuf();

@@ -75,7 +75,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
       // The longest spread sets the count, with shorter spreads read for indices past their
       // length.
-      var count = geometry.SpreadMax(transform, textureTiling);
+      var count = SpreadUtilities.SpreadMax(geometry, transform, textureTiling);
 
       context.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
 

@@ -16,6 +16,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 
 using SharpDXDevice = SharpDX.Direct3D11.Device;
+using Buffer = SharpDX.Direct3D11.Buffer;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

@@ -129,7 +129,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // The instance count is the largest of these spreads. Texture, aoFactor and tiling
             // spreads are not counted, so they are indexed by i without adding instances.
-            int instances = geometry.SpreadMax(transforms, emissiveColor, diffuseColor, metalness, roughness, reflectionInstensity,
+            int instances = SpreadUtilities.SpreadMax(geometry, transforms, emissiveColor, diffuseColor, metalness, roughness, reflectionInstensity,
                                                ambientInstensity);
             var whiteTexture = graphicsDevice.DefaultTextures.WhiteTexture;
             var context = layerContext.GraphicsContext;

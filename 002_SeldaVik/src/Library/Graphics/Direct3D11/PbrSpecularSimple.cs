@@ -108,7 +108,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // The instance count is the largest of these spreads. Texture, aoFactor and tiling
             // spreads are indexed by i but do not add instances.
-            int instances = geometry.SpreadMax(transforms, emissiveColor, diffuseColor, specularColor, roughness, reflectionInstensity,
+            int instances = SpreadUtilities.SpreadMax(geometry, transforms, emissiveColor, diffuseColor, specularColor, roughness, reflectionInstensity,
                                                ambientInstensity);
             // Slots 0 and 1 and sampler 0 are bound whether or not geometry is null.
             var context = layerContext.GraphicsContext;
