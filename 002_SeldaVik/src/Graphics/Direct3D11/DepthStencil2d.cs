@@ -154,7 +154,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// it becomes unboud to the output stage and you've finished writing to it, you can then read back from it in 
         /// a shader.
         /// </summary>
-        public static DepthStencil2d FromTextureReadWrite(Texture2D texture, ResourceTracker resourceTracker, TypelessDepthFormat depthFormat)
+        public static DepthStencil2d FromTextureReadWrite(Texture2D texture, ResourceTracker resourceTracker, TypelessDepthFormat depthFormat = TypelessDepthFormat.d24s8)
         {
             return FromTexture(texture, resourceTracker, (Format)depthFormat, allowRead: true);
         }
@@ -163,7 +163,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// Creates a <see cref="DepthStencil2d"/> for a presexisting texture that will allow you to write to it but you
         /// will never be able to read back from this texture in a shader.
         /// </summary>
-        public static DepthStencil2d FromTextureWriteOnly(Texture2D texture, ResourceTracker resourceTracker, DepthFormat depthFormat)
+        public static DepthStencil2d FromTextureWriteOnly(Texture2D texture, ResourceTracker resourceTracker, DepthFormat depthFormat = DepthFormat.d24s8)
         {
             return FromTexture(texture, resourceTracker, (Format)depthFormat, allowRead: false);
         }

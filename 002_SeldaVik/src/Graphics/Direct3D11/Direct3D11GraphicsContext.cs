@@ -599,7 +599,7 @@
 			this.deviceContext.CopyResource(source, staging);
 		}
 
-		public void CopyStructureCount(StructuredBufferWriteView writeView, WriteableRawBuffer rawBuffer, int location)
+		public void CopyStructureCount(StructuredBufferWriteView writeView, WriteableRawBuffer rawBuffer, int location = 0)
 		{
 			// Writes the hidden counter of the write view as a 32-bit value at the given byte
 			// offset in rawBuffer.
@@ -997,7 +997,7 @@
 			/// <param name="slot">A shader register slot of sampler</param>
 			/// <param name="stageFlags">Specifies what stage the sampler is attached.</param>
 			/// <exception cref="ArgumentOutOfRangeException"><em>slot</em> is greater than the maximum number of attached samplers allowed in a pipeline stage.</exception>
-			public void AttachSampler(SamplerState samplerState, int slot, ResourceBindingStageFlags stageFlags)
+			public void AttachSampler(SamplerState samplerState, int slot, ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				if(stageFlags.ContainsFlags(ResourceBindingStageFlags.Vertex))
 				{
@@ -1046,9 +1046,11 @@
 			/// <param name="buffer">Buffer object</param>
 			/// <param name="slot">Register slot</param>
 			/// <param name="stageFlags">RESOURCE_BINDING_STAGE_FLAGS</param>
-			public void AttachConstantBuffer(DynamicConstantBuffer buffer, int slot, ResourceBindingStageFlags stageFlags)
+			public ResourceBinding AttachConstantBuffer(DynamicConstantBuffer buffer, int slot, ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				this.AttachConstantBufferNative(buffer, slot, stageFlags);
+
+				return this;
 			}
 
 			/// <summary>
@@ -1057,12 +1059,12 @@
 			/// <param name="buffer">Buffer object</param>
 			/// <param name="slot">Register slot</param>
 			/// <param name="stageFlags">RESOURCE_BINDING_STAGE_FLAGS</param>
-			public void AttachConstantBuffer(ImmutableConstantBuffer buffer, int slot, ResourceBindingStageFlags stageFlags)
+			public void AttachConstantBuffer(ImmutableConstantBuffer buffer, int slot, ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				this.AttachConstantBufferNative(buffer, slot, stageFlags);
 			}
 
-			public void AttachConstantBuffer(DefaultConstantBuffer buffer, int slot, ResourceBindingStageFlags stageFlags)
+			public void AttachConstantBuffer(DefaultConstantBuffer buffer, int slot, ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				this.AttachConstantBufferNative(buffer, slot, stageFlags);
 			}
@@ -1198,10 +1200,10 @@
 			/// <param name="slot">Resource shader register slot</param>
 			/// <param name="stageFlags">RESOURCE_BINDING_STAGE_FLAGS</param>
 			/// <exception cref="ArgumentOutOfRangeException"><em>slot</em> is greater than the maximum number of attached resources allowed in a pipeline stage.</exception>
-			public void AttachBufferReadView(
+			public ResourceBinding AttachBufferReadView(
 				StructuredBufferReadView readView, 
 				int slot, 
-				ResourceBindingStageFlags stageFlags)
+				ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				// A null view binds null and so clears the slot.
 				ShaderResourceView result = readView == null ? null : readView.View;
@@ -1235,12 +1237,14 @@
 				{
 					this.deviceContext.ComputeShader.SetShaderResource(slot, result);
 				}
+
+				return this;
 			}
 
 			public void AttachBufferReadView(
 				RawBufferReadView readView,
 				int slot,
-				ResourceBindingStageFlags stageFlags)
+				ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				ShaderResourceView result = readView == null ? null : readView.View;
 
@@ -1275,14 +1279,16 @@
 				}
 			}
 
-			public void AttachBufferWriteViewCompute(
+			public ResourceBinding AttachBufferWriteViewCompute(
 				StructuredBufferWriteView writeView,
 				int slot,
-				int initialCount)
+				int initialCount = -1)
 			{
 				var result = writeView == null ? null : writeView.View;
 				// initialCount sets the counter of an append or consume buffer.
 				this.deviceContext.ComputeShader.SetUnorderedAccessView(slot, result, initialCount);
+
+				return this;
 			}
 
 			public void AttachBufferWriteViewCompute(RawBufferWriteView writeView, int slot)
@@ -1294,7 +1300,7 @@
 			public void AttachTextureReadView(
 				Texture1dReadView readView, 
 				int slot, 
-				ResourceBindingStageFlags stageFlags)
+				ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				ShaderResourceView result = readView == null ? null : readView.View;
 
@@ -1332,7 +1338,7 @@
 			public void AttachTextureReadView(
 				Texture2dReadView readView, 
 				int slot, 
-				ResourceBindingStageFlags stageFlags)
+				ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				ShaderResourceView result = readView == null ? null : readView.View;
 
@@ -1370,7 +1376,7 @@
 			public void AttachTextureReadView(
 				Texture3dReadView readView, 
 				int slot, 
-				ResourceBindingStageFlags stageFlags)
+				ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				ShaderResourceView result = readView == null ? null : readView.View;
 
@@ -1405,7 +1411,7 @@
 				}
 			}
 
-			public void DetachResourceReadView(
+			public ResourceBinding DetachResourceReadView(
 				int slot,
 				ResourceBindingStageFlags stageFlags)
 			{
@@ -1438,12 +1444,14 @@
 				{
 					this.deviceContext.ComputeShader.SetShaderResource(slot, null);
 				}
+
+				return this;
 			}
 
 			public void DetachResourceReadViews(
 				int startSlot,
 				int viewCount,
-				ResourceBindingStageFlags stageFlags)
+				ResourceBindingStageFlags stageFlags = ResourceBindingStageFlags.Compute)
 			{
 				if(stageFlags.ContainsFlags(ResourceBindingStageFlags.Vertex))
 				{
@@ -1509,10 +1517,12 @@
 				this.deviceContext.ComputeShader.SetUnorderedAccessView(slot, null);
 			}
 
-			public void DetachWriteViewCompute(int slot)
+			public ResourceBinding DetachWriteViewCompute(int slot)
 			{
 				// Passes an initial count of 0 while unbinding.
 				this.deviceContext.ComputeShader.SetUnorderedAccessView(slot, null, 0);
+
+				return this;
 			}
 
 			/// <summary>

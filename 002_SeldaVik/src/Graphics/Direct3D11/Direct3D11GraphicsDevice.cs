@@ -1,4 +1,4 @@
-using SeldaVik.Core.Collections;
+﻿using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11.Queries;
 using SeldaVik.Graphics.Direct3D11.Texture;
@@ -450,9 +450,9 @@ namespace SeldaVik.Graphics.Direct3D11
 				return new WritableVertexBuffer(device, resourceTracker, vertexSize, vertexCount, true);
 			}
 
-			public ImmutableVertexBuffer CreateImmutableVertexBuffer(int vertexSize, int vertexCount, IntPtr initialData)
+			public ImmutableVertexBuffer CreateImmutableVertexBuffer(int elementSize, int elementCount, IntPtr initialData)
 			{
-				return new ImmutableVertexBuffer(device, resourceTracker, initialData, vertexSize, vertexCount, true);
+				return new ImmutableVertexBuffer(device, resourceTracker, initialData, elementSize, elementCount, true);
 			}
 
 			public DynamicVertexBuffer CreateDynamicVertexBuffer(int vertexSize, int vertexCount)
@@ -473,9 +473,25 @@ namespace SeldaVik.Graphics.Direct3D11
 				return CreateImmutableIndexBuffer(initialData, initialData.Length);
 			}
 
-			public ImmutableIndexBuffer CreateImmutableIndexBuffer(IntPtr initialData, int indexCount, bool largeFormat)
+			/// <summary>
+			/// The first indexCount entries of the array become 32-bit indices.
+			/// </summary>
+			public ImmutableIndexBuffer CreateImmutableIndexBuffer(int[] initialData, int indexCount)
 			{
-				return new ImmutableIndexBuffer(device, resourceTracker, initialData, indexCount, largeFormat, true);
+				var handle = GCHandle.Alloc(initialData, GCHandleType.Pinned);
+				try
+				{
+					return CreateImmutableIndexBuffer(handle.AddrOfPinnedObject(), indexCount, true);
+				}
+				finally
+				{
+					handle.Free();
+				}
+			}
+
+			public ImmutableIndexBuffer CreateImmutableIndexBuffer(IntPtr initialData, int indexCount, bool fourBytesInt)
+			{
+				return new ImmutableIndexBuffer(device, resourceTracker, initialData, indexCount, fourBytesInt, true);
 			}
 
 			public ImmutableRawBuffer CreateImmutableRawBuffer(int size, IntPtr initialData, RawBufferBinding binding)
@@ -483,7 +499,7 @@ namespace SeldaVik.Graphics.Direct3D11
 				return new ImmutableRawBuffer(device, resourceTracker, initialData, size, binding);
 			}
 
-			public WriteableRawBuffer CreateWriteableRawBuffer(int size, RawBufferBinding binding, DataStream initialData)
+			public WriteableRawBuffer CreateWriteableRawBuffer(int size, RawBufferBinding binding, DataStream initialData = null)
 			{
 				return new WriteableRawBuffer(device, resourceTracker, size, binding, initialData);
 			}
@@ -567,7 +583,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			/// Mips and UAV access apply only to single-sample targets; the multisampled path
 			/// ignores both.
 			/// </summary>
-			public RenderTarget2d CreateRenderTarget(Size2 size, Format format, bool generateMips, MsaaSampleCount sampleCount, bool allowUavAccess = false)
+			public RenderTarget2d CreateRenderTarget(Size2 size, Format format, bool generateMips = false, MsaaSampleCount sampleCount = MsaaSampleCount.One, bool allowUavAccess = false)
 			{
 				if (sampleCount == MsaaSampleCount.One)
 				{
@@ -609,9 +625,9 @@ namespace SeldaVik.Graphics.Direct3D11
 				return RenderTarget3d.SingleMip(device, resourceTracker, size, depth, format, allowUAVAccess);
 			}
 
-			public RenderTarget3d CreateVolumeRenderTarget(Int3 size, Format format, bool allowUAVAccess)
+			public RenderTarget3d CreateVolumeRenderTarget(Int3 size, Format format, bool enableUnorderedAccess)
 			{
-				return RenderTarget3d.SingleMip(device, resourceTracker, new Size2(size.X, size.Y), size.Z, format, allowUAVAccess);
+				return RenderTarget3d.SingleMip(device, resourceTracker, new Size2(size.X, size.Y), size.Z, format, enableUnorderedAccess);
 			}
 
 			public RenderTarget3d CreateVolumeRenderTargetWithMips(Size2 size, int depth, Format format, bool allowUAVAccess)

@@ -60,7 +60,7 @@ namespace SeldaVik.Graphics.Direct3D11
             {
                 // The render target wrapper is disposed right after acquiring views; the acquired
                 // read and render views are what keep the texture alive.
-                using (var rt = this.graphicsDevice.ResourceFactory.CreateRenderTarget(finalOutputSize.Value, outputFormat, hasStencil: false, sampleCount: MsaaSampleCount.One, hasMipMaps: false))
+                using (var rt = this.graphicsDevice.ResourceFactory.CreateRenderTarget(finalOutputSize.Value, outputFormat, false, MsaaSampleCount.One, false))
                 {
                     this.readView = rt.AcquireReadView();
                     this.renderView = rt.AcquireRenderView();

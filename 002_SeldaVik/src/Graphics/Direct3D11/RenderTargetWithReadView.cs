@@ -41,7 +41,7 @@ namespace SeldaVik.Graphics.Direct3D11
             this.framebuffer = new FrameBufferView(renderview);
         }
 
-        public static RenderTargetWithReadView FromRenderTarget(RenderTarget2d renderTarget, bool useMipSlice)
+        public static RenderTargetWithReadView FromRenderTarget(RenderTarget2d renderTarget, bool useMipSlice = false)
         {
             Texture2dUnorderedView unorderedView = null;
             // An unordered view exists only for compute-visible targets; otherwise UnorderedView

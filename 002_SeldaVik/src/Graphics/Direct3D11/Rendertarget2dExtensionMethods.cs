@@ -50,6 +50,14 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
+        /// Creates a read/write resource access view in the render target's own format.
+        /// </summary>
+        public static Texture2dUnorderedView AcquireUnorderedView(this RenderTarget2d renderTarget)
+        {
+            return new Texture2dUnorderedView(renderTarget, renderTarget.ResourceTracker);
+        }
+
+        /// <summary>
         /// Gets an array of render views to this <see cref="RenderTarget2d"/> where each view is for a single array slice of the
         /// render target.  
         /// </summary>

@@ -73,7 +73,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// <summary>
         /// The option controls the native view flags, such as whether the view has a counter.
         /// </summary>
-        public static StructuredBufferWriteView AcquireWriteView(this WriteableStructuredBuffer structuredBuffer, StructuredBufferWriteViewOption viewOption)
+        public static StructuredBufferWriteView AcquireWriteView(this WriteableStructuredBuffer structuredBuffer, StructuredBufferWriteViewOption viewOption = StructuredBufferWriteViewOption.Default)
         {
             return new StructuredBufferWriteView(structuredBuffer, structuredBuffer.ResourceTracker, viewOption);
         }
