@@ -4,6 +4,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using System;
 using System.Collections.Concurrent;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {
@@ -53,11 +54,11 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             GpuGeometryDataStore dataStore,
             Geometry initialGeometry)
         {
-            if (!initialGeometry.TryGetView(VertexAttributes.Position.Name, out var positionUav))
+            if (!initialGeometry.TryGetReadView(GeometryLayoutPresets.PositionSemantic, out var positionUav))
             {
                 return;
             }
-            if (!initialGeometry.TryGetView(VertexAttributes.Normal.Name, out var normalUav))
+            if (!initialGeometry.TryGetReadView(GeometryLayoutPresets.NormalSemantic, out var normalUav))
             {
                 return;
             }
@@ -124,15 +125,15 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// </summary>
     public class CopyShaders : IDisposable
     {
-        [ShaderDescriptor(compiledPath: "/fx/modifiers/Copy.fx",
+        [ShaderDescriptor(effectPath: "/fx/modifiers/Copy.fx",
             entryPoint: "CS_GenerateCountBuffer", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_generatecall = null!;
 
-        [ShaderDescriptor(compiledPath: "/fx/modifiers/Copy.fx",
+        [ShaderDescriptor(effectPath: "/fx/modifiers/Copy.fx",
             entryPoint: "CS_Copy_Vertices", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_vertex = null!;
 
-        [ShaderDescriptor(compiledPath: "/fx/modifiers/Copy.fx",
+        [ShaderDescriptor(effectPath: "/fx/modifiers/Copy.fx",
             entryPoint: "CS_Copy_Indices", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_index = null!;
         public void Dispose()

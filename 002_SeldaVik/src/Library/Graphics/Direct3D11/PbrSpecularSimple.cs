@@ -1,23 +1,15 @@
 using System;
-using SeldaVik.Cameras;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Lights;
-using SeldaVik.Core.Graphics.Validation;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.DepthPrepassDeferredAmbient;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Library.Graphics.Direct3D11.Adapters;
-using SeldaVik.Lights.ImageBasedLight;
-using SeldaVik.Lights.ImageBasedLight.Pmrem;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Surfaces;
 using SharpDX;
 using SharpDX.Direct3D11;
-using PixelFormat=SeldaVik.Core.Graphics.PixelFormat;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {

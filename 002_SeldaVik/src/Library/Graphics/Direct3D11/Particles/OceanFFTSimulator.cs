@@ -5,13 +5,12 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
-using SeldaVik.Library.Internal;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Core.Utils;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.Multimedia;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {
