@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
   /// Keeps particles within an axis-aligned box after integration, either by wrapping, by resetting
   /// to the initial position, or by clamping.
   /// </summary>
-  public class Bounds : IParticleBehaviour
+  public class Bounds : IParticleBehaviour, System.IDisposable
   {
     private readonly Direct3D11GraphicsDevice graphicsDevice;
     private BoundsShaders shaders;

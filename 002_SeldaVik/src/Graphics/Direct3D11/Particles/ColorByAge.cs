@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
   /// Writes particle colour from a curve texture sampled by age. It does nothing while no curve
   /// texture is set.
   /// </summary>
-  public class ColorByAge : IParticleBehaviour
+  public class ColorByAge : IParticleBehaviour, System.IDisposable
   {
     private readonly Direct3D11GraphicsDevice graphicsDevice;
     private ColorByAgeShaders shaders;

@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Flocking behaviour: alignment, separation and cohesion driven by neighbour position and
     /// velocity. It can also steer towards an optional target buffer.
     /// </summary>
-    public class Flock : IParticleBehaviour
+    public class Flock : IParticleBehaviour, System.IDisposable
     {
         private Direct3D11GraphicsDevice graphicsDevice;
         private FlockShaders shaders;

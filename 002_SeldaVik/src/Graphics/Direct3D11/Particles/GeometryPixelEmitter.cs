@@ -14,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Rasterizes the geometry into the particle buffers: each covered pixel writes one particle
     /// through unordered access views bound on the output merger.
     /// </summary>
-    public class GeometryPixelEmitter : IParticleEmitter
+    public class GeometryPixelEmitter : IParticleEmitter, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 

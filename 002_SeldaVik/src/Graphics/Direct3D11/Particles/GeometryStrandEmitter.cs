@@ -17,7 +17,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Runs a compute pass that grows StrandResolution particles along each source vertex or random
     /// sample, following the geometry normal.
     /// </summary>
-    public class GeometryStrandEmitter : IParticleEmitter
+    public class GeometryStrandEmitter : IParticleEmitter, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 

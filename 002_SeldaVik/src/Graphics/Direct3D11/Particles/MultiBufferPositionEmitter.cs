@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     using SharpDX.Direct3D11;
     using Utilities = SeldaVik.Core.Utilities;
 
-    public class MultiBufferPositionEmitter : IParticleEmitter
+    public class MultiBufferPositionEmitter : IParticleEmitter, IDisposable
     {
 
         SeldaVik.Graphics.Direct3D11.Direct3D11GraphicsDevice graphicsDevice;

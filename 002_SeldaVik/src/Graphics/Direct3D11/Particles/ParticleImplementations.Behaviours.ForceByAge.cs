@@ -6,7 +6,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Pre-integrate behaviour that writes particle force from age, shaped by Speed and Gamma.
     /// </summary>
-    public class ForceByAge : IParticleBehaviour
+    public class ForceByAge : IParticleBehaviour, IDisposable
     {
         #region Constructors and Destructors
 

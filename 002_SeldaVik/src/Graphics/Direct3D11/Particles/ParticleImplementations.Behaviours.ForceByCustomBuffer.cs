@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Pre-integrate behaviour that scales force using the Custom attribute together with a factor
     /// buffer.
     /// </summary>
-    public class ForceByCustomBuffer : IParticleBehaviour
+    public class ForceByCustomBuffer : IParticleBehaviour, IDisposable
     {
         #region Constructors and Destructors
 

@@ -7,7 +7,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Pre-integrate behaviour that scales force with a per-emitter factor buffer.
     /// </summary>
-    public class ForceByEmitterId : IParticleBehaviour
+    public class ForceByEmitterId : IParticleBehaviour, IDisposable
     {
         #region Constructors and Destructors
 

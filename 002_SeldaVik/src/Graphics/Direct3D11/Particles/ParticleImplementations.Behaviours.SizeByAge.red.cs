@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Post-integrate behaviour that writes particle size from age. The shader is linear, or
     /// samples one or several 1D curves.
     /// </summary>
-    public class SizeByAge : IParticleBehaviour
+    public class SizeByAge : IParticleBehaviour, IDisposable
     {
         #region Constructors and Destructors
 

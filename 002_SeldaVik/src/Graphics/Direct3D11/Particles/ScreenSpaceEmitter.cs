@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Spawns one particle per pixel of the screen-space input, rebuilding position from depth and
     /// camera, with optional normal and custom ID textures.
     /// </summary>
-    public class ScreenSpaceEmitter : IParticleEmitter
+    public class ScreenSpaceEmitter : IParticleEmitter, System.IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 

@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
   /// Applies spring forces between particles along strands. It dispatches one thread group run per
   /// strand, not per particle.
   /// </summary>
-  public class StrandSpringForce : IParticleBehaviour
+  public class StrandSpringForce : IParticleBehaviour, System.IDisposable
   {
     private Direct3D11GraphicsDevice graphicsDevice;
     private SpringShaders shaders;

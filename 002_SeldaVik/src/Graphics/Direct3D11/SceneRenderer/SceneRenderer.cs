@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Dispatches to the forward or deferred renderer according to PrefferedRenderPath. Both
     /// renderers are created up front and kept alive.
     /// </summary>
-    public class SceneRenderer : ISceneRenderer
+    public class SceneRenderer : ISceneRenderer, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 
