@@ -2,6 +2,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -28,7 +29,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		}
 
 		[Metadata("flt.library.graphics.direct3d11.compositing.applygradient", "ApplyGradientLUT", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
-		[Operator(ExecuteWhenDisabled = false)]
+		[Operator(false)]
 		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Apply(
 			[Default(true)]bool enabled,

@@ -6,7 +6,6 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
-using SeldaVik.Common.Numerics;
 using SeldaVik.Core.Maths.Surfaces;
 
 using SeldaVik.Runtime.Attributes;
@@ -38,8 +37,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         #region meshes
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.rectangle", "Rectangle", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.rectangle", "Rectangle", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Rectangle(
             [Default(1.0f)] Vector2 size,
@@ -55,8 +54,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateQuad(quad, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.grid", "Grid", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.grid", "Grid", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Grid(
             [Default(1.0f)] Vector2 size,
@@ -75,8 +74,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateGrid(grid, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.icogrid", "IcoGrid", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.icogrid", "IcoGrid", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry IcoGrid(
             [Default(1.0f)] Vector2 size,
@@ -94,8 +93,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateIcoGrid(grid, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.disc", "Disc", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.disc", "Disc", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Disc(
             [Default(1.0f)] float cycles,
@@ -115,8 +114,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateDisc(disc, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.superformula2d", "Superformula2d", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.superformula2d", "Superformula2d", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry Superformula2d(
             [Default(1.0f)] float a,
@@ -154,8 +153,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateSuperformula2d(formula2d, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.roundedrectangle", "RoundedRectangle", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.roundedrectangle", "RoundedRectangle", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [IfAnyChanged]
         public SeldaVik.Graphics.Direct3D11.Geometry RoundedRectangle(
             Vector2 innerRadius,
@@ -173,8 +172,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateRoundedRectangle(roundRect, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.bezierPatch2d", "BezierPatch", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.bezierPatch2d", "BezierPatch", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public SeldaVik.Graphics.Direct3D11.Geometry BezierPatch(
             Spread<Vector2> controlPoints,
@@ -209,8 +208,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateBezierPatch(patch, buildTangents, out geometry);
         }
 
-        [Metadata("flt.library.graphics.direct3d11.primitives.bezierSurface", "BezierSurface", Category = "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.direct3d11.primitives.bezierSurface", "BezierSurface", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
         public SeldaVik.Graphics.Direct3D11.Geometry BezierSurface(
             BicubicBezierSurface surface,
             bool buildTangents = false)
