@@ -120,7 +120,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         /// </summary>
         public void Apply(Direct3D11GraphicsContext context)
         {
-            context.AttachNullLayout();
+            context.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.TriangleList);
             context.PushState(this.graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d));
 
             context.ResourceBindings.AttachConstantBuffer(this.textureTransformBuffer, 0, ResourceBindingStageFlags.Vertex);

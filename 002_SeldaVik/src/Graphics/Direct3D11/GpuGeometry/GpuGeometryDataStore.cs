@@ -123,12 +123,12 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
             // Single-element structured buffers kept only for their hidden counter view.
             // UpdatePostDispatch copies that counter into readCountBuffer.
-            using (var acculumatorBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(numElements: 1, stride: 4))
+            using (var acculumatorBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(elementCount: 1, elementSize: 4))
             {
                 this.vertexAccumulator = acculumatorBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Counter);
             }
 
-            using (var acculumatorBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(numElements: 1, stride: 4))
+            using (var acculumatorBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(elementCount: 1, elementSize: 4))
             {
                 this.faceAccumulator = acculumatorBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Counter);
             }

@@ -117,7 +117,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
         {
             // With more than one sample, drawing goes to the multisampled target and reads come
             // from a single-sample resolve target, filled in EndPass.
-            if (sampleCount > Core.Graphics.MsaaSampleCount.X1)
+            if (sampleCount > Core.Graphics.MsaaSampleCount.One)
             {
                 this.renderTargetMsaa = RenderTarget2d.WithMsaa(graphicsDevice, targetSize, sampleCount, format);
                 this.renderTarget = RenderTarget2d.MsaaResolveTarget(renderTargetMsaa, graphicsDevice.ResourceFactory.ResourceTracker);
