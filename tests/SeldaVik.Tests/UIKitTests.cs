@@ -1,11 +1,195 @@
 using System;
+using SeldaVik.Core.Input;
+using SeldaVik.Hud.Base.Layout;
 using SeldaVik.UIKit;
+using SharpDX;
 using Xunit;
 
 namespace SeldaVik.Tests
 {
-	public class UIKitTests
+	/// <summary>
+	/// The UIKit's interaction context is static, so all its tests share one class and run one after another.
+	/// </summary>
+	public class UIKitTests : IDisposable
 	{
+		public UIKitTests()
+		{
+			InteractionContext.Mouse.ReleaseCapture();
+			InteractionContext.Keyboard.ReleaseFocus(false);
+			InteractionContext.Pointer.ReleaseAllCaptures();
+		}
+
+		public void Dispose()
+		{
+			InteractionContext.Mouse.ReleaseCapture();
+			InteractionContext.Keyboard.ReleaseFocus(false);
+			InteractionContext.Pointer.ReleaseAllCaptures();
+		}
+
+		private static MouseStateEventArgs Press(float x, float y)
+		{
+			return MouseStateEventArgs.FromRoot(x, y, MouseButton.Left, 1);
+		}
+
+		[Fact]
+		public void StackPanelPlacesChildrenOneAfterAnotherAndFitsItsBounds()
+		{
+			var panel = new StackPanel(new Vector2(5, 7));
+			panel.Spacing = 5;
+			var a = new Empty(10, 30);
+			var b = new Empty(20, 15);
+			panel.AddChildren(a, b);
+
+			Assert.Equal(new RectangleF(0, 0, 10, 30), a.Bounds);
+			Assert.Equal(new RectangleF(15, 0, 20, 15), b.Bounds);
+			Assert.Equal(new RectangleF(5, 7, 35, 30), panel.Bounds);
+
+			panel.Orientation = Orientation.Vertical;
+
+			Assert.Equal(new RectangleF(0, 0, 10, 30), a.Bounds);
+			Assert.Equal(new RectangleF(0, 35, 20, 15), b.Bounds);
+			Assert.Equal(new RectangleF(5, 7, 20, 50), panel.Bounds);
+		}
+
+		[Fact]
+		public void StackPanelWaitsWithTheLayoutWhileSuspended()
+		{
+			var panel = new StackPanel();
+			var a = new Empty(10, 10);
+			var b = new Empty(new RectangleF(50, 50, 10, 10));
+			panel.AddChild(a);
+			panel.SuspendLayout();
+			panel.AddChild(b);
+
+			Assert.Equal(new RectangleF(50, 50, 10, 10), b.Bounds);
+			Assert.Equal(10, panel.Bounds.Width);
+
+			panel.ResumeLayout();
+
+			Assert.Equal(new RectangleF(10, 0, 10, 10), b.Bounds);
+			Assert.Equal(20, panel.Bounds.Width);
+
+			panel.RemoveChild(a);
+
+			Assert.Equal(new RectangleF(0, 0, 10, 10), b.Bounds);
+			Assert.Equal(10, panel.Bounds.Width);
+		}
+
+		[Fact]
+		public void ContainerPassesAPressOnlyToTheChildrenHitInTheirOwnCoordinates()
+		{
+			var container = new ControlContainer(new RectangleF(0, 0, 100, 100));
+			var hit = new PressButton("hit", new RectangleF(10, 10, 20, 20), false);
+			var missed = new PressButton("missed", new RectangleF(50, 50, 20, 20), false);
+			container.AddChild(hit);
+			container.AddChild(missed);
+			Vector2? seen = null;
+			hit.Clicked += (s, e) => seen = InteractionContext.Mouse.CapturedElementRootPosition;
+			hit.CaptureOnClick = true;
+
+			container.MouseDown(Press(15, 12));
+
+			Assert.True(hit.IsPressed);
+			Assert.False(missed.IsPressed);
+			Assert.Same(hit, container.FindFirstMouseHit(Press(15, 12)));
+			Assert.Null(container.FindFirstMouseHit(Press(40, 40)));
+			Assert.Equal(new Vector2(10, 10), seen);
+		}
+
+		[Fact]
+		public void ButtonAnswersAPressAndItsRelease()
+		{
+			var button = new PressButton("b", new RectangleF(0, 0, 20, 20), false);
+			var changes = 0;
+			var clicks = 0;
+			button.ValueChanged += (s, e) => changes++;
+			button.Clicked += (s, e) => clicks++;
+
+			button.MouseDown(Press(5, 5));
+
+			Assert.True(button.IsPressed);
+			Assert.Equal(1, changes);
+			Assert.Equal(1, clicks);
+
+			button.MouseUp(Press(5, 5));
+
+			Assert.False(button.IsPressed);
+			Assert.Equal(2, changes);
+			Assert.True(InteractionContext.Keyboard.IsFocused(button));
+
+			button.MouseUp(Press(5, 5));
+
+			Assert.Equal(2, changes);
+		}
+
+		[Fact]
+		public void DisabledOrHiddenButtonIgnoresThePressButNotItsCommandKey()
+		{
+			var button = new PressButton("b", new RectangleF(0, 0, 20, 20), false);
+			var clicks = 0;
+			button.Clicked += (s, e) => clicks++;
+
+			button.Enabled = false;
+			button.MouseDown(Press(5, 5));
+			button.Enabled = true;
+			button.IsVisible = false;
+			button.MouseDown(Press(5, 5));
+
+			Assert.Equal(0, clicks);
+			Assert.False(button.IsPressed);
+
+			button.KeyDown(new KeyStateEventArgs(InputKey.Return, ModifierKeys.None));
+			Assert.Equal(1, clicks);
+
+			button.CommandKey = null;
+			button.KeyDown(new KeyStateEventArgs(InputKey.Return, ModifierKeys.None));
+			Assert.Equal(1, clicks);
+		}
+
+		[Fact]
+		public void ButtonThatCapturesOnClickHoldsTheMouseUntilItsRelease()
+		{
+			var button = new PressButton("b", new RectangleF(0, 0, 20, 20), false);
+			var other = new PressButton("o", new RectangleF(0, 0, 20, 20), false);
+			button.CaptureOnClick = true;
+
+			button.MouseDown(Press(5, 5));
+
+			Assert.True(InteractionContext.Mouse.IsCaptured(button));
+			Assert.False(InteractionContext.Mouse.AcquireCapture(other));
+			Assert.True(InteractionContext.Mouse.AcquireCapture(button));
+
+			button.MouseUp(Press(5, 5));
+
+			Assert.Null(InteractionContext.Mouse.CapturedElement);
+			Assert.True(InteractionContext.Mouse.AcquireCapture(other));
+		}
+
+		[Fact]
+		public void PointerCaptureIsHeldPerPointerAndReleasedOnlyByItsHolder()
+		{
+			var first = new Empty(10, 10);
+			var second = new Empty(10, 10);
+			IDisposable releaseFirst;
+			IDisposable releaseSecond;
+
+			Assert.True(InteractionContext.Pointer.AcquireCapture(1, first, new PointerStateEventArgs(1, true, new Vector2(3, 4)), out releaseFirst));
+			Assert.False(InteractionContext.Pointer.AcquireCapture(1, second, null, out releaseSecond));
+			Assert.True(InteractionContext.Pointer.AcquireCapture(2, second, null));
+			Assert.Throws<ArgumentNullException>(() => InteractionContext.Pointer.AcquireCapture(3, null, null));
+
+			releaseSecond.Dispose();
+			Assert.Same(first, InteractionContext.Pointer.CapturedElement(1));
+
+			releaseFirst.Dispose();
+			Assert.Null(InteractionContext.Pointer.CapturedElement(1));
+			Assert.Same(second, InteractionContext.Pointer.CapturedElement(2));
+
+			InteractionContext.Pointer.AcquireCapture(1, second, null);
+			releaseFirst.Dispose();
+			Assert.Same(second, InteractionContext.Pointer.CapturedElement(1));
+		}
+
 		[Fact]
 		public void ValueExpressionEvaluatesWithMathImported()
 		{
