@@ -106,9 +106,7 @@ namespace SeldaVik.Core.Collections
 
         public IEnumerator<T> GetEnumerator()
         {
-            // Enumerates the whole buffer, including slots past SliceCount, not just the live
-            // slices.
-            return this.buffer.AsEnumerable().GetEnumerator();
+            return this.buffer.Take(this.sliceCount).GetEnumerator();
 
         }
 

@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using SeldaVik.Core;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.Configuration;
+using SeldaVik.Core.IO.Compression;
+using SeldaVik.Core.IO.Package;
+using Xunit;
+
+namespace SeldaVik.Tests
+{
+	public class CorePackageTests
+	{
+		private static readonly Guid TextType = Guid.NewGuid();
+		private static readonly Guid MeshType = Guid.NewGuid();
+
+		private static PackageItem Item(Guid typeId, PackageCompressionMode mode, byte[] data)
+		{
+			return new PackageItem
+			{
+				Info = new PackageItemInfo { Id = Guid.NewGuid(), TypeId = typeId, CompressionMode = mode, UncompressedLength = data.Length },
+				Data = data
+			};
+		}
+
+		private static byte[] Repetitive(int length)
+		{
+			return Enumerable.Range(0, length).Select(i => (byte)(i % 7 + (i / 500))).ToArray();
+		}
+
+		[Fact]
+		public void PackedItemsReadBackByType()
+		{
+			var text = Item(TextType, PackageCompressionMode.None, Encoding.Default.GetBytes("a patch in text"));
+			var lz = Item(MeshType, PackageCompressionMode.LZ, Repetitive(5000));
+			var snappy = Item(MeshType, PackageCompressionMode.Snappy, Repetitive(3000));
+
+			using (var reader = PackageReader.FromByteArray(PackageWriter.PackItems(text, lz, snappy)))
+			{
+				Assert.Equal(new[] { lz.Info.Id, snappy.Info.Id }, reader.GetPackageOfType(MeshType));
+				Assert.Equal(new[] { text.Info.Id }, reader.GetPackageOfType(TextType));
+				Assert.Equal("a patch in text", reader.ReadString(text.Info.Id));
+				Assert.Equal(lz.Data, reader.Read(lz.Info.Id));
+				Assert.Equal(snappy.Data, reader.Read(snappy.Info.Id));
+				Assert.False(reader.Contains(Guid.NewGuid()));
+				Assert.Throws<InvalidOperationException>(() => reader.Read(Guid.NewGuid()));
+			}
+		}
+
+		[Fact]
+		public void SmallItemIsStoredUncompressed()
+		{
+			var small = Item(TextType, PackageCompressionMode.LZ, new byte[] { 1, 2, 3, 1, 2, 3 });
+
+			using (var reader = PackageReader.FromByteArray(PackageWriter.PackItems(small)))
+			{
+				Assert.Equal(PackageCompressionMode.None, reader.Items[0].CompressionMode);
+				Assert.Equal(small.Data, reader.Read(small.Info.Id));
+			}
+		}
+
+		[Fact]
+		public void BytesThatAreNoPackageAreRefused()
+		{
+			Assert.Throws<InvalidOperationException>(() => PackageReader.FromByteArray(new byte[64]));
+		}
+
+		[Theory]
+		[InlineData(1)]
+		[InlineData(40)]
+		[InlineData(70000)]
+		public void LzfRoundTripsLiteralsAndLongMatches(int length)
+		{
+			var random = new Random(length);
+			var data = Enumerable.Range(0, length).Select(i => i % 1000 < 500 ? (byte)random.Next(256) : (byte)(i % 3)).ToArray();
+			var lzf = new LZF();
+			var compressed = new byte[length * 2 + 16];
+			var compressedLength = lzf.Compress(data, data.Length, compressed, compressed.Length);
+			var decompressed = new byte[length];
+
+			Assert.Equal(length, lzf.Decompress(compressed, compressedLength, decompressed, decompressed.Length));
+			Assert.Equal(data, decompressed);
+		}
+
+		[Fact]
+		public void LzfReportsTooSmallOutputWithZero()
+		{
+			var lzf = new LZF();
+			var data = Repetitive(1000);
+			var compressed = new byte[2000];
+			var compressedLength = lzf.Compress(data, data.Length, compressed, compressed.Length);
+
+			Assert.Equal(0, lzf.Compress(data, data.Length, new byte[8], 8));
+			Assert.Equal(0, lzf.Decompress(compressed, compressedLength, new byte[999], 999));
+		}
+	}
+
+	public class CoreSettingsTests
+	{
+		[Fact]
+		public void SettingsComeFromTheApplicationConfiguration()
+		{
+			var configPath = Path.Combine(Path.GetTempPath(), "seldavik-settings-" + Guid.NewGuid() + ".config");
+			File.WriteAllText(configPath,
+				"<?xml version=\"1.0\"?><configuration><appSettings><add key=\"Fullscreen\" value=\"true\"/></appSettings></configuration>");
+			var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configPath };
+			var domain = AppDomain.CreateDomain("settings", null, setup);
+			try
+			{
+				domain.DoCallBack(ReadSettings);
+
+				Assert.Equal("true", domain.GetData("Fullscreen"));
+				Assert.Equal("", domain.GetData("Missing"));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				File.Delete(configPath);
+			}
+		}
+
+		private static void ReadSettings()
+		{
+			AppDomain.CurrentDomain.SetData("Fullscreen", SettingsReader.Read("Fullscreen"));
+			AppDomain.CurrentDomain.SetData("Missing", SettingsReader.Read("Missing"));
+		}
+	}
+
+	public class CoreSpreadTests
+	{
+		[Theory]
+		[InlineData(0, 4, 0)]
+		[InlineData(9, 4, 1)]
+		[InlineData(-1, 4, 3)]
+		[InlineData(-4, 4, 0)]
+		[InlineData(-5, 4, 3)]
+		[InlineData(3, 0, 0)]
+		public void IndexWrapsAroundTheSlices(int index, int count, int expected)
+		{
+			Assert.Equal(expected, Utilities.InfiniteModIndexer(index, count));
+		}
+
+		[Fact]
+		public void ShrunkSpreadShowsOnlyItsLiveSlices()
+		{
+			var spread = new Spread<int>(new[] { 1, 2, 3, 4 });
+			spread.SliceCount = 2;
+
+			Assert.Equal(new[] { 1, 2 }, spread.ToArray());
+			Assert.Equal(1, spread[2]);
+			Assert.True(spread.ComparePerElement(new Spread<int>(new[] { 1, 2 })));
+			Assert.False(spread.ComparePerElement(new Spread<int>(new[] { 1, 3 })));
+		}
+
+		[Fact]
+		public void FlattenJoinsSpreadsAndRecordsTheirBins()
+		{
+			var parts = new[] { new Spread<int>(new[] { 1, 2 }), new Spread<int>(), new Spread<int>(new[] { 3, 4, 5 }) };
+			var joined = new Spread<int>();
+			var bins = new Spread<int>();
+
+			parts.Flatten(joined, bins);
+
+			Assert.Equal(new[] { 1, 2, 3, 4, 5 }, joined.ToArray());
+			Assert.Equal(new[] { 2, 0, 3 }, bins.ToArray());
+		}
+
+		[Theory]
+		[InlineData(10, 3, 3)]
+		[InlineData(10, -3, 4)]
+		[InlineData(9, -3, 3)]
+		[InlineData(0, -3, 0)]
+		public void NegativeBinSizeCountsBins(int sliceCount, int binSize, int expected)
+		{
+			Assert.Equal(expected, SpreadUtilities.NormalizeBinSize(sliceCount, binSize));
+		}
+	}
+}
