@@ -2,7 +2,6 @@ using SeldaVik.API;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Presentation;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Plugins.NodeTraits;
 using SeldaVik.Runtime.Timeliner;
 using SharpDX;
 using SharpDX.Direct2D1;

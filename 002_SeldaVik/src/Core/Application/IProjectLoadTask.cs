@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.Plugin;
 using Zio;
 
 namespace SeldaVik.Core.Application

@@ -1,5 +1,3 @@
-using SeldaVik.Core.Serialization.Graph.Renaming;
-using SeldaVik.Core.Serialization.Graph.Renaming.Csv;
 
 namespace SeldaVik.Core.Application
 {

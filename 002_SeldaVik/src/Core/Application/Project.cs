@@ -1,5 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Core.Graphics.Layouting;
 using SeldaVik.Runtime.ControlLayout;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;

@@ -1,6 +1,5 @@
 using SeldaVik.Core.Application.Serialization;
 using SeldaVik.Core.Application;
-using SeldaVik.Core.Graphics.Layouting;
 using SeldaVik.Core.Serialization.Graph;
 using SeldaVik.Core.Serialization.Timeliner;
 using Newtonsoft.Json;
@@ -10,10 +9,9 @@ using System.Collections.Generic;
 using Zio;
 using SeldaVik.Core.DTO.ControlLayout;
 using SeldaVik.Core.Model.Graph;
+using SeldaVik.Runtime.Graph;
 using Newtonsoft.Json.Linq;
-using SeldaVik.Core.Serialization.Graph.Renaming;
 using SeldaVik.Runtime;
-using SeldaVik.Core.Serialization.Graph.Renaming.Csv;
 using SeldaVik.Core.Logging;
 
 namespace SeldaVik.Core.Engine
