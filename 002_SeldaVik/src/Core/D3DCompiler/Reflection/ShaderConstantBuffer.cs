@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Core.D3DCompiler.Reflection
@@ -17,6 +18,18 @@ namespace SeldaVik.Core.D3DCompiler.Reflection
             this.Variables = variables;
             this.BindSlot = bindSlot;
             this.TotalSize = totalSize;
+        }
+
+        public bool ContainsAnyVariable(IReadOnlyList<string> variableNames)
+        {
+            for (int i = 0; i < Variables.Count; i++)
+            {
+                if (variableNames.Contains(Variables[i].Name))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }

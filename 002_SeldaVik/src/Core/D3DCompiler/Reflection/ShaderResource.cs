@@ -8,14 +8,14 @@ namespace SeldaVik.Core.D3DCompiler.Reflection
         public readonly string Name;
         public readonly ShaderResourceKind Kind;
         public readonly ShaderResourceMode Mode;
-        public readonly int BindSlot;
+        public readonly int BindPoint;
 
-        public ShaderResource(string name, ShaderResourceKind kind, ShaderResourceMode mode, int bindSlot)
+        public ShaderResource(string name, ShaderResourceKind kind, ShaderResourceMode mode, int bindPoint)
         {
             this.Name = name;
             this.Kind = kind;
             this.Mode = mode;
-            this.BindSlot = bindSlot;
+            this.BindPoint = bindPoint;
         }
     }
 }
