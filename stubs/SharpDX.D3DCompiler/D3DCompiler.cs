@@ -1,6 +1,6 @@
 // Stand-in for SharpDX.D3DCompiler 4.0.1, which no package registry serves. It holds only the
 // members the player calls. Compiling goes to D3DCompile of Windows' d3dcompiler_47.dll, as the
-// original does; reflection of compiled bytecode is not part of it.
+// original does. ShaderReflection only carries the bytecode.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -113,6 +113,23 @@ namespace SharpDX.D3DCompiler
         [DllImport("d3dcompiler_47.dll", CharSet = CharSet.Ansi)]
         private static extern int D3DCompile(byte[] srcData, IntPtr srcDataSize, string sourceName, IntPtr defines, IntPtr include,
             string entryPoint, string target, int flags1, int flags2, out IntPtr code, out IntPtr errorMsgs);
+    }
+
+    /// <summary>
+    /// Holds the bytecode to reflect; reading it is left to the caller.
+    /// </summary>
+    public class ShaderReflection : IDisposable
+    {
+        public ShaderReflection(byte[] shaderBytecode)
+        {
+            Bytecode = shaderBytecode;
+        }
+
+        public byte[] Bytecode { get; private set; }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class CompilationResult
