@@ -6,8 +6,13 @@ using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Configuration;
 using SeldaVik.Core.IO.Compression;
+using SeldaVik.Core.Input;
 using SeldaVik.Core.IO.Package;
+using SeldaVik.Core.Library;
 using Xunit;
+using Zio;
+using Zio.FileSystems;
+using Keys = System.Windows.Forms.Keys;
 
 namespace SeldaVik.Tests
 {
@@ -175,6 +180,87 @@ namespace SeldaVik.Tests
 		public void NegativeBinSizeCountsBins(int sliceCount, int binSize, int expected)
 		{
 			Assert.Equal(expected, SpreadUtilities.NormalizeBinSize(sliceCount, binSize));
+		}
+	}
+
+	public class CoreContentTests
+	{
+		private sealed class TextAsset : IDisposable
+		{
+			public string Text;
+			public bool Disposed;
+
+			public void Dispose()
+			{
+				Disposed = true;
+			}
+		}
+
+		private sealed class TextLoader : IContentItemLoader
+		{
+			public bool CanLoad(ContentItem contentItem)
+			{
+				return true;
+			}
+
+			public object Load(ContentLoader contentLoader, ContentItem contentItem, ref ByteArrayRegion data)
+			{
+				return new TextAsset { Text = Encoding.UTF8.GetString(data.Data, data.Offset, data.Length) };
+			}
+		}
+
+		[Fact]
+		public void LibraryItemLoadsOnceSharedAndReloadsWhenItsFileChanges()
+		{
+			var fileSystem = new MemoryFileSystem();
+			var library = new ContentLibrary();
+			library.ChangeFileSystem(fileSystem);
+			var item = new ContentItem(null, "/readme.txt", Guid.NewGuid(), Guid.NewGuid(), new ContentItemOptions { CompressionMode = SeldaVik.Core.Library.CompressionMode.LZ });
+			library.AddItem(item);
+			ContentPackageWriter.Write(fileSystem, item.GetConvertedPath(), Tuple.Create(item, Encoding.UTF8.GetBytes("first text of the item")));
+			var loader = new ContentLoader(library, new IContentItemLoader[] { new TextLoader() });
+			Guid invalidated = Guid.Empty;
+			loader.ItemInvalidated += (s, e) => invalidated = e.UniqueId;
+
+			var first = loader.Load<TextAsset>(item.UniqueId);
+			Assert.Same(first, loader.Load<TextAsset>(item.UniqueId));
+			Assert.Equal("first text of the item", first.Text);
+
+			fileSystem.SetLastWriteTime(item.GetConvertedPath(), fileSystem.GetLastWriteTime(item.GetConvertedPath()).AddMinutes(1));
+			var reloaded = loader.Load<TextAsset>(item.UniqueId);
+
+			Assert.NotSame(first, reloaded);
+			Assert.True(first.Disposed);
+			Assert.Equal(item.UniqueId, invalidated);
+			loader.ReleaseId(item.UniqueId);
+			Assert.True(reloaded.Disposed);
+			Assert.False(loader.IsLoaded(item));
+			Assert.False(loader.TryLoad(Guid.NewGuid(), out TextAsset none));
+		}
+	}
+
+	public class CoreInputTests
+	{
+		[Theory]
+		[InlineData(Keys.A, InputKey.A)]
+		[InlineData(Keys.Return, InputKey.Return)]
+		[InlineData(Keys.Left, InputKey.Left)]
+		[InlineData(Keys.Delete, InputKey.Delete)]
+		public void WindowsKeysMapToInputKeysAndBack(Keys key, InputKey inputKey)
+		{
+			Assert.Equal(inputKey, key.AsInputKey());
+			Assert.Equal(key, inputKey.AsWindowsKey());
+		}
+
+		[Fact]
+		public void ShortcutSplitsIntoCommandKeyAndModifiers()
+		{
+			var keys = Keys.Control | Keys.Shift | Keys.Z;
+
+			Assert.Equal(InputKey.Z, keys.CommandKey());
+			Assert.Equal(ModifierKeys.Control | ModifierKeys.Shift, keys.GetModifierKeys());
+			Assert.True(KeyStateEventArgs.Match(new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control), new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control)));
+			Assert.False(KeyStateEventArgs.Match(new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control), new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control | ModifierKeys.Shift)));
 		}
 	}
 }

@@ -1,24 +1,23 @@
 using System.Linq;
 using System.Windows.Forms;
-using System.Windows.Input;
 
 namespace SeldaVik.Core.Input
 {
     public static class KeyConverter
     {
         /// <summary>
-        /// Converts a Windows Forms virtual-key code to a WPF key and casts that to InputKey, so
-        /// InputKey values have to match System.Windows.Input.Key.
+        /// Casts a Windows Forms virtual-key code to InputKey, so InputKey values have to match
+        /// the virtual-key codes of System.Windows.Forms.Keys.
         /// </summary>
         public static InputKey AsInputKey(this Keys inputKey)
         {
-            return (InputKey)KeyInterop.KeyFromVirtualKey((int)inputKey);
+            return (InputKey)(int)inputKey;
         }
 
         public static Keys AsWindowsKey(this InputKey inputKey)
         {
             // The reverse of AsInputKey, with the same value match required.
-            return (Keys)KeyInterop.VirtualKeyFromKey((System.Windows.Input.Key)inputKey);
+            return (Keys)(int)inputKey;
         }
 
         /// <summary>
