@@ -74,10 +74,10 @@ namespace SeldaVik.Core.Engine
 			// Version.Parse throws when the patch carries no version string or a malformed one.
 			var version = Version.Parse(dto.Version);
 
-			// Start tasks see the project before clips, patch, layout or timeline are loaded.
+			// Begin tasks see the project before clips, patch, layout or timeline are loaded.
 			foreach (var task in loadTasks)
 			{
-				if (task.TaskOrder == LoadTaskOrder.Start)
+				if (task.TaskOrder == LoadTaskOrder.Begin)
 					task.Load(project, fileSytem, version);
 			}
 
@@ -116,7 +116,7 @@ namespace SeldaVik.Core.Engine
 
 			foreach (var task in loadTasks)
 			{
-				if (task.TaskOrder == LoadTaskOrder.Start)
+				if (task.TaskOrder == LoadTaskOrder.Begin)
 					task.Load(project, fileSytem, version);
 			}
 
@@ -134,10 +134,10 @@ namespace SeldaVik.Core.Engine
 			};
 
 			// The node must exist before LoadPatch, which fills node.AsPatch.Patch.
-			Node node = PatchLoader.LoadNode(patchDTO, currentPatch, project, nodeLister, fileSytem, true, mergedAssemblyName);
+			Node node = PatchLoader.LoadNode(patchDTO, (AbstractPatch)currentPatch, project, nodeLister, fileSytem, true, mergedAssemblyName);
 			LoadClips(fileSytem, logger);
 			logger.Log(NotificationSeverity.Info, "Loading patch");
-			PatchLoader.LoadPatch(dto, node.AsPatch.Patch, project, nodeLister, versionRenamer, logger, systemNotifications, fileSytem, mergedAssemblyName);
+			PatchLoader.LoadPatch(dto, (AbstractPatch)node.AsPatch.Patch, project, nodeLister, versionRenamer, logger, systemNotifications, fileSytem, mergedAssemblyName);
 			LoadGlobalLayout(fileSytem, logger);
 			logger.Log(NotificationSeverity.Info, "Loading timeline");
 			LoadTimeline(fileSytem, logger, false, versionRenamer);
