@@ -33,6 +33,14 @@ namespace SeldaVik.API
 		/// Does nothing when the parameter is missing or the value is null or empty, so a parameter
 		/// cannot be cleared to an empty string this way.
 		/// </summary>
+		/// <summary>
+		/// Creates the parameter with the default value of T.
+		/// </summary>
+		public static INodeParameter<T> CreateParameter<T>(this INodeContainer container, string name)
+		{
+			return container.CreateParameter<T>(name, default(T));
+		}
+
 		public static void SetParameter(this INodeContainer container, string name, string value)
 		{
 			var p = container.GetParameter(name);

@@ -8,6 +8,7 @@ using SeldaVik.Hud.Base.Layout;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.UIKit;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton
 {

@@ -2,6 +2,7 @@ using System;
 using SeldaVik.Graph.Interface;
 using SeldaVik.API;
 using SeldaVik.UIKit;
+using SeldaVik.Runtime.Graph;
 namespace SeldaVik.Nodes.Automaton
 {
     /// <summary>
@@ -35,9 +36,9 @@ namespace SeldaVik.Nodes.Automaton
             DoRescan = Container.CreateParameter<bool>("Re Scan",false).SetBoolBehaviour(Runtime.BoolBehaviour.Bang);
             DoRescan.ValueChanged += DoRescan_ValueChanged;
 
-            Container.RegisterProperty(control, x => x.Recurse);
-            Container.RegisterProperty(control, x => x.PerPage, "Per Page");
-            Container.RegisterProperty(control, x => x.Cyclic, "Cyclic");
+            Container.RegisterProperty(control, () => control.Recurse);
+            Container.RegisterProperty(control, () => control.PerPage, "Per Page");
+            Container.RegisterProperty(control, () => control.Cyclic, "Cyclic");
         }
 
         /// <summary>

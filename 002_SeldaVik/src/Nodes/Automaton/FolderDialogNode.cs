@@ -2,6 +2,7 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.API;
 using SeldaVik.UIKit;
 using SeldaVik.Core;
+using SeldaVik.Runtime.Graph;
 namespace SeldaVik.Nodes.Automaton
 {
     [RootPatchNode(Name = "FolderDialog",

@@ -7,6 +7,7 @@ using val = SeldaVik.Core.IDataSource<float>;
 using ser = SeldaVik.Core.ISerializableContent;
 using SeldaVik.Hud.Base.Layout;
 using SeldaVik.Hud.Base;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton
 {
@@ -38,10 +39,10 @@ namespace SeldaVik.Nodes.Automaton
 
 			vertical = Container.CreateParameter<bool>("Vertical Alignment", false);
 			
-			Container.RegisterProperty(view, x => x.BaseColor);
-			Container.RegisterProperty(control, x => x.Bounds);
-			Container.RegisterProperty(control, x => x.PaddingRectangle,"Inner Padding");
-			Container.RegisterProperty(control, x => x.SliderWidth, "Slider Width");
+			Container.RegisterProperty(view, () => view.BaseColor);
+			Container.RegisterProperty(control, () => control.Bounds);
+			Container.RegisterProperty(control, () => control.PaddingRectangle,"Inner Padding");
+			Container.RegisterProperty(control, () => control.SliderWidth, "Slider Width");
 
             vertical.ValueChanged += Vertical_ValueChanged;
 

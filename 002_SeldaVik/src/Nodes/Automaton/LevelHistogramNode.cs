@@ -10,6 +10,7 @@ using SharpDX;
 using c4data = SeldaVik.Core.IDataSink<SharpDX.Color4>;
 using levels = SeldaVik.Core.IDataSink<float>;
 using SeldaVik.Core;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton
 {

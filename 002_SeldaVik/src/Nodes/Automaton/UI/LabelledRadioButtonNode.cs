@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using SharpDX;
 using SeldaVik.Hud.Base.Layout;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton.UI
 {

@@ -3,6 +3,7 @@ using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton.UI
 {

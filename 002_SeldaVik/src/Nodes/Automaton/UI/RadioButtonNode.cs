@@ -6,6 +6,7 @@ using SeldaVik.Runtime;
 using System;
 using SharpDX;
 using SeldaVik.Hud.Base.Layout;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton.UI
 {
@@ -64,7 +65,7 @@ namespace SeldaVik.Nodes.Automaton.UI
                 // differs each time and is mapped and written again on every evaluation.
                 if (i != control.SelectedIndex)
                 {
-                    i = MathUtils.InfiniteModIndexer(i, col.Value);
+                    i = Core.Utilities.InfiniteModIndexer(i, col.Value);
                     control.SelectedIndex = i;
                 }
             }

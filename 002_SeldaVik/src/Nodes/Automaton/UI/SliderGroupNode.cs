@@ -2,6 +2,7 @@ using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using System;
 using System.Linq;
 using SharpDX;

@@ -5,6 +5,7 @@ using System;
 using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton.UI
 {

@@ -2,6 +2,7 @@ using System;
 using SeldaVik.Graph.Interface;
 using SeldaVik.API;
 using SeldaVik.Core;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton.UI
 {

@@ -7,6 +7,7 @@ using SharpDX.Mathematics.Interop;
 using System;
 using System.Linq.Expressions;
 using SeldaVik.UIKit;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton.UI
 {
