@@ -50,13 +50,13 @@ namespace SeldaVik.Nodes.Automaton
             levelWarn = Container.CreateDataSink<float>("Warn Level", 1.2f);
             levelRed = Container.CreateDataSink<float>("Error Level", 3f);
 
-			Container.RegisterProperty(control, o => o.Bounds, "Bounds");
-			Container.RegisterProperty(control, o => o.DrawBackGround, "Draw Background");
-			Container.RegisterProperty(control, o => o.MinValue, "Minimum Value");
-			Container.RegisterProperty(control, o => o.MaxValue, "Maximum Value");
-			Container.RegisterProperty(control, o => o.Normalize, "Normalize");
-			Container.RegisterProperty(control, o => o.Reverse, "Reverse");
-			Container.RegisterProperty(control, o => o.Padding, "Padding");
+			Container.RegisterProperty(control, () => control.Bounds, "Bounds");
+			Container.RegisterProperty(control, () => control.DrawBackGround, "Draw Background");
+			Container.RegisterProperty(control, () => control.MinValue, "Minimum Value");
+			Container.RegisterProperty(control, () => control.MaxValue, "Maximum Value");
+			Container.RegisterProperty(control, () => control.Normalize, "Normalize");
+			Container.RegisterProperty(control, () => control.Reverse, "Reverse");
+			Container.RegisterProperty(control, () => control.Padding, "Padding");
             output = Container.CreateDataSource<IReadOnlyList<float>>("Output");
 
 		}
