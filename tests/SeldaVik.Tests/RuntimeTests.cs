@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SeldaVik.API;
+using SeldaVik.Core;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Library.Maths;
+using SeldaVik.Nodes.Automaton.Generic;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime.Timeliner;
+using Xunit;
+
+namespace SeldaVik.Tests
+{
+	public class RuntimeTests
+	{
+		/// <summary>
+		/// Lists nodes by system name the way the application's lister does; only nodes listed with
+		/// alwaysRun start an evaluation, the others run when pulled.
+		/// </summary>
+		class Lister : IGlobalNodeLister, INodeBuilder
+		{
+			readonly Dictionary<string, Func<object>> nodes = new Dictionary<string, Func<object>>();
+			readonly HashSet<string> roots = new HashSet<string>();
+
+			public Lister Add(string systemName, Func<object> create, bool alwaysRun = false)
+			{
+				nodes[systemName] = create;
+				if (alwaysRun)
+					roots.Add(systemName);
+				return this;
+			}
+
+			public bool TryFindBySystemName(string systemname, out INodeMetadata metadata)
+			{
+				metadata = nodes.ContainsKey(systemname)
+					? new NodeMetadata(new RootPatchNodeAttribute { SystemName = systemname, Name = systemname, AlwaysRun = roots.Contains(systemname) }, typeof(RootPatch), this)
+					: null;
+				return metadata != null;
+			}
+
+			public object CreateNode(Guid id, NodeInstanceCreationArguments args)
+			{
+				return nodes[args.Metadata.SystemName]();
+			}
+		}
+
+		static readonly FlareApplicationContext context = new FlareApplicationContext(new NullLogger());
+
+		static RootPatch NewPatch()
+		{
+			var patch = new RootPatch();
+			patch.Initialize(context);
+			return patch;
+		}
+
+		static INode Create(RootPatch patch, IGlobalNodeLister lister, string systemName)
+		{
+			INodeMetadata metadata;
+			Assert.True(lister.TryFindBySystemName(systemName, out metadata));
+			return patch.CreateNode(CommandSource.FromFile, new NodeCreationArgs(systemName, 0, 0, Guid.NewGuid()), new NodeInstanceCreationArguments(metadata));
+		}
+
+		static RootFunctionOperatorNode Operator(string method)
+		{
+			var node = new RootFunctionOperatorNode(new MethodOperatorGenerator(context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
+			node.SetMethod(null, typeof(Arithmetic).GetMethod(method));
+			return node;
+		}
+
+		static void SetInput(INode node, string pin, object value)
+		{
+			((IDataSinkPinInstance)node.FindPin(pin).RawInstance).SetUserValue(value);
+		}
+
+		static T Output<T>(INode node, string pin = "Output")
+		{
+			return ((IDataSource<T>)node.FindPin(pin).RawInstance).Value;
+		}
+
+		[Fact]
+		public void PatchCreatesNodesBySystemNameAndLinksThem()
+		{
+			var lister = new Lister()
+				.Add("add", () => Operator("Add"), true)
+				.Add("mul", () => Operator("Multiply"));
+			var patch = NewPatch();
+			var add = Create(patch, lister, "add");
+			var mul = Create(patch, lister, "mul");
+			patch.AddLink(CommandSource.FromFile, mul.FindPin("Output"), add.FindPin("Input 1"));
+			SetInput(mul, "Input 1", 3f);
+			SetInput(mul, "Input 2", 4f);
+			SetInput(add, "Input 2", 1f);
+
+			patch.Evaluate();
+
+			Assert.Equal(new[] { "add", "mul" }, patch.Nodes.Select(n => n.Metadata.SystemName));
+			Assert.Single(patch.Links);
+			Assert.Equal(13f, Output<float>(add));
+		}
+
+		[Fact]
+		public void FunctionOperatorNodeEvaluatesLibraryMethod()
+		{
+			var patch = NewPatch();
+			var node = Create(patch, new Lister().Add("mul", () => Operator("Multiply"), true), "mul");
+			SetInput(node, "Input 1", 2.5f);
+			SetInput(node, "Input 2", 4f);
+
+			patch.Evaluate();
+
+			Assert.Equal(10f, Output<float>(node));
+		}
+
+		[Fact]
+		public void SlicewiseNodeEvaluatesLibraryMethodPerSlice()
+		{
+			var patch = NewPatch();
+			var lister = new Lister().Add("add", () =>
+			{
+				var node = new RootStatelessFunctionSlicewiseNode(new MethodLoopGenerator(context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
+				node.SetMethod(null, typeof(Arithmetic).GetMethod("Add"));
+				return node;
+			}, true);
+			var add = Create(patch, lister, "add");
+			SetInput(add, "Input 1", new Spread<float>(new[] { 1f, 2f, 3f }));
+			SetInput(add, "Input 2", new Spread<float>(new[] { 10f, 20f }));
+
+			patch.Evaluate();
+
+			Assert.Equal(new[] { 11f, 22f, 13f }, Output<Spread<float>>(add).ToArray());
+		}
+
+		[Theory]
+		[InlineData(0, 1f)]
+		[InlineData(1, 2f)]
+		[InlineData(-1, 2f)]
+		[InlineData(5, 2f)]
+		public void SwitchNodePicksItsInput(int index, float expected)
+		{
+			var patch = NewPatch();
+			var node = Create(patch, new Lister().Add("switch", () => new SwitchGenericNode<float>(), true), "switch");
+			SetInput(node, "Input 1", 1f);
+			SetInput(node, "Input 2", 2f);
+			SetInput(node, "Index", index);
+
+			patch.Evaluate();
+
+			Assert.Equal(expected, Output<float>(node));
+		}
+
+		[Fact]
+		public void SwitchNodePullsOnlyTheInputItPicks()
+		{
+			var lister = new Lister()
+				.Add("switch", () => new SwitchGenericNode<float>(), true)
+				.Add("mul", () => Operator("Multiply"));
+			var patch = NewPatch();
+			var node = Create(patch, lister, "switch");
+			var picked = Create(patch, lister, "mul");
+			var other = Create(patch, lister, "mul");
+			patch.AddLink(CommandSource.FromFile, picked.FindPin("Output"), node.FindPin("Input 1"));
+			patch.AddLink(CommandSource.FromFile, other.FindPin("Output"), node.FindPin("Input 2"));
+			SetInput(picked, "Input 1", 2f);
+			SetInput(picked, "Input 2", 3f);
+			SetInput(other, "Input 1", 4f);
+			SetInput(other, "Input 2", 5f);
+
+			patch.Evaluate();
+
+			Assert.Equal(6f, Output<float>(node));
+			Assert.Equal(0f, Output<float>(other));
+		}
+
+		[Fact]
+		public void TimelinePlaysItsKeyframes()
+		{
+			var clock = new FlareApplicationContext(new NullLogger());
+			var timeline = new TimelineManagerBase(clock);
+			var group = timeline.Timeline.AddGroup(() => Guid.NewGuid(), () => "group");
+			var track = (FloatBezierTrack)timeline.AddTrack<float>(group, () => Guid.NewGuid(), () => "track");
+			track.AddKeyFrame(0f, 1f);
+			track.AddKeyFrame(2f, 5f);
+			var evaluator = timeline.GetEvaluator<float>(track);
+
+			clock.Time = TimeSpan.Zero;
+			timeline.Player.Play();
+			clock.Time = TimeSpan.FromSeconds(1);
+			timeline.Evaluate();
+			var between = evaluator.GetValue((float)timeline.Player.CurrentTime.TotalSeconds, PlayMode.Once);
+			Assert.InRange(between, 1.01f, 4.99f);
+
+			clock.Time = TimeSpan.FromSeconds(2.5);
+			timeline.Evaluate();
+			Assert.Equal(TimeSpan.FromSeconds(2.5), timeline.Player.CurrentTime);
+			Assert.Equal(5f, evaluator.GetValue((float)timeline.Player.CurrentTime.TotalSeconds, PlayMode.Once));
+
+			timeline.Player.Pause();
+			clock.Time = TimeSpan.FromSeconds(4);
+			timeline.Evaluate();
+			Assert.Equal(TimeSpan.FromSeconds(2.5), timeline.Player.CurrentTime);
+		}
+	}
+}
