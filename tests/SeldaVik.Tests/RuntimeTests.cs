@@ -178,6 +178,24 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void LinksThatWouldBreakThePatchAreRefused()
+		{
+			var lister = new Lister().Add("mul", () => Operator("Multiply"));
+			var patch = NewPatch();
+			var first = Create(patch, lister, "mul");
+			var second = Create(patch, lister, "mul");
+			var third = Create(patch, lister, "mul");
+			patch.AddLink(CommandSource.FromFile, first.FindPin("Output"), second.FindPin("Input 1"));
+
+			Assert.False(PatchUtilities.CanCreate(first.FindPin("Output"), first.FindPin("Input 2"), false));
+			Assert.False(PatchUtilities.CanCreate(first.FindPin("Output"), third.FindPin("Output"), false));
+			Assert.False(PatchUtilities.CanCreate(third.FindPin("Output"), second.FindPin("Input 1"), false));
+			Assert.True(PatchUtilities.CanCreate(third.FindPin("Output"), second.FindPin("Input 1"), true));
+			Assert.False(PatchUtilities.CanCreateNonCircular(second.FindPin("Output"), first.FindPin("Input 2")));
+			Assert.Null(first.FindPin("Input 3"));
+		}
+
+		[Fact]
 		public void TimelinePlaysItsKeyframes()
 		{
 			var clock = new FlareApplicationContext(new NullLogger());
