@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Library;
 using SeldaVik.Graphics.Direct3D11;
@@ -5,7 +7,7 @@ using SeldaVik.Graphics.Direct3D11;
 namespace SeldaVik.Assets.Loaders
 {
 	/// <summary>
-	/// Matches 2D texture items by content type id; holds the device it was constructed with.
+	/// Matches 2D texture items by content type id and loads them on the device it was constructed with.
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible(false)]
 	public sealed class Texture2dContentLoader : IContentItemLoader
@@ -20,6 +22,20 @@ namespace SeldaVik.Assets.Loaders
 		public bool CanLoad(ContentItem contentItem)
 		{
 			return contentItem.ContentTypeId == SeldaVik.Core.Graphics.Texture2dContentType.ContentTypeId_Guid;			
+		}
+
+		public object Load(ContentLoader contentLoader, ContentItem contentItem, ref ByteArrayRegion region)
+		{
+			var handle = GCHandle.Alloc(region.Data, GCHandleType.Pinned);
+			try
+			{
+				var start = IntPtr.Add(handle.AddrOfPinnedObject(), region.Offset);
+				return graphicsDevice.ResourceFactory.LoadTexture2dFromMemory(start, region.Length, true);
+			}
+			finally
+			{
+				handle.Free();
+			}
 		}
 	}
 }
