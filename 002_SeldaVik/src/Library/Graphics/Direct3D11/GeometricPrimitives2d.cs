@@ -54,6 +54,21 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             return graphicsDevice.GeometryFactory.CreateQuad(quad, buildTangents, out geometry);
         }
 
+        [Metadata("flt.library.graphics.direct3d11.primitives.rectanglearray", "RectangleArray", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
+        [Operator(false)]
+        [IfAnyChanged]
+        public SeldaVik.Graphics.Direct3D11.QuadGeometry RectangleArray(
+            [Default(1.0f)] Vector2 size,
+            [Default(1)] int count,
+            PlaneAxis planeAxis = PlaneAxis.XY)
+        {
+            Dispose();
+            Core.Graphics.Geometry.Quad quad = new Core.Graphics.Geometry.Quad(size);
+            quad.PlaneAxis = planeAxis;
+
+            return graphicsDevice.QuadGeometryFactory.CreateRectangleArray(quad, count, out geometry);
+        }
+
         [Metadata("flt.library.graphics.direct3d11.primitives.grid", "Grid", "Direct3D11", SubCategory = "Geometry", Author = "nodeauthor", Help = "")]
         [Operator(false)]
         [IfAnyChanged]
