@@ -6,7 +6,6 @@ namespace SeldaVik.UIKit
     using Core.Input;
     using Hud.Base.Layout;
     using SharpDX;
-    using Filesystem;
 
     /// <summary>
     /// Button and label in a row; pressing the button opens an open or save dialog and stores the
@@ -76,7 +75,7 @@ namespace SeldaVik.UIKit
                 {
                     // The trailing backslash marks DefaultDirectory as a folder, so the stored
                     // path is relative to it, for example "tex\\a.png".
-                    path = PathNetCore.GetRelativePath(DefaultDirectory + "\\", path);
+                    path = System.IO.PathNetCore.GetRelativePath(DefaultDirectory + "\\", path);
                 }
 
                 if (Value != path)

@@ -2,7 +2,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SharpDX;
-using Color = SeldaVik.Core.Color;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
   /// Keeps particles within an axis-aligned box after integration, either by wrapping, by resetting
   /// to the initial position, or by clamping.
   /// </summary>
-  public class Bounds : IParticleBehaviour
+  public class Bounds : IParticleBehaviour, System.IDisposable
   {
     private readonly Direct3D11GraphicsDevice graphicsDevice;
     private BoundsShaders shaders;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using SeldaVik.Core.Graphics;
 using SharpDX;
-using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
@@ -15,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Rasterizes the geometry into the particle buffers: each covered pixel writes one particle
     /// through unordered access views bound on the output merger.
     /// </summary>
-    public class GeometryPixelEmitter : IParticleEmitter
+    public class GeometryPixelEmitter : IParticleEmitter, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 

@@ -9,8 +9,9 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     using SeldaVik.Runtime.Attributes;
     using SharpDX;
     using SharpDX.Direct3D11;
+    using Utilities = SeldaVik.Core.Utilities;
 
-    public class MultiBufferPositionEmitter : IParticleEmitter
+    public class MultiBufferPositionEmitter : IParticleEmitter, IDisposable
     {
 
         SeldaVik.Graphics.Direct3D11.Direct3D11GraphicsDevice graphicsDevice;

@@ -4,12 +4,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     using SeldaVik.Core;
     using SharpDX;
     using SharpDX.Direct3D11;
+    using Utilities = SeldaVik.Core.Utilities;
 
     /// <summary>
     /// Post-integrate behaviour that writes particle size from age. The shader is linear, or
     /// samples one or several 1D curves.
     /// </summary>
-    public class SizeByAge : IParticleBehaviour
+    public class SizeByAge : IParticleBehaviour, IDisposable
     {
         #region Constructors and Destructors
 

@@ -1,5 +1,6 @@
 using SharpDX;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Interop;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System.Drawing;
@@ -11,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Spawns one particle per pixel of the screen-space input, rebuilding position from depth and
     /// camera, with optional normal and custom ID textures.
     /// </summary>
-    public class ScreenSpaceEmitter : IParticleEmitter
+    public class ScreenSpaceEmitter : IParticleEmitter, System.IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 

@@ -2,7 +2,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SharpDX;
-using Color = SeldaVik.Core.Color;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
   /// Applies spring forces between particles along strands. It dispatches one thread group run per
   /// strand, not per particle.
   /// </summary>
-  public class StrandSpringForce : IParticleBehaviour
+  public class StrandSpringForce : IParticleBehaviour, System.IDisposable
   {
     private Direct3D11GraphicsDevice graphicsDevice;
     private SpringShaders shaders;
