@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11
     using SharpDX.DXGI;
 
     [ComVisible(false)]
-	public class FlareMeshReader
+	public partial class FlareMeshReader
 	{
 		/// <summary>
 		/// Field layout must match the writer's Header byte for byte, since structs are read raw

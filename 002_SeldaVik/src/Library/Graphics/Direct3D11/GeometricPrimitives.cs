@@ -359,7 +359,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             Dispose();
 
-            var triangle = new Triangle() { P1 = p1, P2 = p2, P3 = p3 };
+            var triangle = new Core.Graphics.Geometry.Triangle() { P1 = p1, P2 = p2, P3 = p3 };
             return graphicsDevice.GeometryFactory.CreateTriangle(triangle, buildTangents, out geometry);
         }
 

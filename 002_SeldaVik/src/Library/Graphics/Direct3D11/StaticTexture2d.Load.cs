@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core;
+using SeldaVik.Core.IO;
 using SeldaVik.Core.Logging;
 using Zio;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using SeldaVik.Core.IO;
 using Zio;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
@@ -35,7 +36,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			}
 			catch (Exception ex)
 			{
-				this.flareContext.LogConsole.Log(Core.Logging.NotificationSeverity.Error, ex.Message);
+				this.flareContext.LogConsole.Log(Core.NotificationSeverity.Error, ex.Message);
 			}
 		}
 	}

@@ -33,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 
         public void Dispose() {
             Utilities.SafeDispose(ref structuredBuffer);
-            readViews.SafeDisposeAll();
+            Utilities.SafeDisposeAll(readViews);
             readViews.Clear();
         }
 
@@ -58,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             // Frame zero of the particle system starts a new recording: old views are released and
             // writing starts again at offset zero.
             if (particleSystem.FrameIndex == 0) {
-                readViews.SafeDisposeAll();
+                Utilities.SafeDisposeAll(readViews);
                 readViews.Clear();
                 currentOffset = 0;
             }
