@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using SeldaVik.API;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Graphics.Geometry;
+using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Animation;
 using SeldaVik.Library.Collections.Spreads;
 using SeldaVik.Library.Generic;
@@ -244,6 +246,65 @@ namespace SeldaVik.Tests
 			var value = node.Random(true);
 			Assert.InRange(value, 0f, 1f);
 			Assert.Equal(value, node.Random(false));
+		}
+	}
+
+	public class LibrarySplineVertexTests
+	{
+		private class Strip : IGeometryBuilder
+		{
+			public void Construct(Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
+			{
+				for (int i = 0; i < 4; i++)
+				{
+					appendVertex(new Vector3(i % 2, i / 2, 0), Vector3.UnitZ, Vector2.Zero);
+				}
+				appendTriangle(new Int3(0, 1, 2));
+				appendTriangle(new Int3(1, 3, 2));
+			}
+		}
+
+		[Fact]
+		public void SplinesWalkAlongTriangleEdgesAndRepeatPerSeed()
+		{
+			var generator = new SplineVertexGenerator();
+			var normals = new Spread<Vector3>();
+			var points = generator.Apply(new Strip(), ref normals, 3, 5, 7);
+			Assert.Equal(15, points.SliceCount);
+			Assert.Equal(15, normals.SliceCount);
+
+			for (int spline = 0; spline < 3; spline++)
+			{
+				for (int j = 1; j < 5; j++)
+				{
+					var from = points[spline * 5 + j - 1];
+					var to = points[spline * 5 + j];
+					Assert.False(from == new Vector3(0, 0, 0) && to == new Vector3(1, 1, 0));
+					Assert.False(from == new Vector3(1, 1, 0) && to == new Vector3(0, 0, 0));
+				}
+			}
+
+			var again = new SplineVertexGenerator().Apply(new Strip(), ref normals, 3, 5, 7);
+			Assert.Equal(points.Buffer, again.Buffer);
+		}
+
+		[Fact]
+		public void NoStartVertexBelowMaxYOrNoBuilderGivesAnEmptySpread()
+		{
+			var normals = new Spread<Vector3>();
+			Assert.Equal(0, new SplineVertexGenerator().Apply(new Strip(), ref normals, 1, 3, 0, useMaxY: true, maxYInitial: 0f).SliceCount);
+			Assert.Equal(0, new SplineVertexGenerator().Apply(null, ref normals).SliceCount);
+		}
+
+		[Fact]
+		public void GoingUpNeverStepsDownWhileAHigherNeighbourExists()
+		{
+			var normals = new Spread<Vector3>();
+			var points = new SplineVertexGenerator().Apply(new Strip(), ref normals, 4, 2, 3, tryGoUpIfPossible: true, useMaxY: true, maxYInitial: 0.5f);
+			for (int spline = 0; spline < 4; spline++)
+			{
+				Assert.True(points[spline * 2 + 1].Y >= points[spline * 2].Y);
+			}
 		}
 	}
 }
