@@ -86,10 +86,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (this.colorView == null)
             {
                 Size2 size = new Size2(width, height);
-                using (RenderTarget2d target = this.graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R8G8B8A8_UNorm, mipMap: false, sampleDescription: MsaaSampleCount.One, renderWithCompute: false))
+                using (RenderTarget2d target = this.graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R8G8B8A8_UNorm, generateMips: false, sampleCount: MsaaSampleCount.One, allowUavAccess: false))
                     this.colorView = RenderTargetWithReadView.FromRenderTarget(target);
 
-                using (RenderTarget2d target2 = this.graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R32_Float, mipMap: false, sampleDescription: MsaaSampleCount.One, renderWithCompute: false))
+                using (RenderTarget2d target2 = this.graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R32_Float, generateMips: false, sampleCount: MsaaSampleCount.One, allowUavAccess: false))
                     this.linearDepthView = RenderTargetWithReadView.FromRenderTarget(target2);
 
                 // The depth stencil is built from the colour texture's description, so it always

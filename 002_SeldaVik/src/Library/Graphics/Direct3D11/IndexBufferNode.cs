@@ -46,7 +46,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				// multiple of three indices, for example 6 indices make 2 triangles.
 				var layout = GeometryLayout.AsPreset(VertexLayoutPreset.Null, VertexLayoutPacking.Array);
 				var layoutIndex = graphicsDevice.GeometryBindingCache.GetBindingId(layout);
-				this.geoemtry = new Geometry(PrimitiveTopology.TriangleList, layout, layoutIndex, indexBuffer);
+				this.geoemtry = new Geometry(PrimitiveTopology.TriangleList, layout, layoutIndex, indexBuffer, null);
 			}
 			
 			return this.geoemtry;

@@ -115,7 +115,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         layerContext.Camera.ViewMatrix,
                         this.sorter.WriteKeyBuffer,
                         sortMode == SpriteSortMode.FrontToBack,
-                        (c, b) => this.particleSystem.CountHandler.CopyEmitCount(c, b),
+                        (c, b) => this.particleSystem.CountHandler.CopyEmitCount(c, b, 0),
                         c => this.particleSystem.CountHandler.DispatchAll(c));
 
                     // Sorts over the full capacity. The same front-to-back flag is passed to key

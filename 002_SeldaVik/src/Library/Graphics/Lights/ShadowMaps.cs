@@ -4,6 +4,7 @@ namespace SeldaVik.Library.Graphics.Lights
     using SeldaVik.Core.Attributes;
     using SeldaVik.Core.Graphics.Lights;
     using SeldaVik.Core.Maths;
+    using SeldaVik.Core.Maths.Spatial;
     using SeldaVik.Runtime.Attributes;
     using SharpDX;
 

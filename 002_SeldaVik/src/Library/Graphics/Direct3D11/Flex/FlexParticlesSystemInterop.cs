@@ -59,14 +59,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			// the output buffer.
 			var resScope = behaviourContext.ResourceBinder.BindForRead(context, attributes, binderSlot: 1);
 
-			context.ResourceBindings.AttachBufferWriteViewCompute(posMassTemp.WriteView, startSlot: 0, offset: 0);
+			context.ResourceBindings.AttachBufferWriteViewCompute(posMassTemp.WriteView, slot: 0, initialCount: 0);
 			behaviourContext.DispatchAll(context);
 
 			resScope.Dispose();
 
 			context.SetComputeState(interopShaders.SetActiveIndices());
 
-			context.ResourceBindings.AttachBufferWriteViewCompute(activeIndices.WriteView, startSlot: 0, offset: 0);
+			context.ResourceBindings.AttachBufferWriteViewCompute(activeIndices.WriteView, slot: 0, initialCount: 0);
 			behaviourContext.DispatchAll(context);
 
 			// Slot 0 is detached only after both passes. Each pass replaces the previous buffer in
@@ -87,7 +87,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
 			var resScope = behaviourContext.ResourceBinder.BindForWrite(context, ParticleAttribute.Position, binderSlot: 1);
 
-			context.ResourceBindings.AttachBufferReadView(posMassTemp.ReadView, startSlot: 0, shaderStages: ResourceBindingStageFlags.Compute);
+			context.ResourceBindings.AttachBufferReadView(posMassTemp.ReadView, slot: 0, stageFlags: ResourceBindingStageFlags.Compute);
 
 			behaviourContext.DispatchAll(context);
 
@@ -109,8 +109,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
 			var resScope = behaviourContext.ResourceBinder.BindForWrite(context, ParticleAttribute.Position, binderSlot: 1);
 
-			context.ResourceBindings.AttachBufferWriteViewCompute(smoothTemp.WriteView, startSlot: 1, offset: 0);
-			context.ResourceBindings.AttachBufferReadView(posMassTemp.ReadView, startSlot: 0, shaderStages: ResourceBindingStageFlags.Compute);
+			context.ResourceBindings.AttachBufferWriteViewCompute(smoothTemp.WriteView, slot: 1, initialCount: 0);
+			context.ResourceBindings.AttachBufferReadView(posMassTemp.ReadView, slot: 0, stageFlags: ResourceBindingStageFlags.Compute);
 
 			behaviourContext.DispatchAll(context);
 
