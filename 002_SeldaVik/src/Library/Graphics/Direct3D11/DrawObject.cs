@@ -14,6 +14,7 @@ using SharpDX.Direct3D;
 using SeldaVik.Runtime.Attributes;
 
 using SeldaVik;
+using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Core.Graphics.RenderPipeline;
@@ -110,7 +111,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // Only the no-cull preset is bound here; otherwise the rasterizer state
                     // already on the context is used.
                     RasterizerState rasterizerNoFaceCull = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.NoCull);
-                    layerContext.GraphicsContext.Rasterizer.State = rasterizerNoFaceCull;
+                    ((DeviceContext)layerContext.GraphicsContext).Rasterizer.State = rasterizerNoFaceCull;
                 }
 
                 // The previous stencil reference is kept so it can be put back after drawing and

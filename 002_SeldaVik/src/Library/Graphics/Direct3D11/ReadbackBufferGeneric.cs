@@ -47,7 +47,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// The array is sized by the view's element count, so T's size should match the
 					// buffer's stride.
 					var data = new T[readView.ElementCount];
-					staging.ReadData<T>(graphicsDevice.GraphicsContext, data);
+					staging.ReadData<T>((DeviceContext)graphicsDevice.GraphicsContext, data);
 					return new Spread<T>(data, data.Length);
 				}
 			}
@@ -70,7 +70,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// The element count comes from the parent buffer's byte size. For example, 16
 					// bytes read as int gives 4 elements; any trailing partial element is dropped.
 					var data = new T[readView.ParentBuffer.Description.SizeInBytes / SharpDX.Utilities.SizeOf<T>()];
-					staging.ReadData<T>(graphicsDevice.GraphicsContext, data);
+					staging.ReadData<T>((DeviceContext)graphicsDevice.GraphicsContext, data);
 					return new Spread<T>(data, data.Length);
 				}
 			}
