@@ -259,7 +259,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					     
 					// The geometry pass writes to the G-buffer through the deferred shaders; every
 					// other phase uses the forward PBR shader.
-					if (layerContext.RenderPhase == RenderPhaseType.GeometryPass)
+					if (layerContext.RenderPhase == RenderPhaseType.GBuffer)
 					{
 						var pixelShader = deferredShaders.GetPixelShader(rendererOptions, textureOptions);
 						var pipline = splineFetch.GetPipeline_Grid_Fixed(false, hasRadiusTexture, rendererOptions, pixelShader);

@@ -81,9 +81,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
                 else
                 {
-                    // The last argument asks for unordered access on every mode except ReadOnly,
-                    // but only Both acquires the unordered view.
-                    using (RenderTarget3d rt3d = this.graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(new SharpDX.Size2(width, height), depth, format, writeMode != VolumeWriteMode.ReadOnly))
+                    // The last argument asks for unordered access on every mode, but only Both
+                    // acquires the unordered view.
+                    using (RenderTarget3d rt3d = this.graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(new SharpDX.Size2(width, height), depth, format, true))
                     {
                         if (writeMode == VolumeWriteMode.Both)
                             this.writeView = rt3d.AcquireUnorderedView();
