@@ -5,6 +5,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Animation;
+using SeldaVik.Library.Collections.Reductions;
 using SeldaVik.Library.Collections.Spreads;
 using SeldaVik.Library.Generic;
 using SeldaVik.Library.Maths;
@@ -139,6 +140,29 @@ namespace SeldaVik.Tests
 		{
 			Assert.Equal(difference, GroupArithmetic.SubtractValue(inputs));
 			Assert.Equal(product, GroupArithmetic.MultiplyValue(inputs));
+		}
+
+		[Fact]
+		public void ReductionsReadOnlyTheLiveSlicesAndHaveIdentitiesForEmptyInput()
+		{
+			var values = new Spread<float>(new float[] { 1, 2, 3, 100 }, 3);
+			Assert.Equal(6f, Reductions.AddReductionNodeFloat(values));
+			Assert.Equal(6f, Reductions.MultiplyReductionNode(values));
+			Assert.Equal(3f, Reductions.MaxReductionNode(values));
+			Assert.Equal(2f, Reductions.MeanReductionNode(values));
+
+			var empty = new Spread<float>();
+			Assert.Equal(0f, Reductions.AddReductionNodeFloat(empty));
+			Assert.Equal(1f, Reductions.MultiplyReductionNode(empty));
+			Assert.Equal(0f, Reductions.MinReductionNode(empty));
+		}
+
+		[Fact]
+		public void BitFieldWeighsOnlyTheFirstEightSlices()
+		{
+			Assert.Equal(5, Reductions.BitFieldNode(new Spread<bool>(new[] { true, false, true })));
+			Assert.Equal(255, Reductions.BitFieldNode(new Spread<bool>(Enumerable.Repeat(true, 9))));
+			Assert.Equal(0, Reductions.BitFieldNode(null));
 		}
 
 		[Fact]
