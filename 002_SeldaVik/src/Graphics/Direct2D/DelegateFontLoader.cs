@@ -159,7 +159,7 @@ namespace SeldaVik.Graphics.Direct2D
             // "The font collection loader must hold a strong reference to the factory until it receives notification of the release of the 
             //  enumerator or a call to ReleaseFontCollection." - from IDWriteFontCollectionLoader
             // We will decremend it when we'll release the enumerator
-            AddReference();
+            ((IUnknown)this).AddReference();
             return enumerator;
         }
 
@@ -171,7 +171,7 @@ namespace SeldaVik.Graphics.Direct2D
             int fontReaderId = Utilities.Read<int>(fontFileReferenceKey.Pointer);
             // The value read from the key must be an index written into the key stream, 0 to
             // fontReaders.Count - 1; any other value fails at the list lookup below.
-            AddReference();
+            ((IUnknown)this).AddReference();
 
             return fontReaders[fontReaderId];
         }

@@ -116,14 +116,11 @@ namespace SeldaVik.Graphics.Direct2D
             {
                 using (var geoSink = path.Open())
                 {
-                    // Offsets may be null; the count passed for them is then 0.
-                    int cnt = glyphRun.Offsets == null ? 0 : glyphRun.Offsets.Length;
                     glyphRun.FontFace.GetGlyphRunOutline(
                         glyphRun.FontSize,
                         glyphRun.Indices,
                         glyphRun.Advances,
                         glyphRun.Offsets,
-                        cnt,
                         glyphRun.IsSideways,
                         glyphRun.BidiLevel % 2 == 1,
                         geoSink

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using SeldaVik.Core;
 using SharpDX.Direct3D11;
 
@@ -50,7 +50,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			//no blend, no alpha out
 			rtdesc.RenderTargetWriteMask = ColorWriteMaskFlags.Red | ColorWriteMaskFlags.Green | ColorWriteMaskFlags.Blue;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.NoBlending_NoAlphaOut ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.ReplaceColorKeepAlpha ] = new BlendState( device, desc);
 			
 			// The write mask goes back to all channels before the next group; otherwise the next
 			// presets would keep the RGB only mask.
@@ -66,7 +66,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			//alpha normal, mo alpha out
 			rtdesc.RenderTargetWriteMask = ColorWriteMaskFlags.Red | ColorWriteMaskFlags.Green | ColorWriteMaskFlags.Blue;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.Normal_NoAlphaOut ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.NormalBlendKeepAlpha ] = new BlendState( device, desc);
 			
 			rtdesc.RenderTargetWriteMask = ColorWriteMaskFlags.All;
 			
@@ -81,24 +81,24 @@ namespace SeldaVik.Graphics.Direct3D11
 			rtdesc.SourceBlend = BlendOption.One;
 			rtdesc.DestinationBlend = BlendOption.InverseSourceAlpha;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.Additive_AlphaZed ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.PremultipliedAlpha ] = new BlendState( device, desc);
 			
 			rtdesc.SourceBlend = BlendOption.SourceAlpha;
 			rtdesc.DestinationBlend = BlendOption.One;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.AlphaDampen ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.AdditiveAlpha ] = new BlendState( device, desc);
 			
 			rtdesc.SourceBlend = BlendOption.DestinationColor;
 			rtdesc.DestinationBlend = BlendOption.Zero;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.ColorFilter ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.Multiply ] = new BlendState( device, desc);
 			
 			// Only the alpha factors change, so color keeps the destination color multiply from
 			// the step above.
 			rtdesc.SourceAlphaBlend = BlendOption.DestinationAlpha;
 			rtdesc.DestinationAlphaBlend = BlendOption.Zero;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.ColorFilter_AlphaZed ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.MultiplyColorAndAlpha ] = new BlendState( device, desc);
 			
 			// The alpha factors go back to One and Zero so the presets that follow replace the
 			// destination alpha.
@@ -110,13 +110,13 @@ namespace SeldaVik.Graphics.Direct3D11
 			rtdesc.SourceBlend = BlendOption.DestinationAlpha;
 			rtdesc.DestinationBlend = BlendOption.InverseDestinationAlpha;
 			desc = desc.ApplyToAllTargets( ref rtdesc);
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.DestinationAlpha ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.TargetAlphaBlend ] = new BlendState( device, desc);
 			
 			//blend factor
 			rtdesc.SourceBlend = BlendOption.BlendFactor;
 			rtdesc.DestinationBlend = BlendOption.InverseBlendFactor;
 			desc = desc.ApplyToAllTargets( ref rtdesc);
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.BlendByFactor ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.ConstantAlphaBlend ] = new BlendState( device, desc);
 			
 			//no color output
 			rtdesc.SourceBlend = BlendOption.Zero;
@@ -125,7 +125,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			// destination even if they were written.
 			rtdesc.RenderTargetWriteMask = ColorWriteMaskFlags.Alpha;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.NormalNoColor ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.ReplaceAlpha ] = new BlendState( device, desc);
 			
 			//no output, to just write depth as draws
 			rtdesc.SourceBlend = BlendOption.Zero;
@@ -134,9 +134,9 @@ namespace SeldaVik.Graphics.Direct3D11
 			rtdesc.SourceAlphaBlend = BlendOption.Zero;
 			rtdesc.DestinationBlend = BlendOption.One;
 			rtdesc.DestinationAlphaBlend = BlendOption.One;
-			rtdesc.RenderTargetWriteMask = ColorWriteMaskFlags.None;
+			rtdesc.RenderTargetWriteMask = (ColorWriteMaskFlags)0;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.NoOutput ] = new BlendState( device, desc);
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.Keep ] = new BlendState( device, desc);
 		}
 		
 		/// <summary>

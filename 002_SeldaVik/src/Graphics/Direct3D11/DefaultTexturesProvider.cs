@@ -23,6 +23,35 @@ namespace SeldaVik.Graphics.Direct3D11
         public Texture2dReadView WhiteTexture { get { return whiteTexture; } }
         public Texture2dReadView BlackTexture { get { return blackTexture; } }
 
+        /// <summary>
+        /// Both textures are a single opaque pixel.
+        /// </summary>
+        public DefaultTexturesProvider(Device device, ResourceTracker resourceTracker)
+        {
+            this.whiteTexture = CreatePixel(device, resourceTracker, 0xFFFFFFFF);
+            this.blackTexture = CreatePixel(device, resourceTracker, 0xFF000000);
+        }
+
+        static Texture2dReadView CreatePixel(Device device, ResourceTracker resourceTracker, uint rgba)
+        {
+            var description = new Texture2DDescription
+            {
+                Width = 1,
+                Height = 1,
+                ArraySize = 1,
+                MipLevels = 1,
+                Format = Format.R8G8B8A8_UNorm,
+                BindFlags = BindFlags.ShaderResource,
+                CpuAccessFlags = CpuAccessFlags.None,
+                OptionFlags = ResourceOptionFlags.None,
+                SampleDescription = new SampleDescription(1, 0),
+                Usage = ResourceUsage.Immutable,
+            };
+            using (var data = DataStream.Create(new[] { rgba }, true, false))
+            using (var texture = new Texture2D(device, description, new DataRectangle(data.DataPointer, 4)))
+                return new Texture2dReadView(texture, resourceTracker);
+        }
+
         public void Dispose()
         {
             Utilities.SafeDispose(ref whiteTexture);

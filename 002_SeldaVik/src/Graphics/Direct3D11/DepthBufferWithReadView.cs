@@ -38,7 +38,7 @@ namespace SeldaVik.Graphics.Direct3D11
             // derived from the depth format.
             var format = depthFormat.GetShaderViewFormat();
 
-            var readview = depthStencil.AcquireReadView(format);
+            var readview = depthStencil.AcquireReadView((Format)format);
 
             var depthView = depthStencil.AcquireDepthView();
 

@@ -59,7 +59,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			depthStencilDesc.DepthWriteMask = DepthWriteMask.All;
 			depthStencilDesc.DepthComparison = Comparison.Always;
 			
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.ReadWrite_NoDepth ] = new DepthStencilState( device, depthStencilDesc );
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.WriteOnly ] = new DepthStencilState( device, depthStencilDesc );
 			
 			// The stencil settings now carry over into every later preset built from this
 			// description.
@@ -77,7 +77,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			depthStencilDesc.FrontFace = depthStencilDesc.BackFace;
 			depthStencilDesc.DepthWriteMask = DepthWriteMask.All;
 			depthStencilDesc.DepthComparison = Comparison.LessEqual;
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.LessEqualReadWrite_StencilWrite ] = new DepthStencilState( device, depthStencilDesc );
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.LessEqualReadWriteStencilReplace ] = new DepthStencilState( device, depthStencilDesc );
 
 			//outline write
 			depthStencilDesc.BackFace.Comparison = Comparison.Always;
@@ -87,7 +87,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			depthStencilDesc.FrontFace = depthStencilDesc.BackFace;
 			depthStencilDesc.DepthWriteMask = DepthWriteMask.All;
 			depthStencilDesc.DepthComparison = Comparison.GreaterEqual;
-			this.defaultStates[  (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.GreaterEqualReadWrite_StencilWrite ] = new DepthStencilState( device, depthStencilDesc );
+			this.defaultStates[  (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.GreaterEqualReadWriteStencilReplace ] = new DepthStencilState( device, depthStencilDesc );
 			
 			// Depth is turned off and stencil writes are masked to 0, so the next two presets only
 			// test the stencil value.
@@ -103,13 +103,13 @@ namespace SeldaVik.Graphics.Direct3D11
 			depthStencilDesc.FrontFace.Comparison = Comparison.NotEqual;
 			depthStencilDesc.BackFace.Comparison = Comparison.NotEqual;
 			
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.StencilKeepDifferent ] = new DepthStencilState( device, depthStencilDesc );
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.NoDepthStencilNotEqual ] = new DepthStencilState( device, depthStencilDesc );
 			
 			//only draw over
 			depthStencilDesc.FrontFace.Comparison = Comparison.Equal;
 			depthStencilDesc.BackFace.Comparison = Comparison.Equal;
 			
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.StencilKeepEqual ] = new DepthStencilState( device, depthStencilDesc );
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.NoDepthStencilEqual ] = new DepthStencilState( device, depthStencilDesc );
 			
 			//prepare for multipass writes
 			depthStencilDesc = new DepthStencilStateDescription
@@ -133,7 +133,7 @@ namespace SeldaVik.Graphics.Direct3D11
 					PassOperation = StencilOperation.Increment,
 				},
 			};
-			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.StencilKeepEqual_StencilIncrement ] = new DepthStencilState( device, depthStencilDesc );
+			this.defaultStates[ (int)SeldaVik.Core.Graphics.DepthStencilStatePreset.StencilWriteOnce ] = new DepthStencilState( device, depthStencilDesc );
 		}
 		
 		/// <summary>

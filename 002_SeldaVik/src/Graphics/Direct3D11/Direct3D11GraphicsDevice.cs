@@ -276,7 +276,7 @@ namespace SeldaVik.Graphics.Direct3D11
 		/// <summary>
 		/// Returns the wrapped native device; after Dispose on an owned device this is null.
 		/// </summary>
-		public static explicit operator SharpDX.Direct3D11.Device(Direct3D11GraphicsDevice device)
+		public static implicit operator SharpDX.Direct3D11.Device(Direct3D11GraphicsDevice device)
 		{
 			return device.device;
 		}

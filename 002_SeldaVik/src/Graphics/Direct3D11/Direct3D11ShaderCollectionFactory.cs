@@ -37,13 +37,13 @@ namespace SeldaVik.Graphics.Direct3D11
             bool sharedCollection = false;
 
             // The factory-wide storage mode decides together with the collection's preference:
-            // ForceShared ignores the preference, Default shares only on PreferShared, Shared
+            // ForceShared ignores the preference, Isolated shares only on PreferShared, Shared
             // shares unless PreferIsolated. Any other factory mode leaves the collection isolated.
             if (storage == ShaderCollectionFactoryStorage.ForceShared)
             {
                 sharedCollection = true;
             }
-            else if (storage == ShaderCollectionFactoryStorage.Default)
+            else if (storage == ShaderCollectionFactoryStorage.Isolated)
             {
                 sharedCollection = collectionStorage == SchaderCollectionStorage.PreferShared;
             }

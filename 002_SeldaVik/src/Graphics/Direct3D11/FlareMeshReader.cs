@@ -13,6 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11
     using SharpDX.Multimedia;
     using System.IO.Compression;
     using SharpDX.DXGI;
+    using Utilities = SharpDX.Utilities;
 
     [ComVisible(false)]
 	public class FlareMeshReader

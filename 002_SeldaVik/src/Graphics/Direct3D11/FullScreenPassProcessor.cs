@@ -104,8 +104,8 @@ namespace SeldaVik.Graphics.Direct3D11
             for (int i = 0; i < viewCount; i++)
             {
                 graphicsContext.ResourceBindings.DetachResourceReadView(
-                    resourcePosition: i,
-                    bindingStages: ResourceBindingStageFlags.Pixel);
+                    slot: i,
+                    stageFlags: ResourceBindingStageFlags.Pixel);
             }
 
             // Pops run in reverse of the pushes made in Prepare, restoring the caller's frame

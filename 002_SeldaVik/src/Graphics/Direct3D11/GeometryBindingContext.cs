@@ -84,6 +84,23 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
+        /// False when the elements do not match the shader's input signature.
+        /// </summary>
+        bool TryCreateInputLayout(InputElement[] elements, byte[] signature, out InputLayout result)
+        {
+            try
+            {
+                result = new InputLayout(device, signature, elements);
+                return true;
+            }
+            catch (SharpDX.SharpDXException)
+            {
+                result = null;
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Releases every built input layout; afterwards the table is empty and the next lookup
         /// rebuilds all ids.
         /// </summary>

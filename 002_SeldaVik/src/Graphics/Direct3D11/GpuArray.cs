@@ -60,7 +60,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// </summary>
         public void CopyCounter(Direct3D11GraphicsContext graphicsContext, WriteableRawBuffer destBuffer, int location)
         {
-            if (this.description.CounterKind == GpuArrayCounterKind.MaxElementCount)
+            if (this.description.CounterKind == GpuArrayCounterKind.ElementCount)
             {
                 graphicsContext.Write(destBuffer, ref this.description.MaxElementCount, location);
             }

@@ -16,7 +16,7 @@ namespace SeldaVik.Graphics.Direct3D11
         public static Texture2dReadView Create(Direct3D11GraphicsDevice graphicsDevice, IImage image, bool preferRawView = false)
         {
             var format = Format.Unknown;
-            if (image.Descriptor.ChannelFormat == ChannelFormat.Byte)
+            if (image.Descriptor.ChannelFormat == ChannelFormat.UnsignedByte)
             {
                 if (image.Descriptor.ChannelCount == 1)
                 {

@@ -63,10 +63,10 @@ namespace SeldaVik.Graphics.Direct3D11
             {
                 var attr = (ShaderBoolMacro)attributes[index];
 
-                // In fixedtrue mode the two choices are "macro absent" and "macro defined with an
+                // In Define mode the two choices are "macro absent" and "macro defined with an
                 // empty value", which suits #ifdef-style tests; otherwise the macro is always
                 // defined, as 0 or 1.
-                if (attr.ApplyMode == ShaderBoolMacro.fixedtrue)
+                if (attr.ApplyMode == ShaderBoolMacro.Mode.Define)
                 {
                     // Copy current
                     currentStack.Push(currentStack.Peek());

@@ -4,6 +4,7 @@ using SharpDX.D3DCompiler;
 using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

@@ -100,6 +100,24 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
+        /// A single texture the CPU rewrites through Map with WriteDiscard.
+        /// </summary>
+        public static Texture1DDescription Dynamic(int width, Format format)
+        {
+            return new Texture1DDescription()
+            {
+                ArraySize = 1,
+                BindFlags = BindFlags.ShaderResource,
+                CpuAccessFlags = CpuAccessFlags.Write,
+                Format = format,
+                MipLevels = 1,
+                OptionFlags = ResourceOptionFlags.None,
+                Usage = ResourceUsage.Dynamic,
+                Width = width
+            };
+        }
+
+        /// <summary>
         /// One mip level only, so each array slice holds exactly its width in texels.
         /// </summary>
         public static Texture1DDescription ImmutableArray(int width, int arraySize, Format format)

@@ -25,6 +25,20 @@ namespace SeldaVik.Graphics.Direct3D11.LowLevel
         /// Index format selector, kept as an int so it matches a native flag.
         /// </summary>
         public Int32 Index_Small_Format;
+
+        /// <summary>
+        /// Sets the native buffer pointer and stride of vertex buffer slot index, 0 to 7.
+        /// </summary>
+        public unsafe void SetVertexBuffer(int index, IntPtr buffer, int stride)
+        {
+            if (index < 0 || index >= 8)
+                throw new ArgumentOutOfRangeException("index");
+
+            fixed (VertexBufferPointers* buffers = &this.VertexBuffers)
+                ((IntPtr*)buffers)[index] = buffer;
+            fixed (VertexBufferStrides* strides = &this.Strides)
+                ((int*)strides)[index] = stride;
+        }
     }
     
 }
