@@ -1,3 +1,5 @@
+using System;
+using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
 using SharpDX;
@@ -53,6 +55,21 @@ namespace SeldaVik.Tests
 			var constraint = new ClothConstraint() { Kind = kind };
 
 			Assert.Equal(expected, constraint.GetStiffness(1f, 2f, 3f));
+		}
+
+		[Fact]
+		public void VertexLayoutPresetsHaveTheAttributesTheirNamesSpell()
+		{
+			foreach (VertexLayoutPreset preset in Enum.GetValues(typeof(VertexLayoutPreset)))
+			{
+				string name = preset.ToString();
+				Assert.Equal(name.Contains("Position3"), preset.HasPosition());
+				Assert.Equal(name.Contains("Normal3"), preset.HasNormals());
+				Assert.Equal(name.Contains("UV2"), preset.HasTexcoords());
+				Assert.Equal(name.Contains("Color4f"), preset.HasColor());
+				Assert.Equal(name.Contains("ObjectID"), preset.HasObjectId());
+				Assert.Equal(name.Contains("TBN3"), preset.HasTangentBasis());
+			}
 		}
 	}
 }
