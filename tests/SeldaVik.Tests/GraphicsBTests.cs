@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using SeldaVik.Core.Collections;
 using SeldaVik.Graphics;
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
 using SharpDX;
@@ -69,6 +73,51 @@ namespace SeldaVik.Tests
 				Assert.Equal(name.Contains("Color4f"), preset.HasColor());
 				Assert.Equal(name.Contains("ObjectID"), preset.HasObjectId());
 				Assert.Equal(name.Contains("TBN3"), preset.HasTangentBasis());
+			}
+		}
+		[Fact]
+		public void EffectLayersRecordUnitsAndContextCommandsInOrder()
+		{
+			var unit = new RecordingUnit();
+			Action<IEffectProcessorContext> contextAction = c => { };
+			var layers = new Spread<EffectLayerDelegate>(new EffectLayerDelegate[]
+			{
+				c => c.Register(unit),
+				null,
+				c => c.AttachCommand(contextAction),
+			});
+			var layerContext = new EffectLayerContext();
+
+			layers.ApplyAll(layerContext);
+
+			Assert.Equal(2, layerContext.Commands.Count);
+			Assert.Equal(EffectCommandType.EffectUnit, layerContext.Commands[0].CommandType);
+			Assert.Same(unit, layerContext.Commands[0].EffectUnit);
+			Assert.Equal(EffectCommandType.ContextCommand, layerContext.Commands[1].CommandType);
+			Assert.Same(contextAction, layerContext.Commands[1].ContextAction);
+
+			layerContext.Clear();
+			((Spread<EffectLayerDelegate>)null).ApplyAll(layerContext);
+			Assert.Empty(layerContext.Commands);
+		}
+
+		[Theory]
+		[InlineData(false, EffectUnitMaskProperties.MaskSelectionMode.Local)]
+		[InlineData(true, EffectUnitMaskProperties.MaskSelectionMode.Local)]
+		[InlineData(true, EffectUnitMaskProperties.MaskSelectionMode.Global)]
+		public void LocalMaskIsUsedOnlyWithATexture(bool useMask, EffectUnitMaskProperties.MaskSelectionMode mode)
+		{
+			var mask = new EffectUnitMaskProperties() { UseMask = useMask, MaskMode = mode };
+
+			Assert.False(mask.UseLocalMask);
+		}
+
+		private class RecordingUnit : IEffectUnit
+		{
+			public EffectUnitDescriptor Descriptor { get; } = new EffectUnitDescriptor();
+
+			public void Apply(IEffectProcessorContext process, Texture2dReadView input)
+			{
 			}
 		}
 	}
