@@ -1,8 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using SeldaVik.API;
 using SeldaVik.Core;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Logging;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Core.Serialization.Graph;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Library.Maths;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.ControlLayout;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Configuration;
 using SeldaVik.Core.IO.Compression;
@@ -261,6 +274,92 @@ namespace SeldaVik.Tests
 			Assert.Equal(ModifierKeys.Control | ModifierKeys.Shift, keys.GetModifierKeys());
 			Assert.True(KeyStateEventArgs.Match(new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control), new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control)));
 			Assert.False(KeyStateEventArgs.Match(new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control), new KeyStateEventArgs(InputKey.Z, ModifierKeys.Control | ModifierKeys.Shift)));
+		}
+	}
+
+	public class CorePatchTests
+	{
+		private sealed class Lister : IGlobalNodeLister, INodeBuilder, IRootPatchFactory
+		{
+			private readonly FlareApplicationContext context;
+
+			public Lister(FlareApplicationContext context)
+			{
+				this.context = context;
+			}
+
+			public bool TryFindBySystemName(string systemName, out INodeMetadata metadata)
+			{
+				metadata = systemName == "add" || systemName == "mul"
+					? new NodeMetadata(new RootPatchNodeAttribute { SystemName = systemName, Name = systemName, AlwaysRun = systemName == "add" }, typeof(RootPatch), this)
+					: null;
+				return metadata != null;
+			}
+
+			public object CreateNode(Guid id, NodeInstanceCreationArguments args)
+			{
+				var node = new RootFunctionOperatorNode(new MethodOperatorGenerator(context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
+				node.SetMethod(null, typeof(Arithmetic).GetMethod(args.Metadata.SystemName == "add" ? "Add" : "Multiply"));
+				return node;
+			}
+
+			public RootPatch Create()
+			{
+				return new RootPatch();
+			}
+		}
+
+		private sealed class Notifications : ISystemNotification
+		{
+			public readonly List<INotification> Added = new List<INotification>();
+
+			public void AddNotification(object source, INotification notification)
+			{
+				Added.Add(notification);
+			}
+
+			public void RemoveNotification(object source, INotification notification)
+			{
+				Added.Remove(notification);
+			}
+		}
+
+		private const string PatchJson = @"{
+			""Version"": ""1.2.0"",
+			""Nodes"": [
+				{ ""Id"": ""11111111-1111-1111-1111-111111111111"", ""Name"": ""mul"", ""SystemName"": ""mul"", ""Title"": ""times"", ""X"": 10, ""Y"": 20, ""ClosedTypes"": [],
+				  ""Params"": [], ""Pins"": [ { ""Name"": ""Input 1"", ""Value"": ""3"" }, { ""Name"": ""Input 2"", ""Value"": ""4"" } ] },
+				{ ""Id"": ""22222222-2222-2222-2222-222222222222"", ""Name"": ""add"", ""SystemName"": ""add"", ""ClosedTypes"": [],
+				  ""Params"": [], ""Pins"": [ { ""Name"": ""Input 2"", ""Value"": ""1"" } ] },
+				{ ""Id"": ""33333333-3333-3333-3333-333333333333"", ""Name"": ""gone"", ""SystemName"": ""gone"", ""Title"": ""lost"", ""ClosedTypes"": [], ""Params"": [] }
+			],
+			""Patches"": [],
+			""Groups"": [],
+			""Links"": [
+				{ ""NodeId1"": ""11111111-1111-1111-1111-111111111111"", ""PinId1"": ""Output"", ""NodeId2"": ""22222222-2222-2222-2222-222222222222"", ""PinId2"": ""Input 1"" },
+				{ ""NodeId1"": ""33333333-3333-3333-3333-333333333333"", ""PinId1"": ""Output"", ""NodeId2"": ""22222222-2222-2222-2222-222222222222"", ""PinId2"": ""Input 3"" }
+			]
+		}";
+
+		[Fact]
+		public void PatchFromJsonBuildsNodesPinValuesAndLinksAndKeepsWhatItCannotResolve()
+		{
+			var context = new FlareApplicationContext(new NullLogger());
+			var lister = new Lister(context);
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
+			var notifications = new Notifications();
+			var patch = project.MainGraph.RootPatch;
+
+			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, new NullVersionRenamer(), new NullLogger(), notifications, new MemoryFileSystem(), null);
+			patch.Evaluate();
+
+			Assert.Equal(new[] { "mul", "add" }, patch.Nodes.Select(n => n.Metadata.SystemName));
+			Assert.Equal("times", patch.Nodes[0].Title);
+			Assert.Single(patch.Links);
+			Assert.Equal(13f, ((IDataSource<float>)patch.Nodes[1].FindPin("Output").RawInstance).Value);
+			Assert.Equal("lost", Assert.Single(patch.InvalidNodes).Title);
+			Assert.Single(patch.InvalidLinks);
+			Assert.Single(notifications.Added);
 		}
 	}
 }
