@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11
     using Utilities = SharpDX.Utilities;
 
     [ComVisible(false)]
-	public class FlareMeshWriter
+	public partial class FlareMeshWriter
 	{
 		public enum Compressor
 		{
