@@ -20,6 +20,17 @@ namespace SeldaVik.Core
         }
 
         /// <summary>
+        /// Disposes the object if there is one; the caller's variable keeps its value.
+        /// </summary>
+        public static void SafeDispose(this IDisposable disposable)
+        {
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
+        }
+
+        /// <summary>
         /// A null array is ignored; each slot is disposed and then cleared in place.
         /// </summary>
         public static void SafeDisposeAll<T>(this T[] disposableArray) where T : IDisposable

@@ -25,9 +25,9 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
         {
             // Only the shader resource view at these slots is filtered; a resource of another mode
             // at bind point 0 or 32 still passes.
-            if (resource.BindPoint == 0 && resource.Mode == SeldaVik.Core.D3DCompiler.Reflection.ShaderResource.ResourceMode.ShaderResourceView)
+            if (resource.BindPoint == 0 && resource.Mode == SeldaVik.Core.D3DCompiler.Reflection.ShaderResourceMode.Read)
                 return false;
-            if (resource.BindPoint == 32 && resource.Mode == SeldaVik.Core.D3DCompiler.Reflection.ShaderResource.ResourceMode.ShaderResourceView)
+            if (resource.BindPoint == 32 && resource.Mode == SeldaVik.Core.D3DCompiler.Reflection.ShaderResourceMode.Read)
                 return false;
 
             return true;

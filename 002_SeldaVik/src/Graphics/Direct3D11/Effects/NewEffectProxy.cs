@@ -23,6 +23,24 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
         }
 
 
+        /// <summary>
+        /// Creates an effect on the device from compiled effect bytecode.
+        /// </summary>
+        public static EffectInstance FromMemory(Direct3D11GraphicsDevice graphicsDevice, byte[] bytecode)
+        {
+            var handle = GCHandle.Alloc(bytecode, GCHandleType.Pinned);
+            try
+            {
+                IntPtr effect;
+                NativeMethods.flt_fx11_create_effect(handle.AddrOfPinnedObject(), bytecode.Length, 0, graphicsDevice.NativeDevicePointer, out effect).CheckError();
+                return new EffectInstance { NativePointer = effect };
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
         public EffectTechnique GetTechniqueByIndex(int index)
         {
             return new EffectTechnique { NativePointer = NativeMethods.flt_fx11_get_technique_by_index(this.NativePointer, index) };
@@ -204,6 +222,28 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
             return success;
         }
 
+        public unsafe bool TryGetVector2(out Vector2 result)
+        {
+            Vector4 tmp;
+            bool success = NativeMethods.flt_fx11_variable_try_get_float_vector(NativePointer, &tmp).Success;
+            result = new Vector2(tmp.X, tmp.Y);
+            return success;
+        }
+        public unsafe bool TryGetVector3(out Vector3 result)
+        {
+            Vector4 tmp;
+            bool success = NativeMethods.flt_fx11_variable_try_get_float_vector(NativePointer, &tmp).Success;
+            result = new Vector3(tmp.X, tmp.Y, tmp.Z);
+            return success;
+        }
+        public unsafe bool TryGetVector4(out Vector4 result)
+        {
+            Vector4 tmp;
+            bool success = NativeMethods.flt_fx11_variable_try_get_float_vector(NativePointer, &tmp).Success;
+            result = tmp;
+            return success;
+        }
+
         public bool TrySetBool(bool value)
         {
             // Bools cross to the native side as int, 1 for true and 0 for false.
@@ -223,6 +263,26 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
         public bool TrySetFloat(float value)
         {
             return NativeMethods.flt_fx11_variable_try_set_float(NativePointer, value).Success;
+        }
+
+        // Vectors cross as four floats; the components a shorter vector lacks are zero.
+        public unsafe bool TrySetVector2(Vector2 value)
+        {
+            var tmp = new Vector4(value, 0, 0);
+            return NativeMethods.flt_fx11_variable_try_set_float_vector(NativePointer, &tmp).Success;
+        }
+        public unsafe bool TrySetVector3(Vector3 value)
+        {
+            var tmp = new Vector4(value, 0);
+            return NativeMethods.flt_fx11_variable_try_set_float_vector(NativePointer, &tmp).Success;
+        }
+        public unsafe bool TrySetVector4(Vector4 value)
+        {
+            return NativeMethods.flt_fx11_variable_try_set_float_vector(NativePointer, &value).Success;
+        }
+        public unsafe bool TrySetMatrix(Matrix value)
+        {
+            return NativeMethods.flt_fx11_variable_try_set_matrix(NativePointer, &value).Success;
         }
 
         public bool TrySetSampler(IntPtr value) // must be ID3D11SamplerState*

@@ -84,9 +84,10 @@ namespace SeldaVik.Graphics.Direct3D11.TextureShaders
             var techSelector = techniques.Select(t => new Tuple<string, string>(t.Name, t.Name)).ToArray();
             // The default value is the first technique's name, matching the technique selected
             // above.
-            techniqueNames = container.CreateDataSink<string>(new PropertyMetadata("Techniques").
-                          SetOptionalAttribute(new StringOptions(()=>techSelector)).
-                          SetOptionalAttribute(StringType.KeyedChoice), techSelector[0].Item1);
+            var techniqueMetadata = new PropertyMetadata("Techniques");
+            techniqueMetadata.SetOptionalAttribute(new StringOptions(()=>techSelector));
+            techniqueMetadata.SetOptionalAttribute(StringType.KeyedChoice);
+            techniqueNames = container.CreateDataSink<string>(techniqueMetadata, techSelector[0].Item1);
             useDefaultSize = container.CreateDataSink<bool>("Use Default Size", false);
             defaultSize = container.CreateDataSink<Vector2>("Default Size", new Vector2(256));
 
