@@ -16,7 +16,7 @@ namespace SeldaVik.Graphics.Direct3D11
     using Utilities = SharpDX.Utilities;
 
     [ComVisible(false)]
-	public class FlareMeshReader
+	public partial class FlareMeshReader
 	{
 		/// <summary>
 		/// Field layout must match the writer's Header byte for byte, since structs are read raw
