@@ -11,7 +11,27 @@ namespace SeldaVik.Graphics.Direct3D11
     [ComVisible(false)]
     public class MultiPartShaderReader
     {
+        /// <summary>
+        /// Splits data made of parts that each start with their length as a 32-bit integer.
+        /// </summary>
+        public static System.Collections.Generic.List<byte[]> Split(byte[] data)
+        {
+            var parts = new System.Collections.Generic.List<byte[]>();
+            int position = 0;
+            while (position + sizeof(int) <= data.Length)
+            {
+                int length = BitConverter.ToInt32(data, position);
+                position += sizeof(int);
+                if (length < 0 || length > data.Length - position)
+                    throw new System.IO.InvalidDataException("Shader part length exceeds the data.");
 
+                var part = new byte[length];
+                Array.Copy(data, position, part, 0, length);
+                parts.Add(part);
+                position += length;
+            }
+            return parts;
+        }
     }
 
     [ComVisible(false)]

@@ -5,6 +5,8 @@ using SharpDX.Direct3D11;
 
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Lights;
+using SeldaVik.Graphics.Direct3D11.SceneRenderer;
+using RenderPipeline = SeldaVik.Core.Graphics.RenderPipeline;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

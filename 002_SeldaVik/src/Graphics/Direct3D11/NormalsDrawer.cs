@@ -46,7 +46,7 @@ namespace SeldaVik.Graphics.Direct3D11
 		/// </summary>
 		public void DrawArray(RenderLayerContext layerContext, Spread<Geometry> geometry, Spread<Matrix> transforms, bool flat)
 		{
-			int itemcount = geometry.SpreadMax(transforms);
+			int itemcount = SpreadUtilities.SpreadMax(geometry, transforms);
 			var graphicsContext = layerContext.GraphicsContext;
 			GeometryBindingContext bindingContext;
 			graphicsContext.SetPipelineState(flat ?

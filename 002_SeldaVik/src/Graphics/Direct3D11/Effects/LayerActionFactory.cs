@@ -3,6 +3,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.LayerShaders;
 using SharpDX;
+using SeldaVik.Core.Maths.Spatial;
 using System;
 using System.Collections.Generic;
 
@@ -191,7 +192,7 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
                 switch (effectVar.Semantic)
                 {
                     // A missing bounding box yields the origin instead of throwing.
-                    case "BOUNDINGCENTER": return (layer, obj) => effectVar.TrySetVector3(obj.Geometry.BoundingBox?.Center ?? Vector3.Zero);
+                    case "BOUNDINGCENTER": return (layer, obj) => effectVar.TrySetVector3(obj.Geometry.BoundingBox?.Center() ?? Vector3.Zero);
                     case "BOUNDINGMIN": return (layer, obj) => effectVar.TrySetVector3(obj.Geometry.BoundingBox?.Minimum ?? Vector3.Zero);
                     case "BOUNDINGMAX": return (layer, obj) => effectVar.TrySetVector3(obj.Geometry.BoundingBox?.Maximum ?? Vector3.Zero);
                     // Scale is the box extent per axis, max minus min: a box from (-1, 0, 2) to

@@ -89,6 +89,20 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
     {
         public IntPtr NativePointer;
 
+        /// <summary>
+        /// The input signature of the pass's vertex shader, to build input layouts with.
+        /// </summary>
+        public unsafe byte[] Signature
+        {
+            get
+            {
+                var signature = new byte[NativeMethods.flt_fx11_get_pass_signature_size(this.NativePointer)];
+                fixed (byte* data = signature)
+                    NativeMethods.flt_fx11_copy_signature_data(this.NativePointer, data);
+                return signature;
+            }
+        }
+
         public int AnnotationCount
         {
             get { return NativeMethods.flt_fx11_get_pass_annotation_count(this.NativePointer); }
