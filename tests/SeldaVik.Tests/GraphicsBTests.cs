@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using SeldaVik.Core.D3DCompiler.Reflection;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
@@ -110,6 +114,81 @@ namespace SeldaVik.Tests
 			var mask = new EffectUnitMaskProperties() { UseMask = useMask, MaskMode = mode };
 
 			Assert.False(mask.UseLocalMask);
+		}
+
+		[Fact]
+		public void ShaderReflectionReadsBuffersResourcesAndSemanticsFromBytecode()
+		{
+			byte[] bytecode = BuildBytecode();
+
+			var result = ShaderReflectionBuilder.ReflectShaderBytecode(bytecode);
+
+			var constantBuffer = Assert.Single(result.ConstantsBuffers);
+			Assert.Equal("Params", constantBuffer.Name);
+			Assert.Equal(2, constantBuffer.BindSlot);
+			Assert.Equal(16, constantBuffer.TotalSize);
+			var variable = Assert.Single(constantBuffer.Variables);
+			Assert.Equal("Color", variable.Name);
+			Assert.Equal(VariableKind.Vector4, variable.Kind);
+			Assert.Equal(new Vector4(1, 2, 3, 4), variable.DefaultValue);
+
+			Assert.Equal(2, result.ShaderResources.Count);
+			Assert.Equal("Tex", result.ShaderResources[0].Name);
+			Assert.Equal(ShaderResourceKind.Texture2D, result.ShaderResources[0].Kind);
+			Assert.Equal(ShaderResourceMode.ExplicitlyBound, result.ShaderResources[0].Mode);
+			Assert.Equal(3, result.ShaderResources[0].BindPoint);
+			Assert.Equal(ShaderResourceKind.Sampler, result.ShaderResources[1].Kind);
+			Assert.Equal(ShaderResourceMode.Normal, result.ShaderResources[1].Mode);
+
+			var inputs = ShaderReflectionBuilder.ReflectShaderFunctionInputSemantics(new SharpDX.D3DCompiler.ShaderReflection(bytecode));
+			Assert.Equal(new[] { "NORMAL", "TEXCOORD" }, inputs.ToArray());
+			Assert.Empty(ShaderReflectionBuilder.ReflectShaderBytecode(new byte[8]).ShaderResources);
+		}
+
+		/// <summary>
+		/// A DXBC container with a shader model 4 resource definition chunk (one constant buffer
+		/// with a float4, a texture at t3 given in the source, a sampler at s1) and an input
+		/// signature (NORMAL, TEXCOORD).
+		/// </summary>
+		private static byte[] BuildBytecode()
+		{
+			var rdef = new MemoryStream();
+			var w = new BinaryWriter(rdef);
+			w.Write(1); w.Write(124); w.Write(3); w.Write(28); w.Write(unchecked((int)0xFFFF0400)); w.Write(0); w.Write(204);
+			int[][] binds = { new[] { 204, 0, 0, 0, 0, 2, 1, 1 }, new[] { 211, 2, 5, 4, -1, 3, 1, 1 }, new[] { 215, 3, 0, 0, 0, 1, 1, 0 } };
+			foreach (var bind in binds)
+				foreach (var value in bind)
+					w.Write(value);
+			foreach (var value in new[] { 204, 1, 148, 16, 0, 0 })
+				w.Write(value);
+			foreach (var value in new[] { 220, 0, 16, 2, 172, 188 })
+				w.Write(value);
+			foreach (var value in new short[] { 1, 3, 1, 4, 0, 0 })
+				w.Write(value);
+			w.Write(0);
+			foreach (var value in new[] { 1f, 2f, 3f, 4f })
+				w.Write(value);
+			w.Write(Encoding.ASCII.GetBytes("Params\0Tex\0Samp\0Color\0\0\0"));
+
+			var isgn = new MemoryStream();
+			w = new BinaryWriter(isgn);
+			w.Write(2); w.Write(8);
+			foreach (var value in new[] { 56, 0, 0, 3, 0, 7, 63, 0, 0, 3, 1, 3 })
+				w.Write(value);
+			w.Write(Encoding.ASCII.GetBytes("NORMAL\0TEXCOORD\0"));
+
+			var container = new MemoryStream();
+			w = new BinaryWriter(container);
+			w.Write(Encoding.ASCII.GetBytes("DXBC"));
+			w.Write(new byte[16]);
+			w.Write(1);
+			w.Write(40 + 8 + (int)rdef.Length + 8 + (int)isgn.Length);
+			w.Write(2);
+			w.Write(40);
+			w.Write(40 + 8 + (int)rdef.Length);
+			w.Write(Encoding.ASCII.GetBytes("RDEF")); w.Write((int)rdef.Length); w.Write(rdef.ToArray());
+			w.Write(Encoding.ASCII.GetBytes("ISGN")); w.Write((int)isgn.Length); w.Write(isgn.ToArray());
+			return container.ToArray();
 		}
 
 		private class RecordingUnit : IEffectUnit

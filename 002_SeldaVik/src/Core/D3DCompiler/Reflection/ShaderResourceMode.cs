@@ -5,9 +5,12 @@ namespace SeldaVik.Core.D3DCompiler.Reflection
     public enum ShaderResourceMode
     {
         /// <summary>
-        /// Read is 0, the default; ReadWrite is the only other mode.
+        /// Read is 0, the default. Normal and ExplicitlyBound tell whether the shader source gave the
+        /// register itself.
         /// </summary>
         Read,
-        ReadWrite
+        ReadWrite,
+        Normal,
+        ExplicitlyBound
     }
 }
