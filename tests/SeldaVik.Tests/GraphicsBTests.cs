@@ -8,6 +8,8 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Graphics.Direct3D11.LayerRenderer;
+using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
 using SharpDX;
@@ -189,6 +191,60 @@ namespace SeldaVik.Tests
 			w.Write(Encoding.ASCII.GetBytes("RDEF")); w.Write((int)rdef.Length); w.Write(rdef.ToArray());
 			w.Write(Encoding.ASCII.GetBytes("ISGN")); w.Write((int)isgn.Length); w.Write(isgn.ToArray());
 			return container.ToArray();
+		}
+
+		[Fact]
+		public void LayersRunGroupsAtOnceAndQueueCommands()
+		{
+			var ran = new List<string>();
+			var layers = new Spread<RenderLayerItem>(new[]
+			{
+				RenderLayerItem.Group("Group", c => ran.Add("group")),
+				new RenderLayerItem(),
+				RenderLayerItem.Command("Command", c => ran.Add("command")),
+			});
+			var encoder = new RecordingEncoder();
+
+			Assert.True(layers.HasValidElement());
+			layers.RenderAll(encoder, null);
+
+			Assert.Equal(new[] { "push Group", "pop", "command Command" }, encoder.Log);
+			Assert.Equal(new[] { "group" }, ran);
+			encoder.Commands[0].Task(null);
+			Assert.Equal(new[] { "group", "command" }, ran);
+			Assert.False(new Spread<RenderLayerItem>(new[] { new RenderLayerItem() }).HasValidElement());
+		}
+
+		[Fact]
+		public void EmitterBufferResultRejectsMissingBufferAndNegativeOffset()
+		{
+			Assert.Throws<ArgumentNullException>(() => ParticleEmitterResult.Buffer(null, 0, ParticleAttribute.Position));
+			Assert.Throws<ArgumentNullException>(() => ParticleEmitterResult.UnorderedView(null, ParticleAttribute.Position));
+
+			var buffer = new SharpDX.Direct3D11.Buffer(IntPtr.Zero);
+			Assert.Throws<ArgumentOutOfRangeException>(() => ParticleEmitterResult.Buffer(buffer, -4, ParticleAttribute.Position));
+			Assert.Equal(ParticleEmitterResult.ResultType.Buffer, ParticleEmitterResult.Buffer(buffer, 0, ParticleAttribute.Position).ResultKind);
+		}
+
+		[Theory]
+		[InlineData(ParticleAttribute.Position | ParticleAttribute.Color, ParticleAttribute.None, true)]
+		[InlineData(ParticleAttribute.Position | ParticleAttribute.Color, ParticleAttribute.Color, true)]
+		[InlineData(ParticleAttribute.Position, ParticleAttribute.Position | ParticleAttribute.Color, false)]
+		public void ParticleAttributeSetsContainTheirSubsets(ParticleAttribute set, ParticleAttribute subset, bool expected)
+		{
+			Assert.Equal(expected, set.ContainsFlags(subset));
+		}
+
+		private class RecordingEncoder : IGraphicsCommandEncoder
+		{
+			public readonly List<string> Log = new List<string>();
+			public readonly List<GraphicsCommand> Commands = new List<GraphicsCommand>();
+
+			public void PushGroup(ref GraphicsCommandGroup commandGroup) { Log.Add("push " + commandGroup.Name); }
+			public void PopGroup() { Log.Add("pop"); }
+			public void PushCommand(ref GraphicsCommand command) { Log.Add("command " + command.Name); Commands.Add(command); }
+			public void BeginSplitCommand(ref GraphicsCommand command) { }
+			public void EndSplitCommand(ref GraphicsCommand command) { }
 		}
 
 		private class RecordingUnit : IEffectUnit
