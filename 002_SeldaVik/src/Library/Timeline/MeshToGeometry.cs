@@ -28,8 +28,8 @@ namespace SeldaVik.Library.Timeline
         /// <summary>
         /// Texture coordinates span the bounds of the points, (0,0) at the lowest corner.
         /// </summary>
-        [Metadata("flt.library.graphics.d3d11.geometry.triangle.mesh", "DelaunayToGeometry", Category = "Direct3D11", SubCategory = "Geometry", Author = "Seldavik", Help = "Geometry from a triangulated point set")]
-        [Operator(SpreadMode = false)]
+        [Metadata("flt.library.graphics.d3d11.geometry.triangle.mesh", "DelaunayToGeometry", "Direct3D11", SubCategory = "Geometry", Author = "Seldavik", Help = "Geometry from a triangulated point set")]
+        [Operator(false)]
         [IfAnyChanged]
         public Geometry DelaunayToGeometry(Spread<Vector2> points, Spread<Int3> triangles)
         {
