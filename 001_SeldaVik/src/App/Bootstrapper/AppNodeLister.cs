@@ -1,8 +1,6 @@
 using Autofac.Features.Indexed;
 using SeldaVik.API;
-using SeldaVik.API.Graph;
 using SeldaVik.Core;
-using SeldaVik.Core.Nodes;
 using SeldaVik.Core.Profiling;
 using SeldaVik.Core.Services;
 using SeldaVik.Graph.Interface;
