@@ -103,6 +103,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 			// This mutates the instance previously returned. ParticleSystemNode compares against
 			// its own clone, so it still sees the change.
 			props.Count = maxParticles;
+			props.MaxNeighbours = maxNeighbours;
 			props.Attributes = attributes;
 			props.EmitOnResetOnly = emitOnResetOnly;
 			props.StopEmitWhenFull = stopEmitWhenFull;
