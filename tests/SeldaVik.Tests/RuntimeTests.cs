@@ -5,15 +5,19 @@ using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Logging;
 using SeldaVik.Core.Model.Graph;
+using SeldaVik.Core.Serialization.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Library.Maths;
 using SeldaVik.Nodes.Automaton.Generic;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.ControlLayout;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
 using Xunit;
+using Zio.FileSystems;
 
 namespace SeldaVik.Tests
 {
@@ -83,25 +87,79 @@ namespace SeldaVik.Tests
 			return ((IDataSource<T>)node.FindPin(pin).RawInstance).Value;
 		}
 
-		[Fact]
-		public void PatchCreatesNodesBySystemNameAndLinksThem()
+		class PatchFactory : IRootPatchFactory
 		{
-			var lister = new Lister()
-				.Add("add", () => Operator("Add"), true)
-				.Add("mul", () => Operator("Multiply"));
-			var patch = NewPatch();
-			var add = Create(patch, lister, "add");
-			var mul = Create(patch, lister, "mul");
-			patch.AddLink(CommandSource.FromFile, mul.FindPin("Output"), add.FindPin("Input 1"));
-			SetInput(mul, "Input 1", 3f);
-			SetInput(mul, "Input 2", 4f);
-			SetInput(add, "Input 2", 1f);
+			public RootPatch Create()
+			{
+				return new RootPatch();
+			}
+		}
 
+		static NodeDTO NodeDto(Guid id, string systemName, params string[] pinValues)
+		{
+			return new NodeDTO
+			{
+				Id = id,
+				Name = systemName,
+				Title = systemName,
+				SystemName = systemName,
+				Params = new ParameterDTO[0],
+				Pins = pinValues.Select((v, i) => new ParameterDTO { Name = "Input " + (i + 1), Value = v }).ToArray()
+			};
+		}
+
+		static LinkDTO LinkDto(Guid from, string fromPin, Guid to, string toPin)
+		{
+			return new LinkDTO { NodeId1 = from, PinId1 = fromPin, NodeId2 = to, PinId2 = toPin };
+		}
+
+		/// <summary>
+		/// Loads the DTO into the root patch of a new project, as opening a project file does.
+		/// </summary>
+		static AbstractPatch Load(IGlobalNodeLister lister, NodeDTO[] nodes, params LinkDTO[] links)
+		{
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, new PatchFactory()), new TimelineManagerBase(context), new ClipManagerBase());
+			var dto = new PatchDTO { Nodes = nodes, Patches = new NodeDTO[0], Groups = new NodeGroupDTO[0], Links = links };
+			var patch = project.MainGraph.RootPatch;
+			dto.LoadPatch(patch, project, lister, new NullVersionRenamer(), new NullLogger(), new NullSystemNotification(), new MemoryFileSystem(), null);
+			return patch;
+		}
+
+		static readonly Lister arithmetic = new Lister()
+			.Add("add", () => Operator("Add"), true)
+			.Add("mul", () => Operator("Multiply"));
+
+		[Fact]
+		public void PatchLoadedFromItsDtoCreatesItsNodesBySystemNameAndLinksThem()
+		{
+			Guid add = Guid.NewGuid(), mul = Guid.NewGuid();
+
+			var patch = Load(arithmetic,
+				new[] { NodeDto(add, "add", "0", "1"), NodeDto(mul, "mul", "3", "4") },
+				LinkDto(mul, "Output", add, "Input 1"));
 			patch.Evaluate();
 
 			Assert.Equal(new[] { "add", "mul" }, patch.Nodes.Select(n => n.Metadata.SystemName));
+			Assert.Equal(new[] { add, mul }, patch.Nodes.Select(n => n.Id));
 			Assert.Single(patch.Links);
-			Assert.Equal(13f, Output<float>(add));
+			Assert.Equal(13f, Output<float>(patch.FindNode(add)));
+		}
+
+		[Fact]
+		public void UnknownNodesAndLinksToMissingPinsAreKeptAsInvalid()
+		{
+			Guid add = Guid.NewGuid(), mul = Guid.NewGuid(), unknown = Guid.NewGuid();
+
+			var patch = Load(arithmetic,
+				new[] { NodeDto(add, "add"), NodeDto(mul, "mul"), NodeDto(unknown, "no.such.node") },
+				LinkDto(mul, "Output", add, "Input 9"),
+				LinkDto(unknown, "Output", add, "Input 2"));
+
+			Assert.Equal(new[] { add, mul }, patch.Nodes.Select(n => n.Id));
+			Assert.Equal(unknown, Assert.Single(patch.InvalidNodes).Id);
+			Assert.Empty(patch.Links);
+			Assert.Equal(new[] { "Input 9", "Input 2" }, patch.InvalidLinks.Select(l => l.PinName2));
+			Assert.False(patch.FindNode(add).FindPin("Input 2").IsConnected);
 		}
 
 		[Fact]
