@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// </summary>
         public static Texture2dDepthView AcquireDepthView(this DepthStencilCube depthStencil, int sliceIndex)
         {
-            return Texture2dDepthView.Default(depthStencil);
+            return Texture2dDepthView.Default(depthStencil, sliceIndex);
         }
 
         /// <summary>

@@ -101,11 +101,13 @@ namespace SeldaVik.Graphics.Direct3D11
 		}
 
 		/// <summary>
-		/// A view that writes depth and stencil of all six faces
+		/// A view that writes depth and stencil of one face
 		/// </summary>
-		public static Texture2dDepthView Default(DepthStencilCube depthStencil)
+		public static Texture2dDepthView Default(DepthStencilCube depthStencil, int sliceIndex)
 		{
 			var description = Describe(depthStencil, DepthStencilViewFlags.None);
+			description.Texture2DArray.FirstArraySlice = sliceIndex;
+			description.Texture2DArray.ArraySize = 1;
 			return new Texture2dDepthView(depthStencil, depthStencil.ResourceTracker, ref description);
 		}
 
