@@ -1,7 +1,7 @@
 using System;
 using SharpDX;
 
-namespace SeldaVik.Core.Graphics.Geometry.Quads
+namespace SeldaVik.Core.Graphics.Geometry
 {
     /// <summary>
     /// Sphere of latitude and longitude lines as quads; the faces at the poles have two corners in one place.

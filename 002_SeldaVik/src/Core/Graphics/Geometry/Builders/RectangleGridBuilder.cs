@@ -1,7 +1,7 @@
 using System;
 using SharpDX;
 
-namespace SeldaVik.Core.Graphics.Geometry.Quads
+namespace SeldaVik.Core.Graphics.Geometry
 {
     /// <summary>
     /// Grid of quads in its plane, faces listed bottom-left, bottom-right, top-right, top-left.

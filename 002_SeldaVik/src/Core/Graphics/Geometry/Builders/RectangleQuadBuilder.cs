@@ -1,7 +1,7 @@
 using System;
 using SharpDX;
 
-namespace SeldaVik.Core.Graphics.Geometry.Quads
+namespace SeldaVik.Core.Graphics.Geometry
 {
     /// <summary>
     /// Single quad in its plane.
