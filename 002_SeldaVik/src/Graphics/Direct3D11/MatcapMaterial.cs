@@ -14,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Unlit material whose look comes from a texture sampled by the shader. Normals and world
     /// position are required, and texture coordinates are not used.
     /// </summary>
-    public class MatcapMaterial : IDirect3D11PixelMaterial
+    public class MatcapMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 

@@ -14,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Flat unlit color material. The shader variant depends only on whether vertex colors are
     /// present.
     /// </summary>
-    public class UnlitSolidColorMaterial : IDirect3D11PixelMaterial
+    public class UnlitSolidColorMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 

@@ -14,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Unlit color material that also clips fragments against a sphere. PerformsClipping is true so
     /// the pipeline knows pixels may be discarded.
     /// </summary>
-    public class UnlitSolidColorWithClipSphereMaterial : IDirect3D11PixelMaterial
+    public class UnlitSolidColorWithClipSphereMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         /// <summary>
         /// The layout is uploaded as a whole: the color first, then the sphere (center and radius).

@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Unlit material with optional texturing. If the vertex source has no texture coordinates, it
     /// falls back to the plain unlit shader even when InputTexture is set.
     /// </summary>
-    public class UnlitTexturedMaterial : IDirect3D11PixelMaterial
+    public class UnlitTexturedMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
 
