@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
@@ -213,6 +215,23 @@ namespace SeldaVik.Tests
 		{
 			Assert.Equal(new RectangleF(0, 25, 100, 50), AspectRatios.FitRectangle(new Size2(200, 100), new Size2(100, 100)));
 			Assert.Equal(new RectangleF(50, 0, 100, 100), AspectRatios.FitRectangle(new Size2(10, 10), new Size2(200, 100)));
+		}
+
+		[Fact]
+		public void ShaderPermutationsCoverEverySwitchAfterTheFixedMacros()
+		{
+			var permutations = ShaderPermutationGenerator.Generate(
+				new ShaderMacroAttribute("FIXED", "1"),
+				new ShaderBoolMacro("DEFINED"),
+				new ShaderBoolMacro("ZERO_ONE", ShaderBoolMacro.Mode.ZeroOne),
+				new ShaderEnumMacroRange("PACKING", typeof(SeldaVik.Graphics.VertexLayoutPacking)));
+
+			int packings = Enum.GetValues(typeof(SeldaVik.Graphics.VertexLayoutPacking)).Length;
+			Assert.Equal(2 * 2 * packings, permutations.Count);
+			Assert.All(permutations, macros => Assert.Equal("FIXED", macros[0].Name));
+			Assert.Equal(permutations.Count / 2, permutations.Count(macros => macros.Any(m => m.Name == "DEFINED")));
+			Assert.All(permutations, macros => Assert.Contains(macros, m => m.Name == "ZERO_ONE" && (m.Definition == "0" || m.Definition == "1")));
+			Assert.Equal(permutations.Count, permutations.Select(macros => string.Join(";", macros.Select(m => m.Name + "=" + m.Definition))).Distinct().Count());
 		}
 	}
 }
