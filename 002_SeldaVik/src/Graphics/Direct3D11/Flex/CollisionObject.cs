@@ -572,6 +572,22 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             get { return meshId; }
         }
 
+        /// <summary>
+        /// The bounds the native mesh holds, as given to the last Update.
+        /// </summary>
+        public BoundingBox Bounds
+        {
+            get
+            {
+                Vector3 lower, upper;
+                unsafe
+                {
+                    FlexImports.NvFlexGetTriangleMeshBounds(library.LibraryPointer, meshId, &lower, &upper);
+                }
+                return new BoundingBox(lower, upper);
+            }
+        }
+
         public TriangleMesh(FlexLibrary library)
         {
             if (library == null)
