@@ -1,6 +1,8 @@
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
+using DataStream = SharpDX.DataStream;
 using System;
+using System.Runtime.InteropServices;
 
 namespace SeldaVik.Runtime.ShaderGraph
 {
@@ -13,6 +15,21 @@ namespace SeldaVik.Runtime.ShaderGraph
         private readonly int slot;
         ImmutableRawBuffer rawBuffer;
         RawBufferReadView rawBufferReadView;
+
+        public HiddenBuffer(Direct3D11GraphicsDevice graphicsDevice, byte[] data, int size, int slot)
+        {
+            this.slot = slot;
+            var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                rawBuffer = graphicsDevice.ResourceFactory.CreateImmutableRawBuffer(size, handle.AddrOfPinnedObject(), new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.Readonly));
+            }
+            finally
+            {
+                handle.Free();
+            }
+            rawBufferReadView = rawBuffer.AcquireReadView();
+        }
 
         public void Attach(Direct3D11GraphicsContext graphicsContext)
         {
@@ -83,6 +100,25 @@ namespace SeldaVik.Runtime.ShaderGraph
             get
             {
                 return pixelShader;
+            }
+        }
+
+        /// <summary>
+        /// Same layout as VertexShaderGraphData.FromByteArray: a ShaderGraphDataHeader, then the
+        /// bytecode, then the hidden buffer data.
+        /// </summary>
+        public static PixelShaderGraphData FromByteArray(Direct3D11GraphicsDevice device, byte[] data)
+        {
+            unsafe
+            {
+                fixed (byte* p = &data[0])
+                {
+                    DataStream s = new DataStream((IntPtr)p, data.Length, canRead: true, canWrite: true);
+                    var header = s.Read<ShaderGraphDataHeader>();
+                    var shaderByteCode = s.ReadRange<byte>(header.ShaderByteCodeSize);
+                    var hiddenBufferData = s.ReadRange<byte>(header.HiddenBufferSize);
+                    return new PixelShaderGraphData(device, header, new Core.Graphics.ShaderByteCode(Core.Graphics.ShaderByteCodeType.PixelShader, shaderByteCode), hiddenBufferData);
+                }
             }
         }
 

@@ -18,7 +18,7 @@ namespace SeldaVik.Runtime.ShaderGraph.Hosts
     /// Exposes a compiled pixel-shader graph as a deferred material. The node's Output data source
     /// points at this object.
     /// </summary>
-    public class GBufferMaterialShaderGraphHost : IDirect3D11PixelMaterial
+    public class GBufferMaterialShaderGraphHost : IDirect3D11PixelMaterial, IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
         PixelShaderGraphData shaderGraphData;
