@@ -11,7 +11,7 @@ namespace SeldaVik.Nodes.Direct3D11 {
     /// <summary>
     /// The same host as the effect nodes, with a compute renderer built from the device and data.
     /// </summary>
-    public ComputeBinaryNode() 
-      : base((dev, c, data) => new ShaderLayerComputeRenderer(dev, c, data)) {}
+    public ComputeBinaryNode(Direct3D11GraphicsDevice graphicsDevice) 
+      : base(graphicsDevice, (dev, c, data) => new ShaderLayerComputeRenderer(dev, c, data)) {}
   }
 }

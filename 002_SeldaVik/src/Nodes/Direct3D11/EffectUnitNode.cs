@@ -14,7 +14,7 @@ namespace SeldaVik.Nodes.Direct3D11 {
     /// The base class calls this delegate to build the renderer, so this node differs only in its
     /// renderer type.
     /// </summary>
-    public EffectUnitNode() 
-      : base((dev, c, data) => new EffectUnitRenderer(dev, c, data)) {}
+    public EffectUnitNode(Direct3D11GraphicsDevice graphicsDevice) 
+      : base(graphicsDevice, (dev, c, data) => new EffectUnitRenderer(dev, c, data)) {}
   }
 }

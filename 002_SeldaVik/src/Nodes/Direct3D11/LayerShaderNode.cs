@@ -19,7 +19,7 @@ namespace SeldaVik.Nodes.Direct3D11  {
   [ShaderByteCodeType(ShaderByteCodeType.Effect)]
   [ComVisible(false)]
   public class LayerShaderNode : EffectBinaryHostNode {
-    public LayerShaderNode() 
-      : base((dev, c, data) => new ShaderLayerRenderer(dev, c, data)) {}
+    public LayerShaderNode(Direct3D11GraphicsDevice graphicsDevice) 
+      : base(graphicsDevice, (dev, c, data) => new ShaderLayerRenderer(dev, c, data)) {}
   }
 }

@@ -49,7 +49,7 @@ namespace SeldaVik.Nodes.Direct3D11
                 // sees them as one change.
                 container.BeginBulkUpdate();
                 Process();
-                output = container.CreateDataSource<TOutput>(new PropertyMetadata("Output", MemberType.Output));
+                output = container.CreateDataSource<TOutput>(new PropertyMetadata("Output"));
                 output.Value = function;
                 container.EndBulkUpdate();
             }
@@ -89,7 +89,7 @@ namespace SeldaVik.Nodes.Direct3D11
                 Process();
             }
 
-            output = container.CreateDataSource<TOutput>(new PropertyMetadata("Output", MemberType.Output));
+            output = container.CreateDataSource<TOutput>(new PropertyMetadata("Output"));
             output.Value = function;
         }
         #endregion
