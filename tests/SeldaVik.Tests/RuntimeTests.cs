@@ -280,6 +280,16 @@ namespace SeldaVik.Tests
 			clock.Time = TimeSpan.FromSeconds(4);
 			timeline.Evaluate();
 			Assert.Equal(TimeSpan.FromSeconds(2.5), timeline.Player.CurrentTime);
+
+			timeline.Player.externalControl = true;
+			timeline.Player.ManualTime = TimeSpan.FromSeconds(0.5);
+			timeline.Evaluate();
+			Assert.Equal(TimeSpan.FromSeconds(0.5), timeline.Player.CurrentTime);
+
+			timeline.Player.externalControl = false;
+			timeline.Player.Stop();
+			Assert.Equal(TimeSpan.Zero, timeline.Player.CurrentTime);
+			Assert.False(timeline.Player.IsPlaying);
 		}
 	}
 }
