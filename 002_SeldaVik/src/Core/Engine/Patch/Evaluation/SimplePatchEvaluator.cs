@@ -34,7 +34,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
 
         public void RegisterNode(INode node, TContainer container, Action evaluate, bool alwaysRun)
         {
-            var entry = new Entry { Node = node, Container = container, Evaluate = evaluate, AlwaysRun = alwaysRun, Frame = frame };
+            var entry = new Entry { Node = node, Container = container, Evaluate = evaluate, AlwaysRun = alwaysRun, Frame = -1 };
             entries.Add(entry);
             nodes[node] = entry;
         }
