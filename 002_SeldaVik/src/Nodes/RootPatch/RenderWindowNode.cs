@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.API;
+using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Input;
 using SeldaVik.Graph.Interface;
