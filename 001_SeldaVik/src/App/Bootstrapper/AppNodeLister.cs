@@ -1,4 +1,3 @@
-using Autofac.Features.Indexed;
 using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Profiling;
@@ -7,19 +6,12 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.ShaderGraph.Nodes;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using SeldaVik.Player.Composition;
 using Autofac;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Nodes.Root.Generic;
-using SeldaVik.Nodes.Automaton;
-using SeldaVik.Nodes.Automaton.Generic;
-using SeldaVik.Nodes.Direct3D11;
-using SeldaVik.Nodes.RootPatch;
-using SeldaVik.Library.Graphics.Direct3D11;
 
 namespace SeldaVik.App.Bootstrapper
 {

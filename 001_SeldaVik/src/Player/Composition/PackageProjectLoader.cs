@@ -142,10 +142,11 @@ namespace SeldaVik.Player.Composition
             }
 
 
-            // The memory file system is listed first; the shown code relies on it being searched
-            // before the embedded app folder for the same path.
+            // The memory file system is added last, so it is searched before the embedded app
+            // folder for the same path.
             var combinedFilesystem = new AggregateFileSystem();
-            combinedFilesystem.AttachFileSystems( new IFileSystem[] {memoryFileSystem, microFlareFileSystem} );
+            combinedFilesystem.AddFileSystem(microFlareFileSystem);
+            combinedFilesystem.AddFileSystem(memoryFileSystem);
             profileTimeTask.LogEnd(this.logger);
             combinedFileSystem = combinedFilesystem;
             return combinedFilesystem;

@@ -36,7 +36,7 @@ namespace SeldaVik.Player.Composition.SplashScreen
             {
                 var data    = fileSystem.ReadAllBytes("/data/splash.flasset");
                 var reader  = PackageReader.FromByteArray(data);
-                var content = reader.Read(0);
+                var content = reader.Read(reader.Items[0].Id);
 
                 // The buffer is pinned so its address stays valid while the texture loader reads
                 // it. An empty entry makes content[0] throw, which the catch absorbs.
