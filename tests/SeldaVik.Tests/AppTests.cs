@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
+using Newtonsoft.Json;
 using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.IO;
 using SeldaVik.Core.IO.Package;
 using SeldaVik.Core.Library;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Player.Composition;
+using SeldaVik.Player.Composition.ShaderLoader;
+using SharpDX.Direct3D;
 using Xunit;
 using Zio;
 using Zio.FileSystems;
@@ -31,6 +37,26 @@ namespace SeldaVik.Tests
 			Assert.Equal("packed", fileSystem.ReadAllText("/root.flt"));
 			Assert.Equal("only loose", fileSystem.ReadAllText("/extra.json"));
 			Assert.True(fileSystem.DirectoryExists("/state"));
+		}
+
+		[Fact]
+		public void ShaderCacheServesTheVariantWhoseEntryPointAndDefinesMatch()
+		{
+			var assets = new MemoryFileSystem();
+			assets.CreateDirectory("/data/shadercache/bytecode");
+			assets.WriteAllBytes("/data/shadercache/bytecode/plain.bin", new byte[] { 1 });
+			assets.WriteAllBytes("/data/shadercache/bytecode/defined.bin", new byte[] { 2 });
+			assets.WriteAllText("/data/shadercache/files.json", JsonConvert.SerializeObject(new List<EmbeddedShaderBuilder.ShaderCacheDTO>
+			{
+				new EmbeddedShaderBuilder.ShaderCacheDTO { CompiledEffectPath = "plain.bin", Path = "/fx/blit.fx", ShaderType = ShaderByteCodeType.PixelShader, EntryPoint = "PS", Defines = new ShaderMacro[0] },
+				new EmbeddedShaderBuilder.ShaderCacheDTO { CompiledEffectPath = "defined.bin", Path = "/fx/blit.fx", ShaderType = ShaderByteCodeType.PixelShader, EntryPoint = "PS", Defines = new[] { new ShaderMacro("CHANNEL", "1") } },
+			}));
+			var builder = new EmbeddedShaderBuilder(new FileSystemProvider(assets, assets, assets, assets, null), new NullLogger());
+
+			Assert.Equal(new byte[] { 1 }, builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "PS")).Data);
+			Assert.Equal(new byte[] { 2 }, builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "PS", new ShaderMacro("CHANNEL", "1"))).Data);
+			Assert.Throws<InvalidOperationException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "VS")));
+			Assert.Throws<KeyNotFoundException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/other.fx", ShaderByteCodeType.PixelShader, "PS")));
 		}
 
 		private static PackageItem Item(Guid typeId, Guid id, string text)
