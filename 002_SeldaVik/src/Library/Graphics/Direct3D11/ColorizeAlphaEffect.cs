@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SharpDX.Direct3D;

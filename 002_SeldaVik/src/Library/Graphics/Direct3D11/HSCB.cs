@@ -1,7 +1,6 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
-using SeldaVik.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime;

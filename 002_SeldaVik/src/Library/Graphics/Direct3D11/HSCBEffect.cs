@@ -3,7 +3,6 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     using System;
     using System.Runtime.InteropServices;
     using SeldaVik.Core.Graphics;
-    using SeldaVik.Graphics;
     using SeldaVik.Graphics.Direct3D11;
     using SeldaVik.Graphics.Direct3D11.Compositing;
     using SharpDX;
