@@ -54,6 +54,20 @@ namespace SeldaVik.Tests
 		}
 
 		[Theory]
+		[InlineData(0f, 1f, 0f, 0f)]
+		[InlineData(1f / 3f, 0f, 1f, 0f)]
+		[InlineData(4f / 3f, 0f, 1f, 0f)]
+		[InlineData(-1f / 3f, 0f, 0f, 1f)]
+		public void HslJoinWrapsTheHueAroundTheColourWheel(float hue, float red, float green, float blue)
+		{
+			var c = ColorFunctors.HSLJoin(hue, 1f, 0.5f, 0.25f);
+			Assert.Equal(red, c.Red, 3);
+			Assert.Equal(green, c.Green, 3);
+			Assert.Equal(blue, c.Blue, 3);
+			Assert.Equal(0.25f, c.Alpha);
+		}
+
+		[Theory]
 		[InlineData(-1, 4, 3f)]
 		[InlineData(9, 4, 1f)]
 		[InlineData(5, 0, 0f)]
