@@ -6,7 +6,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
     /// <summary>
     /// Holds a solid color pipeline with a color constant buffer bound statically to pixel slot 0.
     /// </summary>
-    public class SolidColor : IDisposable
+    public partial class SolidColor : IDisposable
     {
         private Direct3D11GraphicsDevice graphicsDevice;
         private GeometryBindingContext bindingContext;

@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// post-processing chain.
     /// </summary>
     [ComVisible(false)]
-    public class BokehUnit : IScenePostProcessorUnit, IDisposable
+    public partial class BokehUnit : IScenePostProcessorUnit, IDisposable
     {
         /// <summary>
         /// Field order is the constant buffer layout the bokeh shaders read, so reordering or
