@@ -53,7 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 
         [Operator(false)]
 
-        public Texture2dReadView DoMerge([Default(true)]bool enabled, [Default(true)]bool useFirst, params Texture2dReadView[] input)
+        public Texture2dReadView Do([Default(true)]bool enabled, [Default(true)]bool useFirst, params Texture2dReadView[] input)
 
         {
 
