@@ -239,6 +239,36 @@ namespace SeldaVik.Tests
 			Assert.True(context.RunFrame().TotalMilliseconds < 500.0);
 		}
 
+		[Theory]
+		[InlineData(500, false, 0, 0f)]
+		[InlineData(1000, true, 0, 0f)]
+		[InlineData(1500, true, 500, 0.25f)]
+		[InlineData(3000, true, 2000, 1f)]
+		[InlineData(3500, false, 2000, 1f)]
+		public void BetweenHoldsItsOutputOnlyInsideTheWindowBoundariesIncluded(int currentMs, bool inside, int elapsedMs, float progress)
+		{
+			TimespanOperators.BetweenTimeSpan(TimeSpan.FromMilliseconds(currentMs), TimeSpan.FromMilliseconds(1000), TimeSpan.FromMilliseconds(3000),
+				out bool output, out TimeSpan elapsed, out float p);
+			Assert.Equal(inside, output);
+			Assert.Equal(TimeSpan.FromMilliseconds(elapsedMs), elapsed);
+			Assert.Equal(progress, p, 4);
+		}
+
+		[Fact]
+		public void CrossoverNeedsToPassTheReferenceAndNeverGivesNegativeOvertime()
+		{
+			TimespanOperators.Crossover(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2), out bool crossed, out TimeSpan overtime);
+			Assert.False(crossed);
+			Assert.Equal(TimeSpan.Zero, overtime);
+
+			TimespanOperators.Crossover(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), out crossed, out overtime);
+			Assert.Equal(TimeSpan.Zero, overtime);
+
+			TimespanOperators.Crossover(TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(2), out crossed, out overtime);
+			Assert.True(crossed);
+			Assert.Equal(TimeSpan.FromSeconds(1), overtime);
+		}
+
 		[Fact]
 		public void StopwatchStartsAtZeroScalesBySpeedAndSkipsPausedTime()
 		{
