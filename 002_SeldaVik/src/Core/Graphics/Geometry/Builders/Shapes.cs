@@ -194,7 +194,11 @@ namespace SeldaVik.Core.Graphics.Geometry
             }
 
             if (depth > 0)
+            {
                 Walls.Build(mesh, outline, depthOffset, depthOffset + depth, true);
+                if (!enableCenter)
+                    Walls.Build(mesh, corners, depthOffset, depthOffset + depth, false);
+            }
         }
     }
 
