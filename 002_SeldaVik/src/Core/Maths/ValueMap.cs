@@ -199,11 +199,9 @@ namespace SeldaVik.Core.Maths
         /// <param name="p_amty">amount along y axis</param>
         public static float BiLerp(float p_topleft, float p_topright, float p_bottomleft, float p_bottomright, float p_amtx, float p_amty)
         {
-            // Interpolates along X on both rows, then along Y; amount Y 0 gives the bottom row and
-            // 1 the top, which is the opposite of the documented positions.
             return MathUtil.Lerp(
-                        MathUtil.Lerp(p_bottomleft, p_bottomright, p_amtx), 
                         MathUtil.Lerp(p_topleft, p_topright, p_amtx), 
+                        MathUtil.Lerp(p_bottomleft, p_bottomright, p_amtx), 
                         p_amty);
         }
 

@@ -1,0 +1,18 @@
+using System;
+using SeldaVik.Core.Maths;
+using SharpDX;
+using Xunit;
+
+namespace SeldaVik.Tests
+{
+	public class CoreFaultTests
+	{
+		[Fact]
+		public void BiLerpPutsTopLeftAtZeroAndBottomRightAtOne()
+		{
+			Assert.Equal(1.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 0.0f));
+			Assert.Equal(3.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 1.0f));
+			Assert.Equal(new Vector2(0.25f, 0.75f), ValueMap.BiLerp(new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(0.25f, 0.75f)));
+		}
+	}
+}
