@@ -1,4 +1,5 @@
 using System;
+using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
 using SharpDX;
 using Xunit;
@@ -13,6 +14,13 @@ namespace SeldaVik.Tests
 			Assert.Equal(1.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 0.0f));
 			Assert.Equal(3.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 1.0f));
 			Assert.Equal(new Vector2(0.25f, 0.75f), ValueMap.BiLerp(new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(0.25f, 0.75f)));
+		}
+
+		[Fact]
+		public void SpreadMaxOverNoCountsOfALongerArrayIsOne()
+		{
+			Assert.Equal(1, SpreadUtilities.SpreadMax(new[] { 9, 4, 6 }, 1, 0));
+			Assert.Equal(6, SpreadUtilities.SpreadMax(new[] { 9, 4, 6 }, 1, 2));
 		}
 	}
 }

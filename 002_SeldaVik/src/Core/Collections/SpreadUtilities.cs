@@ -453,13 +453,9 @@ namespace SeldaVik.Core.Collections
             return max;
         }
 
-        /// <summary>
-        /// The empty check looks at counts.Length, not count, so count 0 on a non-empty array
-        /// returns int.MinValue.
-        /// </summary>
         public static int SpreadMax(int[] counts, int startOffset, int count)
         {
-            if (counts.Length == 0)
+            if (count == 0)
             {
                 return 1;
             }
