@@ -1,5 +1,6 @@
 using System;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.IO;
 using SeldaVik.Core.Maths;
 using SharpDX;
 using Xunit;
@@ -21,6 +22,22 @@ namespace SeldaVik.Tests
 		{
 			Assert.Equal(1, SpreadUtilities.SpreadMax(new[] { 9, 4, 6 }, 1, 0));
 			Assert.Equal(6, SpreadUtilities.SpreadMax(new[] { 9, 4, 6 }, 1, 2));
+		}
+
+		[Fact]
+		public void BundleInsideABundleEndsAtItsOwnLength()
+		{
+			var inner = new OSCBundle();
+			inner.Append(new OSCMessage("/a", 1));
+			var outer = new OSCBundle();
+			outer.Append(inner);
+			outer.Append(new OSCMessage("/b", 2.5f));
+
+			var unpacked = OSCPacket.Unpack(outer.BinaryData);
+
+			Assert.Equal(2, unpacked.Values.Count);
+			Assert.Single(((OSCPacket)unpacked.Values[0]).Values);
+			Assert.Equal("/b", ((OSCMessage)unpacked.Values[1]).Address);
 		}
 	}
 }

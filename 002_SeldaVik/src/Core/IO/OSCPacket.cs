@@ -463,7 +463,7 @@ namespace SeldaVik.Core.IO
         public static OSCPacket Unpack(byte[] bytes, ref int start, int end)
         {
             if (bytes[start] == '#')
-                return OSCBundle.Unpack(bytes, ref start, end);
+                return OSCBundle.Unpack(bytes, ref start, end - start);
             else
                 return OSCMessage.Unpack(bytes, ref start);
         }
