@@ -2,6 +2,7 @@ using System;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Reflection;
 using SharpDX;
 using Xunit;
 
@@ -38,6 +39,17 @@ namespace SeldaVik.Tests
 			Assert.Equal(2, unpacked.Values.Count);
 			Assert.Single(((OSCPacket)unpacked.Values[0]).Values);
 			Assert.Equal("/b", ((OSCMessage)unpacked.Values[1]).Address);
+		}
+
+		public static void NoArguments()
+		{
+		}
+
+		[Fact]
+		public void ActionTypeOfAMethodWithoutParametersIsPlainAction()
+		{
+			Assert.Equal(typeof(Action), typeof(CoreFaultTests).GetMethod(nameof(NoArguments)).GetActionDelegateType());
+			Assert.Equal(typeof(Action<int>), ReflectionExtensionMethods.GetActionDelegateType(typeof(void), typeof(int)));
 		}
 	}
 }

@@ -218,8 +218,8 @@ namespace SeldaVik.Core.Reflection
         public static Type GetActionDelegateType(Type returnType, params Type[] parameters)
         {
             var genericArgs = parameters;
-            // Zero parameters falls through to the throw, because the non-generic Action is not
-            // returned.
+            if (parameters.Length == 0)
+                return typeof(Action);
             if (parameters.Length == 1)
                 return typeof(Action<>).MakeGenericType(genericArgs);
             if (parameters.Length == 2)
