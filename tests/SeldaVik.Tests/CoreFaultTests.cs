@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Spatial;
 using SeldaVik.Core.Reflection;
 using SharpDX;
 using Xunit;
@@ -50,6 +52,27 @@ namespace SeldaVik.Tests
 		{
 			Assert.Equal(typeof(Action), typeof(CoreFaultTests).GetMethod(nameof(NoArguments)).GetActionDelegateType());
 			Assert.Equal(typeof(Action<int>), ReflectionExtensionMethods.GetActionDelegateType(typeof(void), typeof(int)));
+		}
+
+		[Fact]
+		public void SplittingATreeKeepsAPointOnAChildBorderOnce()
+		{
+			var quad = new QuadTreeNode(new RectangleF(0, 0, 2, 2), 2);
+			quad.AddPoint(new Vector2(0.5f, 0.5f));
+			quad.AddPoint(new Vector2(1, 1));
+			quad.AddPoint(new Vector2(1.5f, 1.5f));
+			var quadPoints = new List<Vector2>();
+			quad.Traverse(r => true, quadPoints.Add);
+
+			var oct = new OctTreeNode(new BoundingBox(Vector3.Zero, new Vector3(2)), 2);
+			oct.AddPoint(new Vector3(0.5f));
+			oct.AddPoint(new Vector3(1));
+			oct.AddPoint(new Vector3(1.5f));
+			var octPoints = new List<Vector3>();
+			oct.Traverse(b => true, octPoints.Add);
+
+			Assert.Equal(3, quadPoints.Count);
+			Assert.Equal(3, octPoints.Count);
 		}
 	}
 }

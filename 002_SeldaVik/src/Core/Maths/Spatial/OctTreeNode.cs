@@ -7,10 +7,6 @@ namespace SeldaVik.Core.Maths.Spatial
     [ComVisible(false)]
     public class OctTreeNode
     {
-        /// <summary>
-        /// Points exactly on a child boundary may fail the strict Contains test below and are then
-        /// not stored.
-        /// </summary>
         private readonly BoundingBox bounds;
         private readonly int maxElements;
 
@@ -81,15 +77,16 @@ namespace SeldaVik.Core.Maths.Spatial
             for (int i = 0; i < bounds.Length; i++)
                 this.children[i] = new OctTreeNode(bounds[i], this.maxElements);
 
-            // Elements outside every child's strict interior are lost when the list is cleared
-            // below.
             for (int elementI = 0; elementI < this.elements.Count; elementI ++)
             {
                 for (int childI = 0; childI < bounds.Length; childI ++)
                 {
                     BoundingBox bounds2 = this.children[childI].bounds;
                     if (bounds2.Contains(this.elements[elementI]) == ContainmentType.Contains)
+                    {
                         this.children[childI].AddPoint(this.elements[elementI]);
+                        break;
+                    }
                 }
             }
 

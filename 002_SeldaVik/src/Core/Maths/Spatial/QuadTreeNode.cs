@@ -91,10 +91,11 @@ namespace SeldaVik.Core.Maths.Spatial
                 for (int childI = 0; childI < 4; childI ++)
                 {
                     var bounds2 = this.children[childI].bounds;
-                    // Without a break, a point on a shared edge is offered to every child that
-                    // contains it, not just the first.
                     if (bounds2.Contains(this.elements[elementI]))
+                    {
                         this.children[childI].AddPoint(this.elements[elementI]);
+                        break;
+                    }
                 }
             }
 
