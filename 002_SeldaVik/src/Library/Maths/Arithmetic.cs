@@ -83,9 +83,7 @@ namespace SeldaVik.Library.Maths
         [SelfDelegate("flt.library.base.arithmetic.self.power")]
         public static float Pow(float input, float power)
         {
-            // The exponent's sign is dropped, so negative exponents act as positive ones. Pow(2,
-            // -3) gives 8, not 0.125.
-            return (float)Math.Pow(input, Math.Abs(power));
+            return (float)Math.Pow(input, power);
         }
 
         [Metadata("flt.library.base.arithmetic.round", "Round", "Value", Author = "Seldavik")]
