@@ -1,5 +1,7 @@
 using System;
 using SeldaVik.Library.Maths;
+using SeldaVik.Runtime.Timeliner;
+using SeldaVik.Runtime.Timeliner.Evaluators;
 using Xunit;
 
 namespace SeldaVik.Tests
@@ -13,6 +15,21 @@ namespace SeldaVik.Tests
 		public void PowerKeepsTheSignOfTheExponent(float input, float power, float expected)
 		{
 			Assert.Equal(expected, Arithmetic.Pow(input, power), 5);
+		}
+
+		[Fact]
+		public void SmoothedKeyKeepsItsHandlesOnTheirOwnSides()
+		{
+			var track = new FloatBezierTrack(() => Guid.Empty, () => Guid.Empty, "value", () => "value");
+			track.AddKeyFrame(0f, 0f);
+			var middle = track.AddKeyFrame(2f, 2f);
+			track.AddKeyFrame(4f, 4f);
+
+			track.Smooth(0.5f);
+
+			Assert.True(middle.LeftHandleAbsoluteTime < middle.Time && middle.Time < middle.RightHandleAbsoluteTime);
+			var evaluator = new FloatBezierTrackEvaluator(track, null, null, null);
+			Assert.Equal(0.875f, evaluator.GetValue(1f, PlayMode.Once), 4);
 		}
 	}
 }

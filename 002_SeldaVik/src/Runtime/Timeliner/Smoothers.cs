@@ -21,10 +21,10 @@ namespace SeldaVik.Runtime.Timeliner
 
 				var leftRight = BezierSmoothing.Smooth(cTime, sTime, eTime, scale);
 
-				// Handles are stored relative to the keyframe, so each is the key position minus
-				// the smoothed point.
-				current.LeftHandle = (FloatBezierKnot)(cTime - leftRight.Item1);
-				current.RightHandle = (FloatBezierKnot)(cTime - leftRight.Item2);
+				// Handles are stored relative to the keyframe, so each is the smoothed point minus
+				// the key position.
+				current.LeftHandle = (FloatBezierKnot)(leftRight.Item1 - cTime);
+				current.RightHandle = (FloatBezierKnot)(leftRight.Item2 - cTime);
 
 			}
 		}
