@@ -1,4 +1,5 @@
 using System;
+using SeldaVik.Graph.Interface;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Evaluators;
@@ -30,6 +31,19 @@ namespace SeldaVik.Tests
 			Assert.True(middle.LeftHandleAbsoluteTime < middle.Time && middle.Time < middle.RightHandleAbsoluteTime);
 			var evaluator = new FloatBezierTrackEvaluator(track, null, null, null);
 			Assert.Equal(0.875f, evaluator.GetValue(1f, PlayMode.Once), 4);
+		}
+
+		[Fact]
+		public void UndoOfAPinResetBringsBackTheUserValue()
+		{
+			var pin = new DataSinkPin<float>();
+			pin.SetDefault(1f);
+			pin.SetUserValue(5f);
+
+			var undo = pin.ResetUserData();
+			Assert.Equal(1f, pin.Value);
+			undo();
+			Assert.Equal(5f, pin.Value);
 		}
 	}
 }

@@ -276,12 +276,11 @@ namespace SeldaVik.Graph.Interface
 		}
 
 		/// <summary>
-		/// Returns an undo action that writes back the value captured here. That value is the
-		/// default, not the user value in place before the reset.
+		/// Returns an undo action that writes back the user value in place before the reset.
 		/// </summary>
 		public Action ResetUserData()
 		{
-			var oldValue = this.defaultValueProvider.Value;
+			var oldValue = this.userValueProvider.Value;
 			this.userValueProvider.Value = this.defaultValueProvider.Value;
 			return () => { this.userValueProvider.Value = oldValue; };
 		}
