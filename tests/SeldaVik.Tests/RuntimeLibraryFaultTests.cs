@@ -45,5 +45,20 @@ namespace SeldaVik.Tests
 			undo();
 			Assert.Equal(5f, pin.Value);
 		}
+
+		[Theory]
+		[InlineData(0.5f, 10)]
+		[InlineData(1f, 20)]
+		[InlineData(1.5f, 20)]
+		[InlineData(2f, 30)]
+		public void StepTrackTakesAKeysValueFromTheKeysOwnTime(float time, int expected)
+		{
+			var track = new StepTrack<int>(() => Guid.Empty, () => Guid.Empty, "value", () => "value");
+			track.AddKeyFrame(0f, 10);
+			track.AddKeyFrame(1f, 20);
+			track.AddKeyFrame(2f, 30);
+
+			Assert.Equal(expected, new IntTrackEvaluator(track, null, null, null).GetValue(time, PlayMode.Once));
+		}
 	}
 }

@@ -92,9 +92,7 @@ namespace SeldaVik.Runtime.Timeliner.Evaluators
 				Keyframe<TValue> current = keyframes[i];
 				Keyframe<TValue> next = keyframes[i + 1];
 
-				// Gives the earlier key's value, so a time exactly on the next key still gets the
-				// previous value.
-				if (time >= current.Time && time <= next.Time)
+				if (time >= current.Time && time < next.Time)
 				{
 					return current.Value;
 				}
