@@ -3,6 +3,7 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Evaluators;
+using SharpDX;
 using Xunit;
 
 namespace SeldaVik.Tests
@@ -59,6 +60,15 @@ namespace SeldaVik.Tests
 			track.AddKeyFrame(2f, 30);
 
 			Assert.Equal(expected, new IntTrackEvaluator(track, null, null, null).GetValue(time, PlayMode.Once));
+		}
+
+		[Fact]
+		public void CenterAppliesTheTransformAroundTheCenter()
+		{
+			var m = Transforms.Center(Matrix.Scaling(2f), new Vector3(1f, 0f, 0f));
+
+			Assert.Equal(new Vector3(1f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(1f, 0f, 0f), m));
+			Assert.Equal(new Vector3(3f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(2f, 0f, 0f), m));
 		}
 	}
 }

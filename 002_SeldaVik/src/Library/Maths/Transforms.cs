@@ -369,7 +369,7 @@ namespace SeldaVik.Library.Maths
             var movedBack = Matrix.Translation(-center);
             // Here the input matrix is wrapped between the two translations, so it acts as if
             // center were the origin.
-            return movedOrigin * transformIn * movedBack;
+            return movedBack * transformIn * movedOrigin;
         }
 
         [Metadata("flt.library.maths.transforms.decompose", "Decompose", "Transform", SubCategory = "Vector", Author = "Seldavik")]
