@@ -1,7 +1,11 @@
 using System;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime.Timeliner;
+using SeldaVik.UIKit;
 using SeldaVik.Runtime.Timeliner.Evaluators;
 using SharpDX;
 using Xunit;
@@ -69,6 +73,24 @@ namespace SeldaVik.Tests
 
 			Assert.Equal(new Vector3(1f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(1f, 0f, 0f), m));
 			Assert.Equal(new Vector3(3f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(2f, 0f, 0f), m));
+		}
+
+		/// <summary>
+		/// Toggle buttons measure their captions through DirectWrite, so the grid is filled with bare
+		/// cells here; only the lookup from row and column to cell is under test.
+		/// </summary>
+		[Fact]
+		public void ToggleGroupCellsAreFoundByRowAndColumnWhenTheGridIsNotSquare()
+		{
+			var group = (ToggleGroup)FormatterServices.GetUninitializedObject(typeof(ToggleGroup));
+			var cells = Enumerable.Range(0, 8).Select(i => (ToggleButton)FormatterServices.GetUninitializedObject(typeof(ToggleButton))).ToList();
+			var grid = typeof(AbstractGridControl<ToggleButton>);
+			grid.GetField("children", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(group, cells);
+			grid.GetField("rowCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(group, 2);
+			grid.GetField("columnCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(group, 4);
+
+			Assert.Same(cells[7], group.ElementAt(1, 3));
+			Assert.Same(cells[4], group.ElementAt(1, 0));
 		}
 	}
 }

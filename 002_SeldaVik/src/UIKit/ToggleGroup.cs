@@ -20,14 +20,14 @@ namespace SeldaVik.UIKit
 
 		public ToggleButton ElementAt(int rowIndex, int colIndex)
 		{
-			// Flat index is rowIndex * RowCount + colIndex, e.g. row 1, column 2 with RowCount 4
+			// Flat index is rowIndex * ColumnCount + colIndex, e.g. row 1, column 2 with ColumnCount 4
 			// gives 6.
-			return base.children[(rowIndex * base.RowCount) + colIndex];
+			return base.children[(rowIndex * base.ColumnCount) + colIndex];
 		}
 
 		public bool ValueAt(int rowIndex, int colIndex)
 		{
-			return base.children[(rowIndex * base.RowCount) + colIndex].Value;
+			return base.children[(rowIndex * base.ColumnCount) + colIndex].Value;
 		}
 
 		protected override ToggleButton CreateControl(float x, float y, int index)
