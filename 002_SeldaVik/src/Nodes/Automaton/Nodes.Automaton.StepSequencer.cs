@@ -46,13 +46,13 @@ namespace SeldaVik.Nodes.Automaton
             outputs.Resize(8);
 
             this.stepNext = this.Container.CreateDataSink<bool>("Step Next");
-            this.control = new StepSequencer(trackCount.Value, stepCount.Value);
+            this.control = new StepSequencer(stepCount.Value, trackCount.Value);
         }
 
         void StepCount_ValueChanged(object sender, EventArgs e)
         {
             // Changing either count rebuilds the control, which discards every step already set.
-            this.control = new StepSequencer(trackCount.Value, stepCount.Value);
+            this.control = new StepSequencer(stepCount.Value, trackCount.Value);
             // Pins follow the track count only; the step count changes the grid but not the number
             // of outputs.
             outputs.Resize(trackCount.Value);
