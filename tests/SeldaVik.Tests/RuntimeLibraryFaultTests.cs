@@ -2,7 +2,10 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using SeldaVik.Core.Application;
+using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Library.Timeline;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.UIKit;
@@ -91,6 +94,19 @@ namespace SeldaVik.Tests
 
 			Assert.Same(cells[7], group.ElementAt(1, 3));
 			Assert.Same(cells[4], group.ElementAt(1, 0));
+		}
+
+		[Fact]
+		public void ClipNodesFindTheEvaluatorOfALinearTimelineTrack()
+		{
+			var clips = new ClipManagerBase();
+			var linear = new TimelineManagerBase(new FlareApplicationContext(new NullLogger()));
+			var group = linear.Timeline.AddGroup(() => Guid.Empty, () => "group");
+			var track = linear.AddTrack<float>(group, Guid.NewGuid, () => "track");
+
+			var evaluator = new ClipNodes(clips, linear).GetTrackEvaluator<float>(track);
+
+			Assert.Same(linear.GetEvaluator<float>(track), evaluator);
 		}
 	}
 }

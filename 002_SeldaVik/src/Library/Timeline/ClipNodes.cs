@@ -146,7 +146,7 @@ namespace SeldaVik.Library.Timeline
 				return null;
 			// The clip manager is asked first; the linear timeline is only consulted when it has
 			// no evaluator for the track.
-			var eval = clips.GetEvaluator<T>(track);
+			var eval = clips.GetEvaluatorOrNull<T>(track);
 			if (eval != null)
 				return eval;
 			return linearTimeline.GetEvaluator<T>(track);
