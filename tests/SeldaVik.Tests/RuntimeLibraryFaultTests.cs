@@ -2,7 +2,11 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Collections.Generic;
 using SeldaVik.Core.Application;
+using SeldaVik.Core.Collections;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Converters;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Library.Timeline;
@@ -107,6 +111,17 @@ namespace SeldaVik.Tests
 			var evaluator = new ClipNodes(clips, linear).GetTrackEvaluator<float>(track);
 
 			Assert.Same(linear.GetEvaluator<float>(track), evaluator);
+		}
+
+		[Fact]
+		public void ReadOnlyListConvertsToASpreadOfItsItemType()
+		{
+			var registry = new TypeConverterRegistry(new ITypeConverterFactory[] { new ReadonlyListToSpreadConverterFactory() }, new NullLogger());
+
+			Assert.True(registry.CanConvert(typeof(IReadOnlyList<float>), typeof(Spread<float>)));
+			Assert.False(registry.CanConvert(typeof(IReadOnlyList<int>), typeof(Spread<float>)));
+			var spread = (Spread<float>)registry.GetConverter(typeof(IReadOnlyList<float>), typeof(Spread<float>)).Convert(new[] { 1f, 2f });
+			Assert.Equal(new[] { 1f, 2f }, spread.ToArray());
 		}
 	}
 }

@@ -31,9 +31,7 @@ namespace SeldaVik.Runtime.Converters
             {
                 return false;
             }
-            // GetElementType returns null for a generic interface type, so this comparison is
-            // false for any Spread<T> and the factory never matches.
-            return from.GetElementType() == to.GetGenericArguments()[0];
+            return from.GetGenericArguments()[0] == to.GetGenericArguments()[0];
         }
 
         public ITypeConverter CreateConverter(System.Type from, System.Type to)
