@@ -49,8 +49,7 @@ namespace SeldaVik.Nodes.Automaton
 
         IDataSource<string> CreatePin(int idx)
         {
-            // Pin names are one-based, so index 0 becomes "Output 1".
-            return this.Container.CreateDataSource<string>("Output " + (idx + 1));
+            return this.Container.CreateDataSource<string>("Output " + idx);
         }
 
         void count_ValueChanged(object sender, EventArgs e)
