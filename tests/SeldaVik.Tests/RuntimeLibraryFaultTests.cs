@@ -1,19 +1,19 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Collections.Generic;
+using System;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Collections;
-using SeldaVik.Runtime;
-using SeldaVik.Runtime.Converters;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Library.Timeline;
 using SeldaVik.Library.Maths;
-using SeldaVik.Runtime.Timeliner;
-using SeldaVik.UIKit;
+using SeldaVik.Library.Timeline;
+using SeldaVik.Runtime.Converters;
 using SeldaVik.Runtime.Timeliner.Evaluators;
+using SeldaVik.Runtime.Timeliner;
+using SeldaVik.Runtime;
+using SeldaVik.UIKit;
 using SharpDX;
 using Xunit;
 
