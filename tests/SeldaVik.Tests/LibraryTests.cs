@@ -54,6 +54,20 @@ namespace SeldaVik.Tests
 		}
 
 		[Theory]
+		[InlineData(0f, 1f, 0f, 0f)]
+		[InlineData(1f / 3f, 0f, 1f, 0f)]
+		[InlineData(4f / 3f, 0f, 1f, 0f)]
+		[InlineData(-1f / 3f, 0f, 0f, 1f)]
+		public void HslJoinWrapsTheHueAroundTheColourWheel(float hue, float red, float green, float blue)
+		{
+			var c = ColorFunctors.HSLJoin(hue, 1f, 0.5f, 0.25f);
+			Assert.Equal(red, c.Red, 3);
+			Assert.Equal(green, c.Green, 3);
+			Assert.Equal(blue, c.Blue, 3);
+			Assert.Equal(0.25f, c.Alpha);
+		}
+
+		[Theory]
 		[InlineData(-1, 4, 3f)]
 		[InlineData(9, 4, 1f)]
 		[InlineData(5, 0, 0f)]
@@ -223,6 +237,36 @@ namespace SeldaVik.Tests
 				Assert.True(context.RunFrame().TotalMilliseconds < 500.0);
 			}
 			Assert.True(context.RunFrame().TotalMilliseconds < 500.0);
+		}
+
+		[Theory]
+		[InlineData(500, false, 0, 0f)]
+		[InlineData(1000, true, 0, 0f)]
+		[InlineData(1500, true, 500, 0.25f)]
+		[InlineData(3000, true, 2000, 1f)]
+		[InlineData(3500, false, 2000, 1f)]
+		public void BetweenHoldsItsOutputOnlyInsideTheWindowBoundariesIncluded(int currentMs, bool inside, int elapsedMs, float progress)
+		{
+			TimespanOperators.BetweenTimeSpan(TimeSpan.FromMilliseconds(currentMs), TimeSpan.FromMilliseconds(1000), TimeSpan.FromMilliseconds(3000),
+				out bool output, out TimeSpan elapsed, out float p);
+			Assert.Equal(inside, output);
+			Assert.Equal(TimeSpan.FromMilliseconds(elapsedMs), elapsed);
+			Assert.Equal(progress, p, 4);
+		}
+
+		[Fact]
+		public void CrossoverNeedsToPassTheReferenceAndNeverGivesNegativeOvertime()
+		{
+			TimespanOperators.Crossover(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2), out bool crossed, out TimeSpan overtime);
+			Assert.False(crossed);
+			Assert.Equal(TimeSpan.Zero, overtime);
+
+			TimespanOperators.Crossover(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), out crossed, out overtime);
+			Assert.Equal(TimeSpan.Zero, overtime);
+
+			TimespanOperators.Crossover(TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(2), out crossed, out overtime);
+			Assert.True(crossed);
+			Assert.Equal(TimeSpan.FromSeconds(1), overtime);
 		}
 
 		[Fact]

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Newtonsoft.Json;
+using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.IO;
+using SeldaVik.Core.IO.Package;
+using SeldaVik.Core.Library;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Player.Composition;
+using SeldaVik.Player.Composition.ShaderLoader;
+using SharpDX.Direct3D;
+using Xunit;
+using Zio;
+using Zio.FileSystems;
+
+namespace SeldaVik.Tests
+{
+	public class AppTests
+	{
+		[Fact]
+		public void PackagedProjectIsReadBeforeTheLooseAppFolder()
+		{
+			var data = new MemoryFileSystem();
+			data.CreateDirectory("/app");
+			data.WriteAllText("/app/root.flt", "loose");
+			data.WriteAllText("/app/extra.json", "only loose");
+			data.WriteAllBytes("/app.flasset", PackageWriter.PackItems(
+				Item(DefaultContentTypes.Timeline, Guid.NewGuid(), "{}"),
+				Item(DefaultContentTypes.Clips, Guid.NewGuid(), "{}"),
+				Item(DefaultContentTypes.GlobalLayout, Guid.NewGuid(), "{}"),
+				Item(DefaultContentTypes.Patch, RootPatch.RootPatchId, "packed")));
+
+			var fileSystem = new PackageProjectLoader(data, new NullLogger()).GetFileSystem();
+
+			Assert.Equal("packed", fileSystem.ReadAllText("/root.flt"));
+			Assert.Equal("only loose", fileSystem.ReadAllText("/extra.json"));
+			Assert.True(fileSystem.DirectoryExists("/state"));
+		}
+
+		[Fact]
+		public void ShaderCacheServesTheVariantWhoseEntryPointAndDefinesMatch()
+		{
+			var assets = new MemoryFileSystem();
+			assets.CreateDirectory("/data/shadercache/bytecode");
+			assets.WriteAllBytes("/data/shadercache/bytecode/plain.bin", new byte[] { 1 });
+			assets.WriteAllBytes("/data/shadercache/bytecode/defined.bin", new byte[] { 2 });
+			assets.WriteAllText("/data/shadercache/files.json", JsonConvert.SerializeObject(new List<EmbeddedShaderBuilder.ShaderCacheDTO>
+			{
+				new EmbeddedShaderBuilder.ShaderCacheDTO { CompiledEffectPath = "plain.bin", Path = "/fx/blit.fx", ShaderType = ShaderByteCodeType.PixelShader, EntryPoint = "PS", Defines = new ShaderMacro[0] },
+				new EmbeddedShaderBuilder.ShaderCacheDTO { CompiledEffectPath = "defined.bin", Path = "/fx/blit.fx", ShaderType = ShaderByteCodeType.PixelShader, EntryPoint = "PS", Defines = new[] { new ShaderMacro("CHANNEL", "1") } },
+			}));
+			var builder = new EmbeddedShaderBuilder(new FileSystemProvider(assets, assets, assets, assets, null), new NullLogger());
+
+			Assert.Equal(new byte[] { 1 }, builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "PS")).Data);
+			Assert.Equal(new byte[] { 2 }, builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "PS", new ShaderMacro("CHANNEL", "1"))).Data);
+			Assert.Throws<InvalidOperationException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "VS")));
+			Assert.Throws<KeyNotFoundException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/other.fx", ShaderByteCodeType.PixelShader, "PS")));
+		}
+
+		private static PackageItem Item(Guid typeId, Guid id, string text)
+		{
+			var bytes = Encoding.UTF8.GetBytes(text);
+			return new PackageItem { Info = new PackageItemInfo { Id = id, TypeId = typeId, UncompressedLength = bytes.Length }, Data = bytes };
+		}
+	}
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.IO;
+using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Spatial;
+using SeldaVik.Core.Reflection;
+using SharpDX;
+using Xunit;
+
+namespace SeldaVik.Tests
+{
+	public class CoreFaultTests
+	{
+		[Fact]
+		public void BiLerpPutsTopLeftAtZeroAndBottomRightAtOne()
+		{
+			Assert.Equal(1.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 0.0f));
+			Assert.Equal(3.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 1.0f));
+			Assert.Equal(new Vector2(0.25f, 0.75f), ValueMap.BiLerp(new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(0.25f, 0.75f)));
+		}
+
+		[Fact]
+		public void SpreadMaxOverNoCountsOfALongerArrayIsOne()
+		{
+			Assert.Equal(1, SpreadUtilities.SpreadMax(new[] { 9, 4, 6 }, 1, 0));
+			Assert.Equal(6, SpreadUtilities.SpreadMax(new[] { 9, 4, 6 }, 1, 2));
+		}
+
+		[Fact]
+		public void BundleInsideABundleEndsAtItsOwnLength()
+		{
+			var inner = new OSCBundle();
+			inner.Append(new OSCMessage("/a", 1));
+			var outer = new OSCBundle();
+			outer.Append(inner);
+			outer.Append(new OSCMessage("/b", 2.5f));
+
+			var unpacked = OSCPacket.Unpack(outer.BinaryData);
+
+			Assert.Equal(2, unpacked.Values.Count);
+			Assert.Single(((OSCPacket)unpacked.Values[0]).Values);
+			Assert.Equal("/b", ((OSCMessage)unpacked.Values[1]).Address);
+		}
+
+		public static void NoArguments()
+		{
+		}
+
+		[Fact]
+		public void ActionTypeOfAMethodWithoutParametersIsPlainAction()
+		{
+			Assert.Equal(typeof(Action), typeof(CoreFaultTests).GetMethod(nameof(NoArguments)).GetActionDelegateType());
+			Assert.Equal(typeof(Action<int>), ReflectionExtensionMethods.GetActionDelegateType(typeof(void), typeof(int)));
+		}
+
+		[Fact]
+		public void SplittingATreeKeepsAPointOnAChildBorderOnce()
+		{
+			var quad = new QuadTreeNode(new RectangleF(0, 0, 2, 2), 2);
+			quad.AddPoint(new Vector2(0.5f, 0.5f));
+			quad.AddPoint(new Vector2(1, 1));
+			quad.AddPoint(new Vector2(1.5f, 1.5f));
+			var quadPoints = new List<Vector2>();
+			quad.Traverse(r => true, quadPoints.Add);
+
+			var oct = new OctTreeNode(new BoundingBox(Vector3.Zero, new Vector3(2)), 2);
+			oct.AddPoint(new Vector3(0.5f));
+			oct.AddPoint(new Vector3(1));
+			oct.AddPoint(new Vector3(1.5f));
+			var octPoints = new List<Vector3>();
+			oct.Traverse(b => true, octPoints.Add);
+
+			Assert.Equal(3, quadPoints.Count);
+			Assert.Equal(3, octPoints.Count);
+		}
+	}
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using SeldaVik.Core;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Collections;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Library.Maths;
+using SeldaVik.Library.Timeline;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Converters;
+using SeldaVik.Runtime.Timeliner;
+using SeldaVik.Runtime.Timeliner.Evaluators;
+using SeldaVik.UIKit;
+using SharpDX;
+using Xunit;
+
+namespace SeldaVik.Tests
+{
+	public class RuntimeLibraryFaultTests
+	{
+		[Theory]
+		[InlineData(2f, 3f, 8f)]
+		[InlineData(2f, -3f, 0.125f)]
+		[InlineData(4f, -0.5f, 0.5f)]
+		public void PowerKeepsTheSignOfTheExponent(float input, float power, float expected)
+		{
+			Assert.Equal(expected, Arithmetic.Pow(input, power), 5);
+		}
+
+		[Fact]
+		public void SmoothedKeyKeepsItsHandlesOnTheirOwnSides()
+		{
+			var track = new FloatBezierTrack(() => Guid.Empty, () => Guid.Empty, "value", () => "value");
+			track.AddKeyFrame(0f, 0f);
+			var middle = track.AddKeyFrame(2f, 2f);
+			track.AddKeyFrame(4f, 4f);
+
+			track.Smooth(0.5f);
+
+			Assert.True(middle.LeftHandleAbsoluteTime < middle.Time && middle.Time < middle.RightHandleAbsoluteTime);
+			var evaluator = new FloatBezierTrackEvaluator(track, null, null, null);
+			Assert.Equal(0.875f, evaluator.GetValue(1f, PlayMode.Once), 4);
+		}
+
+		[Fact]
+		public void UndoOfAPinResetBringsBackTheUserValue()
+		{
+			var pin = new DataSinkPin<float>();
+			pin.SetDefault(1f);
+			pin.SetUserValue(5f);
+
+			var undo = pin.ResetUserData();
+			Assert.Equal(1f, pin.Value);
+			undo();
+			Assert.Equal(5f, pin.Value);
+		}
+
+		[Theory]
+		[InlineData(0.5f, 10)]
+		[InlineData(1f, 20)]
+		[InlineData(1.5f, 20)]
+		[InlineData(2f, 30)]
+		public void StepTrackTakesAKeysValueFromTheKeysOwnTime(float time, int expected)
+		{
+			var track = new StepTrack<int>(() => Guid.Empty, () => Guid.Empty, "value", () => "value");
+			track.AddKeyFrame(0f, 10);
+			track.AddKeyFrame(1f, 20);
+			track.AddKeyFrame(2f, 30);
+
+			Assert.Equal(expected, new IntTrackEvaluator(track, null, null, null).GetValue(time, PlayMode.Once));
+		}
+
+		[Fact]
+		public void CenterAppliesTheTransformAroundTheCenter()
+		{
+			var m = Transforms.Center(Matrix.Scaling(2f), new Vector3(1f, 0f, 0f));
+
+			Assert.Equal(new Vector3(1f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(1f, 0f, 0f), m));
+			Assert.Equal(new Vector3(3f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(2f, 0f, 0f), m));
+		}
+
+		/// <summary>
+		/// Toggle buttons measure their captions through DirectWrite, so the grid is filled with bare
+		/// cells here; only the lookup from row and column to cell is under test.
+		/// </summary>
+		[Fact]
+		public void ToggleGroupCellsAreFoundByRowAndColumnWhenTheGridIsNotSquare()
+		{
+			var group = (ToggleGroup)FormatterServices.GetUninitializedObject(typeof(ToggleGroup));
+			var cells = Enumerable.Range(0, 8).Select(i => (ToggleButton)FormatterServices.GetUninitializedObject(typeof(ToggleButton))).ToList();
+			var grid = typeof(AbstractGridControl<ToggleButton>);
+			grid.GetField("children", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(group, cells);
+			grid.GetField("rowCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(group, 2);
+			grid.GetField("columnCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(group, 4);
+
+			Assert.Same(cells[7], group.ElementAt(1, 3));
+			Assert.Same(cells[4], group.ElementAt(1, 0));
+		}
+
+		[Fact]
+		public void ClipNodesFindTheEvaluatorOfALinearTimelineTrack()
+		{
+			var clips = new ClipManagerBase();
+			var linear = new TimelineManagerBase(new FlareApplicationContext(new NullLogger()));
+			var group = linear.Timeline.AddGroup(() => Guid.Empty, () => "group");
+			var track = linear.AddTrack<float>(group, Guid.NewGuid, () => "track");
+
+			var evaluator = new ClipNodes(clips, linear).GetTrackEvaluator<float>(track);
+
+			Assert.Same(linear.GetEvaluator<float>(track), evaluator);
+		}
+
+		[Fact]
+		public void ReadOnlyListConvertsToASpreadOfItsItemType()
+		{
+			var registry = new TypeConverterRegistry(new ITypeConverterFactory[] { new ReadonlyListToSpreadConverterFactory() }, new NullLogger());
+
+			Assert.True(registry.CanConvert(typeof(IReadOnlyList<float>), typeof(Spread<float>)));
+			Assert.False(registry.CanConvert(typeof(IReadOnlyList<int>), typeof(Spread<float>)));
+			var spread = (Spread<float>)registry.GetConverter(typeof(IReadOnlyList<float>), typeof(Spread<float>)).Convert(new[] { 1f, 2f });
+			Assert.Equal(new[] { 1f, 2f }, spread.ToArray());
+		}
+	}
+}
