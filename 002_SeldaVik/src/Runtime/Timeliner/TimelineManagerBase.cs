@@ -1,4 +1,5 @@
 using SeldaVik.API;
+using SeldaVik.Runtime.Graph;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
@@ -29,6 +30,29 @@ namespace SeldaVik.Runtime.Timeliner
 		{
 			this.context = context;
 			ThreadCount = 1;
+		}
+
+		public ITrack RegisterTrack(HierarchyItem[] hierarchy, INode node, INodeParameter parameter)
+		{
+			return RegisterTrack(hierarchy, node, NodeProperty.AsParameter(node, parameter));
+		}
+
+		public ITrack RegisterTrack(HierarchyItem[] hierarchy, INode node, IDataSinkPinInstance pin)
+		{
+			return RegisterTrack(hierarchy, node, NodeProperty.AsPin(node, pin));
+		}
+
+		/// <summary>
+		/// The track goes into the group of the node's patch hierarchy; null when no track serves
+		/// the property's type.
+		/// </summary>
+		private ITrack RegisterTrack(HierarchyItem[] hierarchy, INode node, NodeProperty property)
+		{
+			var evaluator = TrackFactory.AddTrack(node, () => node.Title, this.Timeline.AddGroup(hierarchy), property);
+			if (evaluator == null)
+				return null;
+			this.evaluators.Add(evaluator);
+			return evaluator.Track;
 		}
 
 		public void Evaluate()
