@@ -254,27 +254,31 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
-		public void TimelinePlaysItsKeyframes()
+		public void TimelinePlaysItsKeyframesIntoANodeInput()
 		{
 			var clock = new FlareApplicationContext(new NullLogger());
 			var timeline = new TimelineManagerBase(clock);
-			var group = timeline.Timeline.AddGroup(() => Guid.NewGuid(), () => "group");
-			var track = (FloatBezierTrack)timeline.AddTrack<float>(group, () => Guid.NewGuid(), () => "track");
+			var patch = NewPatch();
+			var mul = Create(patch, new Lister().Add("mul", () => Operator("Multiply"), true), "mul");
+			SetInput(mul, "Input 2", 2f);
+			var hierarchy = new[] { new HierarchyItem { UniqueId = patch.Id, NameGetter = () => "root" } };
+			var track = (FloatBezierTrack)timeline.RegisterTrack(hierarchy, mul, (IDataSinkPinInstance)mul.FindPin("Input 1").RawInstance);
 			track.AddKeyFrame(0f, 1f);
 			track.AddKeyFrame(2f, 5f);
-			var evaluator = timeline.GetEvaluator<float>(track);
 
 			clock.Time = TimeSpan.Zero;
 			timeline.Player.Play();
 			clock.Time = TimeSpan.FromSeconds(1);
 			timeline.Evaluate();
-			var between = evaluator.GetValue((float)timeline.Player.CurrentTime.TotalSeconds, PlayMode.Once);
-			Assert.InRange(between, 1.01f, 4.99f);
+			patch.Evaluate();
+			Assert.InRange(Output<float>(mul), 2.02f, 9.98f);
 
 			clock.Time = TimeSpan.FromSeconds(2.5);
 			timeline.Evaluate();
+			patch.Evaluate();
 			Assert.Equal(TimeSpan.FromSeconds(2.5), timeline.Player.CurrentTime);
-			Assert.Equal(5f, evaluator.GetValue((float)timeline.Player.CurrentTime.TotalSeconds, PlayMode.Once));
+			Assert.Equal(10f, Output<float>(mul));
+			Assert.Same(track, Assert.Single(timeline.Timeline.Groups).Tracks.Single());
 
 			timeline.Player.Pause();
 			clock.Time = TimeSpan.FromSeconds(4);
