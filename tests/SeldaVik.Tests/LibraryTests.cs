@@ -77,6 +77,29 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void SegmentsIntersectOnlyWithinBothSegments()
+		{
+			var a = Segments2d.Join(new Vector2(-1, 0), new Vector2(1, 0));
+			Assert.True(Segments2d.Intersects(a, Segments2d.Join(new Vector2(0.5f, -1), new Vector2(0.5f, 1)), out Vector2 hit));
+			Assert.Equal(new Vector2(0.5f, 0), hit);
+			Assert.False(Segments2d.Intersects(a, Segments2d.Join(new Vector2(3, -1), new Vector2(3, 1)), out hit));
+			Assert.False(Segments2d.Intersects(a, Segments2d.Join(new Vector2(-1, 1), new Vector2(1, 1)), out hit));
+		}
+
+		[Fact]
+		public void OffsetOfAStraightCurveKeepsItsControlsOnTheOffsetLine()
+		{
+			var curve = new Core.Maths.CubicBezierSegment2
+			{
+				From = new Vector2(0, 0), Control1 = new Vector2(1, 0), Control2 = new Vector2(2, 0), To = new Vector2(3, 0)
+			};
+			var offset = curve.Offset(1f);
+			Assert.Equal(1f, Math.Abs(offset.Control1.Y), 3);
+			Assert.Equal(1f, offset.Control1.X, 3);
+			Assert.Equal(2f, offset.Control2.X, 3);
+		}
+
+		[Fact]
 		public void MatrixElementIndexWrapsModulo16()
 		{
 			var m = Matrix.Translation(1, 2, 3);

@@ -35,8 +35,9 @@ namespace SeldaVik.Core.Maths
         }
 
         /// <summary>
-        /// True when both segments cross; position is the crossing point of the two lines, or zero
-        /// when they are parallel.
+        /// True when both segments cross; position is the crossing point of the two lines, or, when
+        /// they are parallel, the point halfway from the end of the first to the start of the
+        /// second.
         /// </summary>
         public static bool Intersects(LineSegment2 s1, LineSegment2 s2, out Vector2 position)
         {
@@ -45,7 +46,7 @@ namespace SeldaVik.Core.Maths
             float denom = d1.X * d2.Y - d1.Y * d2.X;
             if (denom == 0.0f)
             {
-                position = Vector2.Zero;
+                position = (s1.To + s2.From) * 0.5f;
                 return false;
             }
             Vector2 o = s2.From - s1.From;
