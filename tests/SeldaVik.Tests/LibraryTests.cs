@@ -100,6 +100,22 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void BoxTransformsMapTheUnitCubeOntoTheBoxAndTheBoxOntoUv()
+		{
+			var box = new BoundingBox(new Vector3(1, 1, 1), new Vector3(5, 3, 3));
+			var m = BoundingBoxFunctionss.GetTransform(box, true);
+			Assert.Equal(new Vector3(5, 4, 4), Vector3.TransformCoordinate(new Vector3(0.5f, 0.5f, 0.5f), m));
+
+			var uv = BoundingBoxFunctionss.TransformUv(box, Vector3.Zero, Vector3.One, Vector3.Zero);
+			var low = Vector3.TransformCoordinate(box.Minimum, uv);
+			var high = Vector3.TransformCoordinate(box.Maximum, uv);
+			Assert.Equal(0f, low.X, 4);
+			Assert.Equal(0f, low.Z, 4);
+			Assert.Equal(1f, high.X, 4);
+			Assert.Equal(1f, high.Y, 4);
+		}
+
+		[Fact]
 		public void MatrixElementIndexWrapsModulo16()
 		{
 			var m = Matrix.Translation(1, 2, 3);
