@@ -5,6 +5,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Animation;
+using SeldaVik.Library.Collections.Generators;
 using SeldaVik.Library.Collections.Reductions;
 using SeldaVik.Library.Collections.Spreads;
 using SeldaVik.Library.Generic;
@@ -216,6 +217,16 @@ namespace SeldaVik.Tests
 			Assert.Equal(5, Reductions.BitFieldNode(new Spread<bool>(new[] { true, false, true })));
 			Assert.Equal(255, Reductions.BitFieldNode(new Spread<bool>(Enumerable.Repeat(true, 9))));
 			Assert.Equal(0, Reductions.BitFieldNode(null));
+		}
+
+		[Fact]
+		public void RandomValuesStayWithinTheWidthAroundTheInputAndRepeatPerSeed()
+		{
+			var values = Slices(new RandomGenerators1d().FloatRandomGenerator(10f, 2f, 42, 50));
+			Assert.Equal(50, values.Length);
+			Assert.All(values, v => Assert.InRange(v, 9f, 11f));
+			Assert.Equal(values, Slices(new RandomGenerators1d().FloatRandomGenerator(10f, 2f, 42, 50)));
+			Assert.NotEqual(values, Slices(new RandomGenerators1d().FloatRandomGenerator(10f, 2f, 43, 50)));
 		}
 
 		[Fact]
