@@ -5,6 +5,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Animation;
+using SeldaVik.Library.Collections.Generators;
 using SeldaVik.Library.Collections.Reductions;
 using SeldaVik.Library.Collections.Spreads;
 using SeldaVik.Library.Generic;
@@ -74,6 +75,45 @@ namespace SeldaVik.Tests
 		public void SliceIndexWrapsNegativeAndLargeIndices(int index, int count, float expected)
 		{
 			Assert.Equal(expected, Arithmetic.SliceIndex(index, count));
+		}
+
+		[Fact]
+		public void SegmentsIntersectOnlyWithinBothSegments()
+		{
+			var a = Segments2d.Join(new Vector2(-1, 0), new Vector2(1, 0));
+			Assert.True(Segments2d.Intersects(a, Segments2d.Join(new Vector2(0.5f, -1), new Vector2(0.5f, 1)), out Vector2 hit));
+			Assert.Equal(new Vector2(0.5f, 0), hit);
+			Assert.False(Segments2d.Intersects(a, Segments2d.Join(new Vector2(3, -1), new Vector2(3, 1)), out hit));
+			Assert.False(Segments2d.Intersects(a, Segments2d.Join(new Vector2(-1, 1), new Vector2(1, 1)), out hit));
+		}
+
+		[Fact]
+		public void OffsetOfAStraightCurveKeepsItsControlsOnTheOffsetLine()
+		{
+			var curve = new Core.Maths.CubicBezierSegment2
+			{
+				From = new Vector2(0, 0), Control1 = new Vector2(1, 0), Control2 = new Vector2(2, 0), To = new Vector2(3, 0)
+			};
+			var offset = curve.Offset(1f);
+			Assert.Equal(1f, Math.Abs(offset.Control1.Y), 3);
+			Assert.Equal(1f, offset.Control1.X, 3);
+			Assert.Equal(2f, offset.Control2.X, 3);
+		}
+
+		[Fact]
+		public void BoxTransformsMapTheUnitCubeOntoTheBoxAndTheBoxOntoUv()
+		{
+			var box = new BoundingBox(new Vector3(1, 1, 1), new Vector3(5, 3, 3));
+			var m = BoundingBoxFunctionss.GetTransform(box, true);
+			Assert.Equal(new Vector3(5, 4, 4), Vector3.TransformCoordinate(new Vector3(0.5f, 0.5f, 0.5f), m));
+
+			var uv = BoundingBoxFunctionss.TransformUv(box, Vector3.Zero, Vector3.One, Vector3.Zero);
+			var low = Vector3.TransformCoordinate(box.Minimum, uv);
+			var high = Vector3.TransformCoordinate(box.Maximum, uv);
+			Assert.Equal(0f, low.X, 4);
+			Assert.Equal(0f, low.Z, 4);
+			Assert.Equal(1f, high.X, 4);
+			Assert.Equal(1f, high.Y, 4);
 		}
 
 		[Fact]
@@ -177,6 +217,16 @@ namespace SeldaVik.Tests
 			Assert.Equal(5, Reductions.BitFieldNode(new Spread<bool>(new[] { true, false, true })));
 			Assert.Equal(255, Reductions.BitFieldNode(new Spread<bool>(Enumerable.Repeat(true, 9))));
 			Assert.Equal(0, Reductions.BitFieldNode(null));
+		}
+
+		[Fact]
+		public void RandomValuesStayWithinTheWidthAroundTheInputAndRepeatPerSeed()
+		{
+			var values = Slices(new RandomGenerators1d().FloatRandomGenerator(10f, 2f, 42, 50));
+			Assert.Equal(50, values.Length);
+			Assert.All(values, v => Assert.InRange(v, 9f, 11f));
+			Assert.Equal(values, Slices(new RandomGenerators1d().FloatRandomGenerator(10f, 2f, 42, 50)));
+			Assert.NotEqual(values, Slices(new RandomGenerators1d().FloatRandomGenerator(10f, 2f, 43, 50)));
 		}
 
 		[Fact]
