@@ -9,6 +9,7 @@ using SeldaVik.Core.Application;
 using SeldaVik.Core.Logging;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Serialization.Graph;
+using SeldaVik.Core.Serialization.Timeliner;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Library.Maths;
@@ -360,6 +361,39 @@ namespace SeldaVik.Tests
 			Assert.Equal("lost", Assert.Single(patch.InvalidNodes).Title);
 			Assert.Single(patch.InvalidLinks);
 			Assert.Single(notifications.Added);
+		}
+
+		private const string TimelineJson = @"{
+			""TrackList"": {
+				""BezierTracks"": [ {
+					""CommonData"": { ""PatchId"": ""ROOT"", ""NodeId"": ""11111111-1111-1111-1111-111111111111"", ""ParameterName"": ""Input 1"", ""ShowDetails"": true, ""DetailsHeight"": 0 },
+					""Keyframes"": [
+						{ ""CommonData"": { ""Time"": 0 }, ""Value"": 2, ""LeftTime"": -1, ""LeftHandle"": 2, ""RightTime"": 1, ""RightHandle"": 2 },
+						{ ""CommonData"": { ""Time"": 2 }, ""Value"": 6, ""LeftTime"": 1, ""LeftHandle"": 6, ""RightTime"": 3, ""RightHandle"": 6 } ] } ],
+				""StepTracks"": [ {
+					""CommonData"": { ""PatchId"": ""ROOT"", ""NodeId"": ""44444444-4444-4444-4444-444444444444"", ""ParameterName"": ""Text"" },
+					""TypeName"": ""string"", ""Keyframes"": [] } ],
+				""CompositeTracks"": []
+			},
+			""Rulers"": [ 1.5 ]
+		}";
+
+		[Fact]
+		public void TimelineFromJsonBindsTracksToTheLoadedPatch()
+		{
+			var context = new FlareApplicationContext(new NullLogger());
+			var lister = new Lister(context);
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
+			var patch = project.MainGraph.RootPatch;
+			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, new NullVersionRenamer(), new NullLogger(), new Notifications(), new MemoryFileSystem(), null);
+
+			TimelineLoader.Load(TimelineJson.Replace("ROOT", patch.Id.ToString()), project.Timeline, project, new NullLogger(), true, new NullVersionRenamer());
+
+			var track = Assert.Single(project.Timeline.Timeline.AllTracks);
+			Assert.Equal(2, track.RawKeyFrames.Count);
+			Assert.Equal(10, track.Details.DetailsHeight);
+			Assert.Equal(6f, project.Timeline.GetEvaluator<float>(track).GetValue(2f, PlayMode.Once));
+			Assert.Single(project.Timeline.Timeline.Rulers);
 		}
 	}
 }
