@@ -7,6 +7,7 @@ using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Logging;
+using SeldaVik.Core.Maths;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Serialization.Graph;
 using SeldaVik.Core.Serialization.Timeliner;
@@ -27,6 +28,9 @@ using Xunit;
 using Zio;
 using Zio.FileSystems;
 using Keys = System.Windows.Forms.Keys;
+using Vector2 = SharpDX.Vector2;
+using Vector3 = SharpDX.Vector3;
+using BoundingBox = SharpDX.BoundingBox;
 
 namespace SeldaVik.Tests
 {
@@ -194,6 +198,35 @@ namespace SeldaVik.Tests
 		public void NegativeBinSizeCountsBins(int sliceCount, int binSize, int expected)
 		{
 			Assert.Equal(expected, SpreadUtilities.NormalizeBinSize(sliceCount, binSize));
+		}
+	}
+
+	public class CoreMathsTests
+	{
+		[Theory]
+		[InlineData(0.5f, 0.5f, 0.5f, true)]
+		[InlineData(1.9f, 0.5f, 0.5f, true)]
+		[InlineData(3f, 0.5f, 0.5f, false)]
+		[InlineData(0.5f, 0.5f, 1.5f, false)]
+		public void TriangleMeetsBoxOnlyWhenTheyOverlap(float x, float y, float z, bool expected)
+		{
+			var box = new BoundingBox(new Vector3(0, 0, 0), new Vector3(2, 2, 1));
+			var triangle = new Triangle3 { p1 = new Vector3(x, y, z), p2 = new Vector3(x + 1, y, z), p3 = new Vector3(x, y + 1, z) };
+
+			Assert.Equal(expected, triangle.Intersects(ref box));
+		}
+
+		[Fact]
+		public void BezierSplitHalvesMeetOnTheCurve()
+		{
+			var curve = new CubicBezierSegment2 { From = new Vector2(0, 0), Control1 = new Vector2(0, 2), Control2 = new Vector2(4, 2), To = new Vector2(4, 0) };
+			CubicBezierSegment2 first, second;
+
+			curve.Split(0.25f, out first, out second);
+
+			Assert.Equal(curve.Evaluate(0.25f), first.To);
+			Assert.Equal(curve.Evaluate(0.25f), second.From);
+			Assert.True(Vector2.Distance(curve.Evaluate(0.625f), second.Evaluate(0.5f)) < 1e-5f);
 		}
 	}
 
