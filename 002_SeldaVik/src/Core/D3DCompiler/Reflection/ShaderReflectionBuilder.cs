@@ -13,7 +13,7 @@ namespace SeldaVik.Core.D3DCompiler.Reflection
     /// input and output signature chunks give the semantics.
     /// </summary>
     [ComVisible(false)]
-    public static class ShaderReflectionBuilder
+    public static partial class ShaderReflectionBuilder
     {
         private const uint ResourceDefinitionsChunk = 0x46454452; // RDEF
         private const uint InputSignatureChunk = 0x4E475349;      // ISGN
@@ -223,10 +223,11 @@ namespace SeldaVik.Core.D3DCompiler.Reflection
         /// </summary>
         private static VariableKind GetVariableKind(byte[] bytecode, int type)
         {
-            int variableClass = ReadShort(bytecode, type);
-            int baseType = ReadShort(bytecode, type + 2);
-            int columns = ReadShort(bytecode, type + 6);
+            return GetVariableKind(ReadShort(bytecode, type), ReadShort(bytecode, type + 2), ReadShort(bytecode, type + 6));
+        }
 
+        private static VariableKind GetVariableKind(int variableClass, int baseType, int columns)
+        {
             if (variableClass == 2 || variableClass == 3)
                 return VariableKind.Matrix;
 
