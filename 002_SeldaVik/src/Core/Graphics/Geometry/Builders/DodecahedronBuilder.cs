@@ -18,9 +18,7 @@ namespace SeldaVik.Core.Graphics.Geometry
         {
             var mesh = new MeshEmitter(appendVertex, appendTriangle);
             var corners = PlatonicShapes.DodecahedronCorners();
-            for (int k = 0; k < corners.Length; k++)
-                corners[k] = Vector3.Normalize(corners[k]) * 0.5f * descriptor.Size;
-            mesh.FlatFaces(corners, PlatonicShapes.DodecahedronFaces);
+            mesh.FlatSolid(corners, PlatonicShapes.DodecahedronFaces, descriptor.Size);
         }
     }
 }

@@ -97,6 +97,17 @@ namespace SeldaVik.Core.Graphics.Geometry
             }
         }
 
+        /// <summary>
+        /// Flat faces of a solid whose corners lie on the unit sphere once normalized: they are
+        /// scaled to a diameter of 1, then by size.
+        /// </summary>
+        public void FlatSolid(Vector3[] corners, int[][] faces, Vector3 size)
+        {
+            for (int k = 0; k < corners.Length; k++)
+                corners[k] = Vector3.Normalize(corners[k]) * 0.5f * size;
+            FlatFaces(corners, faces);
+        }
+
         public static Tuple<Vector3, Vector3> Point(Vector3 position, Vector3 normal)
         {
             return Tuple.Create(position, normal);

@@ -18,9 +18,7 @@ namespace SeldaVik.Core.Graphics.Geometry
         {
             var mesh = new MeshEmitter(appendVertex, appendTriangle);
             var corners = new[] { Vector3.UnitX, -Vector3.UnitX, Vector3.UnitY, -Vector3.UnitY, Vector3.UnitZ, -Vector3.UnitZ };
-            for (int k = 0; k < corners.Length; k++)
-                corners[k] = Vector3.Normalize(corners[k]) * 0.5f * descriptor.Size;
-            mesh.FlatFaces(corners, new[] { new[] { 0, 2, 4 }, new[] { 4, 2, 1 }, new[] { 1, 2, 5 }, new[] { 5, 2, 0 }, new[] { 0, 4, 3 }, new[] { 4, 1, 3 }, new[] { 1, 5, 3 }, new[] { 5, 0, 3 } });
+            mesh.FlatSolid(corners, new[] { new[] { 0, 2, 4 }, new[] { 4, 2, 1 }, new[] { 1, 2, 5 }, new[] { 5, 2, 0 }, new[] { 0, 4, 3 }, new[] { 4, 1, 3 }, new[] { 1, 5, 3 }, new[] { 5, 0, 3 } }, descriptor.Size);
         }
     }
 }

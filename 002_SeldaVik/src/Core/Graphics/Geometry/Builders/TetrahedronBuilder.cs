@@ -18,9 +18,7 @@ namespace SeldaVik.Core.Graphics.Geometry
         {
             var mesh = new MeshEmitter(appendVertex, appendTriangle);
             var corners = new[] { new Vector3(1, 1, 1), new Vector3(1, -1, -1), new Vector3(-1, 1, -1), new Vector3(-1, -1, 1) };
-            for (int k = 0; k < corners.Length; k++)
-                corners[k] = Vector3.Normalize(corners[k]) * 0.5f * descriptor.Size;
-            mesh.FlatFaces(corners, new[] { new[] { 0, 1, 2 }, new[] { 0, 3, 1 }, new[] { 0, 2, 3 }, new[] { 1, 3, 2 } });
+            mesh.FlatSolid(corners, new[] { new[] { 0, 1, 2 }, new[] { 0, 3, 1 }, new[] { 0, 2, 3 }, new[] { 1, 3, 2 } }, descriptor.Size);
         }
     }
 }
