@@ -1,4 +1,3 @@
-using System;
 using SharpDX.Direct3D11;
 
 namespace SeldaVik.Graphics.Direct3D11.Queries
@@ -7,36 +6,11 @@ namespace SeldaVik.Graphics.Direct3D11.Queries
 	/// Counts the work done by each pipeline stage between begin and end
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible(false)]
-	public class PipelineStatisticsQuery : IDisposable
+	public class PipelineStatisticsQuery : DataQuery<QueryDataPipelineStatistics>
 	{
-		private Query query;
-
 		public PipelineStatisticsQuery(Device device)
+			: base(device, QueryType.PipelineStatistics)
 		{
-			this.query = new Query(device, new QueryDescription { Type = QueryType.PipelineStatistics });
-		}
-
-		public void Begin(DeviceContext deviceContext)
-		{
-			deviceContext.Begin(this.query);
-		}
-
-		public void End(DeviceContext deviceContext)
-		{
-			deviceContext.End(this.query);
-		}
-
-		/// <summary>
-		/// Reads the statistics without waiting; false while the GPU has not finished
-		/// </summary>
-		public bool TryGetData(DeviceContext deviceContext, out QueryDataPipelineStatistics result)
-		{
-			return deviceContext.GetData(this.query, AsynchronousFlags.DoNotFlush, out result);
-		}
-
-		public void Dispose()
-		{
-			SeldaVik.Core.Utilities.SafeDispose(ref this.query);
 		}
 	}
 }
