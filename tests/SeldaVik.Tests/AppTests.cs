@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
+using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.IO;
@@ -10,6 +13,7 @@ using SeldaVik.Core.Library;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Player.Composition;
 using SeldaVik.Player.Composition.ShaderLoader;
+using SeldaVik.Runtime;
 using SharpDX.Direct3D;
 using Xunit;
 using Zio;
@@ -19,6 +23,36 @@ namespace SeldaVik.Tests
 {
 	public class AppTests
 	{
+		[Fact]
+		public void NodeListerReportsMetadataOnlyForSystemNamesTheRegistryHolds()
+		{
+			var lister = new AppNodeLister(new TypeRegistry(), null, null);
+
+			INodeMetadata metadata;
+			Assert.True(lister.TryFindBySystemName("flt.root.dx11.window", out metadata));
+			Assert.Equal("flt.root.dx11.window", metadata.SystemName);
+
+			Assert.False(lister.TryFindBySystemName("flt.root.dx11.nowindow", out metadata));
+			Assert.Null(metadata);
+		}
+
+		[Fact]
+		public void EveryEntryMethodTypeDeclaresTheMethodTheEntryNames()
+		{
+			var nodeList = (Dictionary<string, TypeRegistry.NodeInfo>)typeof(TypeRegistry)
+				.GetField("nodeList", BindingFlags.Instance | BindingFlags.NonPublic)
+				.GetValue(new TypeRegistry());
+
+			// The lister binds with GetMethod(name), so a name that is missing or overloaded fails there.
+			var unbound = nodeList
+				.Where(e => e.Value.methodType != typeof(void) && e.Value.methodInfo != "null")
+				.Where(e => e.Value.methodType.GetMethods().Count(m => m.Name == e.Value.methodInfo) != 1)
+				.Select(e => e.Key + " -> " + e.Value.methodType.Name + "." + e.Value.methodInfo)
+				.ToList();
+
+			Assert.Empty(unbound);
+		}
+
 		[Fact]
 		public void PackagedProjectIsReadBeforeTheLooseAppFolder()
 		{
