@@ -45,6 +45,8 @@ namespace SeldaVik.Library.Graphics
             // the attached control's size is truncated to whole pixels.
             width = controlState == null | forceDefault ? defaultWidth : (int)controlState.AttachedControl.Size.Width;
             height = controlState == null | forceDefault ?  defaultHeigth : (int)controlState.AttachedControl.Size.Height;
+            GlobalResolution.width = width;
+            GlobalResolution.heigth = height;
         }
     }
 }
