@@ -88,9 +88,9 @@ namespace SeldaVik.Graphics.Direct3D11
 
         public SamplerState GetState(SeldaVik.Core.Graphics.SamplerFilterPreset filter, SeldaVik.Core.Graphics.SamplerClampPreset address)
         {
-            // For example, filter 2 with address 1 gives slot 9 (anisotropic, clamp); a filter
-            // value above 2 reaches the special slots 12 to 15, or goes out of range.
-            return defaultStates[(int)filter * 4 + (int)address];
+            // The filter values are already 0, 4 and 8, so Anisotropic (8) with Clamp (1) gives
+            // slot 9.
+            return defaultStates[(int)filter + (int)address];
         }
 
         public void Dispose()
