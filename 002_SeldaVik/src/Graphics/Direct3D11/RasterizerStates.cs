@@ -28,7 +28,7 @@ namespace SeldaVik.Graphics.Direct3D11
                   DepthBiasClamp = 0.0f,
                   FillMode = FillMode.Solid,
                   IsAntialiasedLineEnabled = false,
-                  IsDepthClipEnabled = false,
+                  IsDepthClipEnabled = true,
                   IsFrontCounterClockwise = false,
                   IsMultisampleEnabled = false,
                   IsScissorEnabled = false,
@@ -43,8 +43,6 @@ namespace SeldaVik.Graphics.Direct3D11
             defaultStates[1] = new RasterizerState(device, desc); // FrontCull
             desc.CullMode = CullMode.None;
             defaultStates[2] = new RasterizerState(device, desc); // None
-            // Depth clip is already false from the initial description, so slot 7 has the same
-            // settings as slot 2.
             desc.IsDepthClipEnabled = false;
             defaultStates[7] = new RasterizerState(device, desc); // NoClip
             desc.IsScissorEnabled = true;
