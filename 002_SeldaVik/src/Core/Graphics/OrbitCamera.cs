@@ -29,9 +29,9 @@ namespace SeldaVik.Core.Graphics
             {
                 var translate = Matrix.Translation(0, 0, Distance);
                 var rotate = Matrix.RotationYawPitchRoll(Yaw, Pitch, Roll);
-                // With row vectors, the leftmost matrix applies first: move to the target, undo
-                // the rotation, then push out by Distance along Z.
-                return Matrix.Translation(Target) * Matrix.Invert(rotate) * translate;
+                // With row vectors, the leftmost matrix applies first: move the target to the
+                // origin, undo the rotation, then push out by Distance along Z.
+                return Matrix.Translation(-Target) * Matrix.Invert(rotate) * translate;
             }
         }
 
