@@ -1,5 +1,6 @@
 using SeldaVik.Core.Graphics;
 using SeldaVik.Library.Graphics;
+using SeldaVik.Library.Graphics.Scene;
 using SharpDX;
 using Xunit;
 
@@ -26,6 +27,19 @@ namespace SeldaVik.Tests
 			orbit.Yaw = 0.7f;
 			seen = Vector3.TransformCoordinate(orbit.Target, orbit.Transform);
 			Assert.True(Vector3.NearEqual(new Vector3(0, 0, 15), seen, new Vector3(1e-4f)), seen.ToString());
+		}
+	
+		[Fact]
+		public void CameraFromMatricesInterpolatesBackToItsOwnView()
+		{
+			var posed = new Camera { Position = new Vector3(1, 2, -5) };
+			posed.SetOrientation(30, 20, 0);
+			var fromMatrices = new CameraLibrary().CameraMatrices(posed.ViewMatrix, posed.ProjectionMatrix, 0.01f, 200f);
+			var blended = new CameraLibrary().Lerp(fromMatrices, fromMatrices, 0, 0);
+			var expected = posed.ViewMatrix;
+			var actual = blended.ViewMatrix;
+			for (int i = 0; i < 16; i++)
+				Assert.Equal(expected[i], actual[i], 3);
 		}
 	}
 }

@@ -231,7 +231,7 @@ namespace SeldaVik.Core.Graphics
 
             Vector3 scale;
             Vector3 translation;
-            view.Decompose(out scale, out properties.orientation, out translation);
+            InverseViewMatrix.Decompose(out scale, out properties.orientation, out translation);
         }
 
         /// <summary>
