@@ -41,5 +41,16 @@ namespace SeldaVik.Tests
 			for (int i = 0; i < 16; i++)
 				Assert.Equal(expected[i], actual[i], 3);
 		}
+	
+		[Fact]
+		public void CameraFromMatricesLooksWhereThePosedCameraLooks()
+		{
+			var posed = new Camera { Position = new Vector3(1, 2, -5) };
+			posed.SetOrientation(30, 20, 0);
+			var fromMatrices = new CameraLibrary().CameraMatrices(posed.ViewMatrix, posed.ProjectionMatrix, 0.01f, 200f);
+			Vector3 direction;
+			CameraUtils.Direction(fromMatrices, out direction);
+			Assert.True(Vector3.NearEqual(posed.Direction, direction, new Vector3(1e-4f)), direction + " vs " + posed.Direction);
+		}
 	}
 }

@@ -256,10 +256,9 @@ namespace SeldaVik.Core.Graphics
         {
             get
             {
-                // With a custom view, the direction comes from that matrix's rotation applied to
-                // +Z, not from orientation.
+                // With a custom view, the direction is +Z turned by the inverse of that view.
                 if (properties.useCustomView)
-                    return Vector3.Normalize(Vector3.TransformNormal(Vector3.UnitZ, properties.customView));
+                    return Vector3.Normalize(Vector3.TransformNormal(Vector3.UnitZ, InverseViewMatrix));
 
                 return Vector3.Normalize(Vector3.Transform(Vector3.UnitZ, properties.orientation));
             }
