@@ -1,4 +1,7 @@
+using System.IO;
+using SeldaVik.Core;
 using SeldaVik.Core.Graphics.Geometry;
+using SeldaVik.Core.Multimedia;
 using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using Xunit;
@@ -64,6 +67,35 @@ namespace SeldaVik.Tests
 			var shared = Normals(appender, flags)[0];
 
 			Assert.True(Vector3.NearEqual(Vector3.Normalize(new Vector3(xOverZ, 0, 1)), shared, Tolerance), shared.ToString());
+		}
+
+		[Fact]
+		public void AudioStandInReadsAWavHeaderAndKeepsTheChannelState()
+		{
+			// One second of 8 kHz 16-bit mono, after two bytes that the region skips.
+			var wav = new MemoryStream();
+			var w = new BinaryWriter(wav);
+			w.Write((short)0);
+			w.Write("RIFF".ToCharArray()); w.Write(36 + 16000); w.Write("WAVEfmt ".ToCharArray());
+			w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+			w.Write("data".ToCharArray()); w.Write(16000); w.Write(new byte[16000]);
+			var region = new ByteArrayRegion(wav.ToArray()) { Offset = 2, Length = (int)wav.Length - 2 };
+
+			BassInitializerMinim.Initialize();
+			var audio = new AudioData(ref region);
+			int handle = audio.CreateChannel().Handle;
+
+			Assert.NotEqual(0, handle);
+			Assert.Equal(16000, AudioData.Bass.BASS_ChannelGetLength(handle));
+			Assert.Equal(1.0, AudioData.Bass.BASS_ChannelBytes2Seconds(handle, 16000));
+			Assert.True(AudioData.Bass.BASS_ChannelSetPosition(handle, 0.5));
+			Assert.Equal(8000, AudioData.Bass.BASS_ChannelGetPosition(handle));
+			Assert.False(AudioData.Bass.BASS_ChannelPause(handle));
+			Assert.True(AudioData.Bass.BASS_ChannelPlay(handle, true));
+			Assert.True(AudioData.Bass.BASS_ChannelPause(handle));
+			Assert.InRange(AudioData.Bass.BASS_ChannelGetPosition(handle), 0, 16000);
+			Assert.True(AudioData.Bass.BASS_StreamFree(handle));
+			audio.Dispose();
 		}
 	}
 }
