@@ -1,8 +1,13 @@
+using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.Multimedia;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Flex;
+using SeldaVik.Graphics.Direct3D11.Flex.Interop;
 using SharpDX;
 using Xunit;
 
@@ -96,6 +101,32 @@ namespace SeldaVik.Tests
 			Assert.InRange(AudioData.Bass.BASS_ChannelGetPosition(handle), 0, 16000);
 			Assert.True(AudioData.Bass.BASS_StreamFree(handle));
 			audio.Dispose();
+		}
+
+		[Fact]
+		public void FlexStandInKeepsTheParticlesWhereTheyWerePut()
+		{
+			// FlexLibrary's constructor wants a Direct3D device; the library handle is made here as it would make it.
+			var desc = FlexInitDescription.Direct3D11;
+			var library = (Graphics.Direct3D11.Flex.FlexLibrary)FormatterServices.GetUninitializedObject(typeof(Graphics.Direct3D11.Flex.FlexLibrary));
+			typeof(Graphics.Direct3D11.Flex.FlexLibrary).GetField("libraryPointer", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue(library, FlexImports.NvFlexInit(120, IntPtr.Zero, ref desc));
+			var particles = new[] { new Vector4(1, 2, 3, 1), new Vector4(4, 5, 6, 0.5f), new Vector4(7, 8, 9, 0) };
+
+			using (var solver = new Solver(library, 16, 0, 96, 6, FeatureMode.Default))
+			using (var mesh = new TriangleMesh(library))
+			{
+				solver.InitializeActiveParticles(particles);
+				solver.SetActiveCount(3);
+				solver.Update(0.016f, 2);
+				var after = new Vector4[3];
+				solver.GetParticles(after, 3);
+				mesh.Update(new[] { Vector3.Zero, Vector3.UnitX, Vector3.UnitY }, new[] { 0, 1, 2 }, 3, 3, new Vector3(-1), new Vector3(2));
+
+				Assert.Equal(particles, after);
+				Assert.Equal(new[] { 0, 1, 2 }, solver.GetActiveIndices());
+				Assert.Equal(new BoundingBox(new Vector3(-1), new Vector3(2)), mesh.Bounds);
+			}
 		}
 	}
 }
