@@ -15,7 +15,6 @@ COM_IID(IID_IDWriteTextFormat, 0x9c906818, 0x31d7, 0x4fd3, 0xa1, 0x51, 0x7c, 0x5
 COM_IID(IID_IDWriteTextLayout, 0x53737037, 0x6d14, 0x410b, 0x9b, 0xfe, 0x0b, 0x18, 0x2b, 0xb7, 0x09, 0x61);
 
 #define E_NOT_SUFFICIENT_BUFFER ((HRESULT)0x8007007A)
-#define DWRITE_E_NOFONT ((HRESULT)0x88985002)
 #define DWRITE_E_ALREADYREGISTERED ((HRESULT)0x88985006)
 
 typedef struct { uint32_t length, trailingWhitespaceLength, newlineLength; float height, baseline; BOOL isTrimmed; } LineMetrics;
