@@ -196,12 +196,14 @@ static HRESULT new_swapchain(Factory *f, void *device, const SwapChainDesc *desc
 
 /* ---- factory ---- */
 
+static void adapter_destroy(Com *c) { com_Release(((Adapter *)c)->factory); }
+
 static HRESULT factory_EnumAdapters(void *self, uint32_t index, void **out)
 {
     if (!out) return E_INVALIDARG;
     *out = NULL;
     if (index > 0) return DXGI_ERROR_NOT_FOUND;
-    Adapter *a = com_new(sizeof(Adapter), adapter_vtbl, adapter_iids, NULL);
+    Adapter *a = com_new(sizeof(Adapter), adapter_vtbl, adapter_iids, adapter_destroy);
     a->factory = (Factory *)com_owner(self);
     com_AddRef(a->factory);
     *out = a;
@@ -254,8 +256,6 @@ static HRESULT factory_CreateSwapChainForComposition(void *self, void *device, c
 static int32_t factory_IsCurrent(void *self) { return 1; }
 
 /* ---- adapter ---- */
-
-static void adapter_destroy(Com *c) { com_Release(((Adapter *)c)->factory); }
 
 static HRESULT adapter_GetParent(void *self, const GUID *iid, void **out)
 {
