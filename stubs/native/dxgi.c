@@ -1,6 +1,9 @@
 /* Stand-in for Windows' DXGI (dxgi.dll): a factory with one adapter and swap chains whose back buffers are plain
  * Direct3D 11 textures made through the device given to the swap chain. It shows nothing: Present succeeds and
- * does nothing. */
+ * does nothing. A window's client size (for a swap chain of width or height 0) is read through Xlib when there is
+ * one: Mono's window handles are X windows. */
+#include <dlfcn.h>
+#include <pthread.h>
 #include <stddef.h>
 #include "com.h"
 
@@ -85,6 +88,52 @@ static const GUID *const swapchain_iids[] = { &IID_IDXGIObject, &IID_IDXGIDevice
 
 static void **factory_vtbl, **adapter_vtbl, **swapchain_vtbl;
 
+/* ---- the window's client size ---- */
+
+typedef void *(*XOpenDisplayFn)(const char *);
+typedef int (*XErrorHandler)(void *, void *);
+typedef XErrorHandler (*XSetErrorHandlerFn)(XErrorHandler);
+typedef int (*XGetGeometryFn)(void *, unsigned long, unsigned long *, int *, int *, unsigned *, unsigned *, unsigned *,
+                              unsigned *);
+
+static int ignore_x_error(void *display, void *event) { return 0; }
+
+/* The size of the window's client area, or 0 x 0 when it can't be read */
+static void client_size(void *window, uint32_t *width, uint32_t *height)
+{
+    static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+    static void *x11, *display;
+    static XSetErrorHandlerFn set_handler;
+    static XGetGeometryFn get_geometry;
+    unsigned long root;
+    int x, y;
+    unsigned w = 0, h = 0, border, depth;
+    pthread_mutex_lock(&lock);
+    if (!x11 && (x11 = dlopen("libX11.so.6", RTLD_NOW))) {
+        XOpenDisplayFn open_display = (XOpenDisplayFn)dlsym(x11, "XOpenDisplay");
+        set_handler = (XSetErrorHandlerFn)dlsym(x11, "XSetErrorHandler");
+        get_geometry = (XGetGeometryFn)dlsym(x11, "XGetGeometry");
+        display = open_display && set_handler && get_geometry ? open_display(NULL) : NULL;
+    }
+    if (display && window) {
+        XErrorHandler old = set_handler(ignore_x_error); /* a handle that is no window gives an error, not an exit */
+        if (!get_geometry(display, (unsigned long)window, &root, &x, &y, &w, &h, &border, &depth)) w = h = 0;
+        set_handler(old);
+    }
+    pthread_mutex_unlock(&lock);
+    *width = w;
+    *height = h;
+}
+
+/* A width or height of 0 takes the window's client size; DXGI makes 8 where there is no client area */
+static void fill_size(SwapChain *s, void *window, uint32_t width, uint32_t height)
+{
+    uint32_t w = 0, h = 0;
+    if (!width || !height) client_size(window, &w, &h);
+    s->desc.BufferDesc.Width = s->desc1.Width = width ? width : w ? w : 8;
+    s->desc.BufferDesc.Height = s->desc1.Height = height ? height : h ? h : 8;
+}
+
 /* ---- swap chain ---- */
 
 static void release_buffers(SwapChain *s)
@@ -153,8 +202,7 @@ static HRESULT swapchain_GetDesc1(void *self, SwapChainDesc1 *desc)
     return S_OK;
 }
 
-/* A size of 0 means the window's client size; with no window system here the old size stays. As in DXGI, the
- * buffers may not be held elsewhere while they are replaced. */
+/* As in DXGI, the buffers may not be held elsewhere while they are replaced */
 static HRESULT swapchain_ResizeBuffers(void *self, uint32_t count, uint32_t width, uint32_t height, uint32_t format,
                                        uint32_t flags)
 {
@@ -164,8 +212,7 @@ static HRESULT swapchain_ResizeBuffers(void *self, uint32_t count, uint32_t widt
         if (release(s->buffers[i]) > 1) return DXGI_ERROR_INVALID_CALL;
     }
     if (count) s->desc.BufferCount = s->desc1.BufferCount = count;
-    if (width) s->desc.BufferDesc.Width = s->desc1.Width = width;
-    if (height) s->desc.BufferDesc.Height = s->desc1.Height = height;
+    fill_size(s, s->desc.OutputWindow, width, height);
     if (format) s->desc.BufferDesc.Format = s->desc1.Format = format;
     s->desc.Flags = s->desc1.Flags = flags;
     release_buffers(s);
@@ -185,6 +232,7 @@ static HRESULT new_swapchain(Factory *f, void *device, const SwapChainDesc *desc
     add_ref(device);
     s->desc = *desc;
     s->desc1 = *desc1;
+    fill_size(s, desc->OutputWindow, desc1->Width, desc1->Height);
     HRESULT hr = make_buffers(s);
     if (hr < 0) {
         com_Release(s);
