@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
+using Autofac;
 using Newtonsoft.Json;
 using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core;
@@ -91,6 +93,55 @@ namespace SeldaVik.Tests
 			Assert.Equal(new byte[] { 2 }, builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "PS", new ShaderMacro("CHANNEL", "1"))).Data);
 			Assert.Throws<InvalidOperationException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "VS")));
 			Assert.Throws<KeyNotFoundException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/other.fx", ShaderByteCodeType.PixelShader, "PS")));
+		}
+
+		[Fact]
+		public void PlayerLoadsTheEmbeddedProjectPlaysFramesAndEndsOnAQuitRequest()
+		{
+			// The player reads its project from the entry assembly's resources, so it runs as the entry assembly of
+			// a domain of its own, through its own Main, over the stand-ins of Windows' renderer.
+			var domain = AppDomain.CreateDomain("player", null, AppDomain.CurrentDomain.SetupInformation);
+			Exception failure = null;
+			var player = new Thread(() =>
+			{
+				try { domain.ExecuteAssembly(typeof(FlareApplication).Assembly.Location); }
+				catch (Exception e) { failure = e; }
+			});
+			player.SetApartmentState(ApartmentState.STA);
+			player.Start();
+
+			for (int i = 0; i < 600 && player.IsAlive && domain.GetData("frames") == null; i++)
+			{
+				domain.DoCallBack(QuitAfterThreeFrames);
+				Thread.Sleep(100);
+			}
+
+			Assert.True(player.Join(TimeSpan.FromSeconds(60)), "the player did not quit");
+			Assert.Null(failure);
+			Assert.Equal(3, (int)domain.GetData("frames"));
+		}
+
+		// Runs in the player's domain: once the project is loaded, counts frames at their end and requests the quit
+		// at the third, as the timeline service's auto quit does.
+		private static void QuitAfterThreeFrames()
+		{
+			var application = (FlareApplication)Type.GetType("SeldaVik.App.Program, SeldaVik.App")
+				.GetField("application", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			var root = application == null ? null : (CompositionRoot)typeof(FlareApplication)
+				.GetField("compositionRoot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(application);
+			if (root?.AppContainer == null || AppDomain.CurrentDomain.GetData("hooked") != null)
+				return;
+			AppDomain.CurrentDomain.SetData("hooked", true);
+			var quit = root.AppContainer.Resolve<ApplicationQuitRequest>();
+			int frames = 0;
+			root.AppContainer.Resolve<SeldaVik.Core.Application.FlareApplicationContext>().OnEndFrame += (s, e) =>
+			{
+				if (++frames == 3)
+				{
+					AppDomain.CurrentDomain.SetData("frames", frames);
+					quit.RequestQuit();
+				}
+			};
 		}
 
 		private static PackageItem Item(Guid typeId, Guid id, string text)

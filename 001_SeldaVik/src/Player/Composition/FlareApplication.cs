@@ -90,6 +90,10 @@ namespace SeldaVik.Player.Composition
                 this.renderWindow.RenderForm.Disposed += Control_Disposed;
 
                 var graphicsDevice = compositionRoot.BootContainer.Resolve<SeldaVik.Graphics.Direct3D11.Direct3D11GraphicsDevice>();
+                // The splash draws with cached shaders, so the cache is read from the embedded files
+                // before its drawer is made.
+                var splashFileSystem = compositionRoot.BootContainer.Resolve<SplashFileSystem>().fileSystem;
+                compositionRoot.BootContainer.Resolve<EmbeddedShaderBuilder>().Load(new FileSystemProvider(splashFileSystem, splashFileSystem, splashFileSystem, splashFileSystem, null));
                 this.splashScreenDrawer = new SplashScreenDrawer(graphicsDevice, this.renderWindow);
                 this.logger.Log(NotificationSeverity.Warning, $"Splash Screen created in {sw.Elapsed.TotalMilliseconds}");
             }
@@ -149,15 +153,7 @@ namespace SeldaVik.Player.Composition
         {
             compositionRoot.LoadAppContainer();
 
-            if(PlayerConfiguration.EnableSlashScreen)
-            {
-                // Shaders are loaded only after the app scope exists because the file system
-                // provider lives there.
-                var embeddedShaderBuilder = compositionRoot.AppContainer.Resolve<EmbeddedShaderBuilder>();
-                var fileSystemProvider = compositionRoot.AppContainer.Resolve<FileSystemProvider>();
-                embeddedShaderBuilder.Load( fileSystemProvider );
-            }
-                      
+
             // Services marked ApplicationServiceAttribute are resolved eagerly, boot first and
             // then app, so they start before the project loads.
             foreach (var registration in this.compositionRoot.BootContainer.ComponentRegistry.Registrations)
@@ -273,7 +269,8 @@ namespace SeldaVik.Player.Composition
             this.mainloop.Begin();
             this.mainloop.Evaluate();
             this.mainloop.End();
-            this.presentable.Present();
+            // A quit requested while the frame ran has disposed the graph, so nothing is presented.
+            if (!quitting) this.presentable.Present();
         }
 
         /// <summary>
