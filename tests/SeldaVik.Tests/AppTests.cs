@@ -95,12 +95,15 @@ namespace SeldaVik.Tests
 			Assert.Throws<KeyNotFoundException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/other.fx", ShaderByteCodeType.PixelShader, "PS")));
 		}
 
-		[Fact]
-		public void PlayerLoadsTheEmbeddedProjectPlaysFramesAndEndsOnAQuitRequest()
+		[Theory]
+		[InlineData("request")]
+		[InlineData("close")]
+		public void PlayerLoadsTheEmbeddedProjectPlaysFramesAndQuits(string quit)
 		{
 			// The player reads its project from the entry assembly's resources, so it runs as the entry assembly of
 			// a domain of its own, through its own Main, over the stand-ins of Windows' renderer.
 			var domain = AppDomain.CreateDomain("player", null, AppDomain.CurrentDomain.SetupInformation);
+			domain.SetData("quit", quit);
 			Exception failure = null;
 			var player = new Thread(() =>
 			{
@@ -108,6 +111,7 @@ namespace SeldaVik.Tests
 				catch (Exception e) { failure = e; }
 			});
 			player.SetApartmentState(ApartmentState.STA);
+			player.IsBackground = true;
 			player.Start();
 
 			for (int i = 0; i < 600 && player.IsAlive && domain.GetData("frames") == null; i++)
@@ -121,8 +125,8 @@ namespace SeldaVik.Tests
 			Assert.Equal(3, (int)domain.GetData("frames"));
 		}
 
-		// Runs in the player's domain: once the project is loaded, counts frames at their end and requests the quit
-		// at the third, as the timeline service's auto quit does.
+		// Runs in the player's domain: once the project is loaded, counts frames at their end and at the third
+		// requests the quit, as the timeline service's auto quit does, or closes the window.
 		private static void QuitAfterThreeFrames()
 		{
 			var application = (FlareApplication)Type.GetType("SeldaVik.App.Program, SeldaVik.App")
@@ -139,7 +143,10 @@ namespace SeldaVik.Tests
 				if (++frames == 3)
 				{
 					AppDomain.CurrentDomain.SetData("frames", frames);
-					quit.RequestQuit();
+					if ((string)AppDomain.CurrentDomain.GetData("quit") == "close")
+						application.RenderWindow.RenderForm.Close();
+					else
+						quit.RequestQuit();
 				}
 			};
 		}

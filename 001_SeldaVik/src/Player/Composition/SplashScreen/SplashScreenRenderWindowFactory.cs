@@ -58,6 +58,9 @@ namespace SeldaVik.Player.Composition.SplashScreen
             {
                 renderWindow = new RenderWindow(graphicsDevice, d2dContext, source, creationOptions, behavioursFactory.Invoke());
                 renderWindow.RenderForm.ShowIcon = false;
+                // The player's window is the application: closing it closes the form, which quits,
+                // instead of hiding it.
+                renderWindow.RenderForm.HideOnClose = false;
 
                 if (PlayerConfiguration.IsMaximized)
                 {
