@@ -175,6 +175,32 @@ namespace SeldaVik.Tests
 			Assert.Equal(10f, Output<float>(node));
 		}
 
+		public static class CollectingOperators
+		{
+			public static float Sum([SeldaVik.Runtime.Attributes.DataCollector] IReadOnlyList<float> values)
+			{
+				return values.Sum();
+			}
+		}
+
+		[Fact]
+		public void OperatorWithADataCollectorInputGetsItsCollectorPin()
+		{
+			var patch = NewPatch();
+			var node = Create(patch, new Lister().Add("sum", () =>
+			{
+				var sum = new RootFunctionOperatorNode(new MethodOperatorGenerator(context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
+				sum.SetMethod(null, typeof(CollectingOperators).GetMethod("Sum"));
+				return sum;
+			}, true), "sum");
+
+			patch.Evaluate();
+
+			Assert.Equal(new[] { "Values", "Output" }, node.Pins.Select(p => p.Name));
+			Assert.IsAssignableFrom<IDataCollector<float>>(node.FindPin("Values").RawInstance);
+			Assert.Equal(0f, Output<float>(node));
+		}
+
 		[Fact]
 		public void SlicewiseNodeEvaluatesLibraryMethodPerSlice()
 		{

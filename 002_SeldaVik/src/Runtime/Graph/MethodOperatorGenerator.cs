@@ -187,11 +187,11 @@ namespace SeldaVik.Runtime.Graph
                             Type dataCollectorInterface = typeof(IDataCollector<>).MakeGenericType(genericArgument);
                             // Try to get a friendly default value
                             ExpressionPinsExtensions.TryGetDefault(param, genericArgument, friendlyDefaultFactory, out object friendlyValue);
-                            // Receive IDataCollector<T> with IDataPinFactory.CreateInputDataCollector<T> and read its "Value" property
+                            // Receive IDataCollector<T> with IDataPinFactory.CreateDataSinkCollector<T> and read its "Value" property
                             Expression expression =
                                 Expression.Property(
                                     Expression.Constant(
-                                        typeof(IDataPinFactory).GetMethods().Where(v => v.Name == "CreateInputDataCollector").First().
+                                        typeof(IDataPinFactory).GetMethods().Where(v => v.Name == "CreateDataSinkCollector").First().
                                         MakeGenericMethod(genericArgument).Invoke(
                                             pinFactory,
                                             new object[] { new PropertyMetadata(param.ParameterName(), param.ParameterOrder()) })), "Value");
