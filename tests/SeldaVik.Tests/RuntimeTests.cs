@@ -70,10 +70,10 @@ namespace SeldaVik.Tests
 			return patch.CreateNode(CommandSource.FromFile, new NodeCreationArgs(systemName, 0, 0, Guid.NewGuid()), new NodeInstanceCreationArguments(metadata));
 		}
 
-		static RootFunctionOperatorNode Operator(string method)
+		static RootFunctionOperatorNode Operator(string method, Type type = null)
 		{
 			var node = new RootFunctionOperatorNode(new MethodOperatorGenerator(context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
-			node.SetMethod(null, typeof(Arithmetic).GetMethod(method));
+			node.SetMethod(null, (type ?? typeof(Arithmetic)).GetMethod(method));
 			return node;
 		}
 
@@ -181,18 +181,39 @@ namespace SeldaVik.Tests
 			{
 				return values.Sum();
 			}
+
+			public static int Runs;
+
+			[SeldaVik.Runtime.Attributes.IfAnyChanged]
+			public static float Twice(float value)
+			{
+				Runs++;
+				return value * 2;
+			}
+		}
+
+		[Fact]
+		public void IfAnyChangedOperatorRunsOnlyWhenAnInputChanged()
+		{
+			var patch = NewPatch();
+			var node = Create(patch, new Lister().Add("twice", () => Operator("Twice", typeof(CollectingOperators)), true), "twice");
+			SetInput(node, "Value", 3f);
+
+			CollectingOperators.Runs = 0;
+			patch.Evaluate();
+			patch.Evaluate();
+			SetInput(node, "Value", 4f);
+			patch.Evaluate();
+
+			Assert.Equal(2, CollectingOperators.Runs);
+			Assert.Equal(8f, Output<float>(node));
 		}
 
 		[Fact]
 		public void OperatorWithADataCollectorInputGetsItsCollectorPin()
 		{
 			var patch = NewPatch();
-			var node = Create(patch, new Lister().Add("sum", () =>
-			{
-				var sum = new RootFunctionOperatorNode(new MethodOperatorGenerator(context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
-				sum.SetMethod(null, typeof(CollectingOperators).GetMethod("Sum"));
-				return sum;
-			}, true), "sum");
+			var node = Create(patch, new Lister().Add("sum", () => Operator("Sum", typeof(CollectingOperators)), true), "sum");
 
 			patch.Evaluate();
 

@@ -30,7 +30,7 @@ namespace SeldaVik.Graph.Interface
 	}
 
 	[global::System.Runtime.InteropServices.ComVisible(false)]
-	public abstract class AbstractGenericSinkPin<T> : SeldaVik.Core.IDataSink<T>, SeldaVik.Runtime.Graph.IDataSinkPinInstance
+	public abstract class AbstractGenericSinkPin<T> : SeldaVik.Core.IDataSink<T>, SeldaVik.Runtime.Graph.IDataSinkPinInstance, SeldaVik.Core.IChangedChecker
 	{
 		private string name;
 		
