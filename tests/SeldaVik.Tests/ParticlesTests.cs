@@ -10,6 +10,16 @@ namespace SeldaVik.Tests
 		private const ParticleAttribute Always = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Force;
 
 		[Fact]
+		public void SystemNodeSpeedDefaultIsAFloatOne()
+		{
+			object speed;
+			var parameter = System.Array.Find(typeof(ParticleSystemNode).GetMethod("This").GetParameters(), p => p.Name == "speed");
+
+			Assert.True(SeldaVik.Runtime.Reflection.ReflectionUtilities.TryParameterDefaultValue(parameter, out speed));
+			Assert.Equal(1f, speed);
+		}
+
+		[Fact]
 		public void SystemPropertiesCarryTheNodeSettings()
 		{
 			var props = new ParticleSystemProp().This(maxParticles: 1000, maxNeighbours: 32, emitOnResetOnly: true,

@@ -92,7 +92,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 			[DataCollector] IReadOnlyList<ParticleBehaviourWithSelection> selectionBehaviours,
 			[DataCollector]IReadOnlyList<IParticleCollider> colliders,
 			IParticleIntegrator customIntegrator,
-			[Default(1)] float speed,
+			[Default(1f)] float speed,
 			[Default(false)] bool FixedTimeStep,
 			[Default(0.0166f)] float deltaTime,
 			[Default(true)] bool integrate,
