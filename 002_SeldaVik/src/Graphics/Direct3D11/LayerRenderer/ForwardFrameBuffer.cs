@@ -145,7 +145,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             else
             {
                 //only render target constellation
-                this.renderTarget = RenderTarget2d.SingleMip(graphicsDevice, targetSize, format);
+                this.renderTarget = RenderTarget2d.SingleMip(graphicsDevice, targetSize, format, true);
                 this.renderView = this.renderTarget.AcquireRenderView();
                 this.readView = this.renderTarget.AcquireReadView();
                 // Unordered writes are only possible on the single-sample target.
