@@ -153,7 +153,6 @@ namespace SeldaVik.Player.Composition
         {
             compositionRoot.LoadAppContainer();
 
-
             // Services marked ApplicationServiceAttribute are resolved eagerly, boot first and
             // then app, so they start before the project loads.
             foreach (var registration in this.compositionRoot.BootContainer.ComponentRegistry.Registrations)
