@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -93,6 +94,17 @@ namespace SeldaVik.Tests
 			Assert.Equal(new byte[] { 2 }, builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "PS", new ShaderMacro("CHANNEL", "1"))).Data);
 			Assert.Throws<InvalidOperationException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/blit.fx", ShaderByteCodeType.PixelShader, "VS")));
 			Assert.Throws<KeyNotFoundException>(() => builder.GetByteCode(new ShaderDescriptor("/fx/other.fx", ShaderByteCodeType.PixelShader, "PS")));
+		}
+
+		[Fact]
+		public void EveryFileUnderTheDataFolderIsEmbeddedUnderThePathThePlayerReads()
+		{
+			// As FlareApplication reads them: the entry assembly's resources under <RootNamespace>.data.
+			var embedded = new AssemblyResourcesFileSystem(typeof(FlareApplication).Assembly, "SeldaVik.Player.data");
+			var data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_SeldaVik/src/data"));
+
+			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+				Assert.Equal(File.ReadAllBytes(file), embedded.ReadAllBytes("/" + file.Substring(data.Length + 1).Replace('\\', '/')));
 		}
 
 		[Theory]
