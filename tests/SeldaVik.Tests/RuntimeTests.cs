@@ -5,6 +5,8 @@ using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.DTO.ControlLayout;
+using SeldaVik.Core.Engine;
 using SeldaVik.Core.Logging;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Serialization.Graph;
@@ -12,11 +14,15 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Library.Maths;
 using SeldaVik.Nodes.Automaton.Generic;
+using SeldaVik.Nodes.Automaton.UI;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.ControlLayout;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
+using SeldaVik.UIKit;
+using Newtonsoft.Json;
 using Xunit;
+using Zio;
 using Zio.FileSystems;
 
 namespace SeldaVik.Tests
@@ -143,6 +149,23 @@ namespace SeldaVik.Tests
 			Assert.Equal(new[] { add, mul }, patch.Nodes.Select(n => n.Id));
 			Assert.Single(patch.Links);
 			Assert.Equal(13f, Output<float>(patch.FindNode(add)));
+		}
+
+		[Fact]
+		public void GlobalLayoutHoldsTheControlOfTheWidgetNodeItNames()
+		{
+			Guid toggle = Guid.NewGuid();
+			var fs = new MemoryFileSystem();
+			fs.WriteAllText("/root.flt", new PatchDTO { Version = "1.0", Nodes = new[] { NodeDto(toggle, "flt.ui.toggle") }, Patches = new NodeDTO[0], Groups = new NodeGroupDTO[0], Links = new LinkDTO[0] }.AsString(false));
+			fs.WriteAllText("/globallayout.json", JsonConvert.SerializeObject(new ControlLayoutDTO { GridSnapSize = 40, Nodes = new[] { new ControlLayoutNodeDTO { Id = toggle, SizeX = 2, SizeY = 1 } } }));
+			InteractionContext.TextProvider = new TextProvider(new SharpDX.DirectWrite.Factory());
+			var lister = new Lister().Add("flt.ui.toggle", () => new ToggleNode());
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, new PatchFactory()), new TimelineManagerBase(context), new ClipManagerBase());
+
+			new ProjectLoader(project, lister, new NullLogger(), new NullVersionRenamer(), new IProjectLoadTask[0], new NullSystemNotification()).Load(fs, "/root.flt", "/", null);
+
+			var node = Assert.Single(project.GlobalLayout.MainLayout.Nodes);
+			Assert.Same(((ToggleNode)node.Node.NodeInstance).ContentElement, Assert.IsType<ToggleButton>(node.Content));
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Model;
 using SeldaVik.Runtime.Graph;
@@ -6,6 +7,7 @@ using SeldaVik.API;
 using SeldaVik.Graph.Interface;
 using System.Runtime.InteropServices;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Engine.Patch.Evaluation;
 
 namespace SeldaVik.Graph.Model.Root
@@ -137,6 +139,9 @@ namespace SeldaVik.Graph.Model.Root
             NodeRuntimeArgs s = new NodeRuntimeArgs(container, container.Instance, this, args);
 
             node.Initialize(s);
+            var content = container.Instance.GetType().GetCustomAttribute<ContentAttribute>();
+            if (content != null)
+                node.InnerContent = new NodeContent(container.Instance, content);
             if (node.IsPatch)
             {
                 node.AsPatch.Initialize();
