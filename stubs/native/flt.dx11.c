@@ -1,8 +1,9 @@
 /* Stand-in for the player's own native Direct3D 11 helper (flt.dx11.dll): the batched binding calls
  * (resource tables, geometry views), constant buffer writes through Map/Unmap and input layout creation. It talks to
  * the device and the context only through their COM vtables (the standard ID3D11Device / ID3D11DeviceContext slots),
- * so over the stand-in device it binds and draws nothing. Compiled effects (flt_fx11_*): this stand-in reads none, so
- * creating an effect fails with an error result, as the real call does for data that is not an effect. */
+ * so over the stand-in device it binds and draws nothing. Compiled effects (flt_fx11_*): data that starts with a
+ * compiled effect's tag makes an effect of one technique holding one pass, with no variable and no annotation, whose
+ * names are empty and whose pass applies nothing; other data is an error result, as the real call answers. */
 #include "com.h"
 
 typedef uint32_t UINT;
@@ -165,12 +166,138 @@ static int is_effect_binary(const uint8_t *data, size_t size)
     return tag == 0xFEFF1001 || tag == 0xFEFF1011 || tag == 0xFEFF2001;
 }
 
-/* No effect is ever handed out: data that is not a compiled effect (a blank placeholder) is E_FAIL, and a compiled
- * effect is E_NOTIMPL, since this stand-in has no effect reader. The callers throw, and the patch loader logs it. */
+/* The effect that is handed out: its technique and pass are handles into it. The stand-in reads no more of the data
+ * than its tag, so the pass has no input signature and is not a compute pass. */
+typedef struct { int32_t is_compute; } Fx11Pass;
+typedef struct { Fx11Pass pass; } Fx11Technique;
+typedef struct { Fx11Technique technique; } Fx11Effect;
+
+static const char empty_name[] = "";
+
 HRESULT flt_fx11_create_effect(const void *data, int size, int flags, void *device, void **effect)
 {
     (void)flags;
     (void)device;
     if (effect) *effect = NULL;
-    return is_effect_binary((const uint8_t *)data, size < 0 ? 0 : (size_t)size) ? E_NOTIMPL : E_FAIL;
+    if (!is_effect_binary((const uint8_t *)data, size < 0 ? 0 : (size_t)size)) return E_FAIL;
+    if (!effect) return E_POINTER;
+    *effect = calloc(1, sizeof(Fx11Effect));
+    return *effect ? S_OK : E_OUTOFMEMORY;
+}
+
+void flt_fx11_release_effect(void *effect) { free(effect); }
+
+int flt_fx11_get_techniques_count(void *effect) { return effect ? 1 : 0; }
+
+int flt_fx11_get_variables_count(void *effect) { (void)effect; return 0; }
+
+int flt_fx11_get_pass_count(void *technique) { return technique ? 1 : 0; }
+
+void *flt_fx11_get_variable_by_index(void *effect, int index) { (void)effect; (void)index; return NULL; }
+
+void *flt_fx11_get_technique_by_index(void *effect, int index)
+{
+    return effect && index == 0 ? &((Fx11Effect *)effect)->technique : NULL;
+}
+
+void *flt_fx11_get_pass_by_index(void *technique, int index)
+{
+    return technique && index == 0 ? &((Fx11Technique *)technique)->pass : NULL;
+}
+
+int flt_fx11_get_pass_annotation_count(void *pass) { (void)pass; return 0; }
+
+void *flt_fx11_get_pass_annotation_by_index(void *pass, int index) { (void)pass; (void)index; return NULL; }
+
+const char *flt_fx11_get_technique_name(void *technique) { (void)technique; return empty_name; }
+
+const char *flt_fx11_get_pass_name(void *pass) { (void)pass; return empty_name; }
+
+int flt_fx11_get_pass_signature_size(void *pass) { (void)pass; return 0; }
+
+void flt_fx11_copy_signature_data(void *pass, uint8_t *data) { (void)pass; (void)data; }
+
+int flt_fx11_pass_is_compute(void *pass) { return pass ? ((Fx11Pass *)pass)->is_compute : 0; }
+
+void flt_fx11_pass_apply(void *pass, void *context) { (void)pass; (void)context; }
+
+/* Variables: the effect has none, so these are reached for no variable of it; names are empty, there is no annotation,
+ * and every read and write is an error result. */
+const char *flt_fx11_get_variable_name(void *variable) { (void)variable; return empty_name; }
+
+const char *flt_fx11_get_variable_semantic(void *variable) { (void)variable; return empty_name; }
+
+const char *flt_fx11_get_variable_typename(void *variable) { (void)variable; return empty_name; }
+
+int flt_fx11_get_variable_annotation_count(void *variable) { (void)variable; return 0; }
+
+void *flt_fx11_get_variable_annotation_by_index(void *variable, int index) { (void)variable; (void)index; return NULL; }
+
+HRESULT flt_fx11_variable_try_get_bool(void *variable, int32_t *result) { (void)variable; *result = 0; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_get_int(void *variable, int32_t *result) { (void)variable; *result = 0; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_get_uint(void *variable, uint32_t *result) { (void)variable; *result = 0; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_get_float(void *variable, float *result) { (void)variable; *result = 0; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_get_string(void *variable, const char **result)
+{
+    (void)variable;
+    *result = NULL;
+    return E_FAIL;
+}
+
+/* Four floats. */
+HRESULT flt_fx11_variable_try_get_float_vector(void *variable, float *result)
+{
+    (void)variable;
+    memset(result, 0, 4 * sizeof(float));
+    return E_FAIL;
+}
+
+/* Sixteen floats. */
+HRESULT flt_fx11_variable_try_get_matrix(void *variable, float *result)
+{
+    (void)variable;
+    memset(result, 0, 16 * sizeof(float));
+    return E_FAIL;
+}
+
+HRESULT flt_fx11_variable_try_set_bool(void *variable, int32_t value) { (void)variable; (void)value; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_set_int(void *variable, int32_t value) { (void)variable; (void)value; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_set_uint(void *variable, uint32_t value) { (void)variable; (void)value; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_set_float(void *variable, float value) { (void)variable; (void)value; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_set_float_vector(void *variable, const float *value)
+{
+    (void)variable;
+    (void)value;
+    return E_FAIL;
+}
+
+HRESULT flt_fx11_variable_try_set_matrix(void *variable, const float *value)
+{
+    (void)variable;
+    (void)value;
+    return E_FAIL;
+}
+
+HRESULT flt_fx11_variable_try_set_sampler(void *variable, void *sampler)
+{
+    (void)variable;
+    (void)sampler;
+    return E_FAIL;
+}
+
+HRESULT flt_fx11_variable_try_set_shader_view(void *variable, void *view) { (void)variable; (void)view; return E_FAIL; }
+
+HRESULT flt_fx11_variable_try_set_unordered_view(void *variable, void *view)
+{
+    (void)variable;
+    (void)view;
+    return E_FAIL;
 }
