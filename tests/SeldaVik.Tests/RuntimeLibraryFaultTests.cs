@@ -3,14 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using Autofac;
+using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model.Root;
 using SeldaVik.Library.Maths;
 using SeldaVik.Library.Timeline;
+using SeldaVik.Player.Composition.Factories;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Converters;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Evaluators;
 using SeldaVik.UIKit;
@@ -122,6 +127,25 @@ namespace SeldaVik.Tests
 			Assert.False(registry.CanConvert(typeof(IReadOnlyList<int>), typeof(Spread<float>)));
 			var spread = (Spread<float>)registry.GetConverter(typeof(IReadOnlyList<float>), typeof(Spread<float>)).Convert(new[] { 1f, 2f });
 			Assert.Equal(new[] { 1f, 2f }, spread.ToArray());
+		}
+
+		[Fact]
+		public void StatefulOperatorFromTheNodeListerGetsItsMethodAndPins()
+		{
+			var context = new FlareApplicationContext(new NullLogger());
+			var scope = new ContainerBuilder();
+			scope.RegisterInstance(new MethodOperatorGenerator(context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
+			var lister = new AppNodeLister(new TypeRegistry(), new NodeInstanceFactory(scope.Build()), new NullLogger());
+			var patch = new RootPatch();
+			patch.Initialize(context);
+			const string stopwatch = "flt.library.base.animation.stopwatch.operator.root";
+
+			INodeMetadata metadata;
+			Assert.True(lister.TryFindBySystemName(stopwatch, out metadata));
+			var node = patch.CreateNode(CommandSource.FromFile, new NodeCreationArgs(stopwatch, 0, 0, Guid.NewGuid()), new NodeInstanceCreationArguments(metadata));
+			((IRootNodeInstance)node.NodeInstance).Evaluate();
+
+			Assert.Equal(new[] { "Enabled", "Speed", "Reset", "Output" }, node.Pins.Select(p => p.Name));
 		}
 	}
 }

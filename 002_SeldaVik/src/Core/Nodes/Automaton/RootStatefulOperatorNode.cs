@@ -7,7 +7,7 @@ using System.Reflection;
 namespace SeldaVik.Core.Nodes.Automaton
 {
 	[global::System.Runtime.InteropServices.ComVisible(false)]
-	public class RootStatefulOperatorNode<TState> : IDisposable, IRootNodeInstance where TState : new()
+	public class RootStatefulOperatorNode<TState> : IDisposable, IRootNodeInstance, IMethodAssigner where TState : new()
 	{
 		protected IRootNodeContainer container;
 		
