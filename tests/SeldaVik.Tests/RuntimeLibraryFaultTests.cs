@@ -3,17 +3,23 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Text;
 using Autofac;
 using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Logging;
+using SeldaVik.Core.Serialization.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
+using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Library.Maths;
 using SeldaVik.Library.Timeline;
+using SeldaVik.Nodes.Direct3D11;
 using SeldaVik.Player.Composition.Factories;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.ControlLayout;
 using SeldaVik.Runtime.Converters;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
@@ -21,6 +27,8 @@ using SeldaVik.Runtime.Timeliner.Evaluators;
 using SeldaVik.UIKit;
 using SharpDX;
 using Xunit;
+using Zio;
+using Zio.FileSystems;
 
 namespace SeldaVik.Tests
 {
@@ -146,6 +154,32 @@ namespace SeldaVik.Tests
 			((IRootNodeInstance)node.NodeInstance).Evaluate();
 
 			Assert.Equal(new[] { "Enabled", "Speed", "Reset", "Output" }, node.Pins.Select(p => p.Name));
+		}
+
+		/// <summary>
+		/// The device is left unmade, so building the renderer from the bytecode fails after the node has taken
+		/// it; the patch loader logs that failure and goes on.
+		/// </summary>
+		[Fact]
+		public void SlicewiseShaderNodeIsGivenItsSavedBytecodeByThePatchLoader()
+		{
+			var context = new FlareApplicationContext(new NullLogger());
+			var scope = new ContainerBuilder();
+			scope.RegisterInstance((Direct3D11GraphicsDevice)FormatterServices.GetUninitializedObject(typeof(Direct3D11GraphicsDevice)));
+			scope.RegisterType<RootPatch>();
+			var services = scope.Build();
+			var lister = new AppNodeLister(new TypeRegistry(), new NodeInstanceFactory(services), new NullLogger());
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, new RootPatchFactory(services)), new TimelineManagerBase(context), new ClipManagerBase());
+			var id = Guid.NewGuid();
+			var state = new MemoryFileSystem();
+			state.CreateDirectory("/state");
+			state.WriteAllBytes("/state/" + id + ".bin", Encoding.ASCII.GetBytes("fx_5_0"));
+			var node = new NodeDTO { Id = id, Name = "shader", SystemName = "flt.library.direct3d11.renderlayerslicewiseshader", Params = new ParameterDTO[0] };
+			var patch = new PatchDTO { Nodes = new[] { node }, Patches = new NodeDTO[0], Groups = new NodeGroupDTO[0], Links = new LinkDTO[0] };
+
+			patch.LoadPatch(project.MainGraph.RootPatch, project, lister, new NullVersionRenamer(), new NullLogger(), new NullSystemNotification(), state, null);
+
+			Assert.Equal(Encoding.ASCII.GetBytes("fx_5_0"), ((ShaderSlicewiseNode)project.MainGraph.RootPatch.FindNode(id).NodeInstance).BinaryData);
 		}
 	}
 }
