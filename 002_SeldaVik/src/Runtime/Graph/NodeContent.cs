@@ -1,5 +1,6 @@
 using SharpDX;
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using SeldaVik.Runtime.Attributes;
 
@@ -11,14 +12,23 @@ namespace SeldaVik.Runtime.Graph
     [ComVisible(false)]
     public class NodeContent : IContent
     {
+        readonly object instance;
+        readonly PropertyInfo property;
+
         public NodeContent(object instance, ContentAttribute attribute)
         {
+            this.instance = instance;
+            property = instance.GetType().GetProperty(attribute.PropertyName);
             ContentType = attribute.ContentType == ContentAttributeType.Texture ? ContentType.Info : ContentType.User;
-            ContentElement = instance.GetType().GetProperty(attribute.PropertyName).GetValue(instance);
         }
 
         public ContentType ContentType { get; private set; }
-        public object ContentElement { get; private set; }
+
+        /// <summary>
+        /// Read from the named member each time, since a node may make its content only once it has its data.
+        /// </summary>
+        public object ContentElement => property.GetValue(instance);
+
         public RectangleF Bounds { get; private set; }
         public event EventHandler BoundsChanged;
     }
