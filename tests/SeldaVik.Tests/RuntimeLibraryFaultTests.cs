@@ -160,8 +160,11 @@ namespace SeldaVik.Tests
 		/// The device is left unmade, so building the renderer from the bytecode fails after the node has taken
 		/// it; the patch loader logs that failure and goes on.
 		/// </summary>
-		[Fact]
-		public void SlicewiseShaderNodeIsGivenItsSavedBytecodeByThePatchLoader()
+		[Theory]
+		[InlineData("flt.library.direct3d11.renderlayerslicewiseshader")]
+		[InlineData("flt.library.direct3d11.textureshader")]
+		[InlineData("flt.library.direct3d11.renderlayershader")]
+		public void ShaderNodeIsGivenItsSavedBytecodeByThePatchLoader(string systemName)
 		{
 			var context = new FlareApplicationContext(new NullLogger());
 			var scope = new ContainerBuilder();
@@ -174,12 +177,12 @@ namespace SeldaVik.Tests
 			var state = new MemoryFileSystem();
 			state.CreateDirectory("/state");
 			state.WriteAllBytes("/state/" + id + ".bin", Encoding.ASCII.GetBytes("fx_5_0"));
-			var node = new NodeDTO { Id = id, Name = "shader", SystemName = "flt.library.direct3d11.renderlayerslicewiseshader", Params = new ParameterDTO[0] };
+			var node = new NodeDTO { Id = id, Name = "shader", SystemName = systemName, Params = new ParameterDTO[0] };
 			var patch = new PatchDTO { Nodes = new[] { node }, Patches = new NodeDTO[0], Groups = new NodeGroupDTO[0], Links = new LinkDTO[0] };
 
 			patch.LoadPatch(project.MainGraph.RootPatch, project, lister, new NullVersionRenamer(), new NullLogger(), new NullSystemNotification(), state, null);
 
-			Assert.Equal(Encoding.ASCII.GetBytes("fx_5_0"), ((ShaderSlicewiseNode)project.MainGraph.RootPatch.FindNode(id).NodeInstance).BinaryData);
+			Assert.Equal(Encoding.ASCII.GetBytes("fx_5_0"), ((IBinarySerializable)project.MainGraph.RootPatch.FindNode(id).NodeInstance).BinaryData);
 		}
 	}
 }
