@@ -2,7 +2,10 @@ using System;
 using System.Linq;
 using SeldaVik.API;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Animation;
 using SeldaVik.Library.Collections.Generators;
@@ -14,6 +17,7 @@ using SeldaVik.Library.Strings;
 using SeldaVik.Library.Timing;
 using SeldaVik.Runtime;
 using SharpDX;
+using SharpDX.Direct3D11;
 using Xunit;
 
 namespace SeldaVik.Tests
@@ -422,6 +426,25 @@ namespace SeldaVik.Tests
 			for (int spline = 0; spline < 4; spline++)
 			{
 				Assert.True(points[spline * 2 + 1].Y >= points[spline * 2].Y);
+			}
+		}
+	}
+
+	public class LibraryMixerTests
+	{
+		private class BlankShaders : IShaderByteCodeBuilder
+		{
+			public ShaderByteCode GetByteCode(ShaderDescriptor shaderDescriptor) { return new ShaderByteCode(shaderDescriptor.ShaderType, new byte[0]); }
+			public string ResolveShaderPath(ShaderDescriptor shaderDescriptor) { return string.Empty; }
+		}
+
+		[Fact]
+		public void MultiMixerWithoutATexturedUnitDrawsNothingAndGivesNoResult()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var mixer = new MultiMixer(device))
+			{
+				Assert.Null(mixer.Apply(1280, 720, new[] { new BlendUnit() }));
 			}
 		}
 	}

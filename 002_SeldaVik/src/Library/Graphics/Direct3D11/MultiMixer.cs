@@ -42,8 +42,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Apply([Default(1280)]int width, [Default(720)]int height, [DataCollector]IReadOnlyList<BlendUnit> blendUnits)
 		{
-			// Properties are set right away; the drawing itself is queued and runs later.
-			mixer.SetProperties(width, height, blendUnits);
+			// Properties are set right away; the drawing itself is queued and runs later. With no
+			// unit that has a texture nothing is drawn and there is no result.
+			if (!mixer.SetProperties(width, height, blendUnits))
+				return null;
 			this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Multi mixer", mixer.Apply);
 
 			// The result is only filled in after the queued command has run.
