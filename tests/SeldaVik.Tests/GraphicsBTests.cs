@@ -12,6 +12,9 @@ using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+using SeldaVik.Library.Graphics.Direct3D11;
+using SeldaVik.Core.Graphics;
+using SharpDX.Direct3D11;
 using SharpDX;
 using Xunit;
 
@@ -233,6 +236,27 @@ namespace SeldaVik.Tests
 		public void ParticleAttributeSetsContainTheirSubsets(ParticleAttribute set, ParticleAttribute subset, bool expected)
 		{
 			Assert.Equal(expected, set.ContainsFlags(subset));
+		}
+
+		private class BlankShaders : IShaderByteCodeBuilder
+		{
+			public ShaderByteCode GetByteCode(ShaderDescriptor shaderDescriptor) { return new ShaderByteCode(shaderDescriptor.ShaderType, new byte[0]); }
+			public string ResolveShaderPath(ShaderDescriptor shaderDescriptor) { return string.Empty; }
+		}
+
+		[Fact]
+		public void PremultipliedSolidColorLayerDrawsTheSameColourEveryFrame()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var layer = new SolidColorLayer(device))
+			using (var context = new RenderLayerContext(device, device.GraphicsContext))
+			{
+				var item = layer.SolidColor(null, null, Matrix.Identity, new Color4(1f, 1f, 1f, 0.5f), premultiply: true);
+				item.RenderAction(context);
+				item.RenderAction(context);
+
+				Assert.Equal(new Color4(1f, 1f, 1f, 0.5f), typeof(SolidColorLayer).GetField("color", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(layer));
+			}
 		}
 
 		private class RecordingEncoder : IGraphicsCommandEncoder

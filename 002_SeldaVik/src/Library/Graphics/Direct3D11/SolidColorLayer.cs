@@ -43,16 +43,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 			// When disabled, nothing is drawn and the colour is left unchanged.
 			if (!this.enabled) return;
 
+			var color = this.color;
 			if (this.premultiply) {
-				// Premultiplying scales the stored colour field itself, so with premultiply set
-				// each draw scales it again until SolidColor sets it anew. Example: alpha 0.5
-				// turns red 1 into 0.5, then 0.25.
 				color.Red *= color.Alpha;
 				color.Green *= color.Alpha;
 				color.Blue *= color.Alpha;
 			}
 
-			this.drawer.Draw(layerContext, this.renderState, this.geometry, this.transform, this.color);
+			this.drawer.Draw(layerContext, this.renderState, this.geometry, this.transform, color);
 		}
 
 		public void Dispose() {
