@@ -259,6 +259,22 @@ namespace SeldaVik.Tests
 			}
 		}
 
+		[Fact]
+		public void TexturedLayerDrawsTheSameTextureTransformEveryFrame()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var layer = new TexturedLayer(device))
+			using (var context = new RenderLayerContext(device, device.GraphicsContext))
+			{
+				var textureTransform = Matrix.Scaling(2f, 3f, 1f) * Matrix.Translation(0.25f, 0f, 0f);
+				var item = layer.SolidColor(null, new GeometricPrimitives2d(device).Rectangle(Vector2.One, PlaneAxis.XY, false), Matrix.Identity, textureTransform, null, null, new Color4(1f));
+				item.RenderAction(context);
+				item.RenderAction(context);
+
+				Assert.Equal(textureTransform, typeof(TexturedLayer).GetField("tt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(layer));
+			}
+		}
+
 		private class RecordingEncoder : IGraphicsCommandEncoder
 		{
 			public readonly List<string> Log = new List<string>();

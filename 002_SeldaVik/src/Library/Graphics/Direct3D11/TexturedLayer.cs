@@ -105,8 +105,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     psData.Alpha *= layerContext.Opacity;
                     graphicsContext.WriteConstantBuffer<Color4>(colorBuffer, ref psData);
 
-                    // The cached tt is changed in place, so repeated draws of one item stack the
-                    // tiling and the transpose.
+                    var tt = this.tt;
                     TextureTiling.ApplyToMatrix(ref tt);
                     tt.Transpose();
                     graphicsContext.WriteConstantBuffer<Matrix>(ttBuffer, ref tt);
