@@ -275,6 +275,24 @@ namespace SeldaVik.Tests
 			}
 		}
 
+		[Fact]
+		public void ScreenSpaceEmitterKeepsTheTransformItIsGivenFromFrameToFrame()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var target = device.ResourceFactory.CreateRenderTarget(new Size2(4, 4), SharpDX.DXGI.Format.R8G8B8A8_UNorm))
+			using (var store = new ParticleDataStore(device, new ParticleSystemProperties()))
+			using (var emitter = new ScreenSpaceEmitter(device))
+			{
+				var transform = Matrix.Translation(1f, 2f, 3f);
+				emitter.Enabled = true;
+				emitter.InputTexture = emitter.DepthTexture = target.AcquireReadView();
+				emitter.bufferData.Transform = transform;
+				emitter.Emit(device.GraphicsContext, new ParticleEmitterContext(null, new ParticlesResourceBinder(store)));
+
+				Assert.Equal(transform, emitter.bufferData.Transform);
+			}
+		}
+
 		private class RecordingEncoder : IGraphicsCommandEncoder
 		{
 			public readonly List<string> Log = new List<string>();

@@ -78,10 +78,6 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 return ParticleEmitterResult.DidNotRun();
             }
 
-            // This transposes the stored value in place, so every Emit flips Transform again and
-            // consecutive runs alternate between the matrix and its transpose.
-            bufferData.Transform = Matrix.Transpose(this.bufferData.Transform);
-
             this.bufferData.TextureResolutionX = (uint)this.InputTexture.Size.Width;
             this.bufferData.TextureResolutionY = (uint)this.InputTexture.Size.Height;
 
@@ -118,7 +114,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             var bind = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attr);
 
-            graphicsContext.WriteConstantBuffer<data>(cbuffer, ref bufferData);
+            // The shader takes the transform transposed; the stored value stays as the node set it.
+            var transposed = this.bufferData;
+            transposed.Transform = Matrix.Transpose(this.bufferData.Transform);
+            graphicsContext.WriteConstantBuffer<data>(cbuffer, ref transposed);
             graphicsContext.WriteConstantBuffer<CameraConstantBuffer>(cameraBuffer, ref camData);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.Compute);
