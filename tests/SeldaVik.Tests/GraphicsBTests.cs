@@ -238,7 +238,7 @@ namespace SeldaVik.Tests
 			Assert.Equal(expected, set.ContainsFlags(subset));
 		}
 
-		private class BlankShaders : IShaderByteCodeBuilder
+		internal class BlankShaders : IShaderByteCodeBuilder
 		{
 			public ShaderByteCode GetByteCode(ShaderDescriptor shaderDescriptor) { return new ShaderByteCode(shaderDescriptor.ShaderType, new byte[0]); }
 			public string ResolveShaderPath(ShaderDescriptor shaderDescriptor) { return string.Empty; }

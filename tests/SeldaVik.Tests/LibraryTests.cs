@@ -432,16 +432,10 @@ namespace SeldaVik.Tests
 
 	public class LibraryMixerTests
 	{
-		private class BlankShaders : IShaderByteCodeBuilder
-		{
-			public ShaderByteCode GetByteCode(ShaderDescriptor shaderDescriptor) { return new ShaderByteCode(shaderDescriptor.ShaderType, new byte[0]); }
-			public string ResolveShaderPath(ShaderDescriptor shaderDescriptor) { return string.Empty; }
-		}
-
 		[Fact]
 		public void MultiMixerWithoutATexturedUnitDrawsNothingAndGivesNoResult()
 		{
-			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
 			using (var mixer = new MultiMixer(device))
 			{
 				Assert.Null(mixer.Apply(1280, 720, new[] { new BlendUnit() }));
