@@ -16,7 +16,6 @@ using SeldaVik.Graph.Model.Root;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Library.Maths;
 using SeldaVik.Library.Timeline;
-using SeldaVik.Nodes.Direct3D11;
 using SeldaVik.Player.Composition.Factories;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.ControlLayout;
