@@ -14,6 +14,7 @@ using SeldaVik.Core.IO;
 using SeldaVik.Core.IO.Package;
 using SeldaVik.Core.Library;
 using SeldaVik.Graph.Model.Root;
+using SeldaVik.Player.BootStrap;
 using SeldaVik.Player.Composition;
 using SeldaVik.Player.Composition.ShaderLoader;
 using SeldaVik.Runtime;
@@ -105,6 +106,16 @@ namespace SeldaVik.Tests
 
 			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 				Assert.Equal(File.ReadAllBytes(file), embedded.ReadAllBytes("/" + file.Substring(data.Length + 1).Replace('\\', '/')));
+		}
+
+		[Fact]
+		public void AssemblyThatIsNotEmbeddedResolvesToNull()
+		{
+			var loader = new EmbeddedAssemblyLoader("SeldaVik.Player");
+			AppDomain.CurrentDomain.AssemblyLoad -= loader.CurrentDomain_AssemblyLoad;
+			AppDomain.CurrentDomain.AssemblyResolve -= loader.CurrentDomain_AssemblyResolve;
+
+			Assert.Null(loader.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("SeldaVik.App.resources, Version=1.0.0.0, Culture=de, PublicKeyToken=null")));
 		}
 
 		[Theory]

@@ -54,6 +54,8 @@ namespace SeldaVik.Player.BootStrap
 
 			path += ".cmp";
 			using(Stream resFilestream = Assembly.GetExecutingAssembly().GetManifestResourceStream(path)) {
+				if(resFilestream == null)
+					return null;
 				using(MemoryStream ms = new MemoryStream()) {
 					using(DeflateStream sr = new DeflateStream(resFilestream, CompressionMode.Decompress)) {
 						sr.CopyTo(ms);
@@ -116,6 +118,8 @@ namespace SeldaVik.Player.BootStrap
 			// The resource name is built from the simple name plus ".dll".
 			string resourceName = "SeldaVik.Player.data.assemblies." + name + ".dll";
 			byte[] assemblyData = ReadAssembly(resourceName);
+			if(assemblyData == null)
+				return null;
 			Assembly solvedAssebmly = Assembly.Load(assemblyData, null, System.Security.SecurityContextSource.CurrentAppDomain);
 			return solvedAssebmly;
 
