@@ -34,6 +34,10 @@ namespace SeldaVik.Player.Composition
             // separator, so rootNamespace must already end with a dot.
             string resName = this.rootNamespace + shortName + ".dll";
             var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resName);
+            if (stream == null)
+            {
+                return null;
+            }
 
             // Read the stream as an array
             byte[] ba = null;
