@@ -26,7 +26,7 @@ namespace SeldaVik.Core
             {
                 // Equality comes from IEquatable, so assigning an equal value leaves the stored
                 // value alone and raises no event.
-                if (!this.value.Equals(value)) 
+                if (this.value == null ? value != null : !this.value.Equals(value)) 
                 {
                     this.value = value;
                     if (Changed != null) 
