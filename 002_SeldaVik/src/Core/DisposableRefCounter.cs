@@ -28,8 +28,7 @@ namespace SeldaVik.Core
 
         public void Dispose()
         {
-            Interlocked.Decrement(ref refCount);
-            if (refCount == 0) 
+            if (Interlocked.Decrement(ref refCount) == 0) 
             {
                 isDisposed = true;
                 disposeAction();
