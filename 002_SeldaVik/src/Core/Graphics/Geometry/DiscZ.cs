@@ -160,6 +160,7 @@ namespace SeldaVik.Core.Graphics.Geometry
             return (this.Cycles == o.Cycles &&
                 this.Flat == o.Flat &&
                 this.InnerRadius == o.InnerRadius &&
+                this.OuterRadius == o.OuterRadius &&
                 this.Phase == o.Phase &&
                 this.Resolution == o.Resolution &&
                 this.Extrude == o.Extrude &&
