@@ -91,7 +91,9 @@ namespace SeldaVik.Core.Graphics.Geometry
         {
             return (Size == other.Size &&
                 bottomShift == other.bottomShift &&
-                topShift == other.topShift);
+                topShift == other.topShift &&
+                bottomScale == other.bottomScale &&
+                topScale == other.topScale);
         }
     }
 }
