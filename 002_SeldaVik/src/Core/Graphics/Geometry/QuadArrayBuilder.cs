@@ -32,8 +32,8 @@ namespace SeldaVik.Core.Graphics.Geometry
 
             var halfWidth = 0.5f * size.X;
             var halfHeight = 0.5f * size.Y;
-            // Normal stays +Z whatever the plane axis, unlike the positions, which are remapped.
-            var normal = new Vector3( 0.0f , 0.0f , 1.0f );
+            // Normal is built from the remapped plane axes, so it follows the positions.
+            var normal = Vector3.Normalize( Vector3.Cross( planeAxis.RemapFromXY( 1.0f , 0.0f ) , planeAxis.RemapFromXY( 0.0f , 1.0f ) ) );
 
             int baseIndex = 0;
             for ( int i = 0 ; i < instanceCount ; i++ ) {
