@@ -16,6 +16,11 @@ namespace SeldaVik.Core.Graphics.Materials
         public Vector3 emissive;
 
         /// <summary>
+        /// Fills out the 16-byte block after the emissive color.
+        /// </summary>
+        public float emissivePadding;
+
+        /// <summary>
         /// The diffuse color
         /// </summary>
         public Vector3 diffuseColor;

@@ -41,6 +41,7 @@ namespace SeldaVik.Library.Graphics.Lights
             // Alpha acts as an intensity multiplier and is folded into RGB, e.g. (1, 0.5, 0, 0.5)
             // becomes (0.5, 0.25, 0); the struct keeps no separate alpha.
             output.emissive = emissiveColor.ToVector3() * emissiveColor.Alpha;
+            output.emissivePadding = 0f;
             output.diffuseColor = diffuseColor.ToVector3() * diffuseColor.Alpha;
             // With the default specular (0.5, 0.5, 0.5, 0.2) the stored color is (0.1, 0.1, 0.1).
             output.specularColor = specularColor.ToVector3() * specularColor.Alpha;
