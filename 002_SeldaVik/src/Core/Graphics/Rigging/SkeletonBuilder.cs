@@ -12,8 +12,8 @@ namespace SeldaVik.Core.Graphics.Rigging
         /// </summary>
         public static VertexWeightTable BuildVertexWeights(this BoneDefinition[] bones, int vertexCount)
         {
-            // Each vertex holds at most four bone influences. A fifth weight on the same vertex
-            // writes past the Int4 or Vector4 components.
+            // Each vertex holds at most four bone influences. Further weights on the same vertex
+            // replace the weakest slot when they are stronger.
             Int4[] boneIndics = new Int4[vertexCount];
             Vector4[] boneWeights = new Vector4[vertexCount];
             int[] writeCounts = new int[vertexCount];
@@ -30,6 +30,22 @@ namespace SeldaVik.Core.Graphics.Rigging
                         // Slots fill in the order bones are visited. Unused slots keep index 0 and
                         // weight 0.
                         int writeCount = writeCounts[(int)weight.VertexID];
+                        if (writeCount >= 4)
+                        {
+                            Vector4 current = boneWeights[(int)weight.VertexID];
+                            int minSlot = 0;
+                            for (int k = 1; k < 4; k++)
+                            {
+                                if (current[k] < current[minSlot])
+                                    minSlot = k;
+                            }
+                            if (weight.Weight > current[minSlot])
+                            {
+                                boneIndics[(int)weight.VertexID][minSlot] = i;
+                                boneWeights[(int)weight.VertexID][minSlot] = weight.Weight;
+                            }
+                            continue;
+                        }
                         // The VertexID must be less than vertexCount, or the array access throws.
                         boneIndics[(int)weight.VertexID][writeCount] = i;
                         boneWeights[(int)weight.VertexID][writeCount] = weight.Weight;
