@@ -43,6 +43,18 @@ namespace SeldaVik.Tests
 			Assert.Equal("/b", ((OSCMessage)unpacked.Values[1]).Address);
 		}
 
+		[Fact]
+		public void BlobIsPaddedToFourBytesSoTheNextValueReadsBack()
+		{
+			var message = new OSCMessage("/a", new byte[] { 1, 2, 3 }, 7);
+
+			var unpacked = (OSCMessage)OSCPacket.Unpack(message.BinaryData);
+
+			Assert.Equal(20, message.BinaryData.Length);
+			Assert.Equal(new byte[] { 1, 2, 3 }, unpacked.As<byte[]>(0));
+			Assert.Equal(7, unpacked.As<int>(1));
+		}
+
 		public static void NoArguments()
 		{
 		}

@@ -69,6 +69,7 @@ namespace SeldaVik.Core.IO
                     case byte[] b:
                         addBytes(packet, packInt(b.Length));
                         addBytes(packet, b);
+                        while (packet.Count % 4 != 0) packet.Add(0);
                         break;
                 }
             }

@@ -391,6 +391,7 @@ namespace SeldaVik.Core.IO
             byte[] buffer = new byte[nBytes];
             Array.Copy(bytes, start, buffer, 0, nBytes);
             start += nBytes;
+            start = ((start + 3) / 4) * 4; // next multiple of 4
             return buffer;
         }
 
