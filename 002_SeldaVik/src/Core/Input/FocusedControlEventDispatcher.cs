@@ -55,35 +55,44 @@ namespace SeldaVik.Core.Input
             {
                 // mouse
                 
-                focusedControl.MouseDown += MouseDown;
-                focusedControl.MouseMove += MouseMove;
-                focusedControl.MouseUp += MouseUp;
-                focusedControl.MouseWheel += MouseWheel;
+                focusedControl.MouseDown += OnMouseDown;
+                focusedControl.MouseMove += OnMouseMove;
+                focusedControl.MouseUp += OnMouseUp;
+                focusedControl.MouseWheel += OnMouseWheel;
 
                 // keyboard
 
-                focusedControl.KeyDown += KeyDown;
-                focusedControl.PreviewKeyDown += PreviewKeyDown;
-                focusedControl.KeyUp += KeyUp;
-                focusedControl.KeyPress += KeyPress;
+                focusedControl.KeyDown += OnKeyDown;
+                focusedControl.PreviewKeyDown += OnPreviewKeyDown;
+                focusedControl.KeyUp += OnKeyUp;
+                focusedControl.KeyPress += OnKeyPress;
             }
         }
+
+        private void OnMouseDown(object sender, MouseStateEventArgs e) { var h = MouseDown; if (h != null) h(sender, e); }
+        private void OnMouseMove(object sender, MouseStateEventArgs e) { var h = MouseMove; if (h != null) h(sender, e); }
+        private void OnMouseUp(object sender, MouseStateEventArgs e) { var h = MouseUp; if (h != null) h(sender, e); }
+        private void OnMouseWheel(object sender, MouseWheelStateEventArgs e) { var h = MouseWheel; if (h != null) h(sender, e); }
+        private void OnPreviewKeyDown(object sender, KeyStateEventArgs e) { var h = PreviewKeyDown; if (h != null) h(sender, e); }
+        private void OnKeyDown(object sender, KeyStateEventArgs e) { var h = KeyDown; if (h != null) h(sender, e); }
+        private void OnKeyUp(object sender, KeyStateEventArgs e) { var h = KeyUp; if (h != null) h(sender, e); }
+        private void OnKeyPress(object sender, KeyPressStateEventArgs e) { var h = KeyPress; if (h != null) h(sender, e); }
 
         private void DetachControl(FlareControl control)
         {
             if (control != null)
             {
                 // mouse
-                control.MouseDown -= MouseDown;
-                control.MouseMove -= MouseMove;
-                control.MouseUp -= MouseUp;
-                control.MouseWheel -= MouseWheel;
+                control.MouseDown -= OnMouseDown;
+                control.MouseMove -= OnMouseMove;
+                control.MouseUp -= OnMouseUp;
+                control.MouseWheel -= OnMouseWheel;
 
                 // keyboard
-                control.KeyDown -= KeyDown;
-                control.PreviewKeyDown -= PreviewKeyDown;
-                control.KeyUp -= KeyUp;
-                control.KeyPress -= KeyPress;
+                control.KeyDown -= OnKeyDown;
+                control.PreviewKeyDown -= OnPreviewKeyDown;
+                control.KeyUp -= OnKeyUp;
+                control.KeyPress -= OnKeyPress;
             }
         }
 
