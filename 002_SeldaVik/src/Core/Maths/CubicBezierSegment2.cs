@@ -88,6 +88,9 @@ namespace SeldaVik.Core.Maths
             bool id1 = LineSegment2.Intersects(l1, l2, out c1);
             Vector2 c2;
             bool id2 = LineSegment2.Intersects(l2, l3, out c2);
+            // Parallel adjacent legs have no corner; shift the shared control point along the normal instead.
+            if (!id1) c1 = this.Control1 + t2;
+            if (!id2) c2 = this.Control2 + t2;
             return new CubicBezierSegment2()
             {
                 From = this.From + t1,
