@@ -20,9 +20,9 @@ namespace SeldaVik.Core.Maths.Generators {
             for (Int32 i = 0; i < data.Length; i++)
             {
                 Single rxy = (Single)Math.Sqrt(1 - y * y);
-                data[i].X = (Single)Math.Cos(angle) * rxy * radius;
-                data[i].Y = (Single)Math.Sin(angle) * rxy * radius;
-                data[i].Z = y * radius;
+                data[i].X = center.X + (Single)Math.Cos(angle) * rxy * radius;
+                data[i].Y = center.Y + (Single)Math.Sin(angle) * rxy * radius;
+                data[i].Z = center.Z + y * radius;
                 y -= y_offset;
                 angle += thetaRangeInRadians;
             }
