@@ -116,8 +116,12 @@ namespace SeldaVik.Core.Maths
         public void Zoom(int delta)
         {
             // Only the sign of delta counts: each step changes zoom by exactly zoomfactor, and
-            // nothing stops zoom reaching zero or below.
-            this.ZoomValue += zoomfactor * Math.Sign(delta);
+            // a step that would take zoom to about zero or below is ignored.
+            var next = this.ZoomValue + zoomfactor * Math.Sign(delta);
+            if (next >= Math.Abs(zoomfactor) * 0.5f)
+            {
+                this.ZoomValue = next;
+            }
         }
 
         public void Set(Vector2 pan, float zoom)
