@@ -396,6 +396,21 @@ namespace SeldaVik.Tests
 			Assert.Single(notifications.Added);
 		}
 
+		[Fact]
+		public void PatchLoadsItsLinksWithoutAVersionRenamer()
+		{
+			var context = new FlareApplicationContext(new NullLogger());
+			var lister = new Lister(context);
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
+			var patch = project.MainGraph.RootPatch;
+
+			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, null, new NullLogger(), new Notifications(), new MemoryFileSystem(), null);
+			patch.Evaluate();
+
+			Assert.Single(patch.Links);
+			Assert.Equal(13f, ((IDataSource<float>)patch.Nodes[1].FindPin("Output").RawInstance).Value);
+		}
+
 		private const string TimelineJson = @"{
 			""TrackList"": {
 				""BezierTracks"": [ {

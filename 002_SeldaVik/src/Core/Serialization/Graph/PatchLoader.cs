@@ -439,36 +439,51 @@ namespace SeldaVik.Core.Serialization.Graph
                 }
             }
 
-            // Sub-patch loading has no try around it, so an exception here stops this patch from
-            // loading further and it is never resumed.
+            // Each sub-patch has its own try, so one failure is logged and the rest still load.
             foreach (var ndto in patchDTO.Patches)
             {
-                var n = ndto.LoadNode(patch, project, nodeLister, fileSystem, true, mergedAssemblyName);
-                if (n != null)
+                try
                 {
-                    var filename = "/" + n.Id + ".flp";
-                    var json = fileSystem.ReadAllText(filename);
-                    var dto = PatchDTO.LoadFromString(json);
-                    var childpatch = (AbstractPatch)n.AsPatch.Patch;
-                    // The child patch takes its node's id so that its file name and later lookups
-                    // match.
-                    childpatch.SetUid(n.Id);              
-                    dto.LoadPatch(childpatch, project, nodeLister, versionRenamer, logger, systemNotifications, fileSystem, mergedAssemblyName);
-                    n.NodeContainer.SetTitle(ndto.Title);
-                }
-                else
-                {
-                    var errorNode = new InvalidNode(ndto.Id, ndto.Title, patch, new SharpDX.Vector2(ndto.X, ndto.Y), ndto.SystemName);
-                    patch.AddInvalidNode(errorNode);
+                    var n = ndto.LoadNode(patch, project, nodeLister, fileSystem, true, mergedAssemblyName);
+                    if (n != null)
+                    {
+                        var filename = "/" + n.Id + ".flp";
+                        var json = fileSystem.ReadAllText(filename);
+                        var dto = PatchDTO.LoadFromString(json);
+                        var childpatch = (AbstractPatch)n.AsPatch.Patch;
+                        // The child patch takes its node's id so that its file name and later lookups
+                        // match.
+                        childpatch.SetUid(n.Id);              
+                        dto.LoadPatch(childpatch, project, nodeLister, versionRenamer, logger, systemNotifications, fileSystem, mergedAssemblyName);
+                        n.NodeContainer.SetTitle(ndto.Title);
+                    }
+                    else
+                    {
+                        var errorNode = new InvalidNode(ndto.Id, ndto.Title, patch, new SharpDX.Vector2(ndto.X, ndto.Y), ndto.SystemName);
+                        patch.AddInvalidNode(errorNode);
 
+                        logger.Log(NotificationSeverity.Error, "Failed to load patch :" + ndto.SystemName);
+                        var notification = new Notification(NotificationSeverity.Error, ndto.SystemName + "failed to load");
+                        systemNotifications.AddNotification(errorNode, notification);
+                    }
+                }
+                catch (Exception e)
+                {
                     logger.Log(NotificationSeverity.Error, "Failed to load patch :" + ndto.SystemName);
-                    var notification = new Notification(NotificationSeverity.Error, ndto.SystemName + "failed to load");
-                    systemNotifications.AddNotification(errorNode, notification);
+                    logger.Log(NotificationSeverity.Error, e.Message);
                 }
             }
 
             // Links go last because both end nodes, including invalid ones, must already exist.
-            patchDTO.LoadLinks(patch, project, versionRenamer);
+            try
+            {
+                patchDTO.LoadLinks(patch, project, versionRenamer);
+            }
+            catch (Exception e)
+            {
+                logger.Log(NotificationSeverity.Error, "Failed to load links : " + patch.Id);
+                logger.Log(NotificationSeverity.Error, e.Message);
+            }
             patch.Resume();
             logger.Log(NotificationSeverity.Info, string.Format("Loaded patch {0} in {1} milliseconds", patch.Id.ToString(), stopWatch.Elapsed.TotalMilliseconds));
         }
@@ -489,7 +504,7 @@ namespace SeldaVik.Core.Serialization.Graph
                     // names.
                     n1 = patch.FindInvalidNode(link.NodeId1);                
                 }
-                else
+                else if (versionRenamer != null)
                 {
                     link.PinId1 = versionRenamer.GetPinName(n1.Metadata.SystemName, link.PinId1);
                 }
@@ -498,7 +513,7 @@ namespace SeldaVik.Core.Serialization.Graph
                 {
                     n2 = patch.FindInvalidNode(link.NodeId2);
                 }
-                else
+                else if (versionRenamer != null)
                 {
                     link.PinId2 = versionRenamer.GetPinName(n2.Metadata.SystemName, link.PinId2);
                 }
