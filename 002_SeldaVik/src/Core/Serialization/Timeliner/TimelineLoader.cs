@@ -34,6 +34,9 @@ namespace SeldaVik.Core.Serialization.Timeliner
         private static void LoadCompositeClip(ClipManagerBase clipManager, Type dataType, CompositeTrackDTO trackDTO, CompositeTrack parentTrack)
         {
             var track = LoadOrRegisterClip<CompositeTrack>(clipManager, dataType, trackDTO.CommonData, parentTrack);
+            if (track == null)
+                return;
+
             track.IsCollapsed = trackDTO.IsCollapsed;
 
             track.Details.ShowDetails = trackDTO.CommonData.ShowDetails;
