@@ -12,6 +12,7 @@ using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Serialization.Graph;
 using SeldaVik.Core.Serialization.Timeliner;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime;
@@ -409,6 +410,31 @@ namespace SeldaVik.Tests
 
 			Assert.Single(patch.Links);
 			Assert.Equal(13f, ((IDataSource<float>)patch.Nodes[1].FindPin("Output").RawInstance).Value);
+		}
+
+		[Fact]
+		public void BulkUpdateKeepsTheRequestedPinsBesideEventPins()
+		{
+			var context = new FlareApplicationContext(new NullLogger());
+			var lister = new Lister(context);
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
+			var patch = project.MainGraph.RootPatch;
+			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, new NullVersionRenamer(), new NullLogger(), new Notifications(), new MemoryFileSystem(), null);
+			var node = (Node)patch.Nodes[0];
+			var pins = new RootPatchPinFactory();
+			pins.SetNode(node);
+			var sink = pins.CreateDataSink<float>(new PropertyMetadata("Value"));
+			var source = pins.CreateDataSource<float>(new PropertyMetadata("Value"));
+			pins.CreateEventSink<int>("Bang");
+
+			pins.BeginBulkUpdate();
+			Assert.Same(sink, pins.CreateDataSink<float>(new PropertyMetadata("Value")));
+			Assert.Same(source, pins.CreateDataSource<float>(new PropertyMetadata("Value")));
+			var collector = pins.CreateSinkCollector<float>(new PropertyMetadata("Values"));
+			pins.EndBulkUpdate();
+
+			Assert.NotNull(node.FindPinByRawInstance(collector));
+			Assert.NotNull(node.FindPinByRawInstance(sink));
 		}
 
 		private const string TimelineJson = @"{

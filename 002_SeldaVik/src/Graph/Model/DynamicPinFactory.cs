@@ -108,7 +108,7 @@ namespace SeldaVik.Graph.Model
         {
             if (bulkupdate)
             {
-                IPin p = FindPin(name);
+                IPin p = inputs.Concat(outputs).FirstOrDefault(x => x.Name == name && x.Direction == direction);
                 if (p == null)
                     return default(T);
                 else if (p.RawInstance is T && p.Direction == direction)

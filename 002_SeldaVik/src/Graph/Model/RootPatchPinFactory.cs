@@ -264,7 +264,7 @@ namespace SeldaVik.Graph.Model
         }
 
         /// <summary>
-        /// Always creates a new pin, never reuses one, and does not add it to currentlist.
+        /// Always creates a new pin, never reuses one, and adds it to currentlist.
         /// </summary>
         public IDataCollector<T> CreateSinkCollector<T>(PropertyMetadata metadata)
         {
@@ -275,6 +275,7 @@ namespace SeldaVik.Graph.Model
             Pin.Order = metadata.Order;
             inputs.Add(Pin);
             node.AddPin(Pin);
+            currentlist.Add(Pin);
             return s;
         }
 
@@ -331,21 +332,23 @@ namespace SeldaVik.Graph.Model
 
         /// <summary>
         /// Clears the flag first so any later create call builds fresh pins. Both lists are copied
-        /// before deleting because DeletePin changes them. The foreach casts each pin to DataPin,
-        /// so an event pin in either list throws InvalidCastException here.
+        /// before deleting because DeletePin changes them. Only data pins are collected, so event
+        /// pins in either list are left in place.
         /// </summary>
         public void EndBulkUpdate()
         {
             bulkupdate = false;
             List<DataPin> p = new List<DataPin>();
-            foreach (DataPin pin in inputs)
+            foreach (Pin pin in inputs)
             {
-                p.Add(pin);
+                if (pin is DataPin)
+                    p.Add((DataPin)pin);
             }
 
-            foreach (DataPin pin in outputs)
+            foreach (Pin pin in outputs)
             {
-                p.Add(pin);
+                if (pin is DataPin)
+                    p.Add((DataPin)pin);
             }
 
             foreach (DataPin pin in p)
@@ -381,7 +384,7 @@ namespace SeldaVik.Graph.Model
             // pin.
             if (bulkupdate)
             {
-                IPin p = FindPin(name);
+                IPin p = inputs.Concat(outputs).Cast<IPin>().FirstOrDefault(x => x.Name == name && x.Direction == direction);
                 if (p == null)
                     return default(T);
                 else if (p.RawInstance is T && p.Direction == direction)
@@ -391,8 +394,8 @@ namespace SeldaVik.Graph.Model
                 }
                 else
                 {
-                    // A same-named pin of another type or direction is removed so the caller can
-                    // build its replacement.
+                    // A same-named pin of the same direction but another type is removed so the
+                    // caller can build its replacement.
                     DeletePin(p.RawInstance);
                     return default(T);
                 }
