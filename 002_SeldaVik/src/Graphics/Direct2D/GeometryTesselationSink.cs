@@ -80,9 +80,9 @@ namespace SeldaVik.Graphics.Direct2D
                     vertexAppender.AppendTriangle(new SharpDX.Int3(idx, idx + 1, idx + 2));
                 }
 
-                // A second triangle over the same three vertices is always appended, with order
-                // idx, idx+2, idx+1.
-                vertexAppender.AppendTriangle(new SharpDX.Int3(idx, idx + 2, idx + 1));
+                // A second triangle over the same three vertices is always appended, with the
+                // opposite order of the first one.
+                vertexAppender.AppendTriangle(isCW ? new SharpDX.Int3(idx, idx + 1, idx + 2) : new SharpDX.Int3(idx, idx + 2, idx + 1));
 
                 idx += 3;
             }
