@@ -178,10 +178,10 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			{
 				isHighres = highResolution;
 
-				using (var tmp1 = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(size, rg, enableUnorderedAccess: true))
+				using (var tmp1 = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(size, rgba, enableUnorderedAccess: true))
 					velocity1 = WriteableVolumeTexturetWithReadView.FromRenderTarget(tmp1);
 
-				using (var tmp2 = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(size, rg, enableUnorderedAccess: true))
+				using (var tmp2 = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(size, rgba, enableUnorderedAccess: true))
 					velocity2 = WriteableVolumeTexturetWithReadView.FromRenderTarget(tmp2);
 
 				using (var tmp3 = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(size, semi, enableUnorderedAccess: true))
@@ -425,6 +425,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			// Releases all compute bindings so other passes can use these textures as render
 			// targets or inputs.
 			graphicsContext.ResourceBindings.DetachComputeResourceWriteView(0);
+			graphicsContext.ResourceBindings.DetachComputeResourceWriteView(1);
+			graphicsContext.ResourceBindings.DetachComputeResourceWriteView(2);
 			graphicsContext.ResourceBindings.DetachResourceReadViews(0, 8, ResourceBindingStageFlags.Compute);
 		}
 
