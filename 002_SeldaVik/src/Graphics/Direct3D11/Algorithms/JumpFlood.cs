@@ -175,12 +175,12 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
         }
 
         /// <summary>
-        /// Counts halvings until either side reaches 1, e.g. 256x64 gives 6 and 1x N gives 0.
+        /// Counts halvings until both sides reach 1, e.g. 256x64 gives 8 and 1x N gives floor(log2 N).
         /// </summary>
         private int ComputeLevels(Size2 size)
         {
             int level = 0;
-            while (size.Width > 1 && size.Height > 1)
+            while (size.Width > 1 || size.Height > 1)
             {
                 level++;
                 size.Width /= 2;
