@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.LowLevel;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -232,6 +233,22 @@ namespace SeldaVik.Tests
 			Assert.Equal(permutations.Count / 2, permutations.Count(macros => macros.Any(m => m.Name == "DEFINED")));
 			Assert.All(permutations, macros => Assert.Contains(macros, m => m.Name == "ZERO_ONE" && (m.Definition == "0" || m.Definition == "1")));
 			Assert.Equal(permutations.Count, permutations.Select(macros => string.Join(";", macros.Select(m => m.Name + "=" + m.Definition))).Distinct().Count());
+		}
+
+		[Fact]
+		public void WaterResultIsTheStateTheLastIterationWrote()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var emitter = device.ResourceFactory.CreateRenderTarget(new Size2(4, 4), Format.R8G8B8A8_UNorm))
+			using (var simulation = new SimpleWaterSimulation(device, device.ShaderCollectionFactory.CreateShaderCollection(() => new SimpleWaterSimulationShaders(device))))
+			{
+				simulation.SetSize(new Size2(4, 4));
+				var states = (RenderTargetWithReadView[])typeof(SimpleWaterSimulation).GetField("resources", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(simulation);
+				var written = states[0].ReadView;
+				simulation.Apply(device.GraphicsContext, emitter.AcquireReadView(), 1);
+
+				Assert.Same(written, simulation.Result);
+			}
 		}
 	}
 }

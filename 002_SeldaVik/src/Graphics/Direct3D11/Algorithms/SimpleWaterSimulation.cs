@@ -19,10 +19,10 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		SimpleWaterSimulationShaders shaders;
 		DynamicConstantBuffer cbSettings;
 		/// <summary>
-		/// Only valid after SetSize; slot 0 always holds the latest written state because Shift
-		/// rotates it to slot 1 only before the next write target is chosen.
+		/// Only valid after SetSize; slot 1 always holds the latest written state because Shift
+		/// rotates it there after each write, when the next write target is chosen.
 		/// </summary>
-		public Texture2dReadView Result { get { return resources[0].ReadView; } }
+		public Texture2dReadView Result { get { return resources[1].ReadView; } }
 		Size2 currentSize = Size2.Zero;
 		RenderTargetWithReadView[] resources = new RenderTargetWithReadView[3];
 
