@@ -36,7 +36,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             this.graphicsDevice = graphicsDevice;
 
             textureTransformBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
-            constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
+            constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbParams>();
 
             blitShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new BlitShaders(this.graphicsDevice));
 
