@@ -75,6 +75,10 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders
         #region Methods
         public void Process()
         {
+            if (!enabled.Value)
+            {
+                return;
+            }
             if (writeView != null)
             {
                 // The buffer is rebuilt only when count or stride change; otherwise it is reused
