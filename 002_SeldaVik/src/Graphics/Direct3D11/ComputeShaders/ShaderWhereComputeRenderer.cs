@@ -85,6 +85,7 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders
 
             var graphicsContext = graphicsDevice.GraphicsContext;
 
+            if (this.enabled.Value)
             {
 
                 this.renderContext.OutputView = this.writeView;
@@ -118,6 +119,8 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders
 
         public void Dispose()
         {
+            Utilities.SafeDispose(ref writeView);
+            Utilities.SafeDispose(ref readView);
             Utilities.SafeDispose(ref effect);
         }
     }
