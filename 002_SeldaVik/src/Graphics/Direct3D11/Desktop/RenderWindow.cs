@@ -176,6 +176,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
             if (this.swapChain != null)
                 this.swapChain.Dispose();
 
+            this.creationOptions = creationOptions;
             CreateSwapChain(creationOptions);
         }
 
