@@ -28,7 +28,7 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// The feature level selects a slot count, but the full 64-entry array is always bound.
+        /// The feature level selects a slot count, and that many null views are bound.
         /// </summary>
         public static void ClearComputeWriteViews(this DeviceContext deviceContext, Device device)
         {
@@ -36,6 +36,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
             switch(device.FeatureLevel)
             {
+                case SharpDX.Direct3D.FeatureLevel.Level_10_0:
                 case SharpDX.Direct3D.FeatureLevel.Level_10_1:
                     count = 1;
                     break;
@@ -50,7 +51,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
             //set all the write views to null
             if (count > 0)
-                deviceContext.ComputeShader.SetUnorderedAccessViews(0, nullUnorderedViews, defaultInitialCounts);
+                deviceContext.ComputeShader.SetUnorderedAccessViews(0, count == 64 ? nullUnorderedViews : new UnorderedAccessView[count], count == 64 ? defaultInitialCounts : new int[count]);
         }
 
         public static void ClearComputeReadViews(this DeviceContext deviceContext)
