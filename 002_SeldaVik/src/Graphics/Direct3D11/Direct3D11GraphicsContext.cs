@@ -429,7 +429,7 @@
 				0,
 				0,
 				0,
-				new ResourceRegion(location, 0, 0, location + SharpDX.Utilities.SizeOf<T>(), 0, 0));
+				new ResourceRegion(location, 0, 0, location + SharpDX.Utilities.SizeOf<T>(), 1, 1));
 		}
 
 		/// <summary>
