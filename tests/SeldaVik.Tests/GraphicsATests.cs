@@ -6,6 +6,7 @@ using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.LowLevel;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -249,6 +250,17 @@ namespace SeldaVik.Tests
 
 				Assert.Same(written, simulation.Result);
 			}
+		}
+
+		[Fact]
+		public void ClothSharedEdgeGivesOneStretchAndABendAcrossIt()
+		{
+			var mesh = new ClothMesh(new Vector3[4], new[] { new Int3(0, 1, 2), new Int3(1, 3, 2) });
+			var constraints = Enumerable.Range(0, mesh.constraints.Count).Select(i => mesh.constraints[i]).ToList();
+
+			Assert.Equal(5, constraints.Count(c => c.Kind == ClothConstraintKind.Stretch));
+			var bend = Assert.Single(constraints, c => c.Kind == ClothConstraintKind.Bend);
+			Assert.Equal(new[] { 0, 3 }, new[] { bend.Index0, bend.Index1 }.OrderBy(i => i));
 		}
 	}
 }
