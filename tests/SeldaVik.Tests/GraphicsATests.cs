@@ -7,6 +7,7 @@ using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Flex;
+using SeldaVik.Graphics.Direct3D11.Flex.Interop;
 using SeldaVik.Graphics.Direct3D11.LowLevel;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -261,6 +262,15 @@ namespace SeldaVik.Tests
 			Assert.Equal(5, constraints.Count(c => c.Kind == ClothConstraintKind.Stretch));
 			var bend = Assert.Single(constraints, c => c.Kind == ClothConstraintKind.Bend);
 			Assert.Equal(new[] { 0, 3 }, new[] { bend.Index0, bend.Index1 }.OrderBy(i => i));
+		}
+
+		[Fact]
+		public void CollisionFlagsCarryShapeTypeAndEnabledChannels()
+		{
+			var box = new CollisionObject(new BoxShape(Vector3.One), Vector3.Zero, Quaternion.Identity);
+			box.CollisionChannels.Channel1 = false;
+
+			Assert.Equal((int)CollisionShapeType.Box | 0x7D000000, (int)box.Flags);
 		}
 	}
 }

@@ -149,14 +149,14 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         }
 
         /// <summary>
-        /// The same constant is returned for every object. It does not depend on the shape or on
-        /// CollisionChannels.
+        /// Combines the shape type with the channel bits from CollisionChannels that the solver
+        /// knows (bits 24 to 30).
         /// </summary>
         public CollisionShapeFlags Flags
         {
             get
             {
-                return (CollisionShapeFlags)0x7F000000;
+                return (CollisionShapeFlags)((int)shape.ShapeType | (collisionChannels.Phase & 0x7F000000));
             }
         }
 
