@@ -97,6 +97,13 @@ void *NvFlexInit(int32_t version, void *errorCallback, FlexInitDesc *desc)
     return lib;
 }
 
+void NvFlexShutdown(Library *lib)
+{
+    if (lib)
+        free(lib->meshes);
+    free(lib);
+}
+
 /* ---- buffers ---- */
 
 void *NvFlexAllocBuffer(Library *lib, int32_t elementCount, int32_t stride, int32_t type)

@@ -42,6 +42,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         {
             if (libraryPointer != IntPtr.Zero)
             {
+                FlexImports.NvFlexShutdown(libraryPointer);
                 libraryPointer = IntPtr.Zero;
             }
         }
