@@ -8,17 +8,17 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
     public enum FlexOptionalAttributes
     {
         /// <summary>
-        /// Flags combined with bitwise or. Test a member by masking against its full value, because
-        /// several members span more than one bit.
+        /// Flags combined with bitwise or. Test a member by masking against its full value; each
+        /// member occupies a single bit.
         /// </summary>
         None = 0,
         Color = 1,
         TextureCoordinates = 2,
-        Triangles = 6,
-        Anisotropy = 12,
-        Density = 24,
-        RigidBodies = 48,
-        RestPosition = 96,
-        DisplayIndices = 192
+        Triangles = 4,
+        Anisotropy = 8,
+        Density = 16,
+        RigidBodies = 32,
+        RestPosition = 64,
+        DisplayIndices = 128
     }
 }
