@@ -309,7 +309,7 @@ public class FlexTriangleHost {
     }
 
     public void Update(Solver solver) {
-        solver.SetDynamicTriangles(indices.InternalArray, normals.InternalArray, indices.Count);
+        solver.SetDynamicTriangles(indices.InternalArray, normals.InternalArray, TriangleCount);
     }
 
     public void Reset() {
