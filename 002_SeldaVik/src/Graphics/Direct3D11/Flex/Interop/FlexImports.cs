@@ -311,8 +311,13 @@ namespace SeldaVik.Graphics.Direct3D11.Flex.Interop
         /// <summary>
         /// Get the device name of library.
         /// </summary>
-        [DllImport(FLEX_DLL)]
-        public static extern string NvFlexGetDeviceName(IntPtr library);
+        public static string NvFlexGetDeviceName(IntPtr library)
+        {
+            return Marshal.PtrToStringAnsi(NvFlexGetDeviceNameNative(library));
+        }
+
+        [DllImport(FLEX_DLL, EntryPoint = "NvFlexGetDeviceName")]
+        private static extern IntPtr NvFlexGetDeviceNameNative(IntPtr library);
 
 
         /// <summary>
