@@ -415,10 +415,10 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             using(var pressureBuf = FlexHostBuffer.CreateWithInitialData(solver.Library, pressure))
             using(var scaleBuf = FlexHostBuffer.CreateWithInitialData(solver.Library, scale))
             {
-                // The count argument is ignored; the number of inflatables comes from
-                // trioffsets.Length, so all five arrays need at least that many entries.
+                // The number of inflatables comes from count, so all five arrays need at least
+                // that many entries.
                 solver.SetInflatables(trioffsetsBuf, triCountBuf,
-                    restVolumesBuf, pressureBuf, scaleBuf, trioffsets.Length);
+                    restVolumesBuf, pressureBuf, scaleBuf, count);
             }
         }
 
