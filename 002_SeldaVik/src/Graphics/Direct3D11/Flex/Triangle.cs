@@ -119,9 +119,9 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         /// </summary>
         public int GetOppositeVertex(int v0, int v1)
         {
-            if (this.v0 != v0 && this.v1 != v1) return v2;
-            if (this.v1 != v0 && this.v2 != v1) return v0;
-            if (this.v2 != v0 && this.v0 != v1) return v1;
+            if (this.v0 != v0 && this.v0 != v1) return this.v0;
+            if (this.v1 != v0 && this.v1 != v1) return this.v1;
+            if (this.v2 != v0 && this.v2 != v1) return this.v2;
             return -1;
         }
 
