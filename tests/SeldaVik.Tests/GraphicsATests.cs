@@ -169,6 +169,18 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void EqualFrameBufferDescriptionsAreOneKey()
+		{
+			var keys = new HashSet<FrameBufferDescription>
+			{
+				new FrameBufferDescription(new Size2(64, 32), MsaaSampleCount.One, DepthFormat.d24s8, false, Format.R8G8B8A8_UNorm),
+				new FrameBufferDescription(new Size2(64, 32), MsaaSampleCount.One, DepthFormat.d24s8, false, Format.R8G8B8A8_UNorm),
+			};
+
+			Assert.Single(keys);
+		}
+
+		[Fact]
 		public unsafe void BindingTablePutsEachResourceInItsEntry()
 		{
 			var table = new ResourceBindingTableBuilder()

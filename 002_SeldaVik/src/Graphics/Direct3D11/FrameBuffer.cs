@@ -241,12 +241,23 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// The hash code is per object even though Equals compares values, so equal descriptions
-        /// can hash differently in dictionaries.
+        /// The hash code is built from the same values that Equals compares, so equal descriptions
+        /// hash alike in dictionaries.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = renderSize.GetHashCode();
+                hash = (hash * 397) ^ msaaSampleCount.GetHashCode();
+                hash = (hash * 397) ^ depthFormat.GetHashCode();
+                hash = (hash * 397) ^ areRtComputeVisible.GetHashCode();
+                for (int i = 0; i < renderTargetFormats.Length; ++i)
+                {
+                    hash = (hash * 397) ^ renderTargetFormats[i].GetHashCode();
+                }
+                return hash;
+            }
         }
     }
 
