@@ -102,9 +102,9 @@ namespace SeldaVik.Graphics.Direct3D11
             renderViews = new RenderTargetView[MaxRenderTargets];
             renderViews[0] = renderView;
             this.viewport = viewport;
-            // The scissor always starts at the origin, so a viewport with a non-zero offset is not
-            // covered by a matching clip rectangle.
-            scissorRectangle = new Rectangle(0, 0, (int)viewport.Width, (int)viewport.Height);
+            // The scissor starts at the viewport offset, so it covers the same region as the
+            // viewport.
+            scissorRectangle = new Rectangle((int)viewport.X, (int)viewport.Y, (int)viewport.Width, (int)viewport.Height);
         }
         public FrameBufferView(Texture2dRenderView renderView, Texture2dDepthView depthView)
         {
