@@ -27,7 +27,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// </summary>
         IndexBufferReadView[] subsetIndexView = new IndexBufferReadView[0];
         /// <summary>
-        /// When set, Draw and DrawVertex run only this action and skip buffer-based drawing.
+        /// When set, Draw, DrawVertex and DrawInstanced run only this action and skip buffer-based drawing.
         /// </summary>
         private Action<Direct3D11GraphicsContext> customDrawAction;
 
@@ -228,6 +228,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 if (vertexBufferReadViews[0].VertexCountView.IsInGpuBuffer)
                 {
                     var vertexCounter = vertexBufferReadViews[0].VertexCountView;
+                    graphicsContext.CopyToBuffer(1, vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation + 4);
                     devCtx.DrawInstancedIndirect(vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation);
                 }
                 else
@@ -256,6 +257,7 @@ namespace SeldaVik.Graphics.Direct3D11
             if (vertexBufferReadViews[0].VertexCountView.IsInGpuBuffer)
             {
                 var vertexCounter = vertexBufferReadViews[0].VertexCountView;
+                graphicsContext.CopyToBuffer(1, vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation + 4);
                 devCtx.DrawInstancedIndirect(vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation);
             }
             else
@@ -326,6 +328,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 if (vertexBufferReadViews[0].VertexCountView.IsInGpuBuffer)
                 {
                     var vertexCounter = vertexBufferReadViews[0].VertexCountView;
+                    graphicsContext.CopyToBuffer(1, vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation + 4);
                     devCtx.DrawInstancedIndirect(vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation);
                 }
                 else
@@ -380,6 +383,12 @@ namespace SeldaVik.Graphics.Direct3D11
 
         public void DrawInstanced(Direct3D11GraphicsContext graphicsContext, int instanceCount)
         {
+            if (customDrawAction != null)
+            {
+                this.customDrawAction(graphicsContext);
+                return;
+            }
+
             var devCtx = (SharpDX.Direct3D11.DeviceContext)graphicsContext;
 
             if (indexBufferReadView.HasValue)
@@ -399,11 +408,12 @@ namespace SeldaVik.Graphics.Direct3D11
             }
             else
             {
-                // The GPU-counted path here does not apply instanceCount; it uses whatever
-                // instance count the dispatch buffer already holds.
+                // The GPU-counted path writes instanceCount into the dispatch buffer before the
+                // indirect draw.
                 if (vertexBufferReadViews[0].VertexCountView.IsInGpuBuffer)
                 {
                     var vertexCounter = vertexBufferReadViews[0].VertexCountView;
+                    graphicsContext.CopyToBuffer(instanceCount, vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation + 4);
                     devCtx.DrawInstancedIndirect(vertexCounter.DispatchBuffer, vertexCounter.VertexCountLocation);
                 }
                 else
