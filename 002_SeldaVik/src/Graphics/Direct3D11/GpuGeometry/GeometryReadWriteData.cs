@@ -101,6 +101,14 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             SeldaVik.Core.Utilities.SafeDispose(ref this.faceDataRead);
             SeldaVik.Core.Utilities.SafeDispose(ref this.faceDataWrite);
             SeldaVik.Core.Utilities.SafeDispose(ref this.triangleFaceBuffer);
+            for (Int32 i = 0; i < this.indexWeightBuffers.SliceCount; i++)
+            {
+                if (this.indexWeightBuffers[i] != null)
+                {
+                    this.indexWeightBuffers[i].Dispose();
+                    this.indexWeightBuffers[i] = null;
+                }
+            }
         }
 
     }
