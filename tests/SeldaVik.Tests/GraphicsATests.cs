@@ -8,6 +8,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Graphics.Direct3D11.LowLevel;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -223,6 +224,21 @@ namespace SeldaVik.Tests
 			Assert.Equal(new IntPtr(2), view.VertexBuffers.vb7);
 			Assert.Equal(8, view.Strides.vb7);
 			Assert.Throws<ArgumentOutOfRangeException>(() => view.SetVertexBuffer(8, IntPtr.Zero, 0));
+		}
+
+		[Fact]
+		public void GpuGeometryKeepsTheObjectIdInTheSlotItsLayoutReads()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var data = new GeometryVertexData(device, new GpuGeometryDescription { MaxVertexCount = 4, EnableTexCoord = true, EnableObjectId = true }))
+			using (var counts = new ReadWriteRawBuffer(device.ResourceFactory.CreateWriteableRawBuffer(64,
+				new RawBufferBinding(RawBufferReadFlags.ShaderView | RawBufferReadFlags.IndirectArgument, RawBufferWriteMode.UnorderedView))))
+			{
+				var views = data.GetVertexViews(counts);
+
+				Assert.Same(data.GetVertexBuffer(GeometryVertexAttribute.ObjectId).ReadView, views[2].ShaderReadView);
+				Assert.Same(data.GetVertexBuffer(GeometryVertexAttribute.Texcoord).ReadView, views[3].ShaderReadView);
+			}
 		}
 
 		[Fact]

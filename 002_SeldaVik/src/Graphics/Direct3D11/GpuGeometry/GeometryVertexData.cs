@@ -173,18 +173,20 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             var views = new VertexBufferReadView[numViews];
             views[0] = GetVertexBufferView(GeometryVertexAttribute.Position, readCountBuffer);
             views[1] = GetVertexBufferView(GeometryVertexAttribute.Normal, readCountBuffer);
+            // The object id stays in slot 2, where its layout reads it; texcoords follow it.
+            Int32 uvSlot = 2;
             if (this.description.EnableObjectId)
             {
-                views[2] = GetVertexBufferView(GeometryVertexAttribute.ObjectId, readCountBuffer);
+                views[uvSlot++] = GetVertexBufferView(GeometryVertexAttribute.ObjectId, readCountBuffer);
             }
             if (this.description.EnableTexCoord)
             {
-                views[2] = GetVertexBufferView(GeometryVertexAttribute.Texcoord, readCountBuffer);
+                views[uvSlot] = GetVertexBufferView(GeometryVertexAttribute.Texcoord, readCountBuffer);
             }
             if (this.description.EnableTexCoord && this.description.EnableTangentFrame)
             {
-                views[3] = GetVertexBufferView(GeometryVertexAttribute.Tangent, readCountBuffer);
-                views[4] = GetVertexBufferView(GeometryVertexAttribute.Binormal, readCountBuffer);
+                views[uvSlot + 1] = GetVertexBufferView(GeometryVertexAttribute.Tangent, readCountBuffer);
+                views[uvSlot + 2] = GetVertexBufferView(GeometryVertexAttribute.Binormal, readCountBuffer);
             }
 
             return views;
