@@ -67,15 +67,15 @@ namespace SeldaVik.Graphics.Direct3D11
             {
                 if (image.Descriptor.ChannelCount == 1)
                 {
-                    format = preferRawView ? Format.R16_UInt : Format.R16_SNorm;
+                    format = preferRawView ? Format.R16_SInt : Format.R16_SNorm;
                 }
                 else if (image.Descriptor.ChannelCount == 2)
                 {
-                    format = preferRawView ? Format.R16G16_UInt : Format.R16G16_SNorm;
+                    format = preferRawView ? Format.R16G16_SInt : Format.R16G16_SNorm;
                 }
                 else if (image.Descriptor.ChannelCount == 4)
                 {
-                    format = preferRawView ? Format.R16G16B16A16_UInt : Format.R16G16B16A16_SNorm;
+                    format = preferRawView ? Format.R16G16B16A16_SInt : Format.R16G16B16A16_SNorm;
                 }
             }
             else if (image.Descriptor.ChannelFormat == ChannelFormat.UnsignedInt)
