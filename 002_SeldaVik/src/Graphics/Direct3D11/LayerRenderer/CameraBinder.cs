@@ -31,11 +31,11 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             {
                 if (autoAspect && camera.AutoAspectRatio)
                 {
+                    // The stored value is the aspect the camera had before,
+                    // so End writes back the original ratio.
+                    this.aspect = camera.AspectRatio;
                     camera.AspectRatio = renderSize.Width / (float)renderSize.Height;
                     this.restoreAspect = true;
-                    // The stored value is the aspect just set, not the one the camera had before,
-                    // so End writes back the computed ratio.
-                    this.aspect = camera.AspectRatio;
                 }
                 layerContext.PushCamera(graphicsContext, camera);
             }
@@ -69,6 +69,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             {
                 camera.AspectRatio = this.aspect;
             }
+            this.restoreAspect = false;
             layerContext.PopCamera(graphicsContext);
         }
     }
