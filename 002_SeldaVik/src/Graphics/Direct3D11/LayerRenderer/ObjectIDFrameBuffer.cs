@@ -176,6 +176,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
         public void Dispose()
         {
             SeldaVik.Core.Utilities.SafeDispose(ref depthReadView);
+            SeldaVik.Core.Utilities.SafeDispose(ref readOnlyDepthView);
             SeldaVik.Core.Utilities.SafeDispose(ref depthView);
             SeldaVik.Core.Utilities.SafeDispose(ref depthStencil);
 
