@@ -296,7 +296,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
         public void Apply(GeometryModifierContext modifierContext)
         {
-            if (!Enabled) return;
+            if (!Enabled) { parentModifiers.ApplyAll(modifierContext); return; }
             // Settings are written into the shared context before the extra task runs, so that
             // task sees them.
             modifierContext.Settings = Settings;
@@ -308,7 +308,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
                 faceHost.Apply(modifierContext);
             }
             // Parents run after this modifier, in the order ApplyAll uses; if this modifier is
-            // disabled, its parents are skipped too.
+            // disabled, its parents still run.
             parentModifiers.ApplyAll(modifierContext);
         }
 
@@ -344,7 +344,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
         public void Apply(GeometryModifierContext modifierContext, ComputeShaderResource computeShader)
         {
-            if (!Enabled) return;
+            if (!Enabled) { parentModifiers.ApplyAll(modifierContext); return; }
             modifierContext.Settings = Settings;
             for (int i = 0; i < ItrationCount; i++)
             {

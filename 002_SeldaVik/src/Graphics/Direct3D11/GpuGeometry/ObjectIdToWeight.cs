@@ -54,7 +54,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
         public void ApplyVertex(GeometryModifierContext modifierContext)
         {
             if (!Enabled)
+            {
+                parentModifiers.ApplyAll(modifierContext);
                 return;
+            }
 
             GpuGeometryDataStore geoData = modifierContext.geometryData;
             Direct3D11GraphicsContext graphicsContext = modifierContext.GraphicsContext;
@@ -86,7 +89,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
         public void ApplyFace(GeometryModifierContext modifierContext)
         {
             if (!Enabled)
+            {
+                parentModifiers.ApplyAll(modifierContext);
                 return;
+            }
 
             GpuGeometryDataStore geoData = modifierContext.geometryData;
             Direct3D11GraphicsContext graphicsContext = modifierContext.GraphicsContext;

@@ -107,10 +107,13 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
         }
         public void Apply(GeometryModifierContext modifierContext)
         {
-            // A disabled modifier returns before the parent modifiers run, so everything up the
-            // chain is skipped too.
+            // A disabled modifier skips its own shader but still runs the parent modifiers, so
+            // the rest of the chain is passed through.
             if (!Enabled)
+            {
+                parentModifiers.Value.ApplyAll(modifierContext);
                 return;
+            }
             var gfx = modifierContext.GraphicsContext;
             var geo = modifierContext.geometryData;
             // A shader that uses texcoords cannot run on geometry without them, and the whole

@@ -90,9 +90,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         /// </summary>
         void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, this returns before the parent modifiers run, so they are skipped as
-            // well.
-            if (!enabled) return;
+            // When disabled, only the parent modifiers run.
+            if (!enabled) { parentModifiers.ApplyAll(modifierContext); return; }
 
             RawBufferReadView targetView;
 
