@@ -1,4 +1,7 @@
+using System.Linq;
 using System.Runtime.Serialization;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Library.Graphics.Direct3D11.Particles;
 using Xunit;
@@ -85,6 +88,19 @@ namespace SeldaVik.Tests
 			Assert.Contains(d, new[] { a, b });
 			Assert.NotSame(c, d);
 			Assert.DoesNotContain(e, new[] { a, b });
+		}
+
+		[Fact]
+		public void CollisionSelectorHasItsOwnShaderForEachTestAndSelection()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			{
+				var shaders = device.ShaderCollectionFactory.CreateShaderCollection<CollisionDataSelectorShaders>();
+				var chosen = new[] { CollisionDataSelectorShaders.HasCollidedTest.Ignore, CollisionDataSelectorShaders.HasCollidedTest.Yes, CollisionDataSelectorShaders.HasCollidedTest.No }
+					.SelectMany(test => new[] { shaders.GetShaderWithoutCount(false, test), shaders.GetShaderWithoutCount(true, test) });
+
+				Assert.Equal(6, chosen.Distinct().Count());
+			}
 		}
 	}
 }

@@ -54,10 +54,9 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         /// </summary>
         public ComputeShaderResource GetShaderWithoutCount(bool useSelection, HasCollidedTest collidedTest)
         {
-            int index = (int)collidedTest;
+            int index = (int)collidedTest * 2;
 
-            // This adds only 1 and does not multiply collidedTest by 2, so values other than
-            // Ignore land on the neighbouring variant index.
+            // This adds 1 for the selection variant.
             if (useSelection) index += 1;
 
             return cs_noCountTest[index];
