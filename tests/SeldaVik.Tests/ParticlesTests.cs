@@ -102,5 +102,20 @@ namespace SeldaVik.Tests
 				Assert.Equal(6, chosen.Distinct().Count());
 			}
 		}
+
+		[Fact]
+		public void EmittedDispatcherCoversOnlyThisFramesParticles()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var counter = new CpuParticleCountManager(device, 1000))
+			{
+				counter.HandleStaticResult(device.GraphicsContext, 300);
+				counter.ResetFrame(device.GraphicsContext);
+				counter.HandleStaticResult(device.GraphicsContext, 100);
+
+				var groups = typeof(Dispatcher).GetField("groupCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(counter.GetDispatcherForEmitted());
+				Assert.Equal(new SharpDX.Int3(1, 1, 1), groups);
+			}
+		}
 	}
 }

@@ -192,8 +192,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
         public Dispatcher GetDispatcherForEmitted()
         {
-            // Same grouping as DispatchAll: EmitCount divided by 128 and rounded up.
-            return new Dispatcher(new Int3(MathUtils.iDivUp(EmitCount, 128), 1, 1));
+            // Same grouping as DispatchEmitted: ThisFrameCount divided by 128 and rounded up.
+            return new Dispatcher(new Int3(MathUtils.iDivUp(ThisFrameCount, 128), 1, 1));
         }
     }
 }
