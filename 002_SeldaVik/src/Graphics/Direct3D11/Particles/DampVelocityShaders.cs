@@ -55,6 +55,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
         [ShaderDescriptor("/fx/particles/behaviours/postintegrate//DampVelocity.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderMacro("ENABLE_DAMP", "1")]
         [ShaderMacro("ENABLE_CLAMP", "1")]
         private ComputeShaderResource[] cs_DampClamp;
 
