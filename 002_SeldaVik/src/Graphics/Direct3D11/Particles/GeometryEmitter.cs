@@ -122,10 +122,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             if (withEmitterId)
                 attributes |= ParticleAttribute.EmitterID;
 
-            // A custom attribute together with an OBJECTID stream also marks the EmitterID
+            // A custom attribute together with an OBJECTID stream marks the Custom
             // attribute as written.
             if (withCustom && hasGeomId)
-                attributes |= ParticleAttribute.EmitterID;
+                attributes |= ParticleAttribute.Custom;
 
 
 
