@@ -129,7 +129,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 attributes |= ParticleAttribute.InitialPosition;
 
             if (withCustom && hasGeomId)
-                attributes |= ParticleAttribute.EmitterID;
+                attributes |= ParticleAttribute.Custom;
 
 
 
