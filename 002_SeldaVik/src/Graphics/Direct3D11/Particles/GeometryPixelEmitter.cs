@@ -123,9 +123,9 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             bool destHasNormal = emitterContext.ResourceBinder.HasAttribute(ParticleAttribute.Normals);
             bool destHasEmitterID = emitterContext.ResourceBinder.HasAttribute(ParticleAttribute.EmitterID);
 
-            // Either a position or a normal stream is enough to run; geometry with neither has
-            // nothing to rasterize.
-            if ((!hasPosition && !hasNormal))
+            // Both a position and a normal stream are needed to run; geometry missing either
+            // cannot feed the emitter shader.
+            if ((!hasPosition || !hasNormal))
             {
                 return ParticleEmitterResult.DidNotRun();
             }
