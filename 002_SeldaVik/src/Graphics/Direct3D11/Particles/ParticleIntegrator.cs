@@ -95,13 +95,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     private void SetupForColliders(Direct3D11GraphicsContext graphicsContext, ParticleBehaviourContext behaviourContext)
     {
       var requiredWriteBit = ParticleAttribute.None;
-      var writeResult = behaviourContext.ResourceBinder.BindForWrite(graphicsContext, ParticleAttribute.Velocity | ParticleAttribute.Force, 0);
-      var readResult = this.colliderContext.ResourceBinder.BindForRead(graphicsContext, requiredWriteBit, 0);
       bool hasMass = colliderContext.ResourceBinder.HasAttribute(ParticleAttribute.Mass);
 
-      // This updates the write mask only after the bindings are made, so it has no effect on them.
+      // This updates the mask before the bindings are made, so mass is bound for the shader.
       if (hasMass)
         requiredWriteBit |= ParticleAttribute.Mass;
+      var writeResult = behaviourContext.ResourceBinder.BindForWrite(graphicsContext, ParticleAttribute.Velocity | ParticleAttribute.Force, 0);
+      var readResult = this.colliderContext.ResourceBinder.BindForRead(graphicsContext, requiredWriteBit, 0);
 
       graphicsContext.SetComputeState(this.integratorShaders.ApplyForces(hasMass));
       behaviourContext.DispatchAll(graphicsContext);
