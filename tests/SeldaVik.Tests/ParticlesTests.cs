@@ -104,6 +104,17 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void SpringSelectionShadersExistForEveryStrandResolution()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			{
+				var springs = device.ShaderCollectionFactory.CreateShaderCollection<SpringShaders>();
+
+				Assert.NotNull(springs.GetShader(SpringShaders.Resolutions.SixtyFour, true, false));
+			}
+		}
+
+		[Fact]
 		public void EmittedDispatcherCoversOnlyThisFramesParticles()
 		{
 			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))

@@ -39,6 +39,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         private ComputeShaderResource[] cs_initial;
 
         [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.ComputeShader)]
+        [ShaderStringRange("STRAND_RESOLUTION", new[] { "4", "8", "12", "16", "32", "64" })]
         [ShaderMacro("PARTICLE_USE_SELECTION", "1")]
         private ComputeShaderResource[] cs_selection;
 
@@ -100,6 +101,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         private SharpDX.Direct3D11.ComputeShader[] cs;
 
         [ShaderDescriptor("/fx/particles/behaviours/force//SpringsSharedMemory.fx", "CS", ShaderByteCodeType.ComputeShader)]
+        [ShaderStringRange("STRAND_RESOLUTION", new[] { "4", "8", "12", "16", "32", "64" })]
         [ShaderMacro("PARTICLE_USE_SELECTION", "1")]
         private SharpDX.Direct3D11.ComputeShader[] cs_selection;
 
