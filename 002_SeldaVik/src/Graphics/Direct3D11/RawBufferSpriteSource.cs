@@ -107,10 +107,10 @@ namespace SeldaVik.Graphics.Direct3D11
             rendererOptions.AlphaClip = requestsTexture && requestsAlphaClip;
             rendererOptions.GenerateTexCoord = requestsTexture || requestsTextureArray;
             rendererOptions.PreferShading = requestsVolume;
-            // The raw buffer never supplies a texture index or a size to the shader selector, so
-            // sprite size comes from the renderer radius or the screen space size map.
+            // The raw buffer never supplies a texture index to the shader selector; without per-particle
+            // size, sprite size comes from the renderer radius or the screen space size map.
             rendererOptions.SourceProvidesTextureIndex = false;
-            rendererOptions.SourceProvidesSize = false;
+            rendererOptions.SourceProvidesSize = Options.EnableSize;
             rendererOptions.EnabledScreenSpaceSizeMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceSizeEnabled);
             rendererOptions.EnableScreenSpaceColorMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceColorEnabled);
             rendererOptions.EnableFog = sinkFlags.HasFlag(SpriteSinkFlags.EnableFog);
@@ -119,8 +119,8 @@ namespace SeldaVik.Graphics.Direct3D11
                 rendererOptions.SourceProvidesNormals = Options.EnableNormal;
             }
  
-            // Color and size flags are passed straight to the vertex shader variant, while only
-            // color reaches the geometry and pixel shader selection.
+            // Color and size flags are passed to the vertex shader variant and also reach the
+            // geometry and pixel shader selection.
             rendererOptions.SourceProvidesColor = Options.EnableColor;
             var vertexShader = vertexShaders.GetVertexShader(Options.SliceFetchMode, rendererOptions.SourceProvidesNormals, Options.EnableColor, Options.EnableSize);
  
