@@ -194,6 +194,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         
         public void SetupLightsAndShadows(Camera camera, IReadOnlyList<Spread<Light>> lights, Spread<RenderLayerItem> opaqueLayers, RenderLayerContext layerContext)
         {
+            DisposeShadowPasses();
             shadowPass.Clear();
             lightmapviewprojection.Clear();
             nonShadowLights.Clear();
@@ -581,14 +582,18 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             var cleanUpCommand = new GraphicsCommand { Id = Guid.Empty, Name = "Clean Up", Task = CleanUp };
             graphicsDevice.CommandEncoder.PushCommand(ref cleanUpCommand);
 
-            // Shadow passes are disposed right after their draw delegates are enqueued, so those
-            // delegates read ShadowMap and ViewProjection from passes already disposed when they
-            // run; SetupLightsAndShadows must rebuild the list before the next ApplyShading.
+            // Shadow passes stay alive until their draw delegates have run; they are disposed
+            // when SetupLightsAndShadows rebuilds the list, or in Dispose.
+        }
+
+        private void DisposeShadowPasses()
+        {
             for (int i = 0; i < shadowPass.Count; i++)
             {
                 ShadowmapRenderPass pass = shadowPass[i];
                 pass.Dispose();
             }
+            shadowPass.Clear();
         }
 
         public void DetachLights(Direct3D11GraphicsContext graphicsContext)
@@ -615,6 +620,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             environmentRenderCommand.Dispose();
             blitUnlitCommand.Dispose();
+
+            DisposeShadowPasses();
         }
     }
 }
