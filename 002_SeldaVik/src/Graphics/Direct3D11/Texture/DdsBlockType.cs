@@ -3,8 +3,8 @@ using System.Runtime.InteropServices;
 namespace SeldaVik.Graphics.Direct3D11.Texture
 {
     /// <summary>
-    /// The values are character codes. BC4S and BC5S share the same value, so they compare equal
-    /// and cannot be told apart by value.
+    /// The values are character codes. Each block type has its own value, so they can be told
+    /// apart by value.
     /// </summary>
     [ComVisible(false)] // not visible to COM components
     public enum DdsBlockType
@@ -13,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11.Texture
         BC2 = 'J',
         BC3 = 'M',
         BC4U = 'P',
-        BC4S = 'T',
+        BC4S = 'Q',
         BC5U = 'S',
         BC5S = 'T',
         BC7 = 'b',
