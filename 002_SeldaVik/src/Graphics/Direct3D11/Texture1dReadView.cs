@@ -62,7 +62,7 @@ namespace SeldaVik.Graphics.Direct3D11
             // QueryInterface adds a reference, which Dispose later releases, so the caller keeps
             // its own reference.
             parentTexture = texture.QueryInterface<Texture1D>();
-            view = new ShaderResourceView(texture.Device, texture);
+            view = new ShaderResourceView(texture.Device, texture, description);
             this.resourceTracker.RegisterView(view);
         }
 
@@ -106,7 +106,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 Texture1DArray = new ShaderResourceViewDescription.Texture1DArrayResource()
                 {
                     ArraySize = 1,
-                    FirstArraySlice = 0,
+                    FirstArraySlice = sliceIndex,
                     MipLevels = texture.Description.MipLevels,
                     MostDetailedMip = 0
                 }
