@@ -293,6 +293,18 @@ namespace SeldaVik.Tests
 			}
 		}
 
+		[Fact]
+		public void MultisampledArraySliceRenderViewHasTheTextureSize()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var texture = new Texture2D(device, new Texture2DDescription { Width = 64, Height = 32, ArraySize = 4, MipLevels = 1,
+				Format = SharpDX.DXGI.Format.R8G8B8A8_UNorm, SampleDescription = new SharpDX.DXGI.SampleDescription(4, 0), BindFlags = BindFlags.RenderTarget }))
+			using (var view = Texture2dRenderView.ArraySlice(texture, device.ResourceFactory.ResourceTracker, 2))
+			{
+				Assert.Equal(new Size2(64, 32), view.Size);
+			}
+		}
+
 		private class RecordingEncoder : IGraphicsCommandEncoder
 		{
 			public readonly List<string> Log = new List<string>();

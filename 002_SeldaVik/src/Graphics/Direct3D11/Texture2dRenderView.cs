@@ -71,7 +71,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
 			// The reported size is that of the targeted mip level. For example, with a 100x30
 			// texture at mip 3, each step halves the size: 50x15, 25x7, 12x3.
-			int mipLevel = this.view.Description.Texture2D.MipSlice;
+			int mipLevel = (this.view.Description.Dimension == RenderTargetViewDimension.Texture2DMultisampledArray) ? 0 : this.view.Description.Texture2D.MipSlice;
 			int mipWidth = textureDescription.Width;
 			int mipHeight = textureDescription.Height;
 			// Integer halving can reach 0 on non-square textures, and the clamp below raises it
