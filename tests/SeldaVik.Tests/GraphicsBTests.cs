@@ -305,6 +305,19 @@ namespace SeldaVik.Tests
 			}
 		}
 
+		[Fact]
+		public void VolumeMipViewsCoverTheDepthOfTheirMip()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var volume = device.ResourceFactory.CreateVolumeRenderTargetWithMips(new Size2(64, 64), 64, SharpDX.DXGI.Format.R16G16B16A16_Float, true))
+			using (var renderView = volume.AcquireMipRenderView(2))
+			using (var writeView = volume.GetIndividualMipWriteViews()[2])
+			{
+				Assert.Equal(16, renderView.View.Description.Texture3D.DepthSliceCount);
+				Assert.Equal(16, writeView.View.Description.Texture3D.WSize);
+			}
+		}
+
 		private class RecordingEncoder : IGraphicsCommandEncoder
 		{
 			public readonly List<string> Log = new List<string>();

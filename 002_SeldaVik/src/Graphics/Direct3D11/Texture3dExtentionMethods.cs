@@ -272,9 +272,8 @@ namespace SeldaVik.Graphics.Direct3D11
         public Texture3D ParentTexture { get { return parentTexture; } }
 
         /// <summary>
-        /// Binds all depth slices (0 to Depth-1) of one mip as a render target. The depth of mip 0
-        /// is passed for every level, so a texture 64 deep gets a slice count of 64 even at mip 2,
-        /// where only 16 slices exist.
+        /// Binds all depth slices (0 to Depth-1) of one mip as a render target. The depth of that
+        /// mip is passed, so a texture 64 deep gets a slice count of 16 at mip 2.
         /// </summary>
         public static Texture3dRenderView MipSlice(Texture3D texture, ResourceTracker resourceTracker, int sliceIndex)
         {
@@ -285,7 +284,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 Texture3D = new RenderTargetViewDescription.Texture3DResource()
                 {
                     FirstDepthSlice = 0,
-                    DepthSliceCount = texture.Description.Depth,
+                    DepthSliceCount = Math.Max(1, texture.Description.Depth >> sliceIndex),
                     MipSlice = sliceIndex
                 }
             };
@@ -425,8 +424,8 @@ namespace SeldaVik.Graphics.Direct3D11
         public UnorderedAccessView View { get { return view; } }
 
         /// <summary>
-        /// Writes one mip across all of its W slices; WSize is the depth of mip 0 whatever the
-        /// level, as in the render view version.
+        /// Writes one mip across all of its W slices; WSize is the depth of the chosen level, as
+        /// in the render view version.
         /// </summary>
         public static Texture3dUnorderedView MipSlice(Texture3D texture, ResourceTracker resourceTracker, int sliceIndex)
         {
@@ -437,7 +436,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 Texture3D = new UnorderedAccessViewDescription.Texture3DResource()
                 {
                     FirstWSlice = 0,
-                    WSize = texture.Description.Depth,
+                    WSize = Math.Max(1, texture.Description.Depth >> sliceIndex),
                     MipSlice = sliceIndex
                 }
             };
