@@ -85,14 +85,14 @@ namespace SeldaVik.Graphics.Direct3D11
 		}
 		
 		/// <summary>
-		/// Despite the name, this builds the same pair as GetPipelineState_Sample and uses no UV
-		/// transform shader.
+		/// Pairs the transform UV vertex shader with the sampling pixel shader used by
+		/// GetPipelineState_Sample.
 		/// </summary>
 		public PipelineState GetPipelineState_Sample_Transform_UV( out GeometryBindingContext bindingContext)
 		{
 			bindingContext = this.transformPosition_UV_VS.BindingContext;
 			
-			return PipelineState.VSPS( this.transformPosition_UV_VS.VertexShader, this.ps_textured_constant_multiply );
+			return PipelineState.VSPS( this.transformPosition_TransformUV_VS.VertexShader, this.ps_textured_constant_multiply );
 		}
 		
 		public PipelineState GetPipelineState_Sample( out GeometryBindingContext bindingContext )
