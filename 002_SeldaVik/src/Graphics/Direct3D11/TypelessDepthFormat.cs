@@ -6,6 +6,6 @@ namespace SeldaVik.Graphics.Direct3D11 {
 		d32 = 39,
 		d24s8 = 44,
 		d16 = 53,
-		d32s8 = 21,
+		d32s8 = 19,
 	}
 }
