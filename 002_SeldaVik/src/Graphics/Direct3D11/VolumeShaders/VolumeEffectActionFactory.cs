@@ -88,7 +88,11 @@ namespace SeldaVik.Graphics.Direct3D11.VolumeShaders
                                 {
                                     // The index is captured once but resolved on each call against
                                     // the results stored so far.
-                                    return ctx => effectVar.TrySetShaderResource(ctx.GetPassResult(idx).NativePointer);
+                                    return ctx =>
+                                    {
+                                        var passResult = ctx.GetPassResult(idx);
+                                        effectVar.TrySetShaderResource(passResult == null ? System.IntPtr.Zero : passResult.NativePointer);
+                                    };
                                 }
                             }
                             break;
