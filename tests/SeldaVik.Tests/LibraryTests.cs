@@ -369,6 +369,15 @@ namespace SeldaVik.Tests
 			Assert.InRange(value, 0f, 1f);
 			Assert.Equal(value, node.Random(false));
 		}
+
+		[Fact]
+		public void GateResetClosesAnOpenGate()
+		{
+			var gate = new BoolTimeAnimations();
+			Assert.True(gate.Gate(0f, true));
+			Assert.True(gate.Gate(1f, false));
+			Assert.False(gate.Gate(1.5f, false, reset: true));
+		}
 	}
 
 	public class LibrarySplineVertexTests

@@ -38,6 +38,12 @@ namespace SeldaVik.Library.Animation
             bool keepOpen = true,
             [BoolBehaviour(BoolBehaviour.Bang)] bool reset = false)
         {
+            if (reset)
+            {
+                isOpened = false;
+                openTime = 0.0f;
+            }
+
             if (open)
             {
                 // With keepOpen, every open restarts the countdown, extending a gate that is
