@@ -333,6 +333,15 @@ namespace SeldaVik.Tests
 			Assert.Equal(4f, watch.Stopwatch(10f, true, 2f));
 			Assert.Equal(0f, watch.Stopwatch(11f, true, 2f, reset: true));
 		}
+
+		[Fact]
+		public void LfoInReverseRampsDownFromOne()
+		{
+			var lfo = new FloatTimeAnimations();
+			Assert.Equal(0f, lfo.LFO(0f, true, 1f, true, false, out _));
+			Assert.Equal(0.75f, lfo.LFO(0.25f, true, 1f, true, false, out _), 4);
+			Assert.Equal(0.5f, lfo.LFO(0.5f, true, 1f, true, false, out _), 4);
+		}
 	}
 
 	public class LibraryAnimationTests

@@ -169,9 +169,9 @@ namespace SeldaVik.Library.Animation
                 }
             }
 
-            // The output is the fractional part of the phase with its sign removed. A phase of
-            // -0.25 gives 0.25.
-            var result = Convert.ToSingle(Math.Abs(state - Math.Truncate(state)));
+            // The output is the phase wrapped into the range 0 to 1. A phase of
+            // -0.25 gives 0.75.
+            var result = Convert.ToSingle(state - Math.Floor(state));
 
             // Cycles is the whole part of the phase, so it becomes negative in reverse. A phase of
             // -1.25 gives -1.
