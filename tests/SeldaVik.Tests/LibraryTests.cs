@@ -356,6 +356,18 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void ChangeComparesNullValuesWithoutThrowing()
+		{
+			var change = new GenericAnimations<string>();
+			change.Change(null, out bool first);
+			change.Change(null, out bool same);
+			change.Change("a", out bool changed);
+			Assert.True(first);
+			Assert.False(same);
+			Assert.True(changed);
+		}
+
+		[Fact]
 		public void LinearFilterStartsAtTheInputAndMovesTowardsTheTarget()
 		{
 			var filter = new LinearFilterLibrary2();

@@ -32,7 +32,7 @@ namespace SeldaVik.Library.Animation
             {
                 // The comparison uses IEquatable<T>.Equals against the value stored on the
                 // previous call.
-                output = !previousValue.Equals(value);
+                output = previousValue == null ? value != null : !previousValue.Equals(value);
             }
 
             first = false;
