@@ -38,7 +38,7 @@ namespace SeldaVik.Library.Animation
 
                 // Only every count-th trigger is eligible, e.g. count 3 allows the 3rd, 6th and
                 // 9th.
-                if(this.counter % count == 0)
+                if(count != 0 && this.counter % count == 0)
                 {
                     // NextDouble lies in [0,1), so probability 1 always passes and 0 never does;
                     // 0.25 passes when the draw is at least 0.75.
