@@ -61,8 +61,8 @@ namespace SeldaVik.Library.Collections.Generators
         public Spread<Vector2> GenerateDiscRectangle(Vector2 center, [Default(0.1f)] Vector2 size, float minimumDistance, Func<Vector2, float> modulation, int seed)
         {
             var random = new Random(seed);
-            // center is passed as the rectangle's X and Y, and size as its width and height.
-            var list = PoissonDiscGenerator.SampleRectangle(new SharpDX.RectangleF(center.X, center.Y, size.X, size.Y), minimumDistance, modulation, random);
+            // The rectangle is centred on center, with size as its width and height.
+            var list = PoissonDiscGenerator.SampleRectangle(new SharpDX.RectangleF(center.X - size.X * 0.5f, center.Y - size.Y * 0.5f, size.X, size.Y), minimumDistance, modulation, random);
             data.AssignFrom(list);
 
             return data;
