@@ -191,6 +191,16 @@ namespace SeldaVik.Tests
 			Assert.Equal(3, Add.Count(list));
 		}
 
+		[Fact]
+		public void RecordKeepsOnlyTheLastElementCountItems()
+		{
+			var recorder = new RecordOperation<int>();
+			recorder.Record(1, true, 0f, 2);
+			recorder.Record(2, true, 0f, 2);
+			recorder.Record(3, true, 0f, 2);
+			Assert.Equal(2, recorder.Record(0, false, -1f, 2));
+		}
+
 		[Theory]
 		[InlineData(new float[] { 10, 3, 2 }, 5f, 60f)]
 		[InlineData(new float[0], 0f, 1f)]

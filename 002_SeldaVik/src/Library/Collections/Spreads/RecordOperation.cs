@@ -44,6 +44,11 @@ namespace SeldaVik.Library.Collections.Spreads
                 // decrease.
                 queueTime.Add((float)stopWatch.Elapsed.TotalSeconds);
                 queueData.Add(input);
+                while (queueTime.Count > elementCount && queueTime.Count > 0)
+                {
+                    queueTime.RemoveAt(0);
+                    queueData.RemoveAt(0);
+                }
                 return input;
             }
             else
