@@ -172,6 +172,13 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void FirstIndexOfSkipsNullItems()
+		{
+			Assert.Equal(1, SpreadOperations.FirstIndexOf(new Spread<string>(new[] { null, "b" }), "b", out bool isFound));
+			Assert.True(isFound);
+		}
+
+		[Fact]
 		public void ConcatScalarKeepsArgumentOrder()
 		{
 			var output = new Spread<int>();

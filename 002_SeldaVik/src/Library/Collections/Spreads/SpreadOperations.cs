@@ -291,7 +291,7 @@ namespace SeldaVik.Library.Collections.Spreads
                 var item = input[i];
                 // Matching uses the item's own Equals, and the first match wins. When nothing
                 // matches, the result is -1 and isFound is false.
-                if (item.Equals(search)) 
+                if (object.Equals(item, search)) 
                 {
                     isFound = true;
                     return i;
