@@ -71,7 +71,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             )
 
         {
-            if (sourceGeometry != null)
+            if (sourceGeometry != null && (this.geometry != null || enabled || enableIfNull))
             {
                 // enableIfNull forces one evaluation while nothing is allocated yet, so a node
                 // that starts out disabled still produces output.
