@@ -108,10 +108,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
 
                 // Get the quad index buffer
-                quadIndexBuffer = this.geometry.ReadIndexBufferView;
-                quadGenerationBuffer = this.geometry.ReadGenerationBufferView;
+                quadIndexBuffer = this.geometry != null ? this.geometry.ReadIndexBufferView : null;
+                quadGenerationBuffer = this.geometry != null ? this.geometry.ReadGenerationBufferView : null;
 
-                return this.geometry.Geometry;
+                return this.geometry != null ? this.geometry.Geometry : null;
             }
 
             // A null source clears the outputs but keeps the allocated store.
