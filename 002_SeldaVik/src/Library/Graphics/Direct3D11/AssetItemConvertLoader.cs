@@ -101,9 +101,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		{
 			if (autoReload.Value)
 			{
-				// Kept so the old reference can be released once the new load finishes, whether or
-				// not it succeeded.
+				// Kept so the old reference can be released once the new load succeeds, whether or
+				// not the conversion succeeded.
 				var previous = resource;
+				var loaded = false;
 				try
 				{
 					if (error != null)
@@ -113,6 +114,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					}
 
 					resource = contentLoader.Load<TResource>(this.asset.Value);
+					loaded = true;
 					// Conversion runs only when the loader returns a different instance, so an
 					// unchanged item is not converted again every frame.
 					if (previous != resource)
@@ -128,7 +130,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 				// Each Load is paired with one Release, so every frame's load of the same item is
 				// balanced by releasing the previous one.
-				if (previous is object)
+				if (loaded && previous is object)
 					contentLoader.Release(previous);
 			}
 
