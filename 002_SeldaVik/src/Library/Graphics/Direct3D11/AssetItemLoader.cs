@@ -91,12 +91,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					}
 
 					var content = contentLoader.Load<TResource>(this.asset.Value);
-					// If the load throws, the output keeps the previous value even though that
-					// value is released below.
+					// If the load throws, the output keeps the previous value and that
+					// value is not released below.
 					output.Value = content;
 				}
 				catch (Exception ex)
 				{
+					previous = null;
 					error = new Notification(NotificationSeverity.Error, ex.Message);
 					systemNotification.AddNotification(this, error);
 				}
