@@ -6,6 +6,7 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Animation;
 using SeldaVik.Library.Collections.Generators;
@@ -486,6 +487,22 @@ namespace SeldaVik.Tests
 			using (var mixer = new MultiMixer(device))
 			{
 				Assert.Null(mixer.Apply(1280, 720, new[] { new BlendUnit() }));
+			}
+		}
+	}
+
+	public class LibraryRendererTests
+	{
+		[Fact]
+		public void ColorDepthRendererWithoutACameraPopsTheDefaultCameraItPushed()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var renderer = new ColorDepthRenderer(device))
+			{
+				var context = (RenderLayerContext)typeof(ColorDepthRenderer).GetField("layerContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(renderer);
+				var camera = context.Camera;
+				renderer.Render2(new Spread<RenderLayerItem>(), new Color4(0f), true, 4, 4, true, null, out _);
+				Assert.Same(camera, context.Camera);
 			}
 		}
 	}

@@ -128,7 +128,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
                 else
                 {
-                    // The default camera is pushed but, unlike a supplied camera, is not popped in
+                    // The default camera is pushed here and, like a supplied camera, popped in
                     // the end pass.
                     defaultCamera.AspectRatio = autoAspect ? ((float)width / (float)height) : 1.0f;
                     this.layerContext.PushCamera(ctx, this.defaultCamera);
@@ -151,10 +151,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("End Pass", ctx =>
             {
                 ctx.PopFrameBuffer();
+                this.layerContext.PopCamera(ctx);
                 if (camera != null)
                 {
-                    this.layerContext.PopCamera(ctx);
-
                     if (restoreAspect == true)
                     {
                         camera.AspectRatio = aspect;
@@ -266,10 +265,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Camera sliceCamera = new Camera();
             GraphicsCommandDelegate drawDelegate = null;
 
-            // The loop variable is captured by the queued lambda; in C# 5 and later each iteration
-            // gets its own copy, so face i uses index i.
-            for (int i = 0; i < 6; ++i)
+            // A per-iteration copy of the loop variable is captured by the queued lambda, so face
+            // i uses index i.
+            for (int face = 0; face < 6; ++face)
             {
+                int i = face;
                 // Prepare Graphics
                 this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Prepare texture Renderer " + i.ToString(), ctx =>
                 {
