@@ -65,10 +65,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         Spread<GeometryModifierDelegate> parentModifiers;
         private void GeometryModifierDelegate(GeometryModifierContext modifierContext)
         {
-            // Geometry with fewer than two face-weight channels is left untouched, and in that
-            // case the parent modifiers are not run either.
+            // Geometry with fewer than two face-weight channels is left untouched by this blend,
+            // and in that case only the parent modifiers are run.
             if (modifierContext.geometryData.IndexWeightChannelCount < 2)
             {
+                parentModifiers.ApplyAll(modifierContext);
                 return;
             }
             GpuGeometryDataStore gpudata = modifierContext.geometryData;
