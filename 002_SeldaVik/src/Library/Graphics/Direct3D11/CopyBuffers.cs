@@ -41,7 +41,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		{
 			// The copy is queued on the command encoder, so the returned view shows the count only
 			// after that command has run, not on return.
-			if (this.readView != null)
+			if (counterSource != null && this.readView != null)
 				graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Copy structure Count", (Direct3D11GraphicsContext ctx) => 
 				                                                                  {counterSource.CopyTo(ctx, this.rawBuffer, 0);});
             
