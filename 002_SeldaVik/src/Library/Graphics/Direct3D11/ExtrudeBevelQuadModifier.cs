@@ -83,8 +83,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         #region IModuleHost Members
         /// <summary>
-        /// Unlike the sibling nodes, this writes strength straight into the host's settings and
-        /// never stores the incoming settings. The factors are only cached here.
+        /// This stores the incoming settings on the host, then writes strength into the host's
+        /// settings. The factors are only cached here.
         /// </summary>
         [Metadata("flt.library.graphics.direct3d11.gpugeometry.quads.extrudebevel",
         "ExtrudeBevel",
@@ -111,6 +111,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             modifierInstance.Title = title;
             modifierInstance.Enabled = enabled;
             modifierInstance.parentModifiers = parentModifiers;
+            modifierInstance.Settings = generationSettings;
             modifierInstance.Settings.FixedDisplacementStrength = strength;
             settings.X = ExtrudeFactor;
             settings.Y = BevelFactor;
