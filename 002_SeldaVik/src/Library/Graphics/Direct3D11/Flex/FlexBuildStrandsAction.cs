@@ -58,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 				// Only complete strands are built. Particles left over by the integer division get
 				// no springs. For example, 10 particles at resolution 4 give 2 strands, and the
 				// last 2 particles stay free.
-				int numX = (int)emitCount / strandResolution;
+				int numX = strandResolution > 0 ? (int)emitCount / strandResolution : 0;
 
 				for (int i = 0; i < numX; i++)
                 {
