@@ -59,10 +59,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 List<int> indices = new List<int>();
                 List<float> stiffnesses = new List<float>();
 
-                // Makes emitCount / springGridCount groups. Each group chains particles 4i to 4i+3
-                // with three springs. For example, emitCount 16 and springGridCount 4 give 4
+                // Makes emitCount / 4 groups. Each group chains particles 4i to 4i+3
+                // with three springs. For example, emitCount 16 gives 4
                 // groups and 12 springs.
-                for (int i = 0; i < emitCount / springGridCount; i++)
+                for (int i = 0; i < emitCount / 4; i++)
                 {
                     Vector3 v1 = data[i * 4];
                     Vector3 v2 = data[(i * 4) + 1];
