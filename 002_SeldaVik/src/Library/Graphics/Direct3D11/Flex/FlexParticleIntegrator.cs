@@ -302,10 +302,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			{
 				if (behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.Flex_Neighbour))
 				{
-					FlexDirect3DBuffer flexNeighbourBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary, behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour).ParentBuffer, behaviourContext.MaxParticleCount, 4);
-					// The count buffer is sized MaxParticleCount * 96. This matches the 96 passed
+					FlexDirect3DBuffer flexNeighbourBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary, behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour).ParentBuffer, behaviourContext.MaxParticleCount * 96, 4);
+					// The neighbour buffer is sized MaxParticleCount * 96. This matches the 96 passed
 					// when the solver is constructed.
-					FlexDirect3DBuffer flexNeighbourCountBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary, behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour_Count).ParentBuffer, behaviourContext.MaxParticleCount * 96, 4);
+					FlexDirect3DBuffer flexNeighbourCountBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary, behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour_Count).ParentBuffer, behaviourContext.MaxParticleCount, 4);
 					FlexDirect3DBuffer flexNeighbourToApiBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary, behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour_Api_To_Int).ParentBuffer, behaviourContext.MaxParticleCount, 4);
 					FlexDirect3DBuffer flexNeighbourIntToApiBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary, behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour_Int_To_Api).ParentBuffer, behaviourContext.MaxParticleCount, 4);
 
@@ -350,12 +350,23 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 		}
 
 		/// <summary>
-		/// Releases the shader collections. The solver and collision container are not disposed
-		/// here.
+		/// Releases the shader collections, the solver and the collision container.
 		/// </summary>
 		public void Dispose()
 		{
 			graphicsDevice.ShaderCollectionFactory.Release(integratorShaders);
+
+			if (collisionObjects != null)
+			{
+				collisionObjects.Dispose();
+				collisionObjects = null;
+			}
+
+			if (solver != null)
+			{
+				solver.Dispose();
+				solver = null;
+			}
 
 			Utilities.SafeDispose(ref interop);
 		}
