@@ -237,10 +237,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 // The rigid buffers exist only when EnableRigid was set at creation.
                 if (this.environmentD3d.RigidPositionBuffer != null)
                 {
-                    // Each output is assigned the buffer of the other name; it is kept as written
-                    // here.
-                    rigidOrientation = this.environmentD3d.RigidPositionBuffer.d3dReadView;
-                    rigidPosition = this.environmentD3d.RigidOrientationBuffer.d3dReadView;
+                    // Each output is assigned the buffer of the same name.
+                    rigidOrientation = this.environmentD3d.RigidOrientationBuffer.d3dReadView;
+                    rigidPosition = this.environmentD3d.RigidPositionBuffer.d3dReadView;
                     // One transform per rigid body, built as rotation then translation from the
                     // mapped pose buffers.
                     this.geometryTransformData.SliceCount = this.environmentHost.rigidBodyHost.RigidCount;
