@@ -304,13 +304,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
         }
 
         #region IDisposable Members
-        /// <summary>
-        /// The collision container is not disposed here.
-        /// </summary>
         public void Dispose()
         {
             Utilities.SafeDispose(ref this.solver);
             Utilities.SafeDispose(ref this.environmentD3d);
+            Utilities.SafeDispose(ref this.collisionObjectsContainer);
             Utilities.SafeDispose(ref this.layerContext);
         }
 
