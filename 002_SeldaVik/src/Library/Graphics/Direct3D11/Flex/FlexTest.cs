@@ -187,6 +187,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
         public void Dispose()
         {
+            Utilities.SafeDispose(ref environmentD3d);
+            Utilities.SafeDispose(ref solver);
+            Utilities.SafeDispose(ref collisionObjectsContainer);
         }
 
         Direct3D11GraphicsDevice graphicsDevice;
