@@ -76,8 +76,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 // Clears earlier cloth so a rebuild does not duplicate particles.
                 environmentHost.Reset();
 
-                initialGeometry.TryGetReadView("POSITION", out var inPositionReadView);
-                initialGeometry.TryGetIndexBufferReadView(out var inIndexReadView);
+                var hasPositions = initialGeometry.TryGetReadView("POSITION", out var inPositionReadView);
+                var hasIndices = initialGeometry.TryGetIndexBufferReadView(out var inIndexReadView);
+                if (!hasPositions || !hasIndices)
+                {
+                    Utilities.SafeDispose(ref solver);
+                    Utilities.SafeDispose(ref collisionObjectsContainer);
+                    geom = null;
+                    texCoords = null;
+                    return null;
+                }
 
               
                 // Geometry is read back to the CPU only while building; later frames use solver
@@ -157,6 +165,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
         public void Dispose()
         {
+            Utilities.SafeDispose(ref environmentD3d);
+            Utilities.SafeDispose(ref solver);
+            Utilities.SafeDispose(ref collisionObjectsContainer);
         }
 
         Direct3D11GraphicsDevice graphicsDevice;

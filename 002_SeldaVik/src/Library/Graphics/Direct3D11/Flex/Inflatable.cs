@@ -90,9 +90,18 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 // The host is cleared before regeneration so bodies from an earlier build are not
                 // appended twice.
                 environmentHost.Reset();
-                initialGeometry.TryGetReadView("POSITION", out var inPositionReadView);
+                var hasPositions = initialGeometry.TryGetReadView("POSITION", out var inPositionReadView);
                 initialGeometry.TryGetReadView("TEXCOORD", out var inTexcoordReadView);
-                initialGeometry.TryGetIndexBufferReadView(out var inIndexReadView);
+                var hasIndices = initialGeometry.TryGetIndexBufferReadView(out var inIndexReadView);
+                if (!hasPositions || !hasIndices)
+                {
+                    Utilities.SafeDispose(ref solver);
+                    Utilities.SafeDispose(ref collisionObjectsContainer);
+                    geom = null;
+                    normalsView = null;
+                    texCoordView = null;
+                    return null;
+                }
 
 
                 var init = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(inPositionReadView.ParentBuffer);
