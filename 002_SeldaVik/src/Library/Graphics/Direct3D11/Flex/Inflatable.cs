@@ -174,6 +174,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
         public void Dispose()
         {
+            Utilities.SafeDispose(ref environmentD3d);
+            Utilities.SafeDispose(ref collisionObjectsContainer);
+            Utilities.SafeDispose(ref solver);
         }
 
         Direct3D11GraphicsDevice graphicsDevice;
