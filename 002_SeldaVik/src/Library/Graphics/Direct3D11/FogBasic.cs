@@ -80,6 +80,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             unit.EffectProperties.DensityMapTexture = densityMapTexture;
             unit.EffectProperties.DensityMapSampler = densityMapSampler;
             unit.EffectProperties.OtherSettings.FogPlaneToDistanceFactor = FogPlaneToDistanceFactor;
+            unit.EffectProperties.OtherSettings.FogPlaneRange = FogPlaneRange;
             return Call;
 		}
 
