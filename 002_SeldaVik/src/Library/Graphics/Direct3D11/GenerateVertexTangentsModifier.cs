@@ -58,9 +58,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, the generator is not called, so its parent modifiers do not run
-            // either.
-            if (modifierInstance.Enabled==false) return;
+            // When disabled, the generator is not called, but its parent modifiers still run
+            // so upstream changes pass through.
+            if (modifierInstance.Enabled==false) { modifierInstance.parentModifiers.ApplyAll(modifierContext); return; }
 
             modifierInstance.Apply(modifierContext);
 
