@@ -174,14 +174,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     reportInfo.ViewCount++;
 
-                    var resource = view.Resource;                    
+                    using (var resource = view.Resource)
                     // Picks up resources reached only through a view; a resource already in the
                     // list from the first loop is skipped so its memory is not added twice.
                     if (!processedResources.Contains(resource.NativePointer))
                     {
                         // The view gives only the base resource, so the concrete type is found by
-                        // querying each interface; each query result is disposed here while the
-                        // resource itself is not.
+                        // querying each interface; each query result is disposed here, and the
+                        // resource is disposed when its using block ends.
                         using (var buffer = resource.QueryInterfaceOrNull<Buffer>())
                         {
                             if (buffer != null)
