@@ -51,8 +51,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext) {
 
-            // A disabled node skips the instance entirely, along with its parent modifiers.
-            if (modifierInstance.Enabled == false) return;
+            // A disabled node skips the instance but still runs its parent modifiers.
+            if (modifierInstance.Enabled == false) { modifierInstance.parentModifiers.ApplyAll(modifierContext); return; }
 
             modifierInstance.Apply(modifierContext);
 
