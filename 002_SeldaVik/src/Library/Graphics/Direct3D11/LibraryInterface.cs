@@ -409,7 +409,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
         /// cached, so the readbacks and lists are paid for each time the solver runs this action.
         /// </summary>
         private void Apply(Solver solver, SeldaVik.Graphics.Direct3D11.Particles.ParticleBehaviourContext behaviourContext) {
-            if (enabled) {
+            if (enabled && geometry != null) {
                 int stride = geometry.ReadVertexCountDebug(graphicsDevice.GraphicsContext);
                 int indexCount = geometry.ReadIndexCountDebug(graphicsDevice.GraphicsContext);
                 RawBufferReadView posView;
@@ -420,7 +420,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 geometry.TryGetIndexBufferReadView(out faceView);
 
                 Vector3[] vert = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(posView.ParentBuffer);
-                Vector3[] norm = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(normalView.ParentBuffer);
+                Vector3[] norm = normalView != null ? graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(normalView.ParentBuffer) : null;
                 // The same index buffer is read twice: once as Int3 so each element is one
                 // triangle, and once as a flat int array for the dynamic-triangle call below.
                 Int3[] faceIndices = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Int3>(faceView.ParentBuffer);
