@@ -68,11 +68,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// The enabled flag is stored but not read here; the renderer receives source, extruder and
+        /// Nothing is drawn when the enabled flag is false; the renderer receives source, extruder and
         /// render state on every call.
         /// </summary>
         private void Draw(RenderLayerContext layerContext)
         {
+            if (!enabled)
+            {
+                return;
+            }
             renderer.Draw(layerContext, source, extruder, renderState);
             
         }
