@@ -1,7 +1,12 @@
+using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Library.Graphics;
+using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Graphics.Scene;
 using SharpDX;
+using SharpDX.Direct3D11;
 using Xunit;
 
 namespace SeldaVik.Tests
@@ -51,6 +56,21 @@ namespace SeldaVik.Tests
 			Vector3 direction;
 			CameraUtils.Direction(fromMatrices, out direction);
 			Assert.True(Vector3.NearEqual(posed.Direction, direction, new Vector3(1e-4f)), direction + " vs " + posed.Direction);
+		}
+	
+		[Fact]
+		public void DisabledModifiersStillRunTheirParents()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var objectIdToWeight = new ObjectIdToWeightModifier(device))
+			using (var projectUV = new ProjectUVPlanarModifier(device))
+			{
+				int ran = 0;
+				var parents = new Spread<GeometryModifierDelegate>(new GeometryModifierDelegate[] { c => ran++ });
+				objectIdToWeight.This(false, null, 0, false, 1f, parents)(null);
+				projectUV.This(false, Vector2.Zero, Vector2.One, PlaneAxis.XY, parents)(null);
+				Assert.Equal(2, ran);
+			}
 		}
 	}
 }

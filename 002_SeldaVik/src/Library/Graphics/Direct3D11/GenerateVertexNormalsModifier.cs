@@ -59,8 +59,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, nothing runs, including the parent modifiers held by the generator.
-            if (modifierInstance.Enabled==false) return;
+            // When disabled, only the parent modifiers held by the generator run.
+            if (modifierInstance.Enabled==false) { modifierInstance.parentModifiers.ApplyAll(modifierContext); return; }
 
             modifierInstance.Apply(modifierContext);
 

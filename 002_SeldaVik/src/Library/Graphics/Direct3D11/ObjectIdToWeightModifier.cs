@@ -61,8 +61,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, the weight buffer is not read and the parent modifiers do not run.
-            if (modifierInstance.Enabled == false) return;
+            // When disabled, the weight buffer is not read and only the parent modifiers run.
+            if (modifierInstance.Enabled == false) {
+                if (modifierInstance.parentModifiers != null) {
+                    foreach (var parentModifier in modifierInstance.parentModifiers) {
+                        if (parentModifier != null) parentModifier(modifierContext);
+                    }
+                }
+                return;
+            }
 
             modifierInstance.Apply(modifierContext);
 

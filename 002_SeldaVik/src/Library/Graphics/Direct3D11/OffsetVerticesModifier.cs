@@ -56,8 +56,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, neither the offset pass nor the parent modifiers run.
-            if (modifierInstance.Enabled==false) return;
+            // When disabled, the offset pass is skipped and only the parent modifiers run.
+            if (modifierInstance.Enabled==false) { modifierInstance.parentModifiers.ApplyAll(modifierContext); return; }
 
             modifierInstance.Apply(modifierContext);
 

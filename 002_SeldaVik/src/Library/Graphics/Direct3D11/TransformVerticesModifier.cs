@@ -54,8 +54,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, the transform and the parent modifiers are both skipped.
-            if (modifierInstance.Enabled == false) return;
+            // When disabled, the transform is skipped and only the parent modifiers run.
+            if (modifierInstance.Enabled == false) { modifierInstance.parentModifiers.ApplyAll(modifierContext); return; }
 
             modifierInstance.Apply(modifierContext);
 
