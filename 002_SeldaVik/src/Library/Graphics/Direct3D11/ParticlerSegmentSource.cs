@@ -93,7 +93,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public bool Enabled
         {
-            get { return this.particleSystem != null; }
+            get
+            {
+                return this.particleSystem != null
+                    && (this.mode != SegmentType.InitialToPosition || this.particleSystem.HasAttribute(ParticleAttribute.InitialPosition))
+                    && (this.mode != SegmentType.TargetToPosition || this.particleSystem.HasAttribute(ParticleAttribute.TargetPosition));
+            }
         }
 
         /// <summary>
