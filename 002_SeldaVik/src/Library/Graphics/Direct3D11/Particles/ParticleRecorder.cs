@@ -25,6 +25,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         /// and returns to zero when the particle system restarts.
         /// </summary>
         private int currentOffset;
+        private int bufferElementCount;
         private List<StructuredBufferReadView> readViews = new List<StructuredBufferReadView>();
 
         public ParticleRecorder(Direct3D11GraphicsDevice graphicsDevice) {
@@ -49,10 +50,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             // maxBufferElementCount.
             if (reset) {
                 Utilities.SafeDispose(ref structuredBuffer);
+                Utilities.SafeDisposeAll(readViews);
+                readViews.Clear();
+                currentOffset = 0;
             }
 
             if (structuredBuffer == null) {
                 structuredBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer<Vector3>(maxBufferElementCount);
+                bufferElementCount = maxBufferElementCount;
             }
 
             // Frame zero of the particle system starts a new recording: old views are released and
@@ -68,7 +73,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
                 var emitCount = (int)particleSystem.CountHandler.GetEmitData(graphicsDevice.GraphicsContext).EmitCount;
                 // A frame that would not fit is skipped rather than truncated, so every stored
                 // view holds a whole frame.
-                if (currentOffset + emitCount < maxBufferElementCount) {
+                if (currentOffset + emitCount < bufferElementCount) {
                     // Offsets are in bytes at 12 per Vector3, for example offset 1000 with 500
                     // emitted copies 6000 bytes starting at byte 12000.
                     graphicsDevice.GraphicsContext.CopyBufferRegion(particleSystem.GetReadView(ParticleAttribute.Position).ParentBuffer, 0, structuredBuffer, 12 * currentOffset, 12 * emitCount);
