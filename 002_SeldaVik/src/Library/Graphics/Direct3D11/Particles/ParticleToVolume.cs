@@ -13,7 +13,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
     /// </summary>
     [ServiceImporter]
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class ParticleToVolume
+    public class ParticleToVolume : System.IDisposable
     {
         private Direct3D11GraphicsDevice graphicsDevice;
         private PointToVolume renderer;
@@ -44,6 +44,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             // DrawPoints from the count handler limits splatting to the particles that are alive.
             renderer.Apply(graphicsDevice.GraphicsContext, posBuffer, renderMatrix, power, blur, particleSystem.CountHandler.DrawPoints);
             return renderer.DistanceFieldView;
+        }
+
+        public void Dispose() {
+            if (renderer != null) {
+                renderer.Dispose();
+                renderer = null;
+            }
         }
     }
 }
