@@ -58,8 +58,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, existing UVs are left untouched and the parent modifiers are skipped.
-            if (modifierInstance.Enabled == false) return;
+            // When disabled, existing UVs are left untouched and only the parent modifiers are applied.
+            if (modifierInstance.Enabled == false) {
+                modifierInstance.parentModifiers.ApplyAll(modifierContext);
+                return;
+            }
 
             modifierInstance.Apply(modifierContext);
 
