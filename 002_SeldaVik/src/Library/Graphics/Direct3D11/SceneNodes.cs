@@ -210,6 +210,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			width = controlState == null ? width : (int)controlState.AttachedControl.Size.Width;
 			height = controlState == null ? height : (int)controlState.AttachedControl.Size.Height;
 
+			renderOptions.AutoOrderPostProcessors = autoOrderPostProcessors;
+
 			var preparationData = new SceneRenderData
 			{
 				Camera = camera,
@@ -331,6 +333,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			[Order(8)]
 			out Texture2dReadView emissiveTexture)
 		{
+			width = controlState == null ? width : (int)controlState.AttachedControl.Size.Width;
+			height = controlState == null ? height : (int)controlState.AttachedControl.Size.Height;
+
 			// The node's toggles overwrite the corresponding flags in the incoming options.
 			renderOptions.EnablePostProcessors = enablePostProcessors;
 			renderOptions.AutoOrderPostProcessors = autoOrderPostProcessors;
