@@ -209,6 +209,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			graphicsDevice.ShaderCollectionFactory.Release(gs);
 			graphicsDevice.ShaderCollectionFactory.Release(ps);
 			bufferCountBuffer.Dispose();
+			Utilities.SafeDispose(ref positionBufferView);
+			Utilities.SafeDispose(ref colorBufferView);
+			Utilities.SafeDispose(ref sizeBufferView);
+			Utilities.SafeDispose(ref positionBuffer);
+			Utilities.SafeDispose(ref colorBuffer);
+			Utilities.SafeDispose(ref sizeBuffer);
 		}
 
 		private struct bufferCount
