@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Library.Graphics;
@@ -56,6 +59,31 @@ namespace SeldaVik.Tests
 			Vector3 direction;
 			CameraUtils.Direction(fromMatrices, out direction);
 			Assert.True(Vector3.NearEqual(posed.Direction, direction, new Vector3(1e-4f)), direction + " vs " + posed.Direction);
+		}
+	
+		private class Strip : IGeometryBuilder
+		{
+			public void Construct(Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
+			{
+				for (int i = 0; i < 4; i++)
+				{
+					appendVertex(new Vector3(i % 2, i / 2, 0), Vector3.UnitZ, Vector2.Zero);
+				}
+				appendTriangle(new Int3(0, 1, 2));
+				appendTriangle(new Int3(1, 3, 2));
+			}
+		}
+	
+		[Fact]
+		public void SplinesWithNoIdenticalStartBeginAtDistinctVertices()
+		{
+			var normals = new Spread<Vector3>();
+			var points = new SplineVertexGenerator().Apply(new Strip(), ref normals, 4, 2, 0, preventIdenticalInitial: true);
+			Assert.Equal(8, points.SliceCount);
+			var starts = new HashSet<Vector3>();
+			for (int spline = 0; spline < 4; spline++)
+				starts.Add(points[spline * 2]);
+			Assert.Equal(4, starts.Count);
 		}
 	
 		[Fact]

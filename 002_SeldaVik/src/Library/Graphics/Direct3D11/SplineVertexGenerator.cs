@@ -87,18 +87,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     var rnd = new Random(seed + i);
                     if (preventIdenticalInitial)
                     {
-                        if (initial.Count == appender.TotalVertexCount)
+                        if (initial.Count == 0)
                         {
                             return new Spread<Vector3>();
                         }
                         int r = rnd.Next(0, initial.Count);
-                        while (initial.Contains(r))
-                        {
-                            r = rnd.Next(0, initial.Count);
-                        }
-                        index = r;
+                        index = initial[r];
                         lastIndex = index;
-                        initial.Add(r);
+                        initial.RemoveAt(r);
                     }
                     else
                     {
