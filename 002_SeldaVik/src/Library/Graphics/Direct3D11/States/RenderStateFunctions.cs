@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using SharpDX.Direct3D11;
 using SeldaVik.Core;
@@ -10,9 +11,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11.States
 {
 	[ComVisible(false)]
 	[ServiceImporter]
-	public class RenderStateFunctions
+	public class RenderStateFunctions : IDisposable
 	{
         private Direct3D11GraphicsDevice graphicsDevice;
+
+        private Dictionary<Tuple<RasterizerStatePreset, int, float>, RasterizerState> biasStates = new Dictionary<Tuple<RasterizerStatePreset, int, float>, RasterizerState>();
 
  
 
@@ -276,13 +279,38 @@ namespace SeldaVik.Library.Graphics.Direct3D11.States
 
             desc.SlopeScaledDepthBias = slopeScaleBias;
 
-            Device view = (Device)this.graphicsDevice;
+            // A device state object is created once per preset and bias pair and then reused.
+            Tuple<RasterizerStatePreset, int, float> key = Tuple.Create(preset, depthBias, slopeScaleBias);
 
-            // A new device state object is created on every call; nothing caches or releases it
-            // here.
-            clone.Rasterizer = new RasterizerState(view, desc);
+            RasterizerState biased;
+
+            if (!this.biasStates.TryGetValue(key, out biased))
+
+            {
+
+                Device view = (Device)this.graphicsDevice;
+
+                biased = new RasterizerState(view, desc);
+
+                this.biasStates[key] = biased;
+
+            }
+
+            clone.Rasterizer = biased;
 
             return clone;
+
+        }
+
+        public void Dispose()
+
+        {
+
+            foreach (RasterizerState biased in this.biasStates.Values)
+
+                biased.Dispose();
+
+            this.biasStates.Clear();
 
         }
 	}
