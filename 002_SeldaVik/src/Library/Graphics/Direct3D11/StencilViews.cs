@@ -82,6 +82,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             }
             
             this.renderCommand.Name   = "StencilCheck";
+            this.data = referenceValue;
             // Chooses the shader only; the reference value feeds both tests in the same way.
             if (checkBit)
             {
