@@ -73,9 +73,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 
             {
 
-                // This also releases the shared blit shaders, which the constructor alone
-                // acquires.
-                this.Dispose();
+                // This releases the previous textures only; the shared blit shaders, which the
+                // constructor alone acquires, stay held.
+                SeldaVik.Core.Utilities.SafeDisposeAll<Texture2dRenderView>(this.slicesRenderViews);
+                SeldaVik.Core.Utilities.SafeDispose<Texture2dRenderView>(ref this.renderView);
+                SeldaVik.Core.Utilities.SafeDispose<Texture2dReadView>(ref this.readView);
 
                 Texture2dReadView first = input[0];
 
