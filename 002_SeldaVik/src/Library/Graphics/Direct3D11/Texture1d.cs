@@ -201,7 +201,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, width * 2, 0, sourceSize, target.ParentTexture, 2);
 						graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, width * 2, width * 2, sourceSize, target.ParentTexture, 3);
 						graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, 0, width, sourceSize, target.ParentTexture, 4);
-						graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, width * 3, width, sourceSize, target.ParentTexture, 5);
+						graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, width * 2, width, sourceSize, target.ParentTexture, 5);
 					}
 					else if(layout == CubeCrossLayout.CrossVertical)
 					{
