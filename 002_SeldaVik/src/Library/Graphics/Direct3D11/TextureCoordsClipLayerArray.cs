@@ -75,10 +75,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
 				Direct3D11GraphicsContext context = layerContext.GraphicsContext;
 
-				// In screen space, y picks the screen X pipeline; in object space it picks the Y
+				// In screen space, y picks the screen Y pipeline; in object space it picks the Y
 				// pipeline.
 				if (screenSpace) 
-					context.SetPipelineState(y ? this.pipelinescreenx : this.pipelinescreeny);
+					context.SetPipelineState(y ? this.pipelinescreeny : this.pipelinescreenx);
 				else
 					context.SetPipelineState(y ? this.pipeliney : this.pipelinex);
 
