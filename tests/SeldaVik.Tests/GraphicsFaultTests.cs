@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
+using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Library.Graphics;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Library.Graphics.Scene;
@@ -98,6 +99,22 @@ namespace SeldaVik.Tests
 				objectIdToWeight.This(false, null, 0, false, 1f, parents)(null);
 				projectUV.This(false, Vector2.Zero, Vector2.One, PlaneAxis.XY, parents)(null);
 				Assert.Equal(2, ran);
+			}
+		}
+	
+		[Fact]
+		public void TextureCoordsLayerDrawsTheSameTextureTransformEveryFrame()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var layer = new TextureCoordsLayer(device))
+			using (var context = new RenderLayerContext(device, device.GraphicsContext))
+			{
+				var textureTransform = Matrix.Scaling(2f, 3f, 1f) * Matrix.Translation(0.25f, 0f, 0f);
+				var item = layer.SolidColor(null, new GeometricPrimitives2d(device).Rectangle(Vector2.One, PlaneAxis.XY, false), Matrix.Identity, textureTransform);
+				item.RenderAction(context);
+				item.RenderAction(context);
+	
+				Assert.Equal(textureTransform, typeof(TextureCoordsLayer).GetField("textureTransform", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(layer));
 			}
 		}
 	}

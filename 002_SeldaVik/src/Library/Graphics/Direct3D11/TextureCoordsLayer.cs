@@ -97,13 +97,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
                     graphicsContext.ResourceBindings.AttachConstantBuffer(psBuffer, 0, ResourceBindingStageFlags.Pixel);
 
-                    // This alters the cached field in place, so every draw of the same item
-                    // applies tiling and transposition again to the matrix it already changed.
-                    TextureTiling.ApplyToMatrix(ref textureTransform);
+                    // Tiling and transposition are applied to a copy, so the cached field keeps
+                    // the value given to SolidColor for every draw of the same item.
+                    var texTransform = textureTransform;
+                    TextureTiling.ApplyToMatrix(ref texTransform);
                     // The transpose puts the matrix into the layout the shader constant buffer
                     // expects.
-                    textureTransform.Transpose();
-                    graphicsContext.WriteConstantBuffer<Matrix>(texTransformBuffer, ref textureTransform);
+                    texTransform.Transpose();
+                    graphicsContext.WriteConstantBuffer<Matrix>(texTransformBuffer, ref texTransform);
                     graphicsContext.WriteConstantBuffer<Vector2>(psBuffer, ref opacity);
 
                     layerContext.SetWorldMatrix(graphicsContext, ref transform);
