@@ -143,11 +143,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 frameBuffer.EndPass(ctx);
                 
-                // Only a caller-supplied camera is popped here. The pushed default camera is never
-                // popped in this method.
+                // The camera pushed in the prepare step, given or default, is popped here.
+                layerContext.PopCamera(ctx);
                 if (camera != null)
                 {
-                    layerContext.PopCamera(ctx);
                     if(restoreAspect)
                     {
                         camera.AspectRatio = aspect;

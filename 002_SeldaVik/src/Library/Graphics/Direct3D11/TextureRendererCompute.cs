@@ -118,10 +118,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // This assumes the layers bound it at slot 0.
                 ctx.ResourceBindings.DetachWriteViewCompute(0);
 
-                // Only a caller-supplied camera is popped. The default camera stays pushed.
+                // The camera pushed in the prepare step, given or default, is popped here.
+                layerContext.PopCamera(ctx);
                 if (camera != null)
                 {
-                    layerContext.PopCamera(ctx);
                     if (restoreAspect)
                     {
                         camera.AspectRatio = aspect;

@@ -75,10 +75,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (frameBuffer == null)
             {
                 frameBuffer = new ForwardFrameBuffer(graphicsDevice, new Size2(width, height), sampleCount, allowDepthRead, format);
+                frameIndex = 0;
             }
 
             bool restoreAspect = false;
             float aspect = 1;
+            int passIndex = frameIndex;
 
             // This delegate runs later on the command encoder, so the lambda captures width,
             // height, camera and restoreAspect and reads them when it executes.
@@ -116,7 +118,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
                 else
                 {
-                    if (clear && frameIndex == 0) { frameBuffer.BeginPass(ctx, clearColor, 1.0f); }
+                    if (clear && passIndex == 0) { frameBuffer.BeginPass(ctx, clearColor, 1.0f); }
                     else { frameBuffer.BeginPass(ctx, null, 1.0f); }
                 }
                 
@@ -151,7 +153,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 layerContext.FrameIndex = frameIndex;
                 renderLayers.RenderAll(graphicsDevice.CommandEncoder, layerContext);
                 layerContext.PopOpacity(graphicsDevice.GraphicsContext);
-                // frameIndex only grows here and returns to 0 only through the reset input.
+                // frameIndex only grows here and returns to 0 through the reset input or when the buffer is rebuilt.
                 frameIndex++;
             }
 
@@ -162,11 +164,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 frameBuffer.EndPass(ctx);
                
 
-                // The default camera was pushed as well but is not popped here, so the pushes and
-                // pops stay unbalanced when no camera is given.
+                // The camera pushed in the prepare step, given or default, is popped here.
+                layerContext.PopCamera(ctx);
                 if (camera != null)
                 {
-                    layerContext.PopCamera(ctx);
                     // The camera's aspect ratio is written back to the value stored after it was
                     // set.
                     if (restoreAspect) { camera.AspectRatio = aspect; }
