@@ -117,5 +117,17 @@ namespace SeldaVik.Tests
 				Assert.Equal(textureTransform, typeof(TextureCoordsLayer).GetField("textureTransform", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(layer));
 			}
 		}
+	
+		[Fact]
+		public void CombineScenesTakesColoursWithoutDepths()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var target = device.ResourceFactory.CreateRenderTarget(new Size2(4, 4), SharpDX.DXGI.Format.R8G8B8A8_UNorm))
+			using (var combine = new CombineScenes(device))
+			{
+				var colour = target.AcquireReadView();
+				Assert.NotNull(combine.Apply(colour, colour, null, null));
+			}
+		}
 	}
 }

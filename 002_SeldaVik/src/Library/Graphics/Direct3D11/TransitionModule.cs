@@ -151,8 +151,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			// command runs.
 			table.SetShaderResource(0, 0, input1.View.NativePointer);
 			table.SetShaderResource(0, 1, input2.View.NativePointer);
-			table.SetShaderResource(0, 2, depth1.View.NativePointer);
-			table.SetShaderResource(0, 3, depth2.View.NativePointer);
+			table.SetShaderResource(0, 2, depth1 != null ? depth1.View.NativePointer : IntPtr.Zero);
+			table.SetShaderResource(0, 3, depth2 != null ? depth2.View.NativePointer : IntPtr.Zero);
 
 			// Drawing is deferred, so the returned view holds the result only after the queue has
 			// run.
