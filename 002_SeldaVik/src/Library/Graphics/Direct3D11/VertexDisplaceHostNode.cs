@@ -69,8 +69,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         void Apply(GeometryModifierContext modifierContext) {
 
-            // When disabled, this returns before the parent modifiers run.
-            if (enabled==false) return;
+            // When disabled, only the parent modifiers run.
+            if (enabled==false) { parentModifiers.ApplyAll(modifierContext); return; }
 
             vertexHost.Apply(modifierContext);
 
