@@ -112,12 +112,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         /// </summary>
         public void Apply(GeometryModifierContext modifierContext)
         {
-            // When disabled, this returns before the parents run, so the whole upstream chain is
-            // skipped as well.
-            if (!modifierInstance.Enabled)
-                return;
-
-            modifierInstance.Host.BuildFaceWeight(modifierContext, index);
+            // When disabled, only this node's weights are skipped; the upstream chain still runs.
+            if (modifierInstance.Enabled)
+                modifierInstance.Host.BuildFaceWeight(modifierContext, index);
             modifierInstance.parentModifiers.ApplyAll(modifierContext);
         }
         
