@@ -62,6 +62,14 @@ namespace SeldaVik.Tests
 			Assert.True(Vector3.NearEqual(posed.Direction, direction, new Vector3(1e-4f)), direction + " vs " + posed.Direction);
 		}
 	
+		[Fact]
+		public void ControllableCameraResetsWithNoDefaultCamera()
+		{
+			var node = new ControllableCamera();
+			node.Controllable(null, false, new List<Action<Camera>> { c => c.Position = new Vector3(1, 2, 3) });
+			Assert.Equal(Vector3.Zero, node.Controllable(null, true, new List<Action<Camera>>()).Position);
+		}
+	
 		private class Strip : IGeometryBuilder
 		{
 			public void Construct(Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)

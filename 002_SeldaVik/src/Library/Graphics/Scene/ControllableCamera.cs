@@ -36,7 +36,7 @@ namespace SeldaVik.Library.Graphics.Scene
             // reset fires as a bang and rebuilds the camera from defaultCamera's properties.
             // Otherwise defaultCamera is not read.
             if(reset)
-                currentCamera = new Camera(defaultCamera.Properties, "Camera");
+                currentCamera = defaultCamera != null ? new Camera(defaultCamera.Properties, "Camera") : new Camera();
 
             // Controllers run in list order on the same camera; null entries are skipped.
             for (int i = 0; i < controllers.Count; i++ )
