@@ -21,10 +21,11 @@ namespace SeldaVik.Library.Input
         {
             set
             {
-                // Setting null unsubscribes; if no source was ever set this dereferences null.
+                // Setting null unsubscribes from the current source, if any.
                 if (value == null)
                 {
-                    source.Raised -= Raised;
+                    if (source != null)
+                        source.Raised -= Raised;
                     source = null;
                     return;
                 }
