@@ -71,10 +71,10 @@ namespace SeldaVik.Library.Maths
         [Operator(false)]
         public static SharpDX.BoundingBox Inflate(SharpDX.BoundingBox input, float amount)
         {
-            // Both corners are multiplied by the amount, which scales the box about the origin,
-            // not about its own centre; a box from (1,1,1) to (3,3,3) with amount 2 becomes
-            // (2,2,2) to (6,6,6). A negative amount swaps which corner is smaller.
-            return new SharpDX.BoundingBox((input.Minimum * amount), (input.Maximum * amount));
+            // Each face is moved outwards by the amount, so the box grows about its own centre;
+            // a box from (1,1,1) to (3,3,3) with amount 2 becomes (-1,-1,-1) to (5,5,5).
+            SharpDX.Vector3 offset = new SharpDX.Vector3(amount);
+            return new SharpDX.BoundingBox((input.Minimum - offset), (input.Maximum + offset));
         }
         
         [Metadata("flt.library.maths.boundingbox.containspoint", "Contains", "BoundingBox", SubCategory="Point", Author="Seldavik")]
