@@ -15,6 +15,7 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Library.Maths;
+using SeldaVik.Library.Strings;
 using SeldaVik.Library.Timeline;
 using SeldaVik.Player.Composition.Factories;
 using SeldaVik.Runtime;
@@ -92,6 +93,12 @@ namespace SeldaVik.Tests
 
 			Assert.Equal(new Vector3(1f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(1f, 0f, 0f), m));
 			Assert.Equal(new Vector3(3f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(2f, 0f, 0f), m));
+		}
+
+		[Fact]
+		public void TextWithCrLfLineEndsSplitsIntoItsLines()
+		{
+			Assert.Equal(new[] { "a", "b", "" }, StringArraysFunctions.SplitLines("a\r\nb\r\n"));
 		}
 
 		/// <summary>

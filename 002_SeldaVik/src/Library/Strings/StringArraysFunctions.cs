@@ -46,10 +46,9 @@ namespace SeldaVik.Library.Strings
 		[Operator]
 		public static string[] SplitLines(string input)
 		{
-			// Splitting on each of CR and LF separately turns a CRLF pair into an extra empty
-			// entry between lines.
+			// A CRLF pair is treated as one line break; a lone CR or LF also ends a line.
 			return input == null ? new string[]{} :
-				input.Split("\r\n".ToCharArray());
+				input.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
 		}
 
 		
@@ -62,7 +61,7 @@ namespace SeldaVik.Library.Strings
 		{
 			// Produces one single-character string per char, so a surrogate pair becomes two
 			// entries.
-			output.AssignFrom(input.ToCharArray().Select(c => new string(c, 1)).ToList());
+			output.AssignFrom((input ?? "").ToCharArray().Select(c => new string(c, 1)).ToList());
 		}
 		
 		[Metadata("flt.library.base.string.join",
