@@ -133,6 +133,23 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void ClipGroupWithNoTrackOfTheTypeGivesNoSlicesAndIsNotValid()
+		{
+			var clips = new ClipManagerBase();
+			var id = Guid.NewGuid();
+			var group = clips.Timeline.AddGroup(() => id, () => "group");
+			clips.AddTrack<int>(group, Guid.NewGuid, () => "track");
+			var time = new Spread<TimeSpan>();
+			time.SetScalar(TimeSpan.FromSeconds(1));
+			var output = new Spread<float>();
+
+			new ClipNodes(clips, new TimelineManagerBase(new FlareApplicationContext(new NullLogger()))).SampleClipGroup(id, time, PlayMode.Once, ref output, out var valid);
+
+			Assert.False(valid);
+			Assert.Equal(0, output.SliceCount);
+		}
+
+		[Fact]
 		public void ReadOnlyListConvertsToASpreadOfItsItemType()
 		{
 			var registry = new TypeConverterRegistry(new ITypeConverterFactory[] { new ReadonlyListToSpreadConverterFactory() }, new NullLogger());

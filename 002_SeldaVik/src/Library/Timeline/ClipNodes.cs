@@ -224,6 +224,12 @@ namespace SeldaVik.Library.Timeline
 						tempTrackSearch.Add(group.Tracks[i]);
 				}
 			}
+			if (tempTrackSearch.Count == 0)
+			{
+				valid = false;
+				output.SliceCount = 0;
+				return;
+			}
 			// Output length is the larger of the time count and track count; shorter inputs repeat
 			// by wrapping.
 			int count = SpreadUtilities.SpreadMax(time.SliceCount, tempTrackSearch.Count);
@@ -231,8 +237,7 @@ namespace SeldaVik.Library.Timeline
 			output.SliceCount = count;
 			for (int i = 0; i < count; i++)
 			{
-				// If no group or no track of type T was found, the track count is zero and this
-				// modulus throws once the time spread is non-empty.
+				// The empty check above keeps the track count nonzero for this modulus.
 				var eval = this.GetTrackEvaluator<T>(tempTrackSearch[i % tempTrackSearch.Count]);
 				output[i] = eval.GetValue((float)time[i].TotalSeconds, playMode);
 			}
