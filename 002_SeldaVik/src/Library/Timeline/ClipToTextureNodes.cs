@@ -120,14 +120,16 @@ namespace SeldaVik.Library.Timeline
                     currentTrack.KeyFramesChanged  -= Change2;
                 }
                 var track = this.clips.Timeline.FindTrackById(clipId);
-                // At least two keyframes are needed to span a time range. With fewer, no track is
-                // subscribed and null is returned.
-                if (track != null && track.RawKeyFrames.Count > 1){
-
-                    currentTrack = track;
+                // At least two keyframes are needed to span a time range. With fewer, the track is
+                // still subscribed and null is returned.
+                currentTrack = track;
+                if (track != null){
                     currentTrack.KeyFrameAdded += OnChange;
                     currentTrack.KeyFrameRemoved += OnChange;
                     currentTrack.KeyFramesChanged += Change2;
+                }
+                if (track != null && track.RawKeyFrames.Count > 1){
+
                     var evaluator = GetTrackEvaluator<TSource>(track);
                     if (evaluator != null){
                         // In ZeroToLast mode the range starts at 0.0 regardless of where the first
@@ -181,12 +183,13 @@ namespace SeldaVik.Library.Timeline
                     currentTrack.KeyFramesChanged  -= Change2;
                 }
                 var track = this.clips.Timeline.FindTrackById(clipId);
-                if (track != null && track.RawKeyFrames.Count > 1){
-
-                    currentTrack = track;
+                currentTrack = track;
+                if (track != null){
                     currentTrack.KeyFrameAdded += OnChange;
                     currentTrack.KeyFrameRemoved += OnChange;
                     currentTrack.KeyFramesChanged += Change2;
+                }
+                if (track != null && track.RawKeyFrames.Count > 1){
 
                     var evaluator = GetTrackEvaluator<T>(track);
                     if (evaluator != null){
@@ -238,6 +241,11 @@ namespace SeldaVik.Library.Timeline
             return GetClipTexture<Vector3, Vector4>(clipId, (v3) => new Vector4(v3, 1.0f), Format.R32G32B32A32_Float, mode, framesPerSecond);
         }
 
+        private float currentConstantValue;
+        private bool currentIsXConstant;
+        private bool currentIsYConstant;
+        private bool currentIsZConstant;
+
         [Metadata("flt.library.graphics.cliptotexturevaluetoVector3", "ClipToTexture", "ValueToVector3", SubCategory = "", Author="daldetro")]
         [Operator(false)]
         public Texture1dReadView GetClipTextureValueToVector3([Clip]Guid clipId, float constantValue, bool isXConstant, bool isYConstant, bool isZConstant, Mode mode = Mode.ZeroToLast, float framesPerSecond = 60.0f)
@@ -251,6 +259,14 @@ namespace SeldaVik.Library.Timeline
                 res.Z = isZConstant ? constantValue : f;
                 return res; 
             };
+
+            if (constantValue != currentConstantValue || isXConstant != currentIsXConstant || isYConstant != currentIsYConstant || isZConstant != currentIsZConstant){
+                reset = true;
+                currentConstantValue = constantValue;
+                currentIsXConstant = isXConstant;
+                currentIsYConstant = isYConstant;
+                currentIsZConstant = isZConstant;
+            }
 
             return GetClipTexture<float, Vector4>(clipId, toVector4, Format.R32G32B32A32_Float, mode, framesPerSecond);
         }
