@@ -44,16 +44,17 @@ namespace SeldaVik.Library.Timeline
         public TValue Apply(out bool valid, ITrack track, bool start, bool cancel, float speed = 1.0f)
         {
             // Switching tracks cancels any running dispatch and re-resolves the evaluator. If the
-            // new track's type does not match TValue, the previous evaluator is kept.
+            // new track's type does not match TValue, no evaluator is used.
             if (track != currentTrack){
                 currentTrack = track;
                 isdispatching = false;
+                currentTrackEvaluator = null;
                 if (currentTrack != null && typeof(TValue) == currentTrack.DataType){
                     currentTrackEvaluator = clips.GetEvaluatorOrNull<TValue>(track);
                     if (currentTrackEvaluator != null){                        
-                        // The playback end is the time of the last keyframe. Last() throws if the
+                        // The playback end is the time of the last keyframe, or 0 if the
                         // track has no keyframes.
-                        maxtracklength =  currentTrack.RawKeyFrames.Last().Time;
+                        maxtracklength =  currentTrack.RawKeyFrames.Any() ? currentTrack.RawKeyFrames.Last().Time : 0f;
                     }
                 }
             }
