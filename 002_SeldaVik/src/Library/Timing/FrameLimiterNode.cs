@@ -32,7 +32,7 @@ namespace SeldaVik.Library.Timing
 
         void Context_OnEndFrame( object sender , EventArgs e )
         {
-            if ( enabled == true ) {
+            if ( enabled == true && fps > 0.0f ) {
                 // Target frame time in ms, e.g. 60 fps gives about 16.67 ms; a frame already
                 // longer than this is not waited on.
                 float durationMs = ( 1.0f / fps ) * 1000.0f;
