@@ -18,7 +18,7 @@ namespace SeldaVik.Nodes.Automaton
     [RootPatchNode(Name = "Audio", Category = "Assets", SubCategory = "", SystemName = "flt.library.assets.audio", AlwaysRun = true)]
 	[ContentDropHandler("Asset Id", "Audio Asset", "E5375FB0-7EEB-43CD-862B-167DA22300E8")]
     [ComVisible(false)]
-    public class AudioAsset : IRootNodeInstance
+    public class AudioAsset : IRootNodeInstance, IDisposable
     {
         private readonly ISystemNotification systemNotification;
         private readonly ContentLoader contentLoader;
@@ -28,6 +28,7 @@ namespace SeldaVik.Nodes.Automaton
         private readonly TimelineManagerBase timeline;
         private IDataSource<AudioChannel> output;
         private AudioData audioData;
+        private IRootNodeContainer container;
 
         private bool playing;
         private float length;
@@ -93,6 +94,7 @@ namespace SeldaVik.Nodes.Automaton
 
             this.output = container.CreateDataSource<AudioChannel>("Output", 0);
 
+            this.container = container;
             container.Context.OnBeginFrame += Context_OnBeginFrame;
         }
 
@@ -126,7 +128,10 @@ namespace SeldaVik.Nodes.Automaton
         {
 			// Cleared first so no reader sees a channel whose data is about to be released.
 			if (this.output.Value != null)
+			{
+				AudioData.Bass.BASS_StreamFree(this.output.Value.Handle);
 				this.output.Value = null;
+			}
 
 			if (this.error != null)
 			{
@@ -168,6 +173,9 @@ namespace SeldaVik.Nodes.Automaton
 
         public void Dispose()
         {
+            this.timeline.Player.PlayStatusChanged -= Player_PlayStatusChanged;
+            if (this.container != null)
+                this.container.Context.OnBeginFrame -= Context_OnBeginFrame;
             if (this.output.Value != null)
                 AudioData.Bass.BASS_StreamFree(this.output.Value.Handle);
 			if (this.audioData != null)
