@@ -35,8 +35,8 @@ namespace SeldaVik.Nodes.Automaton.UI
 			control.Clicked += ControlClicked;
 			showname = Container.CreateParameter("Show Name", false);
 			showname.ValueChanged += showname_ValueChanged;
-			// The title may be absent; showname_ValueChanged still reads Container.Title.Value
-			// when only Show Name changes.
+			// The title may be absent; showname_ValueChanged reads Container.Title.Value
+			// only when it is present.
 			if (Container.Title != null)
 				Container.Title.ValueChanged += showname_ValueChanged;
 		}
@@ -44,7 +44,8 @@ namespace SeldaVik.Nodes.Automaton.UI
 		void showname_ValueChanged(object sender, EventArgs e)
 		{
 			control.ShowName = showname.Value;
-			control.Name = Container.Title.Value;
+			if (Container.Title != null)
+				control.Name = Container.Title.Value;
 		}
 
 		private void ControlClicked(object sender, EventArgs args)
