@@ -128,9 +128,11 @@ namespace SeldaVik.Nodes.Automaton.UI
 	       	if (automate.Value)
             	control.SelectedIndex = input.Value;
             outputpin.Value = control.SelectedIndex;
-            // Indexes colorViews by the selection, so it throws if no colour was built for that
-            // index.
-            outputColor.Value = colorViews[control.SelectedIndex].Color;
+            // Indexes colorViews by the selection; the colour output keeps its last value if no
+            // colour was built for that index.
+            int selected = control.SelectedIndex;
+            if (selected >= 0 && selected < colorViews.Count)
+                outputColor.Value = colorViews[selected].Color;
         }
 
         #region PostProperties
