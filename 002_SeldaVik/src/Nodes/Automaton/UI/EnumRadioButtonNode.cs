@@ -93,7 +93,14 @@ namespace SeldaVik.Nodes.Automaton.UI
 
         public override void Evaluate()
         {
-            // Outputs default(TEnum) until a selection change; the Input pin is never read.
+            // Outputs default(TEnum) until a selection change; when Automate is set, the Input pin drives selection and output.
+            if (automate.Value)
+            {
+                current = input.Value;
+                int index = Array.IndexOf(names, current.ToString());
+                if (index >= 0 && index != control.SelectedIndex)
+                    control.SelectedIndex = index;
+            }
             outputpin.Value = current;
         }
 
