@@ -22,8 +22,8 @@ namespace SeldaVik.Nodes.Automaton.UI
 
         public override void Evaluate()
         {
-            // Output is only rewritten while invalidate is set; otherwise it keeps its last value.
-            if (invalidate)
+            // Output is only rewritten while invalidate is set or the press state differs; otherwise it keeps its last value.
+            if (invalidate || output.Value != control.IsPressed)
             {
                 output.Value = control.IsPressed;
                 invalidate = false;
