@@ -39,7 +39,7 @@ namespace SeldaVik.Nodes.Automaton.UI
         void showname_ValueChanged(object sender, EventArgs e)
         {
             control.ShowName = showname.Value;
-            control.Name = Container.Title.Value;
+            if (Container.Title != null) control.Name = Container.Title.Value;
 
             // Each show-name or title change pushes an undo step that flips the toggle's value.
             undoStack.ExecuteUndoAction(control.Value, !control.Value, f => { control.Value = f; });
