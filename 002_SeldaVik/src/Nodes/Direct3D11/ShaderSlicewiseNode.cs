@@ -32,7 +32,7 @@ namespace SeldaVik.Nodes.Direct3D11
     [Generator("hlsl.functiontoslicewise")]
     [ShaderByteCodeType(ShaderByteCodeType.Library)]
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class ShaderSlicewiseNode : IRootNodeInstance, IBinarySerializable
+    public class ShaderSlicewiseNode : IRootNodeInstance, System.IDisposable, IBinarySerializable
     {
         #region Constructor
         readonly Direct3D11GraphicsDevice graphicsDevice;

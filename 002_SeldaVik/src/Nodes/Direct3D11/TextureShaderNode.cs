@@ -28,7 +28,7 @@ namespace SeldaVik.Nodes.Direct3D11
     [ShaderByteCodeType(ShaderByteCodeType.Effect)]
     [Content("Texture", ContentAttributeType.Texture)]
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class TextureShaderNode : IRootNodeInstance, IBinarySerializable
+    public class TextureShaderNode : IRootNodeInstance, System.IDisposable, IBinarySerializable
     {
         readonly Direct3D11GraphicsDevice graphicsDevice;
 

@@ -32,7 +32,7 @@ namespace SeldaVik.Nodes.Direct3D11
     [Generator("hlsl.functiontowhere")]
     [ShaderByteCodeType(ShaderByteCodeType.Library)]
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class WhereFunctionNode : IRootNodeInstance
+    public class WhereFunctionNode : IRootNodeInstance, System.IDisposable
     {
         #region Constructor
         readonly Direct3D11GraphicsDevice graphicsDevice;

@@ -38,7 +38,7 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
     /// Holds shader bytecode and rebuilds its render host from it. The host can only be built once
     /// both the bytecode and a container are known, whichever arrives first.
     /// </summary>
-    public class EffectBinaryHostNode : IRootNodeInstance, IBinarySerializable
+    public class EffectBinaryHostNode : IRootNodeInstance, IDisposable, IBinarySerializable
     {
 #pragma warning disable 0169
         readonly Direct3D11GraphicsDevice graphicsDevice;

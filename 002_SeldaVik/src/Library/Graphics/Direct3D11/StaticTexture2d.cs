@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 {
 	[ComVisible(false)]
 	[Graph.Interface.RootPatchNode(SystemName = "flt.library.assimp.statictexture2d", Name = "StaticTexture2d", Category = "Direct3D11", SubCategory = "", Author = "jdoe", Help = "")]
-	public partial class StaticTexture2d : IRootNodeInstance
+	public partial class StaticTexture2d : IRootNodeInstance, IDisposable
 	{
 		private readonly ISystemNotification systemNotification;
 		private readonly FileSystemProvider fileSystemProvider;

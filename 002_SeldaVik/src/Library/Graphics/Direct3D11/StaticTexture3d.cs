@@ -50,7 +50,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 	[Graph.Interface.RootPatchNode(SystemName = "flt.library.assimp.statictexture3d", Name = "StaticTexture3d", Category = "Direct3D11", SubCategory = "", Author = "jdoe", Help = "")]
 
-	public partial class StaticTexture3d : IRootNodeInstance
+	public partial class StaticTexture3d : IRootNodeInstance, System.IDisposable
 
 	{
 

@@ -23,7 +23,7 @@ namespace SeldaVik.Nodes.DX11.Effects
         Header = "CodeFile")]
     [Script("CSharp", "CSharpRootNodeScript.cs", "cs")]
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class CSharpNode : IRootNodeInstance
+    public class CSharpNode : IRootNodeInstance, IDisposable
     {
         IRootNodeContainer container;
 

@@ -15,7 +15,7 @@ namespace SeldaVik.Runtime.ShaderGraph.Nodes
     /// Root node for a deferred-shading material graph. The host is rebuilt whenever new bytecode
     /// arrives, but only once a container exists.
     /// </summary>
-    public class GBUfferShaderPatchNodeInstance : IRootNodeInstance, IBinarySerializable
+    public class GBUfferShaderPatchNodeInstance : IRootNodeInstance, System.IDisposable, IBinarySerializable
     {
         IRootNodeContainer container;
         Direct3D11GraphicsDevice graphicsDevice;

@@ -13,7 +13,7 @@ namespace SeldaVik.Runtime.ShaderGraph.Nodes
     /// Root node that rebuilds its graph host whenever new bytecode arrives; a host can exist only
     /// once both a container and bytecode are available.
     /// </summary>
-    public class GeometryVertexSourceNodeInstance : IRootNodeInstance, IBinarySerializable
+    public class GeometryVertexSourceNodeInstance : IRootNodeInstance, System.IDisposable, IBinarySerializable
     {
         private IRootNodeContainer container;
         private Direct3D11GraphicsDevice graphicsDevice;

@@ -15,7 +15,7 @@ namespace SeldaVik.Runtime.ShaderGraph.Nodes
     /// Root node that renders a shader graph into a texture. The host lifecycle is the same as in
     /// the material node.
     /// </summary>
-    public class TextureShaderPatchNodeInstance : IRootNodeInstance, IBinarySerializable
+    public class TextureShaderPatchNodeInstance : IRootNodeInstance, System.IDisposable, IBinarySerializable
     {
         IRootNodeContainer container;
         Direct3D11GraphicsDevice graphicsDevice;
