@@ -41,11 +41,14 @@ namespace SeldaVik.Nodes.Root.Generic
         }
 
         /// <summary>
-        /// Requires SetSubPinFactory to have run, since subPinFactory and input are set there.
+        /// Does nothing until SetSubPinFactory has run, since subPinFactory and input are set there.
         /// </summary>
         private void OrderChanged(object sender, EventArgs e)
         {
-            subPinFactory.SetOrder(input, order.Value);
+            if (subPinFactory != null)
+            {
+                subPinFactory.SetOrder(input, order.Value);
+            }
         }
         
         /// <summary>
@@ -73,7 +76,10 @@ namespace SeldaVik.Nodes.Root.Generic
 
         private void OnRename(object sender, EventArgs e)
         {
-            ((IPinInstance)input).Name = container.Title.Value;
+            if (input != null)
+            {
+                ((IPinInstance)input).Name = container.Title.Value;
+            }
         }
 
         #region Implementation of IDisposable

@@ -38,15 +38,21 @@ namespace SeldaVik.Nodes.Root.Generic
 
         private void OnRename(object sender, EventArgs e)
         {
-            ((IPinInstance)output).Name = container.Title.Value;
+            if (output != null)
+            {
+                ((IPinInstance)output).Name = container.Title.Value;
+            }
         }
 
         /// <summary>
-        /// Reorders the outer pin; needs the pin factory to be set first.
+        /// Reorders the outer pin; does nothing until the pin factory is set.
         /// </summary>
         private void OrderChanged(object sender, EventArgs e)
         {
-            subPinFactory.SetOrder(output, order.Value);
+            if (subPinFactory != null)
+            {
+                subPinFactory.SetOrder(output, order.Value);
+            }
         }
 
         public void Evaluate()
