@@ -19,7 +19,9 @@ namespace SeldaVik.Runtime.Converters
         public ITypeConverter CreateConverter(Type from, Type to)
         {
             // T is known only at runtime, so the generic converter is built through reflection.
-            Type converterType = typeof(ScalarToArrayConverter<>).MakeGenericType(from);
+            Type converterType = to == typeof(List<>).MakeGenericType(from)
+                ? typeof(ScalarToListConverter<>).MakeGenericType(from)
+                : typeof(ScalarToArrayConverter<>).MakeGenericType(from);
             return Activator.CreateInstance(converterType) as ITypeConverter;
         }
 
@@ -39,6 +41,18 @@ namespace SeldaVik.Runtime.Converters
             /// <summary>
             /// A message is set, but Warning stays false.
             /// </summary>
+            public bool Warning => false;
+
+            public string WarnMessage => "Converting from scalar to read only list";
+        }
+
+        private class ScalarToListConverter<T> : ITypeConverter
+        {
+            public object Convert(object from)
+            {
+                return new List<T> { (T)from };
+            }
+
             public bool Warning => false;
 
             public string WarnMessage => "Converting from scalar to read only list";
