@@ -34,8 +34,9 @@ namespace SeldaVik.Runtime.Converters.Spreads
                 {
                     buffTo[i] = new Color4(buffFrom[i*4],buffFrom[i*4+1],buffFrom[i*4+2],buffFrom[i*4+3]);
                 }
+                if (outputCount > 0)
                 {
-                    // With zero input floats, outputCount is 0 and this index is -1.
+                    // Skipped with zero input floats, where outputCount is 0.
                     var i = outputCount - 1;
                     // The last colour uses the spread indexer, which may be the only way to reach
                     // the missing components of a partial final group of four.
