@@ -161,11 +161,20 @@ namespace SeldaVik.Runtime.Graph
         }
 
 		/// <summary>
-		/// Has no visited check, so a cycle through normal sink pins would recurse without end, and
-		/// shared ancestors are walked once per path.
+		/// Tracks visited nodes, so cycles through normal sink pins end and shared ancestors are
+		/// walked only once.
 		/// </summary>
 		private static void RemoveParent(List<INode> result, INode node)
         {
+            RemoveParent(result, node, new HashSet<INode>());
+        }
+
+		private static void RemoveParent(List<INode> result, INode node, HashSet<INode> visited)
+        {
+            if (!visited.Add(node))
+            {
+                return;
+            }
             result.Remove(node);
 			foreach(var pin in node.Pins)
             {
@@ -173,7 +182,7 @@ namespace SeldaVik.Runtime.Graph
                 {
                     foreach(var p in pin.ConnectedPins)
                     {
-                        RemoveParent(result, p.ParentNode);
+                        RemoveParent(result, p.ParentNode, visited);
                     }
                 }
             }
