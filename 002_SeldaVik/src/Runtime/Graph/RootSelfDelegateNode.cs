@@ -65,11 +65,13 @@ namespace SeldaVik.Runtime.Graph
             // Requires a static method, because no instance expression is passed.
             var call = Expression.Call(function, args);
 
-            // The delegate type follows the return type. A void method cannot be converted to
-            // Func<void>, so MakeGenericType below would throw.
+            // The delegate type follows the return type. A void method is exposed as an Action,
+            // because it cannot be converted to Func<void>.
             var invoker = Expression.Lambda(call).Compile();
 
-            var funcType = typeof(System.Func<>).MakeGenericType(function.ReturnType);
+            var funcType = function.ReturnType == typeof(void)
+                ? typeof(System.Action)
+                : typeof(System.Func<>).MakeGenericType(function.ReturnType);
 
             // This builds and runs a one-off lambda that stores the invoker on the output's
             // RawValue. Its result is discarded.
