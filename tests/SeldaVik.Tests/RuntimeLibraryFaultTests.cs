@@ -22,6 +22,7 @@ using SeldaVik.Runtime;
 using SeldaVik.Runtime.ControlLayout;
 using SeldaVik.Runtime.Converters;
 using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime.Serialization;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Evaluators;
 using SeldaVik.UIKit;
@@ -158,6 +159,14 @@ namespace SeldaVik.Tests
 			Assert.False(registry.CanConvert(typeof(IReadOnlyList<int>), typeof(Spread<float>)));
 			var spread = (Spread<float>)registry.GetConverter(typeof(IReadOnlyList<float>), typeof(Spread<float>)).Convert(new[] { 1f, 2f });
 			Assert.Equal(new[] { 1f, 2f }, spread.ToArray());
+		}
+
+		[Fact]
+		public void FloatArrayParameterReadsBackWithAllItsValues()
+		{
+			var converter = new StringParameterConverter();
+
+			Assert.Equal(new[] { 1f, 2.5f }, (float[])converter.Deserialize(typeof(float[]), converter.Serialize(new[] { 1f, 2.5f })));
 		}
 
 		[Fact]

@@ -78,18 +78,20 @@ namespace SeldaVik.Runtime.Serialization
 
             var type = obj.GetType();
 
-            // Only the first item of a Spread or array is written. MoveNext's result is ignored,
-            // so an empty collection hits Current before the first element.
+            // Only the first item of a Spread, or of an array without a table entry, is written;
+            // an empty collection writes as an empty string.
             if (type.IsGenericType && typeof(Spread<>) == type.GetGenericTypeDefinition())
             {
                 var enumerator = ((System.Collections.IEnumerable)obj).GetEnumerator();
-                enumerator.MoveNext();
+                if (!enumerator.MoveNext())
+                    return string.Empty;
                 return Serialize(enumerator.Current);
             }
-            else if (type.IsArray)
+            else if (type.IsArray && !serializers.ContainsKey(type))
             {
                 var enumerator = ((System.Collections.IEnumerable)obj).GetEnumerator();
-                enumerator.MoveNext();
+                if (!enumerator.MoveNext())
+                    return string.Empty;
                 return Serialize(enumerator.Current);
             }
             else if (type.IsEnum)
@@ -116,8 +118,8 @@ namespace SeldaVik.Runtime.Serialization
 
         /// <summary>
         /// Mirrors Serialize: a Spread type is rebuilt as a one-item Spread from its element's
-        /// text. Arrays are not special-cased here and use the float[] and double[] table entries
-        /// directly.
+        /// text. Arrays without a table entry are rebuilt as one-item arrays; float[] and double[]
+        /// use their table entries directly.
         /// </summary>
         public object Deserialize(Type type, string data)
         {
@@ -127,6 +129,14 @@ namespace SeldaVik.Runtime.Serialization
                 var enumerableFunction = GetType().GetMethod("createScalar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).MakeGenericMethod(new Type[] { tempType });
                 var tempItem = Deserialize(tempType, data);
                 return enumerableFunction.Invoke(null, new object[] { tempItem });
+            }
+
+            if (type.IsArray && !serializers.ContainsKey(type))
+            {
+                var elementType = type.GetElementType();
+                var array = Array.CreateInstance(elementType, 1);
+                array.SetValue(Deserialize(elementType, data), 0);
+                return array;
             }
 
             if (type.IsEnum)
