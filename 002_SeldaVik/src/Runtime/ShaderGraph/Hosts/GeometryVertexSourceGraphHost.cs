@@ -45,6 +45,7 @@ namespace SeldaVik.Runtime.ShaderGraph.Hosts
             // positions from system values alone.
             if (forceNullInput.Value) {
                 graphicsContext.AttachNullLayout(geometry.Value.Topology);
+                shaderGraphData.Attach(graphicsContext);
                 var nullInputWorld = worldTransform.Value;
                 layerContext.SetWorldMatrix(graphicsContext, ref nullInputWorld);
                 geometry.Value.Draw(graphicsContext);
