@@ -83,14 +83,14 @@ namespace SeldaVik.UIKit
             this.rowCount = rowCount;
             this.columnCount = columnCount;
 
-            float xoffset = x, yoffset = y;
+            float xoffset = 0, yoffset = 0;
             int idxcount = 0;
             TElement lastchild = default(TElement);
 
             for (int r = 0; r < RowCount; r++)
             {
-                // Cells in the first build start at x 0 and at y, but rebuilt grids start at
-                // bounds.X and 0, so the two layouts differ when x or y is not 0.
+                // Cells start at x 0 and y 0 in grid-local coordinates, the same as in rebuilt
+                // grids.
                 xoffset = 0;
                 for (int c = 0; c < ColumnCount; c++)
                 {
@@ -130,7 +130,7 @@ namespace SeldaVik.UIKit
 
             for (int r = 0; r < RowCount; r++)
             {
-                xoffset = this.bounds.X;
+                xoffset = 0;
                 for (int c = 0; c < ColumnCount; c++)
                 {
                     var element = CreateControl(xoffset, yoffset, idxcount);
@@ -340,8 +340,8 @@ namespace SeldaVik.UIKit
                 get { return this.value; }
                 set
                 {
-                    // A null value throws here when TProperty is a reference type.
-                    if (!this.value.Equals(value))
+                    // Null values are compared safely when TProperty is a reference type.
+                    if (!EqualityComparer<TProperty>.Default.Equals(this.value, value))
                     {
                         this.value = value;
                         for (int i = 0; i < container.Children.Count; i++)
