@@ -123,7 +123,7 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
-		public void DisabledOrHiddenButtonIgnoresThePressButNotItsCommandKey()
+		public void DisabledOrHiddenButtonIgnoresThePressAndItsCommandKey()
 		{
 			var button = new PressButton("b", new RectangleF(0, 0, 20, 20), false);
 			var clicks = 0;
@@ -131,13 +131,16 @@ namespace SeldaVik.Tests
 
 			button.Enabled = false;
 			button.MouseDown(Press(5, 5));
+			button.KeyDown(new KeyStateEventArgs(InputKey.Return, ModifierKeys.None));
 			button.Enabled = true;
 			button.IsVisible = false;
 			button.MouseDown(Press(5, 5));
+			button.KeyDown(new KeyStateEventArgs(InputKey.Return, ModifierKeys.None));
 
 			Assert.Equal(0, clicks);
 			Assert.False(button.IsPressed);
 
+			button.IsVisible = true;
 			button.KeyDown(new KeyStateEventArgs(InputKey.Return, ModifierKeys.None));
 			Assert.Equal(1, clicks);
 

@@ -89,9 +89,10 @@ namespace SeldaVik.UIKit
 
         public override void KeyDown(KeyStateEventArgs args)
         {
-            // A null CommandKey turns off keyboard clicks. Unlike MouseDown, this path checks
-            // neither Enabled, IsVisible nor CommmandKeyEnabled.
-            if (CommandKey.HasValue && args.Key == CommandKey.Value)
+            // A null CommandKey turns off keyboard clicks. Like MouseDown, this path checks
+            // Enabled and IsVisible, and also consults CommmandKeyEnabled.
+            if (this.Enabled && this.IsVisible && CommandKey.HasValue && args.Key == CommandKey.Value
+                && (CommmandKeyEnabled == null || CommmandKeyEnabled()))
             {
                 OnClicked();
                 RaiseClickEvent();

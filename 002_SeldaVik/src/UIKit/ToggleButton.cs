@@ -195,7 +195,7 @@ namespace SeldaVik.UIKit
             // toggling.
             if (CommandKey != null
                 && CommmandKeyEnabled() &&
-                Enabled &&
+                Enabled && IsVisible &&
                 CommandKey.Value == args.Key
                 && args.Modifiers == 0)
             {
