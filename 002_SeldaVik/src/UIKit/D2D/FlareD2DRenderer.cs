@@ -443,6 +443,8 @@ namespace SeldaVik.UIKit.D2D
 			td2.Clear();
 
 			
+			var wasLayered = IsLayered;
+			IsLayered = false;
 			for (int i = 0; i < overlayTasks.Count; i++)
 			{
 				// Overlays run before the list is cleared, so an overlay that queues another
@@ -450,6 +452,7 @@ namespace SeldaVik.UIKit.D2D
 				overlayTasks[i](this);
 			}
 			overlayTasks.Clear();
+			IsLayered = wasLayered;
 			
 			// EndDraw on the target comes last so all deferred drawing still falls inside the
 			// BeginDraw and EndDraw pair.
