@@ -60,7 +60,6 @@ namespace SeldaVik.Core.Maths.Generators
         /// <param name="radius">The desired radius to use for the circle.</param>
         public static void GenerateXY(Vector3[] data, Vector3 center, float radius, float cycles, float phase)
         {
-            // Points use 0.5 * radius, so the circle's actual radius is half the value passed.
             int count       = data.Length;
             float angleStep = Convert.ToSingle((2.0 * Math.PI) * cycles / (count - 1.0));
             float angle     = Convert.ToSingle(phase * (2.0 * Math.PI));
@@ -69,8 +68,8 @@ namespace SeldaVik.Core.Maths.Generators
             {
                 Vector3 vertex;
 
-                vertex.X = Convert.ToSingle(0.5 * radius * Math.Cos(angle));
-                vertex.Y = Convert.ToSingle(0.5 * radius * Math.Sin(angle));
+                vertex.X = Convert.ToSingle(radius * Math.Cos(angle));
+                vertex.Y = Convert.ToSingle(radius * Math.Sin(angle));
                 vertex.Z = 0;
 
                 data[i] = vertex + center;
@@ -97,8 +96,8 @@ namespace SeldaVik.Core.Maths.Generators
             {
                 Vector3 vertex;
 
-                vertex.X = Convert.ToSingle(0.5 * radius * Math.Cos(angle));
-                vertex.Z = Convert.ToSingle(0.5 * radius * Math.Sin(angle));
+                vertex.X = Convert.ToSingle(radius * Math.Cos(angle));
+                vertex.Z = Convert.ToSingle(radius * Math.Sin(angle));
                 vertex.Y = 0;
 
                 data[i] = vertex + center;
