@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
@@ -68,31 +67,6 @@ namespace SeldaVik.Tests
 			var node = new ControllableCamera();
 			node.Controllable(null, false, new List<Action<Camera>> { c => c.Position = new Vector3(1, 2, 3) });
 			Assert.Equal(Vector3.Zero, node.Controllable(null, true, new List<Action<Camera>>()).Position);
-		}
-	
-		private class Strip : IGeometryBuilder
-		{
-			public void Construct(Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
-			{
-				for (int i = 0; i < 4; i++)
-				{
-					appendVertex(new Vector3(i % 2, i / 2, 0), Vector3.UnitZ, Vector2.Zero);
-				}
-				appendTriangle(new Int3(0, 1, 2));
-				appendTriangle(new Int3(1, 3, 2));
-			}
-		}
-	
-		[Fact]
-		public void SplinesWithNoIdenticalStartBeginAtDistinctVertices()
-		{
-			var normals = new Spread<Vector3>();
-			var points = new SplineVertexGenerator().Apply(new Strip(), ref normals, 4, 2, 0, preventIdenticalInitial: true);
-			Assert.Equal(8, points.SliceCount);
-			var starts = new HashSet<Vector3>();
-			for (int spline = 0; spline < 4; spline++)
-				starts.Add(points[spline * 2]);
-			Assert.Equal(4, starts.Count);
 		}
 	
 		[Fact]

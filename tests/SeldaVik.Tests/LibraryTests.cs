@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using SeldaVik.API;
 using SeldaVik.Core.Collections;
@@ -432,6 +433,18 @@ namespace SeldaVik.Tests
 				appendTriangle(new Int3(0, 1, 2));
 				appendTriangle(new Int3(1, 3, 2));
 			}
+		}
+
+		[Fact]
+		public void SplinesWithNoIdenticalStartBeginAtDistinctVertices()
+		{
+			var normals = new Spread<Vector3>();
+			var points = new SplineVertexGenerator().Apply(new Strip(), ref normals, 4, 2, 0, preventIdenticalInitial: true);
+			Assert.Equal(8, points.SliceCount);
+			var starts = new HashSet<Vector3>();
+			for (int spline = 0; spline < 4; spline++)
+				starts.Add(points[spline * 2]);
+			Assert.Equal(4, starts.Count);
 		}
 
 		[Fact]
