@@ -376,16 +376,20 @@ namespace SeldaVik.Tests
 			]
 		}";
 
-		[Fact]
-		public void PatchFromJsonBuildsNodesPinValuesAndLinksAndKeepsWhatItCannotResolve()
+		private static Project LoadedProject(IVersionRenamer versionRenamer, Notifications notifications)
 		{
 			var context = new FlareApplicationContext(new NullLogger());
 			var lister = new Lister(context);
 			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
-			var notifications = new Notifications();
-			var patch = project.MainGraph.RootPatch;
+			PatchDTO.LoadFromString(PatchJson).LoadPatch(project.MainGraph.RootPatch, project, lister, versionRenamer, new NullLogger(), notifications, new MemoryFileSystem(), null);
+			return project;
+		}
 
-			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, new NullVersionRenamer(), new NullLogger(), notifications, new MemoryFileSystem(), null);
+		[Fact]
+		public void PatchFromJsonBuildsNodesPinValuesAndLinksAndKeepsWhatItCannotResolve()
+		{
+			var notifications = new Notifications();
+			var patch = LoadedProject(new NullVersionRenamer(), notifications).MainGraph.RootPatch;
 			patch.Evaluate();
 
 			Assert.Equal(new[] { "mul", "add" }, patch.Nodes.Select(n => n.Metadata.SystemName));
@@ -400,12 +404,7 @@ namespace SeldaVik.Tests
 		[Fact]
 		public void PatchLoadsItsLinksWithoutAVersionRenamer()
 		{
-			var context = new FlareApplicationContext(new NullLogger());
-			var lister = new Lister(context);
-			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
-			var patch = project.MainGraph.RootPatch;
-
-			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, null, new NullLogger(), new Notifications(), new MemoryFileSystem(), null);
+			var patch = LoadedProject(null, new Notifications()).MainGraph.RootPatch;
 			patch.Evaluate();
 
 			Assert.Single(patch.Links);
@@ -415,12 +414,7 @@ namespace SeldaVik.Tests
 		[Fact]
 		public void BulkUpdateKeepsTheRequestedPinsBesideEventPins()
 		{
-			var context = new FlareApplicationContext(new NullLogger());
-			var lister = new Lister(context);
-			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
-			var patch = project.MainGraph.RootPatch;
-			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, new NullVersionRenamer(), new NullLogger(), new Notifications(), new MemoryFileSystem(), null);
-			var node = (Node)patch.Nodes[0];
+			var node = (Node)LoadedProject(new NullVersionRenamer(), new Notifications()).MainGraph.RootPatch.Nodes[0];
 			var pins = new RootPatchPinFactory();
 			pins.SetNode(node);
 			var sink = pins.CreateDataSink<float>(new PropertyMetadata("Value"));
@@ -455,13 +449,9 @@ namespace SeldaVik.Tests
 		[Fact]
 		public void TimelineFromJsonBindsTracksToTheLoadedPatch()
 		{
-			var context = new FlareApplicationContext(new NullLogger());
-			var lister = new Lister(context);
-			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
-			var patch = project.MainGraph.RootPatch;
-			PatchDTO.LoadFromString(PatchJson).LoadPatch(patch, project, lister, new NullVersionRenamer(), new NullLogger(), new Notifications(), new MemoryFileSystem(), null);
+			var project = LoadedProject(new NullVersionRenamer(), new Notifications());
 
-			TimelineLoader.Load(TimelineJson.Replace("ROOT", patch.Id.ToString()), project.Timeline, project, new NullLogger(), true, new NullVersionRenamer());
+			TimelineLoader.Load(TimelineJson.Replace("ROOT", project.MainGraph.RootPatch.Id.ToString()), project.Timeline, project, new NullLogger(), true, new NullVersionRenamer());
 
 			var track = Assert.Single(project.Timeline.Timeline.AllTracks);
 			Assert.Equal(2, track.RawKeyFrames.Count);
