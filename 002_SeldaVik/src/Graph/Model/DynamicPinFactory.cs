@@ -74,16 +74,16 @@ namespace SeldaVik.Graph.Model
         }
 
 
-        protected IPin FindPin(string name)
+        protected IPin FindPin(string name, PinDirection direction)
         {
             foreach (IPin pin in inputs)
             {
-                if (pin.Name == name)
+                if (pin.Name == name && pin.Direction == direction)
                     return pin;
             }
             foreach (IPin pin in outputs)
             {
-                if (pin.Name == name)
+                if (pin.Name == name && pin.Direction == direction)
                     return pin;
             }
             return null;
@@ -108,7 +108,7 @@ namespace SeldaVik.Graph.Model
         {
             if (bulkupdate)
             {
-                IPin p = inputs.Concat(outputs).FirstOrDefault(x => x.Name == name && x.Direction == direction);
+                IPin p = FindPin(name, direction);
                 if (p == null)
                     return default(T);
                 else if (p.RawInstance is T && p.Direction == direction)

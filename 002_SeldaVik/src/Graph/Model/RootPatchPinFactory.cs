@@ -359,18 +359,18 @@ namespace SeldaVik.Graph.Model
         }
 
         /// <summary>
-        /// Searches inputs before outputs, so an input wins when both lists hold the same name.
+        /// Searches inputs before outputs for the pin of that name and direction.
         /// </summary>
-        private IPin FindPin(string name)
+        private IPin FindPin(string name, PinDirection direction)
         {
             foreach (IPin pin in inputs)
             {
-                if (pin.Name == name)
+                if (pin.Name == name && pin.Direction == direction)
                     return pin;
             }
             foreach (IPin pin in outputs)
             {
-                if (pin.Name == name)
+                if (pin.Name == name && pin.Direction == direction)
                     return pin;
             }
             return null;
@@ -384,7 +384,7 @@ namespace SeldaVik.Graph.Model
             // pin.
             if (bulkupdate)
             {
-                IPin p = inputs.Concat(outputs).Cast<IPin>().FirstOrDefault(x => x.Name == name && x.Direction == direction);
+                IPin p = FindPin(name, direction);
                 if (p == null)
                     return default(T);
                 else if (p.RawInstance is T && p.Direction == direction)
