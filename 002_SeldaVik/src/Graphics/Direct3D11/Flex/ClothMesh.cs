@@ -54,9 +54,12 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
                     return;
                 // Shared edges are added only once, so an inner edge gives one stretch
                 // constraint.
-                AddUniqueEdge(edges, e0);
-                AddUniqueEdge(edges, e1);
-                AddUniqueEdge(edges, e2);
+                if (!edges.Contains(e0))
+                    edges.Add(e0);
+                if (!edges.Contains(e1))
+                    edges.Add(e1);
+                if (!edges.Contains(e2))
+                    edges.Add(e2);
                 triangles.Add(new Triangle(indices[i]));
             }
 
@@ -112,18 +115,6 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
 
         }
 
-
-        private static void AddUniqueEdge(List<Edge> edges, Edge e)
-        {
-            for (int j = 0; j < edges.Count; ++j)
-            {
-                var x = edges[j];
-                if ((x.vertices0 == e.vertices0 && x.vertices1 == e.vertices1) ||
-                    (x.vertices0 == e.vertices1 && x.vertices1 == e.vertices0))
-                    return;
-            }
-            edges.Add(e);
-        }
 
         /// <summary>
         /// Sums the signed triple products over all triangles, giving six times the enclosed volume
