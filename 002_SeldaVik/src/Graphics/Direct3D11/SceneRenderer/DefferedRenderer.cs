@@ -593,7 +593,6 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 ShadowmapRenderPass pass = shadowPass[i];
                 pass.Dispose();
             }
-            shadowPass.Clear();
         }
 
         public void DetachLights(Direct3D11GraphicsContext graphicsContext)
