@@ -62,14 +62,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Apply(GeometryModifierContext modifierContext) {
 
             // When disabled, the weight buffer is not read and only the parent modifiers run.
-            if (modifierInstance.Enabled == false) {
-                if (modifierInstance.parentModifiers != null) {
-                    foreach (var parentModifier in modifierInstance.parentModifiers) {
-                        if (parentModifier != null) parentModifier(modifierContext);
-                    }
-                }
-                return;
-            }
+            if (modifierInstance.Enabled == false) { modifierInstance.parentModifiers.ApplyAll(modifierContext); return; }
 
             modifierInstance.Apply(modifierContext);
 
