@@ -54,10 +54,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
         public void ApplyVertex(GeometryModifierContext modifierContext)
         {
             if (!Enabled)
-            {
-                parentModifiers.ApplyAll(modifierContext);
                 return;
-            }
 
             GpuGeometryDataStore geoData = modifierContext.geometryData;
             Direct3D11GraphicsContext graphicsContext = modifierContext.GraphicsContext;
@@ -89,10 +86,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
         public void ApplyFace(GeometryModifierContext modifierContext)
         {
             if (!Enabled)
-            {
-                parentModifiers.ApplyAll(modifierContext);
                 return;
-            }
 
             GpuGeometryDataStore geoData = modifierContext.geometryData;
             Direct3D11GraphicsContext graphicsContext = modifierContext.GraphicsContext;

@@ -50,7 +50,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
         public void Apply(GeometryModifierContext modifierContext)
         {
-            if (!Enabled) { parentModifiers.ApplyAll(modifierContext); return; }
+            if (!Enabled) return;
 
             GpuGeometryDataStore geoData = modifierContext.geometryData;
             Direct3D11GraphicsContext graphicsContext = modifierContext.GraphicsContext;

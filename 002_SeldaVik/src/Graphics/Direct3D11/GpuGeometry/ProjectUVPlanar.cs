@@ -49,12 +49,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
         public void Apply(GeometryModifierContext modifierContext)
         {
-            // When the modifier is disabled, the parent modifiers still run.
+            // When the modifier is disabled, the parent modifiers are skipped as well, because the
+            // traversal happens only at the end of this method.
             if (!Enabled)
-            {
-                parentModifiers.ApplyAll(modifierContext);
                 return;
-            }
 
             // nothing to project onto without texture coordinates
             if (!modifierContext.geometryData.Description.EnableTexCoord)

@@ -46,10 +46,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
         /// <param name="modifierContext">Context holding the geometry data and graphics context</param>
         public void Apply(GeometryModifierContext modifierContext)
         {
-            // The shader runs only when Enabled is set (else only the parents run), and then only
-            // when the geometry carries both a tangent frame and texture coordinates, since the
-            // tangent shader reads texcoords.
-            if (!Enabled) { parentModifiers.ApplyAll(modifierContext); return; }
+            // Apply does nothing unless Enabled is set, and then only when the geometry carries
+            // both a tangent frame and texture coordinates, since the tangent shader reads
+            // texcoords.
+            if (!Enabled) return;
             if (!modifierContext.geometryData.Description.EnableTangentFrame || !modifierContext.geometryData.Description.EnableTexCoord) return;
 
             var geomData = modifierContext.geometryData;
