@@ -95,12 +95,13 @@ namespace SeldaVik.UIKit
                     {
                         if (this.arrayView.Values.Children[i].CheckHit(args.Position))
                         {
+                            int previousIndex = this.SelectedIndex;
                             resultList.SelectInRange(i);
                             UpdateView();
                             Name = resultList.SelectedItem;
                             InteractionContext.Keyboard.ReleaseFocus();
                             InteractionContext.Mouse.ReleaseCapture();
-                            if (this.SelectedIndex != i)
+                            if (this.SelectedIndex != previousIndex)
                             {
                                 if (SelectionChanged != null)
                                     SelectionChanged(this, EventArgs.Empty);
