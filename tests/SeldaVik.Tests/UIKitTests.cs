@@ -14,6 +14,7 @@ namespace SeldaVik.Tests
 	{
 		public UIKitTests()
 		{
+			InteractionContext.TextProvider = new TextProvider(new SharpDX.DirectWrite.Factory());
 			InteractionContext.Mouse.ReleaseCapture();
 			InteractionContext.Keyboard.ReleaseFocus(false);
 			InteractionContext.Pointer.ReleaseAllCaptures();
@@ -221,6 +222,16 @@ namespace SeldaVik.Tests
 
 			Assert.True(ValueExpressionBuilder.TryGetValue("10.0^300 * 10", out value));
 			Assert.True(float.IsPositiveInfinity(value));
+		}
+
+		[Fact]
+		public void EnumEditorStepsWithItsArrowsWhenCreated()
+		{
+			var editor = new EnumEditor<DayOfWeek>(DayOfWeek.Monday);
+
+			editor.Children[2].MouseDown(Press(0, 0));
+
+			Assert.Equal(DayOfWeek.Tuesday, editor.Value);
 		}
 	}
 }

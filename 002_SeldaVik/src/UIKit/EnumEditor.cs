@@ -42,7 +42,7 @@ namespace SeldaVik.UIKit
         }
 
         public bool Cyclic;
-        bool enabled;
+        bool enabled = true;
 
         public bool Enabled
         {
