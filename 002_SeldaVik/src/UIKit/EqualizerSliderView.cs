@@ -39,8 +39,8 @@ namespace SeldaVik.UIKit {
 
 			//Calculate center
 			float heightHalf = bounds.Bottom - bounds.Top;
-			// Half of the full height, used directly as the y coordinate of the centre.
-			heightHalf = heightHalf / 2f;
+			// Half of the full height, offset by the top of the bounds to give the y coordinate of the centre.
+			heightHalf = bounds.Top + heightHalf / 2f;
 
 			// In both branches one edge lies on heightHalf and the other at heightHalf + Value *
 			// innerHeight / 2. Example: height 100, inner height 80 and Value 0.5 give edges at 50
@@ -66,7 +66,7 @@ namespace SeldaVik.UIKit {
 			if (DrawLineHelpers) {
 				//Calculate center
 				heightHalf = bounds.Bottom - bounds.Top;
-				heightHalf = heightHalf / 2f;
+				heightHalf = bounds.Top + heightHalf / 2f;
 
 				if (control.Value < 0) {
 					renderer.DrawLine(value.Left, value.Top, value.Right, value.Top, eCustomBrush.WidgetLine);
@@ -94,8 +94,8 @@ namespace SeldaVik.UIKit {
 				else
 				{
 					RectangleF point = RectangleF.Empty;
-					point.Top = value.Top + size;
-					point.Bottom = value.Top - size;
+					point.Top = value.Top - size;
+					point.Bottom = value.Top + size;
 					point.Left = value.Left + borderLinw;
 					point.Right = value.Right - borderLinw;
 					renderer.FillRectangle(point, eCustomBrush.WidgetControlPoint);

@@ -104,8 +104,8 @@ namespace SeldaVik.UIKit
                 else
                 {
                     RectangleF rr = RectangleF.Empty;
-                    rr.Top = valueRect.Top + externalHalfWidth;
-                    rr.Bottom = valueRect.Top - externalHalfWidth;
+                    rr.Top = valueRect.Top - externalHalfWidth;
+                    rr.Bottom = valueRect.Top + externalHalfWidth;
 
                     rr.Left = valueRect.Left + bw;
                     rr.Right = valueRect.Right - bw;

@@ -56,9 +56,8 @@ namespace SeldaVik.UIKit
 				else
 				{
 					SharpDX.RectangleF sliderRect = SharpDX.RectangleF.Empty;
-					sliderRect.Top = rect.Top + halfSliderWidth;
-					// Bottom is set above Top, so this handle rectangle has negative height.
-					sliderRect.Bottom = rect.Top - halfSliderWidth;
+					sliderRect.Top = rect.Top - halfSliderWidth;
+					sliderRect.Bottom = rect.Top + halfSliderWidth;
 					sliderRect.Left = rect.Left + borderWidth;
 					sliderRect.Right = rect.Right - borderWidth;
 					renderer.FillRectangle(sliderRect, eCustomBrush.WidgetControlPoint);
