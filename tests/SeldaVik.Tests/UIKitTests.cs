@@ -233,5 +233,22 @@ namespace SeldaVik.Tests
 
 			Assert.Equal(DayOfWeek.Tuesday, editor.Value);
 		}
+
+		[Fact]
+		public void ExpanderCollapsedInCodeOrByItsToggleStaysSo()
+		{
+			var content = new Empty(10, 10);
+			var expander = new Expander(Vector2.Zero, content);
+
+			expander.IsCollapsed = true;
+
+			Assert.False(expander.Toggle.Value);
+			Assert.DoesNotContain(content, expander.Children);
+
+			expander.Toggle.MouseDown(Press(5, 5));
+
+			Assert.False(expander.IsCollapsed);
+			Assert.Contains(content, expander.Children);
+		}
 	}
 }

@@ -43,8 +43,8 @@ namespace SeldaVik.UIKit
             get { return collapsed; }
             set
             {
-                // The check stops recursion: setting toggle.Value below can raise ToggleChanged
-                // again, which flips IsCollapsed back to the same value.
+                // The check stops recursion: setting toggle.Value below can raise ToggleChanged,
+                // which then sets IsCollapsed to the value it already has.
                 if (collapsed != value)
                 {
                     collapsed = value;
@@ -96,7 +96,7 @@ namespace SeldaVik.UIKit
 
         private void ToggleChanged(object source, ControlEventArgs<ToggleButton> args)
         {
-            IsCollapsed = !IsCollapsed;
+            IsCollapsed = !toggle.Value;
         }
     }
 }
