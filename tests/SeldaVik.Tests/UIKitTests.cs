@@ -250,5 +250,30 @@ namespace SeldaVik.Tests
 			Assert.False(expander.IsCollapsed);
 			Assert.Contains(content, expander.Children);
 		}
+
+		[Fact]
+		public void FileSelectDialogTakesAFileRelativeToTheProjectAndStepsToItsSibling()
+		{
+			var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			var dir = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "sub")).FullName;
+			System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "a.txt"), "");
+			System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "b.txt"), "");
+			try
+			{
+				var dialog = new FileSelectDialog { SetRelative = true, ProjectPath = root + System.IO.Path.DirectorySeparatorChar };
+				dialog.Path = System.IO.Path.Combine(dir, "a.txt");
+
+				Assert.Equal("a.txt", dialog.Label.Text);
+
+				dialog.Next();
+
+				Assert.Equal(System.IO.Path.Combine(dir, "b.txt"), dialog.Path);
+				Assert.Equal("b.txt", dialog.Label.Text);
+			}
+			finally
+			{
+				System.IO.Directory.Delete(root, true);
+			}
+		}
 	}
 }

@@ -31,6 +31,7 @@ namespace SeldaVik.UIKit
 			if(index == otherfiles.Length)
 				index = 0;
 			path = otherfiles[index];
+			this.Label.Text = System.IO.Path.GetFileName(path);
 			
 			if(ValueChanged != null)
 				ValueChanged(this, EventArgs.Empty);
@@ -43,6 +44,7 @@ namespace SeldaVik.UIKit
 			if(index < 0)
 				index = otherfiles.Length - 1;
 			path = otherfiles[index];
+			this.Label.Text = System.IO.Path.GetFileName(path);
 			
 			if(ValueChanged != null)
 				ValueChanged(this, EventArgs.Empty);
@@ -97,19 +99,19 @@ namespace SeldaVik.UIKit
 		{
 			s = !SetRelative? s : MakeRelativePath(ProjectPath, s);
 			
-			if(b && (!MustExist || (System.IO.File.Exists(s))))
+			if(b && (!MustExist || (System.IO.File.Exists(SetRelative? System.IO.Path.Combine(ProjectPath, s) : s))))
 			{
 				// The label shows only the file name, not its folder.
 				this.Label.Text = System.IO.Path.GetFileName(s);
 				this.path = s;
-				dir = path.Length > 0? System.IO.Path.GetDirectoryName(path) : "";
+				dir = path.Length > 0? System.IO.Path.GetDirectoryName(Path) : "";
 				otherfiles = dir.Length > 0? Directory.GetFiles(dir) : new string[0];
 				
 				// Index stays 0 when the path is not found in the folder listing.
 				index = 0;
 				for (int i = 0; i < otherfiles.Length; i ++)
 				{
-					if(otherfiles[i] == path)
+					if(otherfiles[i] == Path)
 					{
 						index = i;
 						break;
