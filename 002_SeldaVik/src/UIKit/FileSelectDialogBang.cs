@@ -94,18 +94,18 @@ namespace SeldaVik.UIKit
 		{
 			s = !SetRelative? s : MakeRelativePath(ProjectPath, s);
 			
-			if(b && (!MustExist || (System.IO.File.Exists(s))))
+			if(b && (!MustExist || (System.IO.File.Exists(SetRelative? System.IO.Path.Combine(ProjectPath, s) : s))))
 			{
 				this.path = s;
 				// An empty path gives no sibling files, so stepping does nothing.
-				dir = path.Length > 0? System.IO.Path.GetDirectoryName(path) : "";
+				dir = path.Length > 0? System.IO.Path.GetDirectoryName(Path) : "";
 				otherfiles = dir.Length > 0? Directory.GetFiles(dir) : new string[0];
 				
 				// Index stays 0 when the path is not found in the folder listing.
 				index = 0;
 				for (int i = 0; i < otherfiles.Length; i ++)
 				{
-					if(otherfiles[i] == path)
+					if(otherfiles[i] == Path)
 					{
 						index = i;
 						break;
