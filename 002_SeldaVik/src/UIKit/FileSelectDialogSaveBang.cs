@@ -96,11 +96,11 @@ namespace SeldaVik.UIKit
 		{
 			s = !SetRelative? s : MakeRelativePath(ProjectPath, s);
 			
-			if(b && (!MustExist || (System.IO.File.Exists(s))))
+			if(b && (!MustExist || (System.IO.File.Exists(SetRelative? System.IO.Path.Combine(ProjectPath, s) : s))))
 			{
 				this.path = s;
 				// An empty path gives an empty listing, so Next and Previous then do nothing.
-				dir = path.Length > 0? System.IO.Path.GetDirectoryName(path) : "";
+				dir = path.Length > 0? System.IO.Path.GetDirectoryName(Path) : "";
 				otherfiles = dir.Length > 0? Directory.GetFiles(dir) : new string[0];
 				
 				// Index stays 0 when the path is not among the listed files, for example a save
@@ -108,7 +108,7 @@ namespace SeldaVik.UIKit
 				index = 0;
 				for (int i = 0; i < otherfiles.Length; i ++)
 				{
-					if(otherfiles[i] == path)
+					if(otherfiles[i] == Path)
 					{
 						index = i;
 						break;
