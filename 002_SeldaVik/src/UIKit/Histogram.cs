@@ -127,8 +127,8 @@ namespace SeldaVik.UIKit
                 if(DrawReference)
                 {
                     // Output range is reversed (Height to 0), so larger values sit higher; the
-                    // result is relative to b, not offset by b.Top.
-                    var y = ValueMap.MapClamp(ReferenceValueFunc(Data), min, max, b.Height, 0);
+                    // result is offset by b.Top to line up with the bars.
+                    var y = b.Top + ValueMap.MapClamp(ReferenceValueFunc(Data), min, max, b.Height, 0);
 
                     renderer.DrawLine(new Vector2(b.Left, y), new Vector2(b.Right, y), ReferenceColor, ReferenceLineWith);
                 }
