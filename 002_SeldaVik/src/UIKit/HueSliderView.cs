@@ -78,9 +78,9 @@ namespace SeldaVik.UIKit
 			}
 			else
 			{
-				// The vertical brush scales by the inner height but still on the X axis, and is
-				// moved by the outer top.
-				verticalBrush.Transform = (Matrix3x2.Scaling(innerBounds.Height / 360f, 1f) * Matrix3x2.Translation(0f, bounds.Y));
+				// The vertical brush scales the strip to the inner height on the Y axis, starting
+				// at the inner top edge.
+				verticalBrush.Transform = (Matrix3x2.Scaling(1f, innerBounds.Height / 360f) * Matrix3x2.Translation(0f, innerBounds.Y));
 				flareD2DRenderer.Target.FillRectangle(innerBounds, verticalBrush);
 			}
 			if (ClipToBounds)
