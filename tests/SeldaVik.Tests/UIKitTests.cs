@@ -225,6 +225,24 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void KeyedTextChoiceReopenedOnAShorterValueTakesTyping()
+		{
+			var choice = new KeyedTextChoice("", Vector2.Zero, "");
+			choice.ChoicesSelector = () => new[] { Tuple.Create("a", "Alpha"), Tuple.Create("b", "B") };
+			choice.SelectedKey = "a";
+			choice.MouseDown(Press(5, 5));
+			choice.PreviewKeyDown(new KeyStateEventArgs(InputKey.Escape, ModifierKeys.None));
+			choice.SelectedKey = "b";
+
+			choice.ShowAll();
+			choice.KeyDown(new KeyStateEventArgs(InputKey.Back, ModifierKeys.None));
+			choice.KeyPress(new KeyPressStateEventArgs('a'));
+			choice.KeyDown(new KeyStateEventArgs(InputKey.Return, ModifierKeys.None));
+
+			Assert.Equal("a", choice.SelectedKey);
+		}
+
+		[Fact]
 		public void EnumEditorStepsWithItsArrowsWhenCreated()
 		{
 			var editor = new EnumEditor<DayOfWeek>(DayOfWeek.Monday);

@@ -146,6 +146,7 @@ namespace SeldaVik.UIKit {
         public void ShowAll() {
             InteractionContext.Keyboard.Focus(this);
             currentSearch = selectedValue;
+            SetCursor();
             hover = true;
             var e = selectorFunc();
             candidates.Clear();
