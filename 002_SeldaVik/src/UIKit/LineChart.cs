@@ -123,9 +123,8 @@ namespace SeldaVik.UIKit
                 // Draw refrence 
                 if (DrawReference)
                 {
-                    // The reference line maps from Height down to 0, without adding
-                    // drawingRect.Top, unlike the samples, which map between Bottom and Top.
-                    var ry = ValueMap.MapClamp(ReferenceValueFunc(Data), minValue, maxValue, drawingRect.Height, 0);
+                    // The reference line maps between Bottom and Top, like the samples.
+                    var ry = ValueMap.MapClamp(ReferenceValueFunc(Data), minValue, maxValue, drawingRect.Top + drawingRect.Height, drawingRect.Top);
                     renderer.DrawLine(new Vector2(drawingRect.Left, ry), new Vector2(drawingRect.Right, ry), ReferenceColor, ReferenceLineWith);
                 }
                 
