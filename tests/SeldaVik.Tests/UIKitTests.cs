@@ -293,5 +293,12 @@ namespace SeldaVik.Tests
 				System.IO.Directory.Delete(root, true);
 			}
 		}
+
+		[Fact]
+		public void NumericUpDownStartsAtItsDefaultWithinItsRange()
+		{
+			Assert.Equal(5, new NumericUpDown("", Vector2.Zero, 5).Value);
+			Assert.Equal(10, new NumericUpDown("", Vector2.Zero, 20).Value);
+		}
 	}
 }

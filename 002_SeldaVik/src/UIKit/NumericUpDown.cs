@@ -27,13 +27,13 @@ namespace SeldaVik.UIKit
 			base.Name = name;
 			// Min and max are set before the children exist, so clamping goes through SetValue,
 			// which tolerates a null label.
+			this.Value = defaultvalue;
 			this.Step = step;
 			this.MinValue = min;
 			this.MaxValue = max;
 			this.down = new BangButton("-");
-			// The label shows defaultvalue, but Value itself is never set from it and starts at 0
-			// unless min or max clamps it.
-			this.lblvalue = new Label("", new RectangleF(0f, 0f, 40f, 20f), defaultvalue.ToString());
+			// The label shows Value, which starts at defaultvalue unless min or max clamps it.
+			this.lblvalue = new Label("", new RectangleF(0f, 0f, 40f, 20f), this.Value.ToString());
 			this.up = new BangButton("+");
 			this.down.ShowName = true;
 			this.up.ShowName = true;
