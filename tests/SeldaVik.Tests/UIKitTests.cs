@@ -300,5 +300,13 @@ namespace SeldaVik.Tests
 			Assert.Equal(5, new NumericUpDown("", Vector2.Zero, 5).Value);
 			Assert.Equal(10, new NumericUpDown("", Vector2.Zero, 20).Value);
 		}
+
+		[Fact]
+		public void RGBASliderStartsAtItsDefaultColor()
+		{
+			var color = new Color4(0.25f, 0.5f, 0.75f, 1f);
+
+			Assert.Equal(color, new RGBASlider(color).Color);
+		}
 	}
 }

@@ -80,6 +80,8 @@ namespace SeldaVik.UIKit
 
             Name = "";
 
+            color = defaultvalue;
+
             // Each slider is tinted by its channel; alpha uses white.
             sRed = new ColorLevelSlider((Color4)SharpDX.Color.Red, defaultvalue.Red);
             sGreen = new ColorLevelSlider((Color4)SharpDX.Color.Green, defaultvalue.Green);
@@ -93,6 +95,7 @@ namespace SeldaVik.UIKit
             sBlue.ValueChanged += SliderChanged;
             sAlpha.ValueChanged += SliderChanged;
 
+            sliders = new StackPanel<ColorLevelSlider>(Vector2.Zero, Orientation.Vertical);
             sliders.Orientation = Orientation.Vertical;
             sliders.Spacing = 2;
 
@@ -103,6 +106,7 @@ namespace SeldaVik.UIKit
 
             colorDialog.DialogOk += Tcol_DialogOk;
 
+            rightPanel = new StackPanel(Vector2.Zero, Orientation.Vertical);
             rightPanel.Orientation = Orientation.Vertical;
             rightPanel.AddChildren(sep, colorDialog);
 
