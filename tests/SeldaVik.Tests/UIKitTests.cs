@@ -243,6 +243,27 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void RadioButtonKeepsItsSelectionShownWhenTheCountChanges()
+		{
+			var radio = new RadioButton("", 0, 0, 3);
+			var changes = 0;
+			radio.SelectedIndex = 2;
+			radio.ValueChanged += (s, e) => changes++;
+
+			radio.ElementCount = 4;
+
+			Assert.Equal(2, radio.SelectedIndex);
+			Assert.True(radio.Children[2].Value);
+			Assert.False(radio.Children[0].Value);
+
+			radio.ElementCount = 2;
+
+			Assert.Equal(0, radio.SelectedIndex);
+			Assert.True(radio.Children[0].Value);
+			Assert.Equal(1, changes);
+		}
+
+		[Fact]
 		public void EnumEditorStepsWithItsArrowsWhenCreated()
 		{
 			var editor = new EnumEditor<DayOfWeek>(DayOfWeek.Monday);

@@ -82,6 +82,8 @@ namespace SeldaVik.UIKit
                     this.SetRowColumn(value, 1);
                     RaiseBoundsChanged();
                 }
+                if (selectedIndex >= children.Count) SelectedIndex = 0;
+                this.SetButtons(selectedIndex);
             }
         }
         public int SelectedIndex
