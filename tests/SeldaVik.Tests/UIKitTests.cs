@@ -264,6 +264,19 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void RadioButtonGridRecordsAClickBeforeAnyElementCountIsSet()
+		{
+			var grid = new RadioButtonGrid("", 0, 0, 3);
+
+			Assert.Equal(0, grid.SelectedIndex(0));
+
+			grid.MouseDown(Press(45, 5));
+
+			Assert.Equal(2, grid.SelectedIndex(0));
+			Assert.False(grid.Children[0].Value);
+		}
+
+		[Fact]
 		public void EnumEditorStepsWithItsArrowsWhenCreated()
 		{
 			var editor = new EnumEditor<DayOfWeek>(DayOfWeek.Monday);

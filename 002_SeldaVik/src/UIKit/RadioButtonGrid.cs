@@ -63,6 +63,7 @@ namespace SeldaVik.UIKit
         public RadioButtonGrid(string name, int x, int y, int county, int controlWidth = 20)
             : base(name, x, y, 1, county)
         {
+            this.selectedIndices = new int[RowCount];
             this.controlWidth = controlWidth;
         }
 
