@@ -55,9 +55,10 @@ namespace SeldaVik.UIKit.Renderer.D2D
 					}
 					sink.EndFigure(p.IsClosed ? FigureEnd.Closed : FigureEnd.Open);
 				}
+				sink.Close();
 			}
 			
-			// The sink is closed by its using block before the geometry is wrapped; the caller
+			// The sink is closed before the geometry is wrapped; the caller
 			// owns the result and gives it back through Release.
 			return new Direct2dCachedGeometry(g);
 		}
