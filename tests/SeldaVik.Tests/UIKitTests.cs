@@ -225,6 +225,37 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void ListClickRaisesSelectionChangedOnlyWhenTheItemChanges()
+		{
+			var dropDown = new DropDown("", Vector2.Zero, 2);
+			var overlay = new ResultViewOverlay<string>(2);
+			dropDown.Data = new[] { "a", "b", "c" };
+			overlay.Data = new[] { "a", "b", "c" };
+			var dropDownChanges = 0;
+			var overlayChanges = 0;
+			dropDown.SelectionChanged += (s, e) => dropDownChanges++;
+			overlay.SelectionChanged += (s, e) => overlayChanges++;
+
+			dropDown.MouseDown(Press(5, 5));
+			dropDown.MouseDown(Press(5, 25));
+			overlay.MouseDown(Press(5, 25));
+
+			Assert.Equal(1, dropDown.SelectedIndex);
+			Assert.Equal(1, dropDownChanges);
+			Assert.Equal(1, overlayChanges);
+
+			dropDown.MouseDown(Press(5, 5));
+			dropDown.MouseWheel(new MouseWheelStateEventArgs(Vector2.Zero, -1));
+			dropDown.MouseDown(Press(5, 5));
+			overlay.Scroll(1);
+			overlay.MouseDown(Press(5, 5));
+
+			Assert.Equal(1, dropDown.SelectedIndex);
+			Assert.Equal(1, dropDownChanges);
+			Assert.Equal(1, overlayChanges);
+		}
+
+		[Fact]
 		public void KeyedTextChoiceReopenedOnAShorterValueTakesTyping()
 		{
 			var choice = new KeyedTextChoice("", Vector2.Zero, "");

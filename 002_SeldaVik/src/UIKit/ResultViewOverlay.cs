@@ -80,6 +80,7 @@ namespace SeldaVik.UIKit {
                 {
                     if (arrayView.Values.Children[i].CheckHit(localArgs.Position))
                     {
+                        var previousIndex = SelectedIndex;
                         resultList.SelectInRange(i);
                         // A single click only moves the highlight; a double click also gives up
                         // focus and capture, which closes the list.
@@ -91,9 +92,9 @@ namespace SeldaVik.UIKit {
                             InteractionContext.Mouse.ReleaseCapture();
                         }
 
-                        // SelectedIndex includes the scroll offset, while i is a visible row, so
-                        // these differ once the list is scrolled.
-                        if (SelectedIndex != i && SelectionChanged != null)
+                        // SelectedIndex includes the scroll offset, so it is compared with the
+                        // data index held before the click rather than with the visible row i.
+                        if (SelectedIndex != previousIndex && SelectionChanged != null)
                             SelectionChanged(this, EventArgs.Empty);   //select only
 
                         return;
