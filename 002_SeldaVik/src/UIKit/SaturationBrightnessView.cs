@@ -77,8 +77,9 @@ namespace SeldaVik.UIKit
 				RadiusX = control.CursorRadius,
 				RadiusY = control.CursorRadius
 			};
-			// The brush is scaled to the control size and then moved by (-100, -100).
-			brush.Transform = (Matrix3x2.Scaling(bounds.Width, bounds.Height) * Matrix3x2.Translation(-100f, -100f));
+			// The brush is scaled to the control size and moved so the centres of the 2 by 2
+			// bitmap's pixels land on the control's edges.
+			brush.Transform = (Matrix3x2.Scaling(bounds.Width, bounds.Height) * Matrix3x2.Translation(bounds.X - bounds.Width / 2f, bounds.Y - bounds.Height / 2f));
 			flareD2DRenderer.Target.FillRectangle(bounds, brush);
 			// The ring is white when Value.Y is below 0.6 and black otherwise, so it stays visible
 			// against the field.
