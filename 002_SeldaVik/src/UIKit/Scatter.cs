@@ -99,10 +99,9 @@ namespace SeldaVik.UIKit
                 // Draw axis
                 if (DrawAxis)
                 {
-                    // Axis positions are offsets from 0 and are not shifted by drawingRect.Left or
-                    // Top, unlike the dots, which are mapped into drawingRect itself.
-                    var axisX = ValueMap.MapClamp(0, minValue.X, maxValue.X, 0, drawingRect.Width);
-                    var axisY = ValueMap.MapClamp(0, minValue.Y, maxValue.Y, 0, drawingRect.Height);
+                    // Axis positions are mapped into drawingRect with Y flipped, like the dots.
+                    var axisX = drawingRect.Left + ValueMap.MapClamp(0, minValue.X, maxValue.X, 0, drawingRect.Width);
+                    var axisY = drawingRect.Bottom - ValueMap.MapClamp(0, minValue.Y, maxValue.Y, 0, drawingRect.Height);
                     renderer.DrawLine(new Vector2(drawingRect.Left, axisY), new Vector2(drawingRect.Right, axisY), AxisColor, AxisWidth);
                     renderer.DrawLine(new Vector2(axisX, drawingRect.Top), new Vector2(axisX, drawingRect.Bottom), AxisColor, AxisWidth);
                 }
@@ -137,8 +136,8 @@ namespace SeldaVik.UIKit
                     var minValue = MinValue;
                     var maxValue = MaxValue;
                     
-                    var axisX = ValueMap.MapClamp(0, minValue.X, maxValue.X, 0, drawingRect.Width);
-                    var axisY = ValueMap.MapClamp(0, minValue.Y, maxValue.Y, 0, drawingRect.Height);
+                    var axisX = drawingRect.Left + ValueMap.MapClamp(0, minValue.X, maxValue.X, 0, drawingRect.Width);
+                    var axisY = drawingRect.Bottom - ValueMap.MapClamp(0, minValue.Y, maxValue.Y, 0, drawingRect.Height);
                     renderer.DrawLine(new Vector2(drawingRect.Left, axisY), new Vector2(drawingRect.Right, axisY), AxisColor, AxisWidth);
                     renderer.DrawLine(new Vector2(axisX, drawingRect.Top), new Vector2(axisX, drawingRect.Bottom), AxisColor, AxisWidth);
                 }
