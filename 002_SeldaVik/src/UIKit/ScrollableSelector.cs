@@ -28,6 +28,7 @@ namespace SeldaVik.UIKit {
         }
 
         public ScrollableSelector(string name, int x, int y, int county = 4, int controlWidth = 120) {
+            this.Name = name;
             this.Selected = 0;
             elementcount = county;
 
