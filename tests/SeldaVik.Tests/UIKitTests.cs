@@ -308,6 +308,19 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void DirectModeSliderRisesAsThePointerMovesRight()
+		{
+			var slider = new SliderBase("s", new RectangleF(0, 0, 100, 20), 0);
+			slider.Range.MinValue = -1;
+			slider.DirectMode = true;
+
+			slider.MouseDown(Press(10, 5));
+			slider.MouseMove(Press(85, 5));
+
+			Assert.Equal(0.5f, slider.Value, 4);
+		}
+
+		[Fact]
 		public void EnumEditorStepsWithItsArrowsWhenCreated()
 		{
 			var editor = new EnumEditor<DayOfWeek>(DayOfWeek.Monday);

@@ -227,7 +227,7 @@ namespace SeldaVik.UIKit
                     }
                     else
                     {
-                        Value = ValueMap.MapClamp(offset.X, 0, Bounds.Width, 1, -1);
+                        Value = ValueMap.MapClamp(offset.X, 0, Bounds.Width, -1, 1);
                     }
 
 
