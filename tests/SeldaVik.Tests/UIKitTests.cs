@@ -308,6 +308,21 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void EmptiedStackPanelHasZeroSizeInBothOrientations()
+		{
+			var panel = new StackPanel(new Vector2(5, 7));
+			var a = new Empty(10, 30);
+			panel.AddChild(a);
+			panel.RemoveChild(a);
+
+			Assert.Equal(new RectangleF(5, 7, 0, 0), panel.Bounds);
+
+			panel.Orientation = Orientation.Vertical;
+
+			Assert.Equal(new RectangleF(5, 7, 0, 0), panel.Bounds);
+		}
+
+		[Fact]
 		public void DirectModeSliderRisesAsThePointerMovesRight()
 		{
 			var slider = new SliderBase("s", new RectangleF(0, 0, 100, 20), 0);

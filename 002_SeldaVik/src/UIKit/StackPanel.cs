@@ -148,9 +148,9 @@ namespace SeldaVik.UIKit
             if (orientation == Orientation.Horizontal)
             {
                 var offsetX = 0.0f;
-                // With no children the height stays float.MinValue, so an empty panel gets that as
+                // With no children the height stays zero, so an empty panel gets that as
                 // its height.
-                var maxHeight = float.MinValue;
+                var maxHeight = 0.0f;
                 
                 for (var i = 0; i < Children.Count; ++i)
                 {
@@ -174,7 +174,7 @@ namespace SeldaVik.UIKit
             else
             {
                 var offsetY = 0.0f;
-                var maxWidth = float.MinValue;
+                var maxWidth = 0.0f;
                 
                 for (var i = 0; i < Children.Count; ++i)
                 {
