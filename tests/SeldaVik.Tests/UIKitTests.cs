@@ -401,5 +401,26 @@ namespace SeldaVik.Tests
 
 			Assert.Equal(color, new RGBASlider(color).Color);
 		}
+
+		[Fact]
+		public void SwapchainBitmapCoversTheClientAreaAndResizeAfterDisposeIsIgnored()
+		{
+			using (var device = new SharpDX.Direct3D11.Device(SharpDX.Direct3D.DriverType.Hardware, SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport))
+			using (var dxgiDevice = device.QueryInterface<SharpDX.DXGI.Device>())
+			using (var d2d = new SeldaVik.Graphics.Direct2D.Direct2DRenderContext(dxgiDevice))
+			using (var factory = new SharpDX.DXGI.Factory1())
+			using (var control = new System.Windows.Forms.Control { ClientSize = new System.Drawing.Size(64, 32) })
+			{
+				var target = new SwapchainRenderTarget(factory, device, control, d2d.DeviceContext, false);
+				Assert.Equal(new Size2F(64, 32), target.SurfaceBitmap.Size);
+				target.Dispose();
+				Exception thrown = null;
+				System.Threading.ThreadExceptionEventHandler onThrown = (s, e) => thrown = e.Exception;
+				System.Windows.Forms.Application.ThreadException += onThrown;
+				control.ClientSize = new System.Drawing.Size(80, 40);
+				System.Windows.Forms.Application.ThreadException -= onThrown;
+				Assert.Null(thrown);
+			}
+		}
 	}
 }

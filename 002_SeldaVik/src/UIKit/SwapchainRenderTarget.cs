@@ -86,8 +86,7 @@ namespace SeldaVik.UIKit
             CreateSwapchain(flipSequential);
             CreateViews();
 
-            // The handler is never removed, so the control holds this instance until the control
-            // itself is freed.
+            // The handler is removed in Dispose, so the control stops holding this instance then.
             this.control.Resize += ControlResized;
         }
 
@@ -133,6 +132,7 @@ namespace SeldaVik.UIKit
             // The null check makes calling Dispose again do nothing.
             if (swapchain != null)
             {
+                this.control.Resize -= ControlResized;
                 DisposeViews();
                 swapchain.Dispose();
                 swapchain = null;
@@ -189,8 +189,8 @@ namespace SeldaVik.UIKit
             {
                 BitmapOptions = BitmapOptions.Target | BitmapOptions.CannotDraw,
                 PixelFormat = new SharpDX.Direct2D1.PixelFormat(Format.B8G8R8A8_UNorm, SharpDX.Direct2D1.AlphaMode.Ignore),
-                DpiX = 192,
-                DpiY = 192,
+                DpiX = 96,
+                DpiY = 96,
             };
 
             this.swapchainBitmap = new Bitmap1(this.deviceContext, this.swapchainSurface, swapchainBitmapProperties);
