@@ -308,6 +308,21 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void TextBoxEscapeAfterReturnKeepsTheCommittedText()
+		{
+			var box = new TextBox("", 0, 0, "a", eTextMask.Any);
+			box.KeepFocusOnEnter = true;
+			box.Focus();
+
+			box.KeyPress(new KeyPressStateEventArgs('b'));
+			box.KeyDown(new KeyStateEventArgs(InputKey.Return, ModifierKeys.None));
+			box.KeyPress(new KeyPressStateEventArgs('c'));
+			box.KeyDown(new KeyStateEventArgs(InputKey.Escape, ModifierKeys.None));
+
+			Assert.Equal("ba", box.Text);
+		}
+
+		[Fact]
 		public void EmptiedStackPanelHasZeroSizeInBothOrientations()
 		{
 			var panel = new StackPanel(new Vector2(5, 7));

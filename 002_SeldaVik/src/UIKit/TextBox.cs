@@ -446,6 +446,7 @@ namespace SeldaVik.UIKit
                 }
                 else if (!IsMultiline)
                 {
+                    this.originalText = this.Text;
                     if (KeepFocusOnEnter == false)
                     {
                         InteractionContext.Keyboard.ReleaseFocus(true);
@@ -724,13 +725,12 @@ namespace SeldaVik.UIKit
 
         private string GetCurrentLineIndent()
         {
-            var metrix = this.textLayout.GetLineMetrics();
-            var index = this.GetCurrentLineIndex();
-            int currentLineIndex = index.Item1;
-            int currentLineOffset = index.Item2;
-            // Line breaks are split here by \r\n, \n or \r, while the index comes from layout
-            // lines. With word wrapping those can differ from source lines.
-            string currentLine = Regex.Split(text, "\\r?\\n|\\r")[currentLineIndex];
+            // Line breaks are \r\n, \n or \r. The source line is the number of breaks that end at or
+            // before the caret, since wrapped layout lines can differ from source lines.
+            int sourceLineIndex = 0;
+            foreach (Match m in Regex.Matches(text, "\\r?\\n|\\r"))
+                if (m.Index + m.Length <= cursorend) sourceLineIndex++;
+            string currentLine = Regex.Split(text, "\\r?\\n|\\r")[sourceLineIndex];
             // The indent is the leading whitespace. For "   x" it is 3 characters.
             int indentEnd = currentLine.Length - currentLine.TrimStart().Length;
             return currentLine.Substring(0, indentEnd);
