@@ -179,5 +179,14 @@ namespace SeldaVik.Tests
 			var bytes = Encoding.UTF8.GetBytes(text);
 			return new PackageItem { Info = new PackageItemInfo { Id = id, TypeId = typeId, UncompressedLength = bytes.Length }, Data = bytes };
 		}
+
+		[Fact]
+		public void MissingEmbeddedFileThrowsFileNotFound()
+		{
+			var embedded = new AssemblyResourcesFileSystem(typeof(FlareApplication).Assembly, "SeldaVik.Player.data");
+
+			Assert.Throws<FileNotFoundException>(() => embedded.ReadAllBytes("/app.flasset"));
+			Assert.Throws<FileNotFoundException>(() => embedded.GetFileLength("/app.flasset"));
+		}
 	}
 }

@@ -104,9 +104,9 @@ namespace Zio.FileSystems
         protected override long GetFileLengthImpl(UPath path)
         {
             // The stream is opened just to read its length and is disposed afterwards.
-            using (var stream = assembly.GetManifestResourceStream(ConvertPathToInternal(path)))
+            using (var stream = OpenFileImpl(path, FileMode.Open, FileAccess.Read))
             {
-                return stream!.Length;
+                return stream.Length;
             }
         }
 
@@ -135,7 +135,7 @@ namespace Zio.FileSystems
                 throw new IOException(FileSystemIsReadOnly);
 
             // The caller owns and disposes the returned stream.
-            return assembly.GetManifestResourceStream(ConvertPathToInternal(path))!;
+            return assembly.GetManifestResourceStream(ConvertPathToInternal(path)) ?? throw new FileNotFoundException($"Could not find file '{path}'.", path.ToString());
         }
 
         protected override IFileSystemWatcher WatchImpl(UPath path)
