@@ -36,7 +36,7 @@ namespace Zio.FileSystems
         {
             var internalPath = ConvertPathToInternal(path);
             // The trailing slash keeps "foo" from matching an entry such as "foobar.txt".
-            if (!internalPath.EndsWith("/"))
+            if (internalPath.Length > 0 && !internalPath.EndsWith("/"))
                 internalPath += "/";
             return zipArchive.Entries.Where(e => e.FullName.StartsWith(internalPath)).FirstOrDefault() != null;
         }
@@ -119,6 +119,8 @@ namespace Zio.FileSystems
             }
             if (mode == FileMode.Create)
             {
+                if (zipArchive.Mode == ZipArchiveMode.Update)
+                    zipArchive.GetEntry(internalPath)?.Delete();
                 return zipArchive.CreateEntry(internalPath, DefaultCompressionLevel).Open();
             }
             if (mode == FileMode.CreateNew)
@@ -135,7 +137,8 @@ namespace Zio.FileSystems
             if (searchTarget == SearchTarget.Directory)
             {
                 // Directory entries are those whose names end in '/'.
-                return zipArchive.Entries.Where(za => za.FullName.EndsWith("/") && za.FullName.StartsWith(internalPath)).Select(za => ConvertPathFromInternalImpl(za.FullName));
+                return zipArchive.Entries.Where(za => za.FullName.EndsWith("/") && za.FullName.StartsWith(internalPath)).Select(za => ConvertPathFromInternalImpl(za.FullName))
+                    .Where(e => searchOption == SearchOption.AllDirectories || e.GetDirectory() == path);
             }
             if (searchTarget == SearchTarget.File)
             {
@@ -143,9 +146,11 @@ namespace Zio.FileSystems
                     zipArchive.Entries.Where(za => !za.FullName.EndsWith("/") && za.FullName.StartsWith(internalPath))
                         .Select(za => ConvertPathFromInternalImpl(za.FullName))
                         .ToArray()
+                        .Where(e => searchOption == SearchOption.AllDirectories || e.GetDirectory() == path)
                         .Where(e => search.Match(e));
             }
-            return new UPath[] { };
+            return EnumeratePathsImpl(path, searchPattern, searchOption, SearchTarget.Directory)
+                .Concat(EnumeratePathsImpl(path, searchPattern, searchOption, SearchTarget.File));
         }
         protected override string ConvertPathToInternalImpl(UPath path)
         {
@@ -168,7 +173,7 @@ namespace Zio.FileSystems
         /// </summary>
         public static ZipFileSystem Create(IFileSystem parentFileSystem, UPath path, out IDisposable toDispose)
         {
-            var zip = new ZipArchive(parentFileSystem.OpenFile(path,FileMode.OpenOrCreate, FileAccess.ReadWrite), ZipArchiveMode.Create);
+            var zip = new ZipArchive(parentFileSystem.OpenFile(path,FileMode.Create, FileAccess.ReadWrite), ZipArchiveMode.Create);
             toDispose = zip;
             return new ZipFileSystem(zip);
         }
