@@ -1,4 +1,0 @@
-using System.Resources;
-
-namespace SeldaVik.Graphics.Direct3D11 {
-}
