@@ -102,7 +102,7 @@ namespace SeldaVik.Tests
 		{
 			// As FlareApplication reads them: the entry assembly's resources under <RootNamespace>.data.
 			var embedded = new AssemblyResourcesFileSystem(typeof(FlareApplication).Assembly, "SeldaVik.Player.data");
-			var data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_SeldaVik/src/data"));
+			var data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/data"));
 
 			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 				Assert.Equal(File.ReadAllBytes(file), embedded.ReadAllBytes("/" + file.Substring(data.Length + 1).Replace('\\', '/')));
