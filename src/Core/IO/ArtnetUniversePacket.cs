@@ -54,7 +54,7 @@ namespace SeldaVik.Core.IO
         /// <param name="wParam">Integer value</param>
         object LoByte(int wParam)
         {
-            return (object)(wParam & 255);
+            return wParam & 255;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace SeldaVik.Core.IO
         /// <param name="wParam">Integer value</param>
         object HiByte(int wParam)
         {
-            return (object)(wParam / 256 & 255);
+            return wParam / 256 & 255;
         }
 
         short MakeInt16(byte lsb, byte msb)

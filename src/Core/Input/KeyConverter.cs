@@ -34,9 +34,9 @@ namespace SeldaVik.Core.Input
         {
             int modifier = 0;
             // Unlike the drag-drop converter, all held modifiers are combined here.
-            modifier |= ((int)(keys & Keys.Control) == 0) ? 0 : (int)ModifierKeys.Control;
-            modifier |= ((int)(keys & Keys.Shift) == 0) ? 0 : (int)ModifierKeys.Shift;
-            modifier |= ((int)(keys & Keys.Alt) == 0) ? 0 : (int)ModifierKeys.Alt;
+            modifier |= ((keys & Keys.Control) == 0) ? 0 : (int)ModifierKeys.Control;
+            modifier |= ((keys & Keys.Shift) == 0) ? 0 : (int)ModifierKeys.Shift;
+            modifier |= ((keys & Keys.Alt) == 0) ? 0 : (int)ModifierKeys.Alt;
             return (ModifierKeys)modifier;
         }
 

@@ -18,8 +18,8 @@ namespace SeldaVik.Core.Input
         public static MouseStateEventArgs AsMouseState(this MouseEventArgs e)
         {
             // Clicks passes through the click count, for example 2 on a double-click.
-            return MouseStateEventArgs.FromRoot((float)e.X,
-                                                (float)e.Y,
+            return MouseStateEventArgs.FromRoot(e.X,
+                                                e.Y,
                                                 e.Button.GetMouseButton(),
                                                 e.Clicks);
         }

@@ -14,7 +14,7 @@ namespace SeldaVik.Core.Maths
             int[] binoms = GetBinomial(degree);
             float invT = 1.0f - t;
             for (int i = 0; i < degree+1; i++){
-                double b = (double)binoms[i] * Math.Pow(invT, degree - i) * Math.Pow(t, i);
+                double b = binoms[i] * Math.Pow(invT, degree - i) * Math.Pow(t, i);
                 basis[i] = (float)b;
             }
             return basis;

@@ -411,7 +411,7 @@ namespace SeldaVik.Core.Serialization.Graph
             {
                 try
                 {
-                    var n = ndto.LoadNode(patch, project, nodeLister, fileSystem, true, mergedAssemblyName) as Node;
+                    var n = ndto.LoadNode(patch, project, nodeLister, fileSystem, true, mergedAssemblyName);
                     if (n != null)
                     {
                         n.NodeContainer.SetTitle(ndto.Title);
