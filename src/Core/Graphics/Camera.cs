@@ -163,7 +163,7 @@ namespace SeldaVik.Core.Graphics
             get
             {
                 // 57.2958 converts radians to degrees, e.g. 1.5708 rad gives about 90.
-                return Maths.MathUtils.ToEuler(properties.orientation) * 57.2958f;
+                return Maths.MathUtils.ToEuler(properties.orientation) * Maths.ConstsF.RadiansToDegrees;
             }
         }
 
@@ -190,9 +190,9 @@ namespace SeldaVik.Core.Graphics
         {
             // 0.0174533 converts degrees to radians, e.g. 90 gives about 1.5708.
             Quaternion.RotationYawPitchRoll(
-                yaw * 0.0174533f,
-                pitch * 0.0174533f, 
-                roll * 0.0174533f, 
+                yaw * Maths.ConstsF.DegreesToRadians,
+                pitch * Maths.ConstsF.DegreesToRadians, 
+                roll * Maths.ConstsF.DegreesToRadians, 
                 out properties.orientation);
         }
 
@@ -204,9 +204,9 @@ namespace SeldaVik.Core.Graphics
         {
             // The components are reordered: Y is yaw, X is pitch and Z is roll.
             Quaternion.RotationYawPitchRoll(
-                angles.Y * 0.0174533f, 
-                angles.X * 0.0174533f, 
-                angles.Z * 0.0174533f, 
+                angles.Y * Maths.ConstsF.DegreesToRadians, 
+                angles.X * Maths.ConstsF.DegreesToRadians, 
+                angles.Z * Maths.ConstsF.DegreesToRadians, 
                 out properties.orientation);
         }
 
@@ -387,7 +387,7 @@ namespace SeldaVik.Core.Graphics
                 if (properties.Handedness == Handedness.Left)
                 {
                     Matrix projection = Matrix.PerspectiveFovLH(
-                        properties.fieldOfView * 0.0174533f,
+                        properties.fieldOfView * Maths.ConstsF.DegreesToRadians,
                         properties.aspectRatio,
                         zNear,
                         zFar);
@@ -403,7 +403,7 @@ namespace SeldaVik.Core.Graphics
                 else
                 {
                     Matrix result = Matrix.PerspectiveFovRH(
-                        properties.fieldOfView * 0.0174533f,
+                        properties.fieldOfView * Maths.ConstsF.DegreesToRadians,
                         properties.aspectRatio,
                         zNear,
                         zFar);

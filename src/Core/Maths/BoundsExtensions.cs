@@ -12,7 +12,7 @@ namespace SeldaVik.Core.Maths
         /// </summary>
         public static Matrix ApplyTransform(this BoundingBox box, ref Vector3 translate, ref Vector3 scale, ref Vector3 rotate)
         {
-            var r = Matrix.RotationYawPitchRoll(rotate.Y * 0.0174533f, rotate.X * 0.0174533f, rotate.Z * 0.0174533f);
+            var r = Matrix.RotationYawPitchRoll(rotate.Y * ConstsF.DegreesToRadians, rotate.X * ConstsF.DegreesToRadians, rotate.Z * ConstsF.DegreesToRadians);
             return Matrix.Scaling(box.Size()) * Matrix.Translation((box.Maximum + box.Minimum) * 0.5f)
                 * Matrix.Scaling(scale) * r * Matrix.Translation(translate);
         }

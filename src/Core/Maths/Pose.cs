@@ -24,9 +24,9 @@ namespace SeldaVik.Core.Maths
         public Matrix ToMatrix()
         {
             var r = Matrix.RotationYawPitchRoll(
-                this.Rotation.Y * 0.0174533f,
-                this.Rotation.X * 0.0174533f,
-                this.Rotation.Z * 0.0174533f);
+                this.Rotation.Y * ConstsF.DegreesToRadians,
+                this.Rotation.X * ConstsF.DegreesToRadians,
+                this.Rotation.Z * ConstsF.DegreesToRadians);
             return Matrix.Scaling(this.Scale) * r * Matrix.Translation(this.Position);
         }
     }

@@ -101,7 +101,7 @@ namespace SeldaVik.Core.Graphics.Lights
         public Matrix ProjectionLH(float near, float? far)
         {
             // Converts FieldOfView from degrees to radians; 45 degrees gives about 0.785.
-            float fov = FieldOfView * 0.0174533f;
+            float fov = FieldOfView * ConstsF.DegreesToRadians;
             float aspect = 1;
             float znear = near;
             // With no far plane given, the light radius is used as the far plane.

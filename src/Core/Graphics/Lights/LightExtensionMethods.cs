@@ -39,8 +39,8 @@ namespace SeldaVik.Core.Graphics.Lights
             spotLight.Radius = light.Radius;
             spotLight.Direction = Vector3.Transform(Vector3.UnitZ, light.Orientation);
             // FieldOfView and FieldOfViewDecay are both converted from degrees to radians.
-            spotLight.Fov = light.FieldOfView * 0.0174533f;
-            spotLight.FovDecay = light.FieldOfViewDecay * 0.0174533f;
+            spotLight.Fov = light.FieldOfView * ConstsF.DegreesToRadians;
+            spotLight.FovDecay = light.FieldOfViewDecay * ConstsF.DegreesToRadians;
             spotLight.AOFactor = light.AmbientOcclusionFactor;
             return spotLight;
         }
