@@ -81,11 +81,11 @@ namespace SeldaVik.Core.Graphics.Lights
                 Vector3 up = Vector3.Up;
                 Vector3 direction = Direction;
                 Vector3 position = Position;
-                float thing;
-                Vector3.Dot(ref up, ref direction, out thing);
+                float dot;
+                Vector3.Dot(ref up, ref direction, out dot);
                 // When the direction is parallel to up, LookAt has no valid basis, so Left is used
                 // instead. The exact equality check misses nearly parallel directions.
-                if (Math.Abs(thing) == 1)
+                if (Math.Abs(dot) == 1)
                 {
                     up = Vector3.Left;
                 }

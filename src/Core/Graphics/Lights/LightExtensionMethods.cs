@@ -49,9 +49,9 @@ namespace SeldaVik.Core.Graphics.Lights
         {
             Vector3 lightDir = light.Direction;
             Vector3 up = Vector3.Up;
-            float thing;
-            Vector3.Dot(ref up, ref lightDir, out thing);
-            if (Math.Abs(thing) == 1)
+            float dot;
+            Vector3.Dot(ref up, ref lightDir, out dot);
+            if (Math.Abs(dot) == 1)
             {
                 up = Vector3.Left;
             }

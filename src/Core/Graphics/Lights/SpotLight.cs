@@ -50,12 +50,12 @@ namespace SeldaVik.Core.Graphics.Lights
             get
             {
                 Vector3 up = Vector3.Up;
-                float thing;
+                float dot;
 
                 // Direction is assumed to be a unit vector; otherwise the check against 1 never
                 // triggers.
-                Vector3.Dot(ref up, ref Direction, out thing);
-                if (Math.Abs(thing) == 1)
+                Vector3.Dot(ref up, ref Direction, out dot);
+                if (Math.Abs(dot) == 1)
                 {
                     up = Vector3.Left;
                 }
