@@ -329,8 +329,8 @@ namespace SeldaVik.Core.Collections
         /// </summary>
         public static int iDivUp(int value, int vectorSize)
         {
-            var veryOneDivalue = vectorSize - 1;
-            return (value + veryOneDivalue) / vectorSize;
+            var roundUp = vectorSize - 1;
+            return (value + roundUp) / vectorSize;
         }
 
         /// <summary>
