@@ -56,7 +56,7 @@ namespace SeldaVik.Graphics
 
             // Packs the input size in pixels, the blur size, and a constant 1 into slot 0.
             // Example: 1280x720 with BlurSize 4 gives (1280, 720, 4, 1).
-            Vector4 parameters = new Vector4((float)input.Size.Width,(float)input.Size.Height, EffectProperties.BlurSize, 1f);
+            Vector4 parameters = new Vector4(input.Size.Width,input.Size.Height, EffectProperties.BlurSize, 1f);
 
             gctx.WriteConstantBuffer<Vector4>(constantBuffer, ref parameters);
             gctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);

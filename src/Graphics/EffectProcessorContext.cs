@@ -91,7 +91,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             // Packs the size and its reciprocal, e.g. 1920x1080 gives (1920, 1080, 1/1920,
             // 1/1080). A zero width or height gives infinity.
-            Vector4 sizes = new Vector4((float)outputSize.Width, (float)outputSize.Height, 1f / (float)outputSize.Width, 1f / (float)outputSize.Height);
+            Vector4 sizes = new Vector4(outputSize.Width, outputSize.Height, 1f / outputSize.Width, 1f / outputSize.Height);
             graphicsDevice.GraphicsContext.WriteConstantBuffer(textureSizeBuffer, ref sizes);
 
             if (MaskTexture != null)

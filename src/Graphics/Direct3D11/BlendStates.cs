@@ -134,7 +134,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			rtdesc.SourceAlphaBlend = BlendOption.Zero;
 			rtdesc.DestinationBlend = BlendOption.One;
 			rtdesc.DestinationAlphaBlend = BlendOption.One;
-			rtdesc.RenderTargetWriteMask = (ColorWriteMaskFlags)0;
+			rtdesc.RenderTargetWriteMask = 0;
 			desc = desc.ApplyToAllTargets( ref rtdesc );
 			this.defaultStates[ (int)SeldaVik.Core.Graphics.BlendStatePreset.Keep ] = new BlendState( device, desc);
 		}

@@ -653,7 +653,7 @@
 		public static explicit operator DeviceContext(Direct3D11GraphicsContext context)
 		{
 			// Returns the wrapped context through the base DeviceContext type.
-			return (context.deviceContext as DeviceContext);
+			return context.deviceContext;
 		}
 
 		public Query Queries
@@ -1556,7 +1556,7 @@
 			/// </summary>
 			public void ResetOutputMerger()
 			{
-				this.deviceContext.OutputMerger.SetTargets((DepthStencilView)null, zero);
+				this.deviceContext.OutputMerger.SetTargets(null, zero);
 			}
 
 			/// <summary>

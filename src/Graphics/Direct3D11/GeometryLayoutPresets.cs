@@ -112,7 +112,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			// The table is a flat 2D grid with one row per preset and one column per packing. This
 			// only holds if both enums count from 0 without gaps. For example, with 2 packings,
 			// preset 3 with packing 1 maps to 3 * 2 + 1 = 7.
-			return ((int)preset * (int)this.layoutPackingCount) + (int)packing;
+			return ((int)preset * this.layoutPackingCount) + (int)packing;
 		}
 		
 		public SharpDX.Direct3D11.InputElement[] GetPreset(VertexLayoutPreset preset, VertexLayoutPacking packing)

@@ -81,7 +81,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
             // The copy is queued on the context; the data becomes readable when the buffer is
             // mapped through the read stream.
-            deviceContext.CopyResource((Buffer)buffer, stagingBuffer);
+            deviceContext.CopyResource(buffer, stagingBuffer);
 
             return stagingBuffer;
         }

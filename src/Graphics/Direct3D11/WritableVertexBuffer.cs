@@ -58,7 +58,7 @@ namespace SeldaVik.Graphics.Direct3D11
             this.vertexCount = vertexCount;
             this.vertexSize = vertexSize;
             // No initial data is supplied, so the buffer starts with whatever the driver provides.
-            buffer = new Buffer(device, (SharpDX.DataStream)null, bd);
+            buffer = new Buffer(device, null, bd);
             // Registration happens before the view is created, so the buffer is tracked even if
             // view creation throws.
             this.resourceTracker.Register(buffer, "");

@@ -61,7 +61,7 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders
             outputMode = container.CreateDataSink("Output Mode", OutputMode.Max);
             outputSize = container.CreateDataSink("Output Element Count", 128);
             // Default stride of 12 bytes fits one float3 per element.
-            outputStride = container.CreateDataSink("Output Stride", (int)sizeof(float) * 3, 1);
+            outputStride = container.CreateDataSink("Output Stride", sizeof(float) * 3, 1);
             enabled = container.CreateDataSink("Enabled", true, 10000);
             output = container.CreateDataSource<StructuredBufferReadView>("Output", 0);
 

@@ -44,8 +44,8 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders
             this.pass = this.effect.GetTechniqueByIndex(0).GetPassByIndex(0);
 
 
-            this.outputSize = ((IDataPinFactory)container).CreateDataSink<int>("Output Element Count", 128, 0);
-            this.enabled = ((IDataPinFactory)container).CreateDataSink<bool>("Enabled", true, 10000);
+            this.outputSize = container.CreateDataSink<int>("Output Element Count", 128, 0);
+            this.enabled = container.CreateDataSink<bool>("Enabled", true, 10000);
 
             this.output = container.CreateDataSource<StructuredBufferReadView>("Output", 0);
             this.outputCounter = container.CreateDataSource<StructuredBufferCounterSource>("Counter Source", 0);

@@ -72,7 +72,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
 
             if (inputTextureView != null)
             {
-                var inputAspect = (float)inputTextureView.Size.Width / (float)inputTextureView.Size.Height;
+                var inputAspect = (float)inputTextureView.Size.Width / inputTextureView.Size.Height;
                 var outputAspect = this.frameBuffer.Viewport.Width / this.frameBuffer.Viewport.Height;
                 // The aspect test is an exact float comparison, so any difference at all leads to
                 // the fitted viewport and the clear.
