@@ -60,8 +60,7 @@ namespace SeldaVik.Graphics.Direct2D
                 DpiY = 192
             };
 
-            var bitmap = new Bitmap1(this.d2dDeviceContext, dxgiSurface, bitmapProperties);
-            return bitmap;
+            return new Bitmap1(this.d2dDeviceContext, dxgiSurface, bitmapProperties);
         }
 
         /// <summary>
