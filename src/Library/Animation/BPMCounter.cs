@@ -41,7 +41,7 @@ namespace SeldaVik.Library.Animation
                 if (enabled)
                 {
                     var period = 60f / bpm;
-                    var deltaTime = (float)time - lastTime;
+                    var deltaTime = time - lastTime;
                     var freq = 1f / period;
                     // Converts elapsed seconds to beats: at 120 bpm the frequency is 2, so 0.25 s
                     // adds 0.5 beats.
@@ -53,7 +53,7 @@ namespace SeldaVik.Library.Animation
 
                 // Updated even while disabled, so resuming continues from the paused beat instead
                 // of jumping ahead.
-                lastTime = (float)time;
+                lastTime = time;
 
                 count = counter;
                 // Fires once each time the whole beat number changes.

@@ -77,7 +77,7 @@ namespace SeldaVik.Library.Animation
                 average += val;
             }
                 
-            average /= (float)actual;
+            average /= actual;
         }
     }
 }

@@ -118,7 +118,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // camera allow it; 1280x720 gives 1.777.
                     if (autoAspect == true && camera.AutoAspectRatio)
                     {
-                        camera.AspectRatio = (float) width / (float) height;
+                        camera.AspectRatio = (float) width / height;
                         restoreAspect = true;
                         // Saved after assignment, so the end pass writes back the value just
                         // computed rather than the previous one.
@@ -130,7 +130,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     // The default camera is pushed here and, like a supplied camera, popped in
                     // the end pass.
-                    defaultCamera.AspectRatio = autoAspect ? ((float)width / (float)height) : 1.0f;
+                    defaultCamera.AspectRatio = autoAspect ? ((float)width / height) : 1.0f;
                     this.layerContext.PushCamera(ctx, this.defaultCamera);
                 }
 

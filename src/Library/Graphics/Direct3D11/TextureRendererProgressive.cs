@@ -131,7 +131,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // which gives a running average when the layers blend by opacity.
                 for (int n = 0; n < iterationCount; n++)
                 {
-                    float div = (float)n;
+                    float div = n;
                     div += 1;
                     layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / div, OpacityOperationMode.Replace);
                     layerContext.FrameIndex = n;
@@ -146,7 +146,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 // One pass is drawn per call, with opacity 1/(frameIndex+1), so after k calls the
                 // target holds the average of k frames.
-                float div = (float)frameIndex;
+                float div = frameIndex;
                 div += 1;
 
                 layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / div, OpacityOperationMode.Replace);

@@ -59,7 +59,7 @@ public class WaveGenerator : IDisposable
 		c.soft = soft ? 1 : 0;
 		// Aspect ratio lets the shader keep the waves from stretching, e.g. 1920x1080 gives about
 		// 1.78; a zero height yields infinity or NaN.
-		c.ratio = (float)outputSize.Width / (float)outputSize.Height;
+		c.ratio = (float)outputSize.Width / outputSize.Height;
 		c.invert = invert ? 1 : 0;
 		c.flipY = flipY ? 1 : 0;
 		c.gamma = gamma;

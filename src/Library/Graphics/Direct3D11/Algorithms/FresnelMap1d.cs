@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Algorithms
             while (i < width)
             {
                 // Samples run over [0,1) by i/width; with width 256, texel 128 is at x = 0.5.
-                double x = (double)i / (double)width;
+                double x = (double)i / width;
                 // 1.33 is taken as the refractive index n; v = sqrt(x^2 + n^2 - 1).
                 double n = 1.33;
                 double v = Math.Sqrt(x * x + n * n - 1.0);

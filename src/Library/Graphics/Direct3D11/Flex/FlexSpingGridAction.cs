@@ -90,7 +90,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                     {
                         // uv runs from 0 up to (res-1)/res, not to 1. With resolutionX 4 the
                         // values are 0, 0.25, 0.5, 0.75.
-                        Vector2 uv = new Vector2((float)x, (float)y) * d;
+                        Vector2 uv = new Vector2(x, y) * d;
 
                         // The grid is centred on center, shifted by spacing. It is off by half a
                         // step because uv stops short of 1.
