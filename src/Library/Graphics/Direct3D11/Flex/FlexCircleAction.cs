@@ -19,7 +19,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
     {
         SeldaVik.Graphics.Direct3D11.Direct3D11GraphicsDevice graphicsDevice = null;
         Spread<Matrix> transforms = null;
-        Vector3 lowe;
+        Vector3 lower;
         int dim;
         float radius;
         Vector3 velocity;
@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             // The parameters are stored on the instance. The returned delegate reads them only
             // when the solver calls it, so it sees the most recent values.
             this.transforms = transforms;
-            this.lowe = lower;
+            this.lower = lower;
             this.velocity = velocity;
             this.dim = dim;
             this.radius = radius;
@@ -76,7 +76,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 // An empty transform spread adds nothing. Each slice makes its own circle.
                 for (int i = 0; i < this.transforms.SliceCount; i++)
                 {
-                    Generators.CreateParticleCircle(host, this.transforms[i], this.lowe, this.dim, this.radius, this.velocity, this.invMass, this.rigid, this.rigidStiffness, this.jitter);
+                    Generators.CreateParticleCircle(host, this.transforms[i], this.lower, this.dim, this.radius, this.velocity, this.invMass, this.rigid, this.rigidStiffness, this.jitter);
                     // A new group index after each circle keeps the shapes in separate groups.
                     if (this.incrementGroup == true)
                         host.bufferHost.NewGroupIndex();

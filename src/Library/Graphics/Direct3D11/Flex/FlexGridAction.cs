@@ -19,7 +19,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
     {
         SeldaVik.Graphics.Direct3D11.Direct3D11GraphicsDevice graphicsDevice = null;
         Spread<Matrix> transforms = null;
-        Vector3 lowe;
+        Vector3 lower;
         int dimx;
         int dimy;
         int dimz;
@@ -59,7 +59,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             // The values are kept on the instance. The returned delegate reads them later, at
             // solver creation, not at the time of this call.
             this.transforms = transforms;
-            this.lowe = lower;
+            this.lower = lower;
             this.velocity = velocity;
             this.dimx = dimx;
             this.dimy = dimy;
@@ -82,7 +82,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 // added.
                 for (int i = 0; i < this.transforms.SliceCount; i++)
                 {
-                    Generators.CreateParticleGrid(host, this.transforms[i], this.lowe, this.dimx, this.dimy, this.dimz, this.radius, this.velocity, this.invMass, this.rigid, this.rigidStiffness, this.jitter);
+                    Generators.CreateParticleGrid(host, this.transforms[i], this.lower, this.dimx, this.dimy, this.dimz, this.radius, this.velocity, this.invMass, this.rigid, this.rigidStiffness, this.jitter);
                     // Starting a new group after each grid puts separate grids in separate groups.
                     if (this.incrementGroup == true)
                         host.bufferHost.NewGroupIndex();

@@ -19,7 +19,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
     {
         SeldaVik.Graphics.Direct3D11.Direct3D11GraphicsDevice graphicsDevice = null;
         Spread<Matrix> transforms = null;
-        Vector3 lowe;
+        Vector3 lower;
         int dim;
         float radius;
         Vector3 velocity;
@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             // The values are stored and read by the delegate at init time. A later call changes
             // what the next rebuild produces.
             this.transforms = transforms;
-            this.lowe = lower;
+            this.lower = lower;
             this.velocity = velocity;
             this.dim = dim;
             this.radius = radius;
@@ -76,7 +76,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 // Each transform yields a separate sphere. An empty spread adds no particles.
                 for (int i = 0; i < this.transforms.SliceCount; i++)
                 {
-                    Generators.CreateParticleSphere(host, this.transforms[i], this.lowe, this.dim, this.radius, this.velocity, this.invMass, this.rigid, this.rigidStiffness, this.jitter);
+                    Generators.CreateParticleSphere(host, this.transforms[i], this.lower, this.dim, this.radius, this.velocity, this.invMass, this.rigid, this.rigidStiffness, this.jitter);
                     // Incrementing the group index puts each sphere in its own group.
                     if (this.incrementGroup == true)
                         host.bufferHost.NewGroupIndex();
