@@ -26,7 +26,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 		private TexcoordShaders uvShaders;
 
 		private DynamicConstantBuffer texTransformBuffer;
-		private DynamicConstantBuffer clupBuffer;
+		private DynamicConstantBuffer clipBuffer;
 
 		public SloidColorClipLayerArray(Direct3D11GraphicsDevice graphicsDevice) {
 			if (graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
@@ -41,7 +41,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 			this.pipeliney = uvShaders.GetColorSliceY(out this.bindingContext);
 
 			this.texTransformBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
-			this.clupBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cb>();
+			this.clipBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cb>();
 
 		}
 
@@ -79,7 +79,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 				// buffer contents.
 				context.SetPipelineState(y ? this.pipeliney : this.pipelinex);
 				context.ResourceBindings.AttachConstantBuffer(this.texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
-				context.ResourceBindings.AttachConstantBuffer(this.clupBuffer, 0, ResourceBindingStageFlags.Pixel);
+				context.ResourceBindings.AttachConstantBuffer(this.clipBuffer, 0, ResourceBindingStageFlags.Pixel);
 
 				if (this.renderState != null) context.PushState(this.renderState);
 
@@ -101,7 +101,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
 						slice.clip = this.clipValues[i];
 						slice.color = this.color[i];
-						context.WriteConstantBuffer<cb>(this.clupBuffer, ref slice);
+						context.WriteConstantBuffer<cb>(this.clipBuffer, ref slice);
 
 						this.geometry[i].Draw(context);
 					}
@@ -113,7 +113,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
 		public void Dispose() {
 			Utilities.SafeDispose(ref this.texTransformBuffer);
-			Utilities.SafeDispose(ref this.clupBuffer);
+			Utilities.SafeDispose(ref this.clipBuffer);
 
 			this.graphicsDevice.ShaderCollectionFactory.Release(this.uvShaders);
 		}

@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 		private TexcoordShaders uvShaders;
 
 		private DynamicConstantBuffer texTransformBuffer;
-		private DynamicConstantBuffer clupBuffer;
+		private DynamicConstantBuffer clipBuffer;
 
 		public TextureCoordsClipLayerArray(Direct3D11GraphicsDevice graphicsDevice) {
 			if (graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
@@ -39,7 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
 			this.texTransformBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
 			// Vector3 packs the clip range into X,Y and the final alpha into Z.
-			this.clupBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector3>();
+			this.clipBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector3>();
 
 		}
 
@@ -83,7 +83,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 					context.SetPipelineState(y ? this.pipeliney : this.pipelinex);
 
 				context.ResourceBindings.AttachConstantBuffer(this.texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
-				context.ResourceBindings.AttachConstantBuffer(this.clupBuffer, 0, ResourceBindingStageFlags.Pixel);
+				context.ResourceBindings.AttachConstantBuffer(this.clipBuffer, 0, ResourceBindingStageFlags.Pixel);
 
 				// State is pushed after pipeline and buffers are bound, and popped once after the
 				// loop.
@@ -103,7 +103,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 						// Item alpha is multiplied by layer opacity; for example alpha 0.8 at
 						// opacity 0.5 writes 0.4.
 						Vector3 slice = new Vector3(this.clipValues[i], this.alpha[i] * layerContext.Opacity);
-						context.WriteConstantBuffer<Vector3>(this.clupBuffer, ref slice);
+						context.WriteConstantBuffer<Vector3>(this.clipBuffer, ref slice);
 
 						this.geometry[i].Draw(context);
 					}
@@ -118,7 +118,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 			this.graphicsDevice.ShaderCollectionFactory.Release(this.uvShaders);
 
 			Utilities.SafeDispose(ref this.texTransformBuffer);
-			Utilities.SafeDispose(ref this.clupBuffer);
+			Utilities.SafeDispose(ref this.clipBuffer);
 		}
 	}
 }
