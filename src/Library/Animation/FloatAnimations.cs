@@ -71,8 +71,7 @@ namespace SeldaVik.Library.Animation
             {
                 // Amount 0 passes the input through, and 1 holds the previous value. With input
                 // 10, state 0 and amount 0.5, the result is 5.
-                var filtered = MathUtil.Lerp(input, state, amount);
-                state = filtered;
+                state = MathUtil.Lerp(input, state, amount);
             }
         
 

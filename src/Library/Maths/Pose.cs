@@ -62,8 +62,7 @@ namespace SeldaVik.Library.Maths
         public static Matrix ToMatrix(Pose pose)
         {
             // The element order of the matrix is decided by Pose.ToMatrix, not by this node.
-            Matrix m = pose.ToMatrix();
-            return m;
+            return pose.ToMatrix();
         }
     }
 }

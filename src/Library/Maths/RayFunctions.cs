@@ -44,8 +44,7 @@ namespace SeldaVik.Library.Maths
             // Normalizing makes a uniform scale in the matrix irrelevant to the direction. Shear
             // or non-uniform scale would still tilt it.
             Vector3 forward = Vector3.Normalize((Vector3.TransformCoordinate(origin, input)) - offsetPosition);
-            Ray ray = new Ray(offsetPosition, forward);
-            return ray;
+            return new Ray(offsetPosition, forward);
         }
 
         [Metadata("flt.library.base.rays.transform", "RayTransform", "Object", Author = "Seldavik", Help = "Builds a ray")]

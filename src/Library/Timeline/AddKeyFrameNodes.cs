@@ -44,8 +44,7 @@ namespace SeldaVik.Library.Timeline
 					var keys = new Keyframe<T>[maxSize];
 					for (int i = 0; i < maxSize; i++)
 					{
-						var v = new Keyframe<T>(time[i], value[i]);
-						keys[i] = v;
+						keys[i] = new Keyframe<T>(time[i], value[i]);
 					}
 
 					t.AddKeyFrames(keys);

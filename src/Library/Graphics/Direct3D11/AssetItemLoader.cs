@@ -65,8 +65,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			try
 			{
 				// A failed load leaves the output null because it was cleared beforehand.
-				var content = contentLoader.Load<TResource>(this.asset.Value);
-				output.Value = content;
+				output.Value = contentLoader.Load<TResource>(this.asset.Value);
 			}
 			catch (Exception ex)
 			{

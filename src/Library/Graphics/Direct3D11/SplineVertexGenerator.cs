@@ -104,8 +104,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         lastIndex = index;
                     }
 
-                    Vector3 pos = appender.Positions[index];
-                    buffer[indexInBuffer] = pos;
+                    buffer[indexInBuffer] = appender.Positions[index];
                     normalBuffer[indexInBuffer] = appender.Normals[index];
                     indexInBuffer++;
                     for (int j = 0; j < controlPointCount - 1; j++)
@@ -140,8 +139,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                             {
                                 int ii = rnd.Next(0, possible.Count);
                                 int conIndex = possible[ii];
-                                var posi = appender.Positions[conIndex];
-                                buffer[indexInBuffer] = posi;
+                                buffer[indexInBuffer] = appender.Positions[conIndex];
                                 normalBuffer[indexInBuffer] = appender.Normals[conIndex];                               
                                 indexInBuffer++;
                                 // lastIndex is set to the vertex being left, which is what
@@ -153,8 +151,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                             {
                                 int randomConnIndex1 = rnd.Next(startOffset, startOffset + len * 2);
                                 int conIndex = connectionTable.vertexConnectionTable[randomConnIndex1];
-                                var posi = appender.Positions[conIndex];
-                                buffer[indexInBuffer] = posi;
+                                buffer[indexInBuffer] = appender.Positions[conIndex];
                                 normalBuffer[indexInBuffer] = appender.Normals[conIndex];
                                 indexInBuffer++;
                                 lastIndex = index;
@@ -165,8 +162,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         {
                             int randomConnIndex = rnd.Next(startOffset, startOffset + len * 2);
                             int conIndex = connectionTable.vertexConnectionTable[randomConnIndex];
-                            var posi = appender.Positions[conIndex];
-                            buffer[indexInBuffer] = posi;
+                            buffer[indexInBuffer] = appender.Positions[conIndex];
                             normalBuffer[indexInBuffer] = appender.Normals[conIndex];
 
                             indexInBuffer++;

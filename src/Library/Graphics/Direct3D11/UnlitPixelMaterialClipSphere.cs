@@ -39,8 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             UnlitSolidColorWithClipSphereMaterial.MaterialData m = default(UnlitSolidColorWithClipSphereMaterial.MaterialData);
             m.color = color;
             m.boundingSphere = boundingSphere;
-            UnlitSolidColorWithClipSphereMaterial.MaterialData data = m;
-            this.material.Data = data;
+            this.material.Data = m;
             return this.material;
         }
         

@@ -28,8 +28,7 @@ public sealed class BlitUnlitRenderCommand : IGraphicsCommand, System.IDisposabl
 		this.graphicsDevice = graphicsDevice;
 		// One shader resource at slot 0 and one sampler at slot 0, both in the pixel stage only;
 		// the slot indices used by SetResources and SetSampler refer to this table.
-		ResourceBindingTable resourceBindingTable = new ResourceBindingTableBuilder().AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel).AddSamplerEntry(0, 1, ResourceBindingStageFlags.Pixel).Build();
-		resourceTable = resourceBindingTable;
+		resourceTable = new ResourceBindingTableBuilder().AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel).AddSamplerEntry(0, 1, ResourceBindingStageFlags.Pixel).Build();
 		blitShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection((() => new BlitShaders(graphicsDevice)));
 		pipelineState = blitShaders.BlitTexture();
 		resourceTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp).NativePointer);

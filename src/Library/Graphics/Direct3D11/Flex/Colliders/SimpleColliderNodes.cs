@@ -23,8 +23,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex.Colliders
             transform = Matrix.Scaling(radius)*Matrix.Translation(position);
             var sphere = new SphereShape(radius);
             // Spheres have no meaningful orientation, so identity rotation is used.
-            var collider = new CollisionObject(sphere, position, Quaternion.Identity);
-            return collider;
+            return new CollisionObject(sphere, position, Quaternion.Identity);
         }
 
         [Metadata("flt.library.graphics.direct3d11.particles.flex.boxcollider", "BoxCollider", "Flex",
@@ -33,8 +32,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex.Colliders
         public static CollisionObject BoxCollider(Vector3 position, Vector3 size, Quaternion orientation)
         {
             var box = new BoxShape(size);
-            var collider = new CollisionObject(box, position, orientation);
-            return collider;
+            return new CollisionObject(box, position, orientation);
         }
 
         [Metadata("flt.library.graphics.direct3d11.particles.flex.capsulecollider", "CapsuleCollider", "Flex",
@@ -44,8 +42,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex.Colliders
                                                       Vector3 position, Vector3 size, Quaternion orientation)
         {
             var capsule = new CapsuleShape(radius, halfHeight);
-            var collider = new CollisionObject(capsule, position, orientation);
-            return collider;
+            return new CollisionObject(capsule, position, orientation);
         }
     }
 }
