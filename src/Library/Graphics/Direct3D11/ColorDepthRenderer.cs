@@ -293,8 +293,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     this.lightProcessor.Write(ctx);
 
                     // Slots 80 and 81 are unbound for the pixel stage before drawing begins.
-                    ctx.ResourceBindings.DetachResourceReadView(80, ResourceBindingStageFlags.Pixel);
-                    ctx.ResourceBindings.DetachResourceReadView(81, ResourceBindingStageFlags.Pixel);
+                    ctx.ResourceBindings.DetachResourceReadView(ConstantSlots.EnvironmentMapTextureSlot, ResourceBindingStageFlags.Pixel);
+                    ctx.ResourceBindings.DetachResourceReadView(ConstantSlots.IrradianceMapTextureSlot, ResourceBindingStageFlags.Pixel);
 
                     ctx.ClearRenderTarget(this.renderViews[i], clearColor);
                     ctx.ClearDepth(this.depthViews[i], 1.0f, 0);

@@ -24,7 +24,7 @@ public sealed class EnvironmentMapRenderCommand : IGraphicsCommand, System.IDisp
 		this.defferedState = defferedState;
 		// The environment and irradiance maps go to pixel slots 80 and 81, and the linear clamp
 		// sampler to slot 15; shaders expect these registers.
-		resourceTable = new ResourceBindingTableBuilder().AddShaderResourcesEntry(80, 2, ResourceBindingStageFlags.Pixel).AddSamplerEntry(15, 1, ResourceBindingStageFlags.Pixel).Build();
+		resourceTable = new ResourceBindingTableBuilder().AddShaderResourcesEntry(SceneSlots.EnvironmentMapTextureSlot, 2, ResourceBindingStageFlags.Pixel).AddSamplerEntry(SceneSlots.EnvironmentMapSamplerSlot, 1, ResourceBindingStageFlags.Pixel).Build();
 		resourceTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer);
 	}
 
