@@ -83,7 +83,7 @@ namespace SeldaVik.Library.Timeline
 				{
 					this.currentTrack.KeyFrameAdded -= OnChange;
 					this.currentTrack.KeyFrameRemoved -= OnChange;
-					this.currentTrack.KeyFramesChanged -= Change2;
+					this.currentTrack.KeyFramesChanged -= OnKeyFramesChanged;
 				}
 
 				var track = this.clips.Timeline.FindTrackById(clipId);
@@ -94,7 +94,7 @@ namespace SeldaVik.Library.Timeline
 					this.currentTrack = track;
 					this.currentTrack.KeyFrameAdded += OnChange;
 					this.currentTrack.KeyFrameRemoved += OnChange;
-					this.currentTrack.KeyFramesChanged += Change2;
+					this.currentTrack.KeyFramesChanged += OnKeyFramesChanged;
 
 					float maxTime = track.RawKeyFrames[track.RawKeyFrames.Count - 1].Time;
 					// ZeroToLast spans time 0 to the last key; FirstToLast starts at the first
@@ -158,7 +158,7 @@ namespace SeldaVik.Library.Timeline
 		{
 			return this.GetClipTexture<Color4>(clipId, mode, framesPerSecond);
 		}
-		private void Change2(object sender, EventArgs e)
+		private void OnKeyFramesChanged(object sender, EventArgs e)
 		{
 			this.reset = true;
 		}

@@ -117,7 +117,7 @@ namespace SeldaVik.Library.Timeline
                 if (currentTrack != null) {
                     currentTrack.KeyFrameAdded -= OnChange;
                     currentTrack.KeyFrameRemoved -= OnChange;
-                    currentTrack.KeyFramesChanged  -= Change2;
+                    currentTrack.KeyFramesChanged  -= OnKeyFramesChanged;
                 }
                 var track = this.clips.Timeline.FindTrackById(clipId);
                 // At least two keyframes are needed to span a time range. With fewer, the track is
@@ -126,7 +126,7 @@ namespace SeldaVik.Library.Timeline
                 if (track != null){
                     currentTrack.KeyFrameAdded += OnChange;
                     currentTrack.KeyFrameRemoved += OnChange;
-                    currentTrack.KeyFramesChanged += Change2;
+                    currentTrack.KeyFramesChanged += OnKeyFramesChanged;
                 }
                 if (track != null && track.RawKeyFrames.Count > 1){
 
@@ -180,14 +180,14 @@ namespace SeldaVik.Library.Timeline
                 if (currentTrack != null) {
                     currentTrack.KeyFrameAdded -= OnChange;
                     currentTrack.KeyFrameRemoved -= OnChange;
-                    currentTrack.KeyFramesChanged  -= Change2;
+                    currentTrack.KeyFramesChanged  -= OnKeyFramesChanged;
                 }
                 var track = this.clips.Timeline.FindTrackById(clipId);
                 currentTrack = track;
                 if (track != null){
                     currentTrack.KeyFrameAdded += OnChange;
                     currentTrack.KeyFrameRemoved += OnChange;
-                    currentTrack.KeyFramesChanged += Change2;
+                    currentTrack.KeyFramesChanged += OnKeyFramesChanged;
                 }
                 if (track != null && track.RawKeyFrames.Count > 1){
 
@@ -282,7 +282,7 @@ namespace SeldaVik.Library.Timeline
         /// Any keyframe edit on the current track marks the texture stale. The rebuild happens
         /// lazily on the next request.
         /// </summary>
-        void Change2(object sender, EventArgs e)
+        void OnKeyFramesChanged(object sender, EventArgs e)
         {
             reset = true;
         }
