@@ -157,7 +157,7 @@ namespace SeldaVik.Library.Maths
         {
             // 0.0174533 is pi/180, which converts degrees to radians. For example, 90 * 0.0174533
             // = 1.5708 rad.
-            return Quaternion.RotationAxis(axis, angle * 0.0174533f);
+            return Quaternion.RotationAxis(axis, angle * ConstsF.DegreesToRadians);
         }
 
         [Metadata("flt.library.maths.quaternion.axisanglequaternionget", "AxisAngle", "Quaternion", SubCategory = "Get", Author = "Seldavik")]
@@ -168,7 +168,7 @@ namespace SeldaVik.Library.Maths
             axis = input.Axis;
             // 57.2958 is 180/pi, which converts radians to degrees. For example, 1.5708 rad *
             // 57.2958 = 90.
-            angle = input.Angle * 57.2958f;
+            angle = input.Angle * ConstsF.RadiansToDegrees;
         }
 
 
@@ -185,7 +185,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false)]
         public static Quaternion EulerSet(float Pitch, float Yaw, float Roll)
         {
-            return Quaternion.RotationYawPitchRoll(Yaw * 0.0174533f, Pitch * 0.0174533f, Roll * 0.0174533f);
+            return Quaternion.RotationYawPitchRoll(Yaw * ConstsF.DegreesToRadians, Pitch * ConstsF.DegreesToRadians, Roll * ConstsF.DegreesToRadians);
         }
         [Metadata("flt.library.maths.quaternion.eulerquaternionget", "YawPitchRoll", "Quaternion", SubCategory = "Get", Author = "Seldavik")]
         [Operator(false)]
@@ -194,7 +194,7 @@ namespace SeldaVik.Library.Maths
         {
             var euler = MathUtils.ToEuler(input);
             // Scales all three components from radians to degrees in one step.
-            euler = euler * 57.2958f;
+            euler = euler * ConstsF.RadiansToDegrees;
             Pitch = euler.X;
             Yaw = euler.Y;
             Roll = euler.Z;

@@ -1,6 +1,7 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System.Runtime.InteropServices;
@@ -76,9 +77,9 @@ namespace SeldaVik.Library.Maths
         {
             //Roations
             var rRotation = Matrix.RotationYawPitchRoll(
-                yaw * 0.0174533f,
-                pitch * 0.0174533f,
-                roll * 0.0174533f);
+                yaw * ConstsF.DegreesToRadians,
+                pitch * ConstsF.DegreesToRadians,
+                roll * ConstsF.DegreesToRadians);
 
             return rRotation * transformIn;
         }
@@ -88,9 +89,9 @@ namespace SeldaVik.Library.Maths
         public static Matrix RotateXYZ(Matrix transformIn, float x, float y, float z)
         {
             //Roations
-            var rRotationX = Matrix.RotationX(x * 0.0174533f);
-            var rRotationY = Matrix.RotationY(y * 0.0174533f);
-            var rRotationZ = Matrix.RotationZ(z * 0.0174533f);
+            var rRotationX = Matrix.RotationX(x * ConstsF.DegreesToRadians);
+            var rRotationY = Matrix.RotationY(y * ConstsF.DegreesToRadians);
+            var rRotationZ = Matrix.RotationZ(z * ConstsF.DegreesToRadians);
 
             // With row vectors X is applied first, then Y, then Z, then the incoming transform.
             return rRotationX * rRotationY * rRotationZ * transformIn;
@@ -111,9 +112,9 @@ namespace SeldaVik.Library.Maths
         {
             // The vector's X is pitch, Y is yaw and Z is roll, matching Rotate above.
             var rRotation = Matrix.RotationYawPitchRoll(
-                rotation.Y * 0.0174533f,
-                rotation.X * 0.0174533f,
-                rotation.Z * 0.0174533f);
+                rotation.Y * ConstsF.DegreesToRadians,
+                rotation.X * ConstsF.DegreesToRadians,
+                rotation.Z * ConstsF.DegreesToRadians);
 
             return rRotation * transformIn;
         }
@@ -123,9 +124,9 @@ namespace SeldaVik.Library.Maths
         public static Matrix RotateCenter(Matrix transformIn, Vector3 rotation, Vector3 center)
         {
             var rRotation = Matrix.RotationYawPitchRoll(
-                rotation.Y * 0.0174533f,
-                rotation.X * 0.0174533f,
-                rotation.Z * 0.0174533f);
+                rotation.Y * ConstsF.DegreesToRadians,
+                rotation.X * ConstsF.DegreesToRadians,
+                rotation.Z * ConstsF.DegreesToRadians);
 
             var movedOrigin = Matrix.Translation(center);
             var movedBack = Matrix.Translation(-center);
@@ -164,7 +165,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false), Operator(false)]
         public static Matrix RotateX(Matrix transformIn, float x)
         {
-            var r = Matrix.RotationX(x * 0.0174533f);
+            var r = Matrix.RotationX(x * ConstsF.DegreesToRadians);
             return r * transformIn;
         }
 
@@ -172,7 +173,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false), Operator(false)]
         public static Matrix RotateY(Matrix transformIn, float y)
         {
-            var r = Matrix.RotationY(y * 0.0174533f);
+            var r = Matrix.RotationY(y * ConstsF.DegreesToRadians);
             return r * transformIn;
         }
 
@@ -180,7 +181,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false), Operator(false)]
         public static Matrix RotateZ(Matrix transformIn, float z)
         {
-            var r = Matrix.RotationZ(z * 0.0174533f);
+            var r = Matrix.RotationZ(z * ConstsF.DegreesToRadians);
             return r * transformIn;
         }
 
@@ -190,7 +191,7 @@ namespace SeldaVik.Library.Maths
         {
             // The axis is passed as given, so a non-unit axis is not normalized here and a zero
             // axis gives no valid rotation.
-            var m = Matrix.RotationAxis(new Vector3(axisX, axisY, axisZ), a * 0.0174533f);
+            var m = Matrix.RotationAxis(new Vector3(axisX, axisY, axisZ), a * ConstsF.DegreesToRadians);
             return m * transformIn;
         }
 
@@ -198,7 +199,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false), Operator(false)]
         public static Matrix AxisAngle(Matrix transformIn, [Default(0, 1, 0)]Vector3 axis, float a)
         {
-            var m = Matrix.RotationAxis(axis, a * 0.0174533f);
+            var m = Matrix.RotationAxis(axis, a * ConstsF.DegreesToRadians);
             return m * transformIn;
         }
 
@@ -214,7 +215,7 @@ namespace SeldaVik.Library.Maths
             var rZoom = Matrix.Scaling(new Vector3(scaleX, scaleY, 1));
 
             //Roations
-            var rRotation = Matrix.RotationZ(rotation * 0.0174533f * 2);
+            var rRotation = Matrix.RotationZ(rotation * ConstsF.DegreesToRadians * 2);
 
             //Translation
             var rTranslation = Matrix.Translation(translateX, translateY, 0);
@@ -235,7 +236,7 @@ namespace SeldaVik.Library.Maths
             var rZoom = Matrix.Scaling(new Vector3(scale.X, scale.Y, 1));
 
             //Roations
-            var rRotation = Matrix.RotationZ(rotation * 0.0174533f * 2);
+            var rRotation = Matrix.RotationZ(rotation * ConstsF.DegreesToRadians * 2);
 
             //Translation
             var rTranslation = Matrix.Translation(translate.X, translate.Y, 0);
@@ -253,7 +254,7 @@ namespace SeldaVik.Library.Maths
             var rZoom = Matrix.Scaling(new Vector3(rectangle.Width, rectangle.Height, 1));
 
             //Roations
-            var rRotation = Matrix.RotationZ(rotation * 0.0174533f * 2);
+            var rRotation = Matrix.RotationZ(rotation * ConstsF.DegreesToRadians * 2);
 
             var center = rectangle.Center;
 
@@ -271,9 +272,9 @@ namespace SeldaVik.Library.Maths
         {
             //Roations
             var r = Matrix.RotationYawPitchRoll(
-                rotate.Y * 0.0174533f,
-                rotate.X * 0.0174533f,
-                rotate.Z * 0.0174533f);
+                rotate.Y * ConstsF.DegreesToRadians,
+                rotate.X * ConstsF.DegreesToRadians,
+                rotate.Z * ConstsF.DegreesToRadians);
 
             //Translation
             var t = Matrix.Translation(translate);
@@ -295,9 +296,9 @@ namespace SeldaVik.Library.Maths
             // translate is added.
             var m = Matrix.Transformation(center, Quaternion.Identity, scale, center, 
                 Quaternion.RotationYawPitchRoll(
-                rotate.Y * 0.0174533f,
-                rotate.X * 0.0174533f,
-                rotate.Z * 0.0174533f),
+                rotate.Y * ConstsF.DegreesToRadians,
+                rotate.X * ConstsF.DegreesToRadians,
+                rotate.Z * ConstsF.DegreesToRadians),
                 translate);
 
             return m;
@@ -456,7 +457,7 @@ namespace SeldaVik.Library.Maths
            float farPlane = 100)
         {
             // The field of view is given in degrees and converted to radians.
-            return Matrix.PerspectiveFovLH(fov * 0.0174533f, aspect, nearPlane, farPlane);
+            return Matrix.PerspectiveFovLH(fov * ConstsF.DegreesToRadians, aspect, nearPlane, farPlane);
         }
 
         [Metadata("flt.library.maths.transforms.perspectivefovrhvector", "PerspectiveFovRH", "Transform", Author = "Seldavik")]
@@ -467,7 +468,7 @@ namespace SeldaVik.Library.Maths
            float nearPlane = 0.01f,
            float farPlane = 100)
         {
-            return Matrix.PerspectiveFovRH(fov * 0.0174533f, aspect, nearPlane, farPlane);
+            return Matrix.PerspectiveFovRH(fov * ConstsF.DegreesToRadians, aspect, nearPlane, farPlane);
         }
 
         [Metadata("flt.library.maths.transforms.perspoffcenter", "PerspectiveLH", "Transform", SubCategory = "OffCenter", Author = "Seldavik")]

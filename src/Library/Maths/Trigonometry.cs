@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using SharpDX;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime;
+using SeldaVik.Core.Maths;
 namespace SeldaVik.Library.Maths
 {
     /// <summary>
@@ -21,14 +22,14 @@ namespace SeldaVik.Library.Maths
         [Operator(false)]
         [ClosedDelegate("flt.library.base.trigonometry.sin.closeddelegate")]
         public static float Sin(float input)
-        { return (float)Math.Sin((input * 0.0174533f)); }
+        { return (float)Math.Sin((input * ConstsF.DegreesToRadians)); }
 
         [Metadata("flt.library.base.trigonometry.cos", "Cos", "Value", Author = "Seldavik", Help = "Gets Cos of the current value")]
         [Slicewise(false)]
         [Operator(false)]
         [ClosedDelegate("flt.library.base.trigonometry.cos.closeddelegate")]
         public static float Cos(float input)
-        { return (float)Math.Cos((input * 0.0174533f)); }
+        { return (float)Math.Cos((input * ConstsF.DegreesToRadians)); }
 
         /// <summary>
         /// Near 90 degrees plus a multiple of 180 the result grows very large, and the rounded
@@ -39,7 +40,7 @@ namespace SeldaVik.Library.Maths
         [Operator(false)]
         [ClosedDelegate("flt.library.base.trigonometry.tan.closeddelegate")]
         public static float Tan(float input)
-        { return (float)Math.Tan((input * 0.0174533f)); }
+        { return (float)Math.Tan((input * ConstsF.DegreesToRadians)); }
 
         /// <summary>
         /// The result is in radians, unlike ATan2, which returns degrees.
@@ -59,7 +60,7 @@ namespace SeldaVik.Library.Maths
         [Operator(false)]
         [ClosedDelegate("flt.library.base.trigonometry.atan2.closeddelegate")]
         public static float ATan2(float x, float y)
-        { return (float)Math.Atan2(y, x) * 57.2958f; }
+        { return (float)Math.Atan2(y, x) * ConstsF.RadiansToDegrees; }
 
         /// <summary>
         /// Latitude lifts toward +Y and longitude turns from +X toward +Z on a unit sphere.
@@ -70,8 +71,8 @@ namespace SeldaVik.Library.Maths
         [Operator(false)]
         public static Vector3 latlong(float latitude, float longitude)
         {
-            var theta = latitude * 0.0174533f;
-            var phi = longitude * 0.0174533f;
+            var theta = latitude * ConstsF.DegreesToRadians;
+            var phi = longitude * ConstsF.DegreesToRadians;
             var costheta = (float)Math.Cos(theta);
             var cosphi = (float)Math.Cos(phi);
 
@@ -89,8 +90,8 @@ namespace SeldaVik.Library.Maths
         [Operator(false)]
         public static Vector3 latlongVec(Vector2 latLong)
         {
-            var theta = latLong.X * 0.0174533f;
-            var phi = latLong.Y * 0.0174533f;
+            var theta = latLong.X * ConstsF.DegreesToRadians;
+            var phi = latLong.Y * ConstsF.DegreesToRadians;
 
             var costheta = (float)Math.Cos(theta);
             var cosphi = (float)Math.Cos(phi);

@@ -107,7 +107,7 @@ namespace SeldaVik.Library.Collections.Generators
             for (int i = 0; i < data.SliceCount; i++)
             {
                 // 0.0174533 is pi/180, turning degrees into radians; Y is yaw, X pitch and Z roll.
-                var rot = Matrix.RotationYawPitchRoll(rotation[i].Y * 0.0174533f, rotation[i].X * 0.0174533f, rotation[i].Z * 0.0174533f);
+                var rot = Matrix.RotationYawPitchRoll(rotation[i].Y * ConstsF.DegreesToRadians, rotation[i].X * ConstsF.DegreesToRadians, rotation[i].Z * ConstsF.DegreesToRadians);
                 var transl = Matrix.Translation(position[i]);
                 var scale = Matrix.Scaling(scaling[i]);
                 // With SharpDX row vectors this scales first, then rotates, then translates.

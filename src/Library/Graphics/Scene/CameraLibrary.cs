@@ -418,7 +418,7 @@ namespace SeldaVik.Library.Graphics.Scene
 
             // 57.2958 converts radians to degrees, so 0.927 becomes about 53.1. The result is kept
             // between 1 and 179 degrees.
-            camera.FieldOfView = MathUtil.Clamp(fullFovX*57.2958f, 1f, 179f);
+            camera.FieldOfView = MathUtil.Clamp(fullFovX*ConstsF.RadiansToDegrees, 1f, 179f);
 
             // The shift is the camera's object-space offset over half the screen size. For
             // example, screenSize (2, 1) with offset (0.5, 0.25) gives (0.5, 0.5).
