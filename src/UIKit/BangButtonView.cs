@@ -42,7 +42,7 @@ namespace SeldaVik.UIKit
 				}
 				renderer.FillRectangle(bounds, brush);
 				// Compared by reference, so only this exact control gets the focused border.
-				if ((object)control == InteractionContext.Keyboard.FocusedElement)
+				if (control == InteractionContext.Keyboard.FocusedElement)
 				{
 					renderer.DrawRectangle(bounds, eCustomBrush.WidgetFocusedBorder);
 				}

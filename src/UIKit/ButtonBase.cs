@@ -105,7 +105,7 @@ namespace SeldaVik.UIKit
             {
                 if (this.CaptureOnClick)
                 {
-                    InteractionContext.Mouse.AcquireCapture((IUIElement)this, args);
+                    InteractionContext.Mouse.AcquireCapture(this, args);
                 }
                 // OnClicked runs before the Clicked listeners, so subclass state changes are
                 // already visible to handlers.

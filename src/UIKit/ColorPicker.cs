@@ -261,7 +261,7 @@ namespace SeldaVik.UIKit
                     int v = (int)Math.Round(slider.Value * MaxValue);
                     if (v > 0)
                         v--;
-                    slider.Value = (float)v / (float)MaxValue;
+                    slider.Value = (float)v / MaxValue;
                     // Returning true marks the key as handled, so the text box ignores it.
                     return true;
                 }
@@ -270,7 +270,7 @@ namespace SeldaVik.UIKit
                     int v = (int)Math.Round(slider.Value * MaxValue);
                     if (v < MaxValue)
                         v++;
-                    slider.Value = (float)v/ (float)MaxValue;
+                    slider.Value = (float)v/ MaxValue;
                     return true;
                 }
                 return false;
@@ -285,7 +285,7 @@ namespace SeldaVik.UIKit
                     // A typed value is clamped to the range 0 to MaxValue; text that is not a
                     // number restores the current value in the box instead.
                     result = SharpDX.MathUtil.Clamp(result, 0, MaxValue);
-                    slider.Value = (float)result / (float)MaxValue;
+                    slider.Value = (float)result / MaxValue;
 
                 }   
                 else

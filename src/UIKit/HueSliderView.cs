@@ -40,7 +40,7 @@ namespace SeldaVik.UIKit
 			colorTable = new Color[w];
 			for (int i = 0; i < 360; i++)
 			{
-				Color4 color = ColorSpaces.HSLToRGB((float)i / 360f, 1f, 0.5f, 1f);
+				Color4 color = ColorSpaces.HSLToRGB(i / 360f, 1f, 0.5f, 1f);
 				colorTable[i] = (Color)color;
 			}
 		}

@@ -309,7 +309,7 @@ namespace SeldaVik.UIKit {
                 // The cursor bar's x position is the measured width of the text before the cursor,
                 // plus the same left spacing used for the text.
                 var e = renderer.MeasureText(currentSearch.Substring(0, cursorend), Alignment.MiddleCenter);
-                RectangleF rectangle2 = new RectangleF((int)Bounds.Left + (int)e.X + leftspacing, (float)((int)Bounds.Top + 4), 1f, 12f);
+                RectangleF rectangle2 = new RectangleF((int)Bounds.Left + (int)e.X + leftspacing, (int)Bounds.Top + 4, 1f, 12f);
 
                 renderer.FillRectangle(rectangle2, eCustomBrush.WidgetText);
             } else {

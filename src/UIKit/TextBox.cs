@@ -814,7 +814,7 @@ namespace SeldaVik.UIKit
             currentLineIndex = Math.Max(currentLineIndex, 0);
             currentLineIndex = Math.Min(currentLineIndex, metrix.Length - 1);
             var newLine = metrix[currentLineIndex];
-            currentLineOffset = Math.Min(currentLineOffset, newLine.Length - (int)(newLine.NewlineLength));
+            currentLineOffset = Math.Min(currentLineOffset, newLine.Length - newLine.NewlineLength);
             return GetAbsolutePosition(new Tuple<int, int>(currentLineIndex, currentLineOffset));
         }
 

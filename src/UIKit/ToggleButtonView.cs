@@ -46,7 +46,7 @@ namespace SeldaVik.UIKit
 				// it.
 				drawOptions.BorderWidth = renderer.CurrentStyle.BorderWidth;
 				renderer.DrawRectangle(ref bounds, ref drawOptions);
-				if ((object)control == InteractionContext.Keyboard.FocusedElement)
+				if (control == InteractionContext.Keyboard.FocusedElement)
 				{
 					// The focused border uses its own width from the style.
 					renderer.DrawRectangle(bounds, eCustomBrush.WidgetFocusedBorder, renderer.CurrentStyle.FocusedBorderWidth);

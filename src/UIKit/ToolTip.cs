@@ -57,7 +57,7 @@ namespace SeldaVik.UIKit
 
             renderer.FillRectangle(r, eCustomBrush.WidgetBackground);
             renderer.DrawRectangle(r, eCustomBrush.WidgetInvertedText);
-            ((IFlareUIRenderer)renderer2d).DrawTextLayout(textRect.TopLeft, textlayout, eCustomBrush.WidgetText);
+            renderer2d.DrawTextLayout(textRect.TopLeft, textlayout, eCustomBrush.WidgetText);
         }
 
         #region IDisposable Implementation

@@ -711,7 +711,7 @@ namespace SeldaVik.UIKit
 				}
 				num += 20f;
 			}
-			this.Resize((float)ColumnCount * children[0].Bounds.Width, num);
+			this.Resize(ColumnCount * children[0].Bounds.Width, num);
 			RaiseBoundsChanged();
 		}
 

@@ -332,7 +332,7 @@ namespace SeldaVik.UIKit
             }
             set
             {
-                scrollValue = (float)value;
+                scrollValue = value;
                 ClampScroll();
 
                 UpdateSlider();

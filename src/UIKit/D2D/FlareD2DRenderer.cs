@@ -327,7 +327,7 @@ namespace SeldaVik.UIKit.D2D
 				ProcessDrawTextLayout(origin, textLayout, this.colorBrush);
 				// The range is reset to no drawing effect, so later draws of the same layout use
 				// only the base colour.
-				textLayout.SetDrawingEffect((ComObject)null, range);
+				textLayout.SetDrawingEffect(null, range);
 			}
 		}
 		
