@@ -62,7 +62,7 @@ namespace SeldaVik.UIKit
 
 		private bool clampValue;
 
-		private PressButtonView2 v2;
+		private PressButtonView2 dragButtonView;
 
 		private Vector2 currentTransform;
 
@@ -185,14 +185,14 @@ namespace SeldaVik.UIKit
 			}
 			set
 			{
-				float num = value;
+				float newValue = value;
 				if (clampValue)
 				{
-					num = MathUtil.Clamp(num, MinValue, MaxValue);
+					newValue = MathUtil.Clamp(newValue, MinValue, MaxValue);
 				}
-				if (val != num)
+				if (val != newValue)
 				{
-					val = num;
+					val = newValue;
 					textField.Text = Math.Round(Value, Digits).ToString();
 					RaiseValueChanged();
 				}
@@ -246,7 +246,7 @@ namespace SeldaVik.UIKit
 			textField.IsMultiline = false;
 			textField.customPreviewKeyHandler = ArrowKeys;
 			valueDragButton = new PressButton("", textField.Bounds.Width, 0f, false);
-			v2 = new PressButtonView2(valueDragButton);
+			dragButtonView = new PressButtonView2(valueDragButton);
 			dragController = new InfiniteMouseDragController();
 			dragController.BeginDrag += delegate
 			{
@@ -274,20 +274,20 @@ namespace SeldaVik.UIKit
 			// The step is stepSize times the modifier multiplier, raised to MinStepSize when one
 			// is set. For example, 0.01 times a multiplier of 10 gives 0.1, and with MinStepSize
 			// 0.5 the step becomes 0.5.
-			float num = stepSize * args.Modifiers.GetMultiplier();
+			float step = stepSize * args.Modifiers.GetMultiplier();
 			if (minStepSize.HasValue)
 			{
-				num = Math.Max(num, minStepSize.Value);
+				step = Math.Max(step, minStepSize.Value);
 			}
 			if (args.Key == InputKey.Down)
 			{
-				Value -= num;
+				Value -= step;
 				textField.Text = Math.Round(Value, Digits).ToString();
 				return true;
 			}
 			if (args.Key == InputKey.Up)
 			{
-				Value += num;
+				Value += step;
 				textField.Text = Math.Round(Value, Digits).ToString();
 				return true;
 			}
@@ -404,11 +404,10 @@ namespace SeldaVik.UIKit
 
 		protected override void OnDraw(IFlareUIRenderer renderer)
 		{
-			IFlareUIRenderer fuir = renderer;
 			RectangleF bounds = Bounds;
 			float x = bounds.X;
 			bounds = Bounds;
-			fuir.Move(x, bounds.Y, false);
+			renderer.Move(x, bounds.Y, false);
 			// The slider fill is drawn only while the field is unfocused, so typing always shows
 			// the plain background.
 			if (textField.HasFocus || !ShowSlider)
@@ -419,26 +418,26 @@ namespace SeldaVik.UIKit
 			else
 			{
 				textField.ShowBackGround = false;
-				RectangleF bounds2 = textField.Bounds;
+				RectangleF fieldBounds = textField.Bounds;
 				// Maps Value from MinValue..MaxValue onto 0..width and clamps it there. With
 				// -1000..1000 and an 80 px field, a value of 0 fills 40 px.
-				float num = ValueMap.MapClamp(Value, MinValue, MaxValue, 0f, bounds2.Width);
-				renderer.FillRectangle(bounds2, eCustomBrush.WidgetBackground);
+				float fillWidth = ValueMap.MapClamp(Value, MinValue, MaxValue, 0f, fieldBounds.Width);
+				renderer.FillRectangle(fieldBounds, eCustomBrush.WidgetBackground);
 				RectangleF rectangle = textField.Bounds;
-				rectangle.Width = num;
+				rectangle.Width = fillWidth;
 				renderer.FillRectangle(rectangle, eCustomBrush.WidgetForeground);
 				textField.Draw(renderer);
 			}
 			// The pressed look follows the drag state on every frame and overrides the hover press
 			// set in MouseMove.
 			valueDragButton.IsPressed = dragController.IsDragging;
-			v2.Draw(renderer);
+			dragButtonView.Draw(renderer);
 			// This cast requires the renderer to be a FlareD2DRenderer. Any other renderer throws
 			// InvalidCastException.
 			FlareD2DRenderer flareD2DRenderer = (FlareD2DRenderer)renderer;
-			using (PathGeometry r = flareD2DRenderer.CreatePathGeometry())
+			using (PathGeometry geometry = flareD2DRenderer.CreatePathGeometry())
 			{
-				using (GeometrySink geometrySink = r.Open())
+				using (GeometrySink geometrySink = geometry.Open())
 				{
 					bounds = valueDragButton.Bounds;
 					Vector2 center = bounds.Center;
@@ -451,8 +450,8 @@ namespace SeldaVik.UIKit
 					geometrySink.AddLine(new Vector2(center.X, center.Y - 7f));
 					geometrySink.EndFigure(FigureEnd.Closed);
 					geometrySink.Close();
-					flareD2DRenderer.FillGeometry(r, eCustomBrush.WidgetBackground);
-					flareD2DRenderer.DrawGeometry(r, eCustomBrush.WidgetBorder, renderer.CurrentStyle.BorderWidth);
+					flareD2DRenderer.FillGeometry(geometry, eCustomBrush.WidgetBackground);
+					flareD2DRenderer.DrawGeometry(geometry, eCustomBrush.WidgetBorder, renderer.CurrentStyle.BorderWidth);
 				}
 			}
 			renderer.DrawRectangle(textField.Bounds, eCustomBrush.WidgetBorder, renderer.CurrentStyle.BorderWidth);
@@ -469,10 +468,10 @@ namespace SeldaVik.UIKit
 		private void RenderOverlay(IFlareUIRenderer renderer)
 		{
 			// Shows the step that a drag currently applies, using the same rule as ArrowKeys.
-			float num = stepSize * OSManager.Cursor.ModifierKeys.GetMultiplier();
+			float step = stepSize * OSManager.Cursor.ModifierKeys.GetMultiplier();
 			if (minStepSize.HasValue)
 			{
-				num = Math.Max(num, minStepSize.Value);
+				step = Math.Max(step, minStepSize.Value);
 			}
 			renderer.Move(currentTransform.X, currentTransform.Y, absolute: false);
 			RectangleF bounds = valueDragButton.Bounds;
@@ -481,7 +480,7 @@ namespace SeldaVik.UIKit
 			bounds.Width *= 4f;
 			renderer.SetBackBrushAlpha(0.75f);
 			renderer.FillRectangle(bounds, eCustomBrush.WidgetBackground);
-			renderer.DrawText(num.ToString(), bounds, Alignment.MiddleCenter, eCustomBrush.WidgetText);
+			renderer.DrawText(step.ToString(), bounds, Alignment.MiddleCenter, eCustomBrush.WidgetText);
 			renderer.RestoreBackBrush();
 			renderer.Restore();
 		}
@@ -695,23 +694,23 @@ namespace SeldaVik.UIKit
 		/// </summary>
 		public void MoveChildren()
 		{
-			float num = 0f;
-			int num2 = 0;
+			float y = 0f;
+			int index = 0;
 			// Lays children out row by row, with rows 20 px apart. This needs at least RowCount *
 			// ColumnCount children. The total width assumes every child is as wide as children[0].
 			for (int i = 0; i < RowCount; i++)
 			{
-				float num3 = 0f;
+				float x = 0f;
 				for (int j = 0; j < ColumnCount; j++)
 				{
-					ValueEditor valueEditor = children[num2];
-					valueEditor.Move(num3, num);
-					num3 += valueEditor.Bounds.Width;
-					num2++;
+					ValueEditor valueEditor = children[index];
+					valueEditor.Move(x, y);
+					x += valueEditor.Bounds.Width;
+					index++;
 				}
-				num += 20f;
+				y += 20f;
 			}
-			this.Resize(ColumnCount * children[0].Bounds.Width, num);
+			this.Resize(ColumnCount * children[0].Bounds.Width, y);
 			RaiseBoundsChanged();
 		}
 
