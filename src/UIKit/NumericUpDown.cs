@@ -62,10 +62,10 @@ namespace SeldaVik.UIKit
 		{
 			// A step that would go below MinValue is refused outright rather than clamped. With
 			// Value 1, Step 3 and Min 0, the press does nothing.
-			int num = this.Value - this.Step;
-			if (num >= this.MinValue)
+			int newValue = this.Value - this.Step;
+			if (newValue >= this.MinValue)
 			{
-				this.Value = num;
+				this.Value = newValue;
 				this.lblvalue.Text = this.Value.ToString();
 				if (this.ValueChanged != null)
 				{
@@ -77,10 +77,10 @@ namespace SeldaVik.UIKit
 		private void UpButtonPressed(object source, EventArgs args)
 		{
 			// Same rule upward: with Value 9, Step 2 and Max 10, the press is ignored.
-			int num = this.Value + this.Step;
-			if (num <= this.MaxValue)
+			int newValue = this.Value + this.Step;
+			if (newValue <= this.MaxValue)
 			{
-				this.Value = num;
+				this.Value = newValue;
 				this.lblvalue.Text = this.Value.ToString();
 				if (this.ValueChanged != null)
 				{
