@@ -182,8 +182,7 @@ namespace SeldaVik.UIKit
                 return "";
             int start = SelectionBegin <= SelectionEnd ? SelectionBegin : SelectionEnd;
             int end = (SelectionBegin > SelectionEnd ? SelectionBegin : SelectionEnd) - start;
-            string s = text.Substring(start, end);
-            return s;
+            return text.Substring(start, end);
         }
 
         #endregion

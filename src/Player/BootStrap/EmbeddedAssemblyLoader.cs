@@ -120,8 +120,7 @@ namespace SeldaVik.Player.BootStrap
 			byte[] assemblyData = ReadAssembly(resourceName);
 			if(assemblyData == null)
 				return null;
-			Assembly solvedAssebmly = Assembly.Load(assemblyData, null, System.Security.SecurityContextSource.CurrentAppDomain);
-			return solvedAssebmly;
+			return Assembly.Load(assemblyData, null, System.Security.SecurityContextSource.CurrentAppDomain);
 
 		}
 	}

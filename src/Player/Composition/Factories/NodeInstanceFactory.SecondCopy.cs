@@ -44,14 +44,12 @@ namespace SeldaVik.Player.Composition.Factories {
       // Each call starts a new child of the parent scope and keeps only the latest one in
       // currentscope.
       currentscope = parentscope.BeginLifetimeScope(cb => SetChildScope(id, cb, t));
-      object nodeInstance = currentscope.Resolve(t);
-      return nodeInstance;
+      return currentscope.Resolve(t);
     }
     
     public object GetInstance(Guid id, Type t, Type tstate) {
       currentscope = parentscope.BeginLifetimeScope(cb => SetChildScope(id, cb, t, tstate));
-      object nodeInstance = currentscope.Resolve(t);
-      return nodeInstance;
+      return currentscope.Resolve(t);
     }
   }
 }

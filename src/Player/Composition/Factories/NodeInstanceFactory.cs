@@ -46,14 +46,12 @@ namespace SeldaVik.Player.Composition.Factories {
 		public object GetInstance(Guid id, Type t) {
 			// currentscope holds only the scope from the most recent call.
 			currentscope = parentscope.BeginLifetimeScope(cb => SetChildScope(id, cb, t));
-			var instance = currentscope.Resolve(t);
-			return instance;
+			return currentscope.Resolve(t);
 		}
 
 		public object GetInstance(Guid id, Type t, Type tstate) {
 			currentscope = parentscope.BeginLifetimeScope(cb => SetChildScope(id, cb, t, tstate));
-			var instance = currentscope.Resolve(t);
-			return instance;
+			return currentscope.Resolve(t);
 		}
 	}
 }

@@ -15,8 +15,7 @@ namespace SeldaVik.Player.Composition.Factories {
     /// Resolves from the scope given at construction; a new patch is made on every call.
     /// </summary>
     public RootPatch Create() {
-      RootPatch rootPatch = currentscope.Resolve<RootPatch>();
-      return rootPatch;
+      return currentscope.Resolve<RootPatch>();
     }
   }
 }

@@ -32,13 +32,11 @@ namespace SeldaVik.Player.Composition.FileSystem {
     /// </summary>
     public string ResolvePath(string path) {
       
-      string p = path;
-      return p;
+      return path;
     }
 
     public IFileSystem GetFileSystem() {
-      IFileSystem fs = fileSystem;
-      return fs;
+      return fileSystem;
     }
   }
 }

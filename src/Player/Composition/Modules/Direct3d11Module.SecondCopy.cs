@@ -113,8 +113,7 @@ namespace SeldaVik.Player.Composition.Modules
 		{
 			var currentDirectory = Path.GetDirectoryName(global::System.Windows.Forms.Application.ExecutablePath);
 			var fontLoader = DelegateFontLoader.FromAssemblyResource(dwFactory, Assembly.GetExecutingAssembly());
-			var result = new FontCollection(dwFactory, fontLoader, fontLoader.Key);
-			return result;
+			return new FontCollection(dwFactory, fontLoader, fontLoader.Key);
 		}
 	}
 }

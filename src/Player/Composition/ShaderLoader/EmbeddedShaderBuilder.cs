@@ -180,8 +180,7 @@ namespace SeldaVik.Player.Composition.ShaderLoader
 
 		public string ResolveShaderPath(ShaderDescriptor shaderDescriptor)
 		{
-			var path = string.Empty;
-			return path;
+			return string.Empty;
 		}
 
 		private class ShaderCacheElement
