@@ -181,8 +181,8 @@ namespace SeldaVik.UIKit
             if (text.Length == 0 || SelectionBegin == SelectionEnd)
                 return "";
             int start = SelectionBegin <= SelectionEnd ? SelectionBegin : SelectionEnd;
-            int end = (SelectionBegin > SelectionEnd ? SelectionBegin : SelectionEnd) - start;
-            return text.Substring(start, end);
+            int length = (SelectionBegin > SelectionEnd ? SelectionBegin : SelectionEnd) - start;
+            return text.Substring(start, length);
         }
 
         #endregion
