@@ -23,11 +23,11 @@ namespace SeldaVik.App
             // Set the current path to the location including lib
             var executingDir = Path.GetDirectoryName(Application.ExecutablePath);
             var path = Environment.GetEnvironmentVariable("Path", EnvironmentVariableTarget.Process);
-            var ana = Path.Combine(executingDir, "lib");
+            var libDir = Path.Combine(executingDir, "lib");
             // Appends the bundled lib folder to this process's search path so native libraries
             // shipped beside the executable can be found; only this process's environment changes,
             // not the user's or machine's.
-            path = path + ";" + ana + @"\";
+            path = path + ";" + libDir + @"\";
             assemblyLoader = new EmbeddedAssemblyLoader(RootNamespace);
             // The new search path is applied before Start loads any embedded or native component,
             // so those loads already see the lib folder.

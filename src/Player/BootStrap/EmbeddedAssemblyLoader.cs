@@ -57,8 +57,8 @@ namespace SeldaVik.Player.BootStrap
 				if(resFilestream == null)
 					return null;
 				using(MemoryStream ms = new MemoryStream()) {
-					using(DeflateStream sr = new DeflateStream(resFilestream, CompressionMode.Decompress)) {
-						sr.CopyTo(ms);
+					using(DeflateStream deflateStream = new DeflateStream(resFilestream, CompressionMode.Decompress)) {
+						deflateStream.CopyTo(ms);
 					}
 					return ms.ToArray();
 				}

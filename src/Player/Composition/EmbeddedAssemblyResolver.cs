@@ -40,15 +40,15 @@ namespace SeldaVik.Player.Composition
             }
 
             // Read the stream as an array
-            byte[] ba = null;
+            byte[] assemblyData = null;
             using (var br = new BinaryReader(stream))
             {
                 // The cast to int limits an embedded assembly to under 2 GB.
-                ba = br.ReadBytes((int)stream.Length);
+                assemblyData = br.ReadBytes((int)stream.Length);
             }
-            var ass = Assembly.Load(ba);
+            var assembly = Assembly.Load(assemblyData);
             stream.Dispose();
-            return ass;
+            return assembly;
             
         }
     }

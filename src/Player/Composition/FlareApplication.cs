@@ -237,9 +237,9 @@ namespace SeldaVik.Player.Composition
 
         private void FindPresentable()
         {
-            var d = project.MainGraph.RootPatch.FindFirstOfType<IFlareControlState>();
-            if (d is IPresentable) {
-                this.presentable = d as IPresentable;
+            var controlState = project.MainGraph.RootPatch.FindFirstOfType<IFlareControlState>();
+            if (controlState is IPresentable) {
+                this.presentable = controlState as IPresentable;
             }
             if (this.presentable == null) throw new InvalidOperationException("No presentable found");
         }
