@@ -72,25 +72,25 @@ namespace SeldaVik.UIKit
 
             trackHeaders.ResumeLayout(true);
 
-            var c0v = new StackPanel(Vector2.Zero, Orientation.Vertical);
-            c0v.Spacing = 2;
+            var headerColumn = new StackPanel(Vector2.Zero, Orientation.Vertical);
+            headerColumn.Spacing = 2;
             // The spacer equals the step row height so track headers line up with grid rows.
-            c0v.AddChildren(true,
+            headerColumn.AddChildren(true,
                 new Empty(new RectangleF(0, 0, trackHeaders.Bounds.Width, stepView.Bounds.Height)),
                 trackHeaders
             );
 
-            var c2v = new StackPanel(Vector2.Zero, Orientation.Vertical);
-            c2v.Spacing = 2;
-            c2v.AddChildren(true,
+            var gridColumn = new StackPanel(Vector2.Zero, Orientation.Vertical);
+            gridColumn.Spacing = 2;
+            gridColumn.AddChildren(true,
                 stepView,
                 grid
             );
 
 
             AddChildren(true,
-                c0v,
-                c2v
+                headerColumn,
+                gridColumn
             );
         }
 

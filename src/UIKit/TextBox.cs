@@ -1236,11 +1236,11 @@ namespace SeldaVik.UIKit
                 if (SelectionBegin != SelectionEnd)
                 {
                     int start = SelectionBegin <= SelectionEnd ? SelectionBegin : SelectionEnd;
-                    int end = (SelectionBegin > SelectionEnd ? SelectionBegin : SelectionEnd) - start;
+                    int length = (SelectionBegin > SelectionEnd ? SelectionBegin : SelectionEnd) - start;
 
                     // The range is passed as (start, length), not (start, end). Selection 7..3
                     // gives start 3 and length 4.
-                    HitTestMetrics[] hitList = textLayout.HitTestTextRange(start, end, 0, 0);
+                    HitTestMetrics[] hitList = textLayout.HitTestTextRange(start, length, 0, 0);
                     int x = 0;
                     while (x < hitList.Length)
                     {
@@ -1256,7 +1256,7 @@ namespace SeldaVik.UIKit
                         ++x;
                     }
                     if (this.InvertSelection)
-                        invertRange = new TextRange(start, end);
+                        invertRange = new TextRange(start, length);
                 }
             }
 

@@ -14,7 +14,7 @@ namespace SeldaVik.UIKit
 		public static bool TryGetValue (string text, out float value)
 		{
 			double v;
-			bool  erg;
+			bool  result;
 
 			try
 			{
@@ -29,15 +29,15 @@ namespace SeldaVik.UIKit
 				// Narrowing to float loses precision, and doubles beyond float range become
 				// infinity.
 				value = (float)v;
-				erg = true;
+				result = true;
 			}
 			catch
 			{
 				value = 0;
-				erg = false;
+				result = false;
 			}
 			
-			return erg;
+			return result;
 		}
 	}
 }

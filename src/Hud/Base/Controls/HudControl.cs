@@ -85,10 +85,10 @@ namespace SeldaVik.Hud.Base.Controls
 		/// </summary>
 		public static void Resize(this IHudControl hudControl, Vector2 newSize)
 		{
-			RectangleF vb = hudControl.Bounds;
-			vb.Width = newSize.X;
-			vb.Height = newSize.Y;
-			hudControl.Bounds = vb;
+			RectangleF bounds = hudControl.Bounds;
+			bounds.Width = newSize.X;
+			bounds.Height = newSize.Y;
+			hudControl.Bounds = bounds;
 		}
 	}
 }
