@@ -120,7 +120,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			this.constantBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbuffer>();
 			// Reciprocal sizes let the shader map voxel indices to 0..1, for example a 64 wide
 			// volume gives 0.015625.
-			this.cb.InvSdfSize = new Vector3(1.0f / (float)volumeSize.X, 1.0f / (float)volumeSize.Y, 1.0f / (float)volumeSize.Z);
+			this.cb.InvSdfSize = new Vector3(1.0f / volumeSize.X, 1.0f / volumeSize.Y, 1.0f / volumeSize.Z);
 			this.cb.FaceStart = 0;
 
 			// The return values are ignored, so a geometry without POSITION or NORMAL leaves the

@@ -266,7 +266,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             graphicsContext.AttachNullLayout(PrimitiveTopology.TriangleList);
             // Popped at the end of Apply. The additive state for emitting is pushed and popped
             // inside that step.
-            graphicsContext.PushState((RenderState)this.standard);
+            graphicsContext.PushState(this.standard);
             // The viewport is taken from one field; every target shares its size.
             graphicsContext.SetViewport(new ViewportF(0.0f, 0.0f, velocity2.ReadView.Size.Width, velocity2.ReadView.Size.Height, 0.0f, 1.0f));
 
@@ -339,8 +339,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
                 // Target order temperature, density, velocity must match the emit shader's output
                 // order. Additive blending adds sources onto the current fields in place, so no
                 // swap follows.
-                shaderContext.OutputMerger.SetRenderTargets((DepthStencilView)null, temperature1.RenderView, density1.RenderView, velocity1.RenderView);
-                graphicsContext.PushState((RenderState)this.additive);
+                shaderContext.OutputMerger.SetRenderTargets(null, temperature1.RenderView, density1.RenderView, velocity1.RenderView);
+                graphicsContext.PushState(this.additive);
                 graphicsContext.SetPipelineState(shaders.EmitPacked());
                 graphicsContext.ResourceBindings.AttachTextureReadView(emitTexture, SourceTextureSlot, ResourceBindingStageFlags.Pixel);
                 graphicsContext.DrawPoints(3, 0);
