@@ -62,7 +62,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             // Constant buffer layout is (texture width, texture height, blur width, 1). For a
             // 1280x720 input with width 4 this writes (1280, 720, 4, 1).
-            var effectData = new Vector4((float)input.Size.Width, (float)input.Size.Height, width, 1.0f);
+            var effectData = new Vector4(input.Size.Width, input.Size.Height, width, 1.0f);
             this.effectHolder.WriteDefaultBufferData(ref effectData);
 
             this.effectHolder.SetDryWet(dryWet);
