@@ -45,7 +45,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             int stretchy = dy - 1;
 
             // calculate normalized urange
-            Vector2 perRow = new Vector2( 1.0f / (float)( dx - 1 ), 1.0f / (float)( dy - 1 ) );
+            Vector2 perRow = new Vector2( 1.0f / ( dx - 1 ), 1.0f / ( dy - 1 ) );
 
             // Particles are appended row by row, so particle (i, j) sits at baseIndex + j * dx +
             // i, matching GridIndex.
@@ -55,7 +55,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
                 {
                     // Normalised patch coordinate in [0, 1]; for dx = 5 the columns map to u = 0,
                     // 0.25, 0.5, 0.75, 1. dx or dy of 1 divides by zero in perRow.
-                    Vector2 uv = new Vector2( (float)i, (float)j ) * perRow;
+                    Vector2 uv = new Vector2( i, j ) * perRow;
 
                     float mass = invMass;
 
@@ -370,13 +370,13 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             int numTris = 0;
 
             // calculate normalized urange
-            Vector2 perRow = new Vector2( 1.0f / (float)( dx - 1 ), 1.0f / (float)( dy - 1 ) );
+            Vector2 perRow = new Vector2( 1.0f / ( dx - 1 ), 1.0f / ( dy - 1 ) );
 
             for ( int j = 0; j < dy; ++j )
             {
                 for ( int i = 0; i < dx; ++i )
                 {
-                    Vector2 uv = new Vector2( (float)i, (float)j ) * perRow;
+                    Vector2 uv = new Vector2( i, j ) * perRow;
 
                     // Unlike the UV variant, the pinned corners here are on the first row, j = 0.
                     float w = invMass;
@@ -496,7 +496,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             int baseIndex = host.bufferHost.ParticleCount;
 
             // calculate normalized urange
-            Vector2 perRow = new Vector2( 1.0f / (float)( dx - 1 ), 1.0f / (float)( dy - 1 ) );
+            Vector2 perRow = new Vector2( 1.0f / ( dx - 1 ), 1.0f / ( dy - 1 ) );
 
             for ( int j = 0; j < dy; ++j )
             {
@@ -506,7 +506,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
                     // the solver, but no display geometry.
                     Vector3 p = lower + radius * new Vector3( i, 1.0f, j );
 
-                    host.AppendParticle( p, invMass, velocity, new Vector2( (float)i, (float)j ) * perRow );
+                    host.AppendParticle( p, invMass, velocity, new Vector2( i, j ) * perRow );
 
                     // quad
                     if ( i > 0 && j > 0 )
