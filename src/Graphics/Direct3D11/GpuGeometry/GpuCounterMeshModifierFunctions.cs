@@ -243,7 +243,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             if (reflectionData.ShaderResources
                 .Where(sr => sr.Name == "WeightBuffer_Reserved").FirstOrDefault() != null)
             {
-                weightBufferIndex = ((IDataPinFactory)container.RootContainer)
+                weightBufferIndex = container.RootContainer
                     .CreateDataSink<int>(new PropertyMetadata("Weight Buffer Index", 0));
             }
         }

@@ -57,13 +57,13 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             var cache = graphicsDevice.ResourceCache;
 
             //first find the connection count for each vertex
-            var buildConnectionParams = new WriteableStructuredBufferDesc { ElementCount = (int)geomData.Description.MaxVertexCount, ElementSize = 4, WriteViewOption = StructuredBufferWriteViewOption.Default };
+            var buildConnectionParams = new WriteableStructuredBufferDesc { ElementCount = geomData.Description.MaxVertexCount, ElementSize = 4, WriteViewOption = StructuredBufferWriteViewOption.Default };
             // One 4-byte element per vertex holds its connection count, so with MaxVertexCount
             // 1000 this buffer has 1000 elements.
             var vertexConnectionCount = cache.LockWriteableStructuredBuffer(buildConnectionParams);
 
             //then allocate the buffer for vertex indices
-            var connectionBufferParams = new WriteableStructuredBufferDesc { ElementCount = (int)geomData.Description.MaxVertexCount * MaxConnectionCount, ElementSize = 12, WriteViewOption = StructuredBufferWriteViewOption.Default };
+            var connectionBufferParams = new WriteableStructuredBufferDesc { ElementCount = geomData.Description.MaxVertexCount * MaxConnectionCount, ElementSize = 12, WriteViewOption = StructuredBufferWriteViewOption.Default };
             // Sized for the worst case of every vertex using all connections: 1000 vertices give
             // 8000 elements of 12 bytes each.
             var connectionBuffer = cache.LockWriteableStructuredBuffer(connectionBufferParams);
