@@ -183,7 +183,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             FrameBufferSize = outputSize;
             // Packs the size and its reciprocal. For example 1920x1080 gives (1920, 1080, 1/1920,
             // 1/1080). A zero width or height gives an infinite reciprocal.
-            Vector4 v = new Vector4((float)(outputSize.Width), (float)(outputSize.Height), 1.0f / outputSize.Width, 1.0f / outputSize.Height);
+            Vector4 v = new Vector4(outputSize.Width, outputSize.Height, 1.0f / outputSize.Width, 1.0f / outputSize.Height);
             graphicsContext.WriteConstantBuffer<Vector4>(textureSizeBuffer, ref v);
         }
 
