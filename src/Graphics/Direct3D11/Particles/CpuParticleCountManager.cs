@@ -44,7 +44,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             // Holds once EmitCount has been clamped to MaxParticles, which HandleStaticResult does
             // on every update.
-            get { return (int)currentEmitData.EmitCount == (long)currentEmitData.MaxParticles; }
+            get { return (int)currentEmitData.EmitCount == currentEmitData.MaxParticles; }
         }
 
         public ParticleEmitData GetEmitData(Direct3D11GraphicsContext graphicsContext) { return currentEmitData; }

@@ -47,7 +47,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             dataStore = new ParticleDataStore(graphicsDevice, properties);
             countHandler = properties.GpuCounter
-                ? (IParticleCountHandler)new GpuParticleCountManager(graphicsDevice, counterShaders, properties.Count)
+                ? new GpuParticleCountManager(graphicsDevice, counterShaders, properties.Count)
                 : new CpuParticleCountManager(graphicsDevice, properties.Count);
 
             resourceBinder = new ParticlesResourceBinder(dataStore);
