@@ -69,7 +69,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             var settings = new FxaaUnit.Settings
             {
-                invSize = new Vector2(1.0f / (float)input.Size.Width, 1.0f / (float)input.Size.Height),
+                invSize = new Vector2(1.0f / input.Size.Width, 1.0f / input.Size.Height),
                 PreserveAlpha = (!this.EffectProperties.PreserveAlpha ? 0 : 1)
             };
 

@@ -164,7 +164,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             if (renderData.renderOptions.EnableDepthPrepass)
             {
-                clearDepth = (float?)null;
+                clearDepth = null;
 
                 // Depth Prepass Readonly state
                 graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Render Forward - Depth pre pass states", ctx =>
