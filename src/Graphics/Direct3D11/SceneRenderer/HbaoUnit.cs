@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Maths;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
@@ -88,10 +89,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             data.InvAOResolution = Vector2.One / data.AOResolution;
 
-            // FieldOfView is in degrees, and 0.0174533 converts it to radians. X is scaled by the
+            // FieldOfView is in degrees, and DegreesToRadians converts it to radians. X is scaled by the
             // AO aspect ratio: at 90 degrees on 640x360, Y is 1.0 and X is 0.5625.
-            data.FocalLen.X = (1.0f / (float)Math.Tan(0.0174533f * processorContext.Camera.FieldOfView * 0.5f)) * (data.AOResolution.Y / data.AOResolution.X);
-            data.FocalLen.Y = 1.0f / (float)Math.Tan(0.0174533f * processorContext.Camera.FieldOfView * 0.5f);
+            data.FocalLen.X = (1.0f / (float)Math.Tan(ConstsF.DegreesToRadians * processorContext.Camera.FieldOfView * 0.5f)) * (data.AOResolution.Y / data.AOResolution.X);
+            data.FocalLen.Y = 1.0f / (float)Math.Tan(ConstsF.DegreesToRadians * processorContext.Camera.FieldOfView * 0.5f);
             data.InvFocalLen = Vector2.One / data.FocalLen;
             // Maps UV in [0,1] to view-space XY as uv*A+B: UV 0 gives -1/f and UV 1 gives +1/f,
             // with Y flipped.
