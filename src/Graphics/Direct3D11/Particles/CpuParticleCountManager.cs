@@ -76,7 +76,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public void Attach(Direct3D11GraphicsContext graphicsContext)
         {
             // Slot 11 is the fixed constant buffer slot the particle shaders read emit data from.
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbEmitBuffer, 11);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbEmitBuffer, Consts.EmitDataSlot);
         }
 
         public void DispatchAll(Direct3D11GraphicsContext context)

@@ -99,7 +99,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             // Slot 11 gives any compute shader read access to the emit data mirrored into the
             // constant buffer.
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbEmitBuffer, 11, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbEmitBuffer, Consts.EmitDataSlot, ResourceBindingStageFlags.Compute);
         }
 
         public void DispatchAll(Direct3D11GraphicsContext context)

@@ -59,7 +59,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             // The collider shaders read these settings from constant buffer slot 4.
             graphicsContext.ResourceBindings.AttachConstantBuffer(colliderBuffer,
-                4,
+                Consts.CollisionSettingsConstantBufferSlot,
                 ResourceBindingStageFlags.Compute);
         }
 
@@ -71,11 +71,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             var particleBind = resourceBinder.BindForRead(graphicsContext, ParticleAttribute.Position | ParticleAttribute.Velocity, 0);
 
-            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(collisionBufferWriteView, 7, 0);
+            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(collisionBufferWriteView, Consts.CollisionBufferWriteSlot, 0);
 
             particleCountHandler.DispatchAll(graphicsContext);
 
-            graphicsContext.ResourceBindings.DetachWriteViewCompute(7);
+            graphicsContext.ResourceBindings.DetachWriteViewCompute(Consts.CollisionBufferWriteSlot);
 
             particleBind.Dispose();
         }
@@ -86,11 +86,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         /// </summary>
         public void DispatchForIntegration(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(collisionBufferWriteView, 7, 0);
+            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(collisionBufferWriteView, Consts.CollisionBufferWriteSlot, 0);
 
             particleCountHandler.DispatchAll(graphicsContext);
 
-            graphicsContext.ResourceBindings.DetachWriteViewCompute(7);
+            graphicsContext.ResourceBindings.DetachWriteViewCompute(Consts.CollisionBufferWriteSlot);
         }
 
         public void Dispose()

@@ -83,25 +83,25 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
         public void AttachForWrite(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(writeIndexView, 7, 0);
+            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(writeIndexView, Consts.SelectionBufferWriteSlot, 0);
         }
 
         public void DetahForWrite(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.DetachComputeResourceWriteView(7);
+            graphicsContext.ResourceBindings.DetachComputeResourceWriteView(Consts.SelectionBufferWriteSlot);
         }
 
         public void AttachForRead(Direct3D11GraphicsContext graphicsContext)
         {
             // Compute shaders read the selected indices at slot 114 and the count at slot 113.
-            graphicsContext.ResourceBindings.AttachBufferReadView(readIndexView, 114, ResourceBindingStageFlags.Compute);
-            graphicsContext.ResourceBindings.AttachBufferReadView(readCounterView, 113, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(readIndexView, Consts.SelectionBufferReadSlot, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(readCounterView, Consts.SelectionCountBufferReadSlot, ResourceBindingStageFlags.Compute);
         }
 
         public void DetachForRead(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.DetachResourceReadView(114, ResourceBindingStageFlags.Compute);
-            graphicsContext.ResourceBindings.DetachResourceReadView(113, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.DetachResourceReadView(Consts.SelectionBufferReadSlot, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.DetachResourceReadView(Consts.SelectionCountBufferReadSlot, ResourceBindingStageFlags.Compute);
         }
 
         public void Dispose()
