@@ -152,10 +152,10 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
         /// </summary>
         public void AttachBuffers(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.AttachConstantBuffer(textureSizeBuffer, 8, ResourceBindingStageFlags.All);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(worldBuffer, 11, ResourceBindingStageFlags.All);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cameraBuffer, 12, ResourceBindingStageFlags.All);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(opacityBuffer, 10, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(textureSizeBuffer, ConstantSlots.FrameBufferSizeSlot, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(worldBuffer, ConstantSlots.WorldConstantBufferSlot, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cameraBuffer, ConstantSlots.CameraConstantBufferSlot, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(opacityBuffer, ConstantSlots.OpacityConstantBufferSlot, ResourceBindingStageFlags.All);
         }
 
         /// <summary>

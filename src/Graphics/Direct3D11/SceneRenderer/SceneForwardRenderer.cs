@@ -134,11 +134,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
                 if (renderData.environmentMap != null)
                     ctx.ResourceBindings.AttachTextureReadView(renderData.environmentMap,
-                        80, ResourceBindingStageFlags.Pixel);
+                        ConstantSlots.EnvironmentMapTextureSlot, ResourceBindingStageFlags.Pixel);
 
                 if (renderData.irradianceMap != null)
                     ctx.ResourceBindings.AttachTextureReadView(renderData.irradianceMap,
-                        81, ResourceBindingStageFlags.Pixel);
+                        ConstantSlots.IrradianceMapTextureSlot, ResourceBindingStageFlags.Pixel);
             });
 
             // The pre-pass renders the opaque layers once into depth only, so the forward pass can
@@ -199,8 +199,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
                 lightProcessor.Detach(ctx);
 
-                ctx.ResourceBindings.DetachResourceReadView(80, ResourceBindingStageFlags.Pixel);
-                ctx.ResourceBindings.DetachResourceReadView(81, ResourceBindingStageFlags.Pixel);
+                ctx.ResourceBindings.DetachResourceReadView(ConstantSlots.EnvironmentMapTextureSlot, ResourceBindingStageFlags.Pixel);
+                ctx.ResourceBindings.DetachResourceReadView(ConstantSlots.IrradianceMapTextureSlot, ResourceBindingStageFlags.Pixel);
             });
 
 

@@ -1,4 +1,5 @@
 using SeldaVik.Core.Graphics.Lights;
+using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using System.Runtime.InteropServices;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer;
@@ -48,10 +49,10 @@ public class SceneLightBuffers : System.IDisposable
 	{
 		// Register slots 82, 83 and 84, and constant buffer 10, are a fixed contract with the
 		// lighting shaders.
-		graphicsContext.ResourceBindings.AttachBufferReadView(pointLightsBufferView, 83, ResourceBindingStageFlags.All);
-		graphicsContext.ResourceBindings.AttachBufferReadView(spotLightsBufferView, 84, ResourceBindingStageFlags.All);
-		graphicsContext.ResourceBindings.AttachBufferReadView(directionalLightsBufferView, 82, ResourceBindingStageFlags.All);
-		graphicsContext.ResourceBindings.AttachConstantBuffer(lightCount, 10, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachBufferReadView(pointLightsBufferView, ConstantSlots.PointLightBufferSlot, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachBufferReadView(spotLightsBufferView, ConstantSlots.SpotLightBufferSlot, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachBufferReadView(directionalLightsBufferView, ConstantSlots.DirectionalLightBufferSlot, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachConstantBuffer(lightCount, ConstantSlots.LightInfoConstantBufferSlot, ResourceBindingStageFlags.All);
 	}
 
 	public void WriteFromCollector(Direct3D11GraphicsContext graphicsContext, LightCollector lightCollector)
@@ -71,10 +72,10 @@ public class SceneLightBuffers : System.IDisposable
 
 	public void Detach(Direct3D11GraphicsContext graphicsContext)
 	{
-		graphicsContext.ResourceBindings.DetachResourceReadView(83, ResourceBindingStageFlags.All);
-		graphicsContext.ResourceBindings.DetachResourceReadView(84, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.DetachResourceReadView(ConstantSlots.PointLightBufferSlot, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.DetachResourceReadView(ConstantSlots.SpotLightBufferSlot, ResourceBindingStageFlags.All);
 		// The count constant buffer is left attached; only the read views are unbound.
-		graphicsContext.ResourceBindings.DetachResourceReadView(82, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.DetachResourceReadView(ConstantSlots.DirectionalLightBufferSlot, ResourceBindingStageFlags.All);
 	}
 
 	public void Dispose()
