@@ -28,7 +28,7 @@ public class SceneLightBuffers : System.IDisposable
 
 	private StructuredBufferReadView directionalLightsBufferView;
 
-	private DynamicConstantBuffer lightCount;
+	private DynamicConstantBuffer lightCountBuffer;
 
 	/// <summary>
 	/// Each light type gets a fixed capacity, 512 by default. The collectors must not exceed it
@@ -42,7 +42,7 @@ public class SceneLightBuffers : System.IDisposable
 		pointLightsBufferView = pointLightsBuffer.AcquireReadView();
 		spotLightsBufferView = spotLightsBuffer.AcquireReadView();
 		directionalLightsBufferView = directionalLightsBuffer.AcquireReadView();
-		lightCount = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<LightBufferData>();
+		lightCountBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<LightBufferData>();
 	}
 
 	public void Attach(Direct3D11GraphicsContext graphicsContext)
@@ -52,7 +52,7 @@ public class SceneLightBuffers : System.IDisposable
 		graphicsContext.ResourceBindings.AttachBufferReadView(pointLightsBufferView, ConstantSlots.PointLightBufferSlot, ResourceBindingStageFlags.All);
 		graphicsContext.ResourceBindings.AttachBufferReadView(spotLightsBufferView, ConstantSlots.SpotLightBufferSlot, ResourceBindingStageFlags.All);
 		graphicsContext.ResourceBindings.AttachBufferReadView(directionalLightsBufferView, ConstantSlots.DirectionalLightBufferSlot, ResourceBindingStageFlags.All);
-		graphicsContext.ResourceBindings.AttachConstantBuffer(lightCount, ConstantSlots.LightInfoConstantBufferSlot, ResourceBindingStageFlags.All);
+		graphicsContext.ResourceBindings.AttachConstantBuffer(lightCountBuffer, ConstantSlots.LightInfoConstantBufferSlot, ResourceBindingStageFlags.All);
 	}
 
 	public void WriteFromCollector(Direct3D11GraphicsContext graphicsContext, LightCollector lightCollector)
@@ -67,7 +67,7 @@ public class SceneLightBuffers : System.IDisposable
 		data.pointLightCount = (uint)lightCollector.PointLights.Count;
 		data.spotLightCount = (uint)lightCollector.SpotLights.Count;
 		LightBufferData data2 = data;
-		graphicsContext.WriteConstantBuffer(lightCount, ref data2);
+		graphicsContext.WriteConstantBuffer(lightCountBuffer, ref data2);
 	}
 
 	public void Detach(Direct3D11GraphicsContext graphicsContext)
@@ -86,6 +86,6 @@ public class SceneLightBuffers : System.IDisposable
 		SeldaVik.Core.Utilities.SafeDispose(ref pointLightsBufferView);
 		SeldaVik.Core.Utilities.SafeDispose(ref spotLightsBufferView);
 		SeldaVik.Core.Utilities.SafeDispose(ref directionalLightsBufferView);
-		SeldaVik.Core.Utilities.SafeDispose(ref lightCount);
+		SeldaVik.Core.Utilities.SafeDispose(ref lightCountBuffer);
 	}
 }
