@@ -66,8 +66,7 @@ public class SceneLightBuffers : System.IDisposable
 		data.directionalLightCount = (uint)lightCollector.DirectionalLights.Count;
 		data.pointLightCount = (uint)lightCollector.PointLights.Count;
 		data.spotLightCount = (uint)lightCollector.SpotLights.Count;
-		LightBufferData data2 = data;
-		graphicsContext.WriteConstantBuffer(lightCountBuffer, ref data2);
+		graphicsContext.WriteConstantBuffer(lightCountBuffer, ref data);
 	}
 
 	public void Detach(Direct3D11GraphicsContext graphicsContext)
