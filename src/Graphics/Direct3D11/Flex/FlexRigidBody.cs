@@ -91,12 +91,12 @@ public class FlexRigidBodyHost {
 
         for(int rigidIndex = 0; rigidIndex < RigidCount; rigidIndex++) {
             if (rigidBodies[rigidIndex].AutoBuildLocals) {
-                int tempIndex1 = offsets[rigidIndex];
-                int tempIndex2 = offsets[rigidIndex + 1];
+                int start = offsets[rigidIndex];
+                int end = offsets[rigidIndex + 1];
 
-                for(int k2 = tempIndex1; k2 < tempIndex2; k2++) {
-                    int tempIndex3 = indices[k2];
-                    restPositions[k++] = (Vector3F)bufferHost.positions[tempIndex3] - translations[rigidIndex];
+                for(int pointIndex = start; pointIndex < end; pointIndex++) {
+                    int particleIndex = indices[pointIndex];
+                    restPositions[k++] = (Vector3F)bufferHost.positions[particleIndex] - translations[rigidIndex];
                 }
             } else {
                 // Keeps k aligned with this body's slice; this relies on Points.Count matching the
@@ -126,21 +126,21 @@ public class FlexRigidBodyHost {
     void CalculateCenterOfMass(FlexBufferHost bufferHost) {
         for(int i = 0; i < RigidCount; i++) {
             if (rigidBodies[i].AutoBuildLocals) {
-                int n = offsets[i];
-                int n2 = offsets[i + 1];
-                int tempIndex1 = n2 - n;
-                Vector3F vector3F = Vector3F.Zero;
-                for(int n3 = n; n3 < n2; n3++) {
-                    int tempIndex2 = indices[n3];
+                int start = offsets[i];
+                int end = offsets[i + 1];
+                int pointCount = end - start;
+                Vector3F center = Vector3F.Zero;
+                for(int pointIndex = start; pointIndex < end; pointIndex++) {
+                    int particleIndex = indices[pointIndex];
                     // Subtracting shapeOffset before summing and adding it back afterwards keeps
                     // the running sum small; the result is unchanged.
-                    vector3F = vector3F + ((Vector3F)bufferHost.positions[tempIndex2] - shapeOffset);
+                    center = center + ((Vector3F)bufferHost.positions[particleIndex] - shapeOffset);
                 }
 
                 // A body with zero points divides by zero here and yields a non-finite centre.
-                vector3F = vector3F / tempIndex1;
-                vector3F = vector3F + shapeOffset;
-                translations[i] = vector3F;
+                center = center / pointCount;
+                center = center + shapeOffset;
+                translations[i] = center;
             }
         }
     }
