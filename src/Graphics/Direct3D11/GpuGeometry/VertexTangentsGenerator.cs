@@ -21,7 +21,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
         private Direct3D11GraphicsDevice graphicsDevice;
 
         private BuildVertexConnectionShaders vertexConnectionShaders;
-        private GenerateVertexTangentsShaders vertexNormalShaders;
+        private GenerateVertexTangentsShaders vertexTangentShaders;
 
         public Boolean Enabled = false;
 
@@ -29,15 +29,15 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
         /// <param name="graphicsDevice"/>
         /// <param name="vertexConnectionShaders">shader collection used to generate vertex connections</param>
-        /// <param name="vertexNormalShaders">shader collection to generate vertex tangents</param>
-        public VertexTangentsGenerator(Direct3D11GraphicsDevice graphicsDevice, BuildVertexConnectionShaders vertexConnectionShaders, GenerateVertexTangentsShaders vertexNormalShaders)
+        /// <param name="vertexTangentShaders">shader collection to generate vertex tangents</param>
+        public VertexTangentsGenerator(Direct3D11GraphicsDevice graphicsDevice, BuildVertexConnectionShaders vertexConnectionShaders, GenerateVertexTangentsShaders vertexTangentShaders)
         {
             // Only the device is checked for null; the shader collections are stored as given and
             // first used in Apply.
             if (graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
             this.graphicsDevice = graphicsDevice;
             this.vertexConnectionShaders = vertexConnectionShaders;
-            this.vertexNormalShaders = vertexNormalShaders;
+            this.vertexTangentShaders = vertexTangentShaders;
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             VertexConnectionsBuilder.GenerateVertexConnections(modifierContext.GraphicsContext, geomData, vertexConnectionShaders, vertexConnectionCount.Resource.WriteView, connectionBuffer.Resource.WriteView);
 
             //set compute tangents shader
-            graphicsContext.SetComputeState(vertexNormalShaders.CS());
+            graphicsContext.SetComputeState(vertexTangentShaders.CS());
 
 
             //Bind inputs
