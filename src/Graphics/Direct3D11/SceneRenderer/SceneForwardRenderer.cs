@@ -278,7 +278,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 }
                 else if (renderData.overlayLayerRenderSpace == RenderSpace.ScreenWithAspect)
                 {
-                    overlayCamera.AspectRatio = ((float)width) / ((float)height);
+                    overlayCamera.AspectRatio = ((float)width) / height;
                     renderCamera = overlayCamera;
                 }
                 else if (renderData.overlayLayerRenderSpace == RenderSpace.Projection)
@@ -288,7 +288,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     overlayCamera = new Camera(camera.Properties, "");
 
                     overlayCamera.SetCustomView(
-                        SharpDX.Matrix.Scaling(((float)width) / ((float)height), 1.0f, 1.0f));
+                        SharpDX.Matrix.Scaling(((float)width) / height, 1.0f, 1.0f));
                     renderCamera = overlayCamera;
                 }
 
