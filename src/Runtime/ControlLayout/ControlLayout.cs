@@ -141,7 +141,7 @@ namespace SeldaVik.Runtime.ControlLayout
         public bool CheckHit(int x, int y, int snapValue)
         {
             RectangleF nodeRecangle = this.ApplySnap(snapValue);
-            return nodeRecangle.Contains((float)x, (float)y);
+            return nodeRecangle.Contains(x, y);
         }
 
         public bool CheckHit(RectangleF rectangle, int snapValue)

@@ -126,7 +126,7 @@ namespace SeldaVik.Runtime.Graph
                         buildContext.outs.Add(output);
                         // The variable is passed in the argument slot, so the method writes into
                         // it and the value is copied to the pin after the call.
-                        buildContext.functionCallArguments.Add((Expression)output);
+                        buildContext.functionCallArguments.Add(output);
                     }
                     // If this parameter is a "ref" parameter
                     else if (param.ParameterType.IsByRef)
@@ -168,7 +168,7 @@ namespace SeldaVik.Runtime.Graph
                             // seeded from the pin's current Value before the call, so the method
                             // sees the previous result.
                             buildContext.outs.Add(output);
-                            buildContext.functionCallArguments.Add((Expression)output);
+                            buildContext.functionCallArguments.Add(output);
                             // Generate an expression that initializes the variable passed by reference from the "Value" property of the pin.
                             buildContext.oAssign.Add(Expression.Assign(output, Expression.Property(Expression.Constant(pin), "Value")));
                         }

@@ -49,7 +49,7 @@ namespace SeldaVik.Runtime.Graph
             PropertyMetadata childMetadata = new PropertyMetadata("Output");
             // Assumes the container also implements IDataPinFactory. If it does not, this cast
             // throws.
-            output = ((IDataPinFactory)container).CreateDataSource<T>(childMetadata);
+            output = container.CreateDataSource<T>(childMetadata);
 
             //Inputs
             var childFields = typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
@@ -127,7 +127,7 @@ namespace SeldaVik.Runtime.Graph
         {
             //Input
             PropertyMetadata childMetadata = new PropertyMetadata("Input");
-            input = ((IDataPinFactory)container).CreateDataSink<T>(childMetadata);
+            input = container.CreateDataSink<T>(childMetadata);
 
             //Outputs
             var childFields = typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);

@@ -25,7 +25,7 @@ namespace SeldaVik.Runtime.Converters.Spreads
                 int[] ipt = spread.Buffer;
                 float[] opt = outputSpread.Buffer;
                 for (int i = 0; i < outputSpread.SliceCount; i++)
-                    opt[i] = (float)ipt[i];
+                    opt[i] = ipt[i];
                 return outputSpread;
             }
 
