@@ -93,12 +93,12 @@ namespace SeldaVik.Graph.Interface
         public SeldaVik.Runtime.Graph.IEventSourcePin<T> CreateEventSource<T>(string name)
         {
            // Cast because the factory field is typed as IRootPatchPinFactory.
-           return ((SeldaVik.Runtime.Graph.IEventPinFactory)pinFactory).CreateEventSource<T>(name); 
+           return pinFactory.CreateEventSource<T>(name); 
         }
 
         public SeldaVik.Runtime.Graph.IEventSinkPin<T> CreateEventSink<T>(string name)
         {
-            return ((SeldaVik.Runtime.Graph.IEventPinFactory)pinFactory).CreateEventSink<T>(name);
+            return pinFactory.CreateEventSink<T>(name);
         }
 
         public IEventCollectorPin CreateEventCollector(string name)
