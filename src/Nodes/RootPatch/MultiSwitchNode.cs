@@ -60,13 +60,13 @@ namespace SeldaVik.Nodes.RootPatch {
         
         private IDataSink<int> CreateIndexPin(int i) {
             int j = i;
-            return ((IDataPinFactory)this.container).CreateDataSink<int>("Index " + j.ToString(), 0, j);
+            return this.container.CreateDataSink<int>("Index " + j.ToString(), 0, j);
         }
         
         private IDataSink<T> CreateInputPin(int i) {
             int index = i;
             int offset = 10000;
-            return ((IDataPinFactory)this.container).CreateDataSink<T>("Input " + index.ToString(), offset + index);
+            return this.container.CreateDataSink<T>("Input " + index.ToString(), offset + index);
         }
         
         private IDataSource<T> CreateOutputPin(int i) {
