@@ -133,9 +133,7 @@ namespace SeldaVik.Runtime.Graph
             // Get the method to call
             var createPin = Expression.Call(pinContainerExpression, createMethodMethod, createPinMetadataExpression);
 
-            var returnedSinkPin = Expression.Lambda<Func<IDataSourcePinInstance>>(Expression.Convert(createPin, typeof(IDataSourcePinInstance))).Compile()();
-
-            return returnedSinkPin;
+            return Expression.Lambda<Func<IDataSourcePinInstance>>(Expression.Convert(createPin, typeof(IDataSourcePinInstance))).Compile()();
         }
 
         public static IDataSourcePinInstance CreateOutputFromParameter(this IDataPinFactory container, ParameterInfo parameterInfo, FriendlyDefaultFactory friendlyDefaultFactory, Func<Type, Type> typeTransform = null, bool applyDefault = false)
@@ -182,8 +180,7 @@ namespace SeldaVik.Runtime.Graph
             // Get the method to call
             var createPin = Expression.Call(pinContainerExpression, createMethodMethod, createPinMetadataExpression);
 
-            var returnedSinkPin = Expression.Lambda<Func<IDataSourcePinInstance>>(Expression.Convert(createPin, typeof(IDataSourcePinInstance))).Compile()();
-            return returnedSinkPin;
+            return Expression.Lambda<Func<IDataSourcePinInstance>>(Expression.Convert(createPin, typeof(IDataSourcePinInstance))).Compile()();
         }
 
         /// <summary>

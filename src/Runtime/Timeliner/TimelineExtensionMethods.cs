@@ -131,13 +131,11 @@ namespace SeldaVik.Runtime.Timeliner
         {
             // The key is the track id text and the label is "group-track", over top-level groups
             // only.
-            var r = timeline.Groups.SelectMany(c => c.Tracks.Select(t => new Tuple<string, string>($"{t.TrackId}", $"{c.Name}-{t.Name}"))).ToArray();
-            return r;
+            return timeline.Groups.SelectMany(c => c.Tracks.Select(t => new Tuple<string, string>($"{t.TrackId}", $"{c.Name}-{t.Name}"))).ToArray();
         }
         public static Tuple<string, string>[] GetGroupsIdToNameMapping(this Timeline timeline)
         {
-            var r = timeline.Groups.Select(t => new Tuple<string, string>($"{t.GroupId}", $"{t.Name}")).ToArray();
-            return r;
+            return timeline.Groups.Select(t => new Tuple<string, string>($"{t.GroupId}", $"{t.Name}")).ToArray();
         }
     }
 }
