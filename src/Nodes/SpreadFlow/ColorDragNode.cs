@@ -85,13 +85,13 @@ namespace SeldaVik.Nodes.SpreadFlow
         /// </summary>
         private void DragController_EndDrag(object sender, System.EventArgs e)
         {
-            undoStack.ExecuteUndoAction(control.Color,oldColor,anz);
+            undoStack.ExecuteUndoAction(control.Color,oldColor,ApplyColor);
         }
 
         /// <summary>
         /// Undo and redo apply colors through the parameter, which pushes them to the control via
         /// Value_ValueChanged.
         /// </summary>
-        private void anz(SharpDX.Color4 c) { value.Value = c; }
+        private void ApplyColor(SharpDX.Color4 c) { value.Value = c; }
     }
 }
