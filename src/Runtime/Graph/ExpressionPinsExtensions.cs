@@ -153,18 +153,18 @@ namespace SeldaVik.Runtime.Graph
             // Get the method to call
             var createPin = Expression.Call(pinContainerExpression, createMethodMethod, createPinMetadataExpression);
 
-            var returnedSinkPin = Expression.Lambda<Func<IDataSourcePinInstance>>(Expression.Convert(createPin, typeof(IDataSourcePinInstance))).Compile()();
+            var returnedSourcePin = Expression.Lambda<Func<IDataSourcePinInstance>>(Expression.Convert(createPin, typeof(IDataSourcePinInstance))).Compile()();
             // When applyDefault is set, a found default wins; otherwise a public parameterless
             // constructor supplies a fresh instance; failing both, RawValue is left untouched.
             if (applyDefault)
             {
                 object defaultValue;
                 if (parameterInfo.TryGetDefault(type, friendlyDefaultFactory, out defaultValue))
-                    returnedSinkPin.RawValue = defaultValue;
+                    returnedSourcePin.RawValue = defaultValue;
                 else if (type.HasParameterlessConstructor())
-                    returnedSinkPin.RawValue = Activator.CreateInstance(type);
+                    returnedSourcePin.RawValue = Activator.CreateInstance(type);
             }
-            return returnedSinkPin;
+            return returnedSourcePin;
         }
 
         public static IDataSourcePinInstance CreateCustomOutput(this IDataPinFactory container, string name, Type outputType)

@@ -35,9 +35,9 @@ namespace SeldaVik.Runtime.Graph
 			return Expression.Call(instanceExpression, type.SpreadGetter(), indexExpression);
 		}
 
-		public static Expression SpreadSetterExpression(this Type type, Expression instanceExpressiontance, Expression indexExpression, Expression valueExpression)
+		public static Expression SpreadSetterExpression(this Type type, Expression instanceExpression, Expression indexExpression, Expression valueExpression)
 		{
-			return Expression.Call(instanceExpressiontance, type.SpreadSetter(), indexExpression, valueExpression);
+			return Expression.Call(instanceExpression, type.SpreadSetter(), indexExpression, valueExpression);
 		}
 	}
 }
