@@ -17,7 +17,7 @@ namespace SeldaVik.Nodes.Automaton
 				   Header = "Widget")]
 	public class GradientSliderNode : BaseRootWidgetNodeInstance<Slider>,ser
     {
-	    private val fps;
+	    private val output;
 		private INodeParameter<bool> vertical ;
 		protected override void Initialized()
 		{
@@ -34,7 +34,7 @@ namespace SeldaVik.Nodes.Automaton
             view.ClipToBounds = true;
             control.View = view;
                                 
-			fps = Container.CreateDataSource<float>("Output");
+			output = Container.CreateDataSource<float>("Output");
             
 
 			vertical = Container.CreateParameter<bool>("Vertical Alignment", false);
@@ -57,7 +57,7 @@ namespace SeldaVik.Nodes.Automaton
 
 		public override void Evaluate()
 		{
-		    fps.Value = control.Value;
+		    output.Value = control.Value;
 		}
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace SeldaVik.Nodes.Automaton
     [RootPatchNode(Name = "HueSlider", Category = "UI", SystemName = "flt.ui.hueslider", Header = "Widget")]
     public class HueSliderNode : BaseRootWidgetNodeInstance<Slider>, ISerializableContent
     {
-        IDataSource<float> fps;
+        IDataSource<float> output;
         INodeParameter<bool> vertical;
 
         protected override void Initialized()
@@ -27,7 +27,7 @@ namespace SeldaVik.Nodes.Automaton
             var view = new HueSliderView(control);
             this.control.View = view;
 
-            fps = Container.CreateDataSource<float>("Output");
+            output = Container.CreateDataSource<float>("Output");
             vertical = Container.CreateParameter("Vertical Alignment", false);
 
             Container.RegisterProperty(control, () => control.Bounds);
@@ -49,7 +49,7 @@ namespace SeldaVik.Nodes.Automaton
         {
             // Republishes the slider value on every evaluation. Connected nodes read it from
             // "Output".
-            fps.Value = control.Value;
+            output.Value = control.Value;
         }
 
         public bool ApplyPostProperties => true;

@@ -12,14 +12,14 @@ namespace SeldaVik.Nodes.Automaton
         SubCategory = "", SystemName = "flt.ui.advslider", Header = "Widget")]
     public class SliderMinMaxNode : BaseRootWidgetNodeInstance<MinMaxSlider>, ISerializableContent
     {
-        IDataSource<float> fps;
+        IDataSource<float> output;
         INodeParameter<bool> orientation;
 
         public bool ApplyPostProperties => true;
 
         protected override void Initialized()
         {
-            fps = Container.CreateDataSource<float>("Output");
+            output = Container.CreateDataSource<float>("Output");
 
             control = new MinMaxSlider("", Vector2.Zero);
             orientation = Container.CreateParameter("Vertical", false);
@@ -37,7 +37,7 @@ namespace SeldaVik.Nodes.Automaton
         public override void Evaluate()
         {
             // Publishes only the inner slider's value, not the range limits.
-            fps.Value = control.Slider.Value;
+            output.Value = control.Slider.Value;
         }
 
         public Type SerializedContentType => typeof(float);

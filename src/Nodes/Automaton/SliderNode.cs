@@ -35,7 +35,7 @@ namespace SeldaVik.Nodes.Automaton
 
         IDataSink<bool> setvalue;
         IDataSink<float> value;
-        IDataSource<float> fps;
+        IDataSource<float> output;
         INodeParameter<bool> vertical;
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace SeldaVik.Nodes.Automaton
 
             value = this.Container.CreateDataSink<float>("Value");
             setvalue = this.Container.CreateDataSink<bool>("Set Value");
-            fps = this.Container.CreateDataSource<float>("Output");
+            output = this.Container.CreateDataSource<float>("Output");
 
             vertical = this.Container.CreateParameter("Vertical Alignment", false);
 
@@ -103,7 +103,7 @@ namespace SeldaVik.Nodes.Automaton
 
             // Written every evaluation, after any override, so the output always matches what the
             // control shows.
-            fps.Value = control.Value;
+            output.Value = control.Value;
         }
 
         #endregion

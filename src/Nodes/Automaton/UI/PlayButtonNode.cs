@@ -10,7 +10,7 @@ namespace SeldaVik.Nodes.Automaton.UI
     [RootPatchNode(Name = "Play", Category = "UI", SystemName = "flt.ui.bangplay", Header = "Widget")]
     public class PlayButtonNode : BaseRootWidgetNodeInstance<SeldaVik.UIKit.BangButton>
     {
-        IDataSource<Boolean> fps;
+        IDataSource<Boolean> output;
         Boolean invalidate;
 
         protected override void Initialized()
@@ -22,7 +22,7 @@ namespace SeldaVik.Nodes.Automaton.UI
             control.View = view;
             control.Clicked += Control_Clicked;
 
-            fps = Container.CreateDataSource<Boolean>("Output");
+            output = Container.CreateDataSource<Boolean>("Output");
         }
 
         /// <summary>
@@ -42,11 +42,11 @@ namespace SeldaVik.Nodes.Automaton.UI
         {
             if (invalidate)
             {
-                fps.Value = true;
+                output.Value = true;
                 invalidate = false;
                 return;
             }
-            fps.Value = false;
+            output.Value = false;
         }
     }
 }

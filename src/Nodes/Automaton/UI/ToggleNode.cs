@@ -14,7 +14,7 @@ namespace SeldaVik.Nodes.Automaton.UI
     [RootPatchNode(Name = "Toggle", Category = "UI", SystemName = "flt.ui.toggle", Header = "Widget")]
     public class ToggleNode : BaseRootWidgetNodeInstance<ToggleButton>, ISerializableContent, IUndoable
 	{
-        private IDataSource<bool> fps;
+        private IDataSource<bool> output;
         INodeParameter<bool> showname;
         UndoRedoStack undoStack =new UndoRedoStack();
 
@@ -24,7 +24,7 @@ namespace SeldaVik.Nodes.Automaton.UI
         {
             // The control must exist before properties are registered against it below.
             control = new ToggleButton("", 0, 0, false);
-            fps = Container.CreateDataSource<bool>("Output");
+            output = Container.CreateDataSource<bool>("Output");
             showname = Container.CreateParameter<bool>("Show Name", false);
             showname.ValueChanged += showname_ValueChanged;
             Container.RegisterProperty(control, () =>control.Bounds );
@@ -46,7 +46,7 @@ namespace SeldaVik.Nodes.Automaton.UI
         }
         public override void Evaluate()
         {
-            fps.Value = control.Value;
+            output.Value = control.Value;
         }
 
         public void AttachStack(UndoRedoStack undoStack)
