@@ -21,12 +21,12 @@ public static class ContentPackageWriter
 	{
 		// The package keeps the input order. TargetContentType overrides the item's own type id
 		// when it is set.
-		PackageItem[] array = new PackageItem[items.Length];
+		PackageItem[] packageItems = new PackageItem[items.Length];
 		for (int i = 0; i < items.Length; i++)
 		{
 			ContentItem item = items[i].Item1;
-			byte[] item2 = items[i].Item2;
-			array[i] = new PackageItem
+			byte[] data = items[i].Item2;
+			packageItems[i] = new PackageItem
 			{
 				Info = new PackageItemInfo
 				{
@@ -34,11 +34,11 @@ public static class ContentPackageWriter
 					TypeId = (item.TargetContentType ?? item.ContentTypeId),
 					CompressionMode = (PackageCompressionMode)item.Options.CompressionMode,
 					Location = (PackageItemLocation)item.Options.ExportType,
-					UncompressedLength = item2.Length
+					UncompressedLength = data.Length
 				},
-				Data = item2
+				Data = data
 			};
 		}
-		fileSystem.WriteToFile(path, array);
+		fileSystem.WriteToFile(path, packageItems);
 	}
 }
