@@ -356,18 +356,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 		{
 			graphicsDevice.ShaderCollectionFactory.Release(integratorShaders);
 
-			if (collisionObjects != null)
-			{
-				collisionObjects.Dispose();
-				collisionObjects = null;
-			}
-
-			if (solver != null)
-			{
-				solver.Dispose();
-				solver = null;
-			}
-
+			Utilities.SafeDispose(ref collisionObjects);
+			Utilities.SafeDispose(ref solver);
 			Utilities.SafeDispose(ref interop);
 		}
 

@@ -47,10 +47,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         }
 
         public void Dispose() {
-            if (renderer != null) {
-                renderer.Dispose();
-                renderer = null;
-            }
+            SeldaVik.Core.Utilities.SafeDispose(ref renderer);
         }
     }
 }
