@@ -92,7 +92,6 @@ namespace SeldaVik.Graph.Interface
         
         public SeldaVik.Runtime.Graph.IEventSourcePin<T> CreateEventSource<T>(string name)
         {
-           // Cast because the factory field is typed as IRootPatchPinFactory.
            return pinFactory.CreateEventSource<T>(name); 
         }
 

@@ -47,8 +47,6 @@ namespace SeldaVik.Runtime.Graph
         {
             //Output
             PropertyMetadata childMetadata = new PropertyMetadata("Output");
-            // Assumes the container also implements IDataPinFactory. If it does not, this cast
-            // throws.
             output = container.CreateDataSource<T>(childMetadata);
 
             //Inputs
