@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Commands;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Spatial;
@@ -18,6 +19,20 @@ namespace SeldaVik.Tests
 			Assert.Equal(1.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 0.0f));
 			Assert.Equal(3.0f, ValueMap.BiLerp(1.0f, 2.0f, 3.0f, 4.0f, 0.0f, 1.0f));
 			Assert.Equal(new Vector2(0.25f, 0.75f), ValueMap.BiLerp(new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(0.25f, 0.75f)));
+		}
+
+		[Fact]
+		public void UndoableActionUndoesEachCallToThePreviousValue()
+		{
+			var stack = new UndoRedoStack();
+			int value = 0;
+			var set = stack.CreateUndoableAction(0, v => value = v);
+			set(1);
+			set(2);
+
+			stack.Undo();
+
+			Assert.Equal(1, value);
 		}
 
 		[Fact]

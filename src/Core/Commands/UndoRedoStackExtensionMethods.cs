@@ -4,12 +4,12 @@ namespace SeldaVik.Core.Commands {
   [ComVisible(false)]
   public static class UndoRedoStackExtensionMethods {
     /// <summary>
-    /// initialValue is captured when the action is created, so every call undoes back to that
-    /// value, not to the previous call's value.
+    /// The first call undoes back to initialValue, each later call to the previous call's value.
     /// </summary>
     public static Action<T> CreateUndoableAction<T>(this UndoRedoStack undoRedoStack, T initialValue, Action<T> setValueAction, string description = "") {
       return (newValue) => {
         T oldValue = initialValue;
+        initialValue = newValue;
         var command = new DelegateUndoCommand(() => {
           setValueAction(newValue);
         },
