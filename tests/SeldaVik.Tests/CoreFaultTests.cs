@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Commands;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Spatial;
@@ -33,6 +34,13 @@ namespace SeldaVik.Tests
 			stack.Undo();
 
 			Assert.Equal(1, value);
+		}
+
+		[Fact]
+		public void SuperformulasWithOtherShapeValuesDiffer()
+		{
+			Assert.True(new Superformula2d().Equals(new Superformula2d()));
+			Assert.False(new Superformula2d().Equals(new Superformula2d { M = 5 }));
 		}
 
 		[Fact]

@@ -221,7 +221,13 @@ namespace SeldaVik.Core.Graphics.Geometry
                 this.InnerRadius == o.InnerRadius &&
                 this.Phase == o.Phase &&
                 this.Resolution == o.Resolution &&
-                this.OuterRadius == o.OuterRadius
+                this.OuterRadius == o.OuterRadius &&
+                this.A == o.A &&
+                this.B == o.B &&
+                this.M == o.M &&
+                this.N1 == o.N1 &&
+                this.N2 == o.N2 &&
+                this.N3 == o.N3
                 );
         }
     }
