@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Commands;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.IO;
+using SeldaVik.Core.IO.Package;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Spatial;
 using SeldaVik.Core.Reflection;
@@ -41,6 +43,23 @@ namespace SeldaVik.Tests
 		{
 			Assert.True(new Superformula2d().Equals(new Superformula2d()));
 			Assert.False(new Superformula2d().Equals(new Superformula2d { M = 5 }));
+		}
+
+		[Fact]
+		public void PackageItemInfoIsReadFromItsOwnLocation()
+		{
+			int headerSize = Marshal.SizeOf<PackageFileHeader>(), entrySize = Marshal.SizeOf<PackageItemLocationEntry>();
+			int dataLocation = headerSize + entrySize + Marshal.SizeOf<PackageItemInfo>();
+			var id = Guid.NewGuid();
+			var stream = new DataStream(dataLocation + 3, true, true);
+			stream.Write(new PackageFileHeader { Magic = PackageConstants.Magic, Version = PackageConstants.Version1, ItemCount = 1, ItemsDataTableLocation = headerSize, ItemsInfoLocation = headerSize + entrySize });
+			stream.Write(new PackageItemLocationEntry { Location = dataLocation, Size = 3 });
+			stream.Write(new PackageItemInfo { Id = id, UncompressedLength = 3 });
+			stream.WriteRange(new byte[] { 1, 2, 3 });
+			stream.Position = 0;
+
+			using (var reader = new PackageReader(stream))
+				Assert.Equal(new byte[] { 1, 2, 3 }, reader.Read(id));
 		}
 
 		[Fact]

@@ -40,8 +40,8 @@ namespace SeldaVik.Core.IO.Package
 
             version = header.Version;
 
-            items = stream.ReadRange<PackageItemInfo>(header.ItemCount);
             stream.Position = header.ItemsInfoLocation;
+            items = stream.ReadRange<PackageItemInfo>(header.ItemCount);
 
             stream.Position = header.ItemsDataTableLocation;
             assetPointerTable = stream.ReadRange<PackageItemLocationEntry>(header.ItemCount);
