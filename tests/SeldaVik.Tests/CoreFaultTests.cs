@@ -1,16 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Commands;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.IO.Package;
+using SeldaVik.Core.Library;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Spatial;
 using SeldaVik.Core.Reflection;
 using SharpDX;
 using Xunit;
+using Zio.FileSystems;
 
 namespace SeldaVik.Tests
 {
@@ -60,6 +63,37 @@ namespace SeldaVik.Tests
 
 			using (var reader = new PackageReader(stream))
 				Assert.Equal(new byte[] { 1, 2, 3 }, reader.Read(id));
+		}
+
+		private sealed class AnyLoader : IContentItemLoader
+		{
+			public bool CanLoad(ContentItem contentItem)
+			{
+				return true;
+			}
+
+			public object Load(ContentLoader contentLoader, ContentItem contentItem, ref ByteArrayRegion data)
+			{
+				return new object();
+			}
+		}
+
+		[Fact]
+		public void ReadingAContentRefsResourceTakesNoFurtherReference()
+		{
+			var fileSystem = new MemoryFileSystem();
+			var library = new ContentLibrary();
+			library.ChangeFileSystem(fileSystem);
+			var item = new ContentItem(null, "/a.txt", Guid.NewGuid(), Guid.NewGuid(), new ContentItemOptions());
+			library.AddItem(item);
+			ContentPackageWriter.Write(fileSystem, item.GetConvertedPath(), Tuple.Create(item, new byte[] { 1 }));
+			var loader = new ContentLoader(library, new IContentItemLoader[] { new AnyLoader() });
+			var itemRef = new ContentItemRef<object>(loader, item.UniqueId);
+			Assert.Same(itemRef.Resource, itemRef.Resource);
+
+			loader.ReleaseId(item.UniqueId);
+
+			Assert.False(loader.IsLoaded(item));
 		}
 
 		[Fact]

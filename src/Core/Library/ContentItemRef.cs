@@ -29,12 +29,17 @@ namespace SeldaVik.Core.Library
 			get
 			{
 				// Loads on every read; only a change in reference raises ResourceChanged.
-				// Superseded resources are not released here.
+				// Superseded resources are not released here; a load of the same resource gives back
+				// the reference it added, so this holds one.
 				var latest = this.contentLoader.Load<TResource>(this.contentId);
 				if (latest != this.currentResource)
 				{
 					this.currentResource = latest;
 					this.ResourceChanged?.Invoke(this, EventArgs.Empty);
+				}
+				else
+				{
+					this.contentLoader.ReleaseId(this.contentId);
 				}
 				return this.currentResource;
 			}
