@@ -96,6 +96,21 @@ namespace SeldaVik.Tests
 			Assert.Equal(new Vector3(3f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(2f, 0f, 0f), m));
 		}
 
+		private sealed class BangBehaviour : IBoolBehaviour
+		{
+			public BoolBehaviour Behaviour => BoolBehaviour.Bang;
+
+			public void SetBehaviour(BoolBehaviour behaviour) { }
+		}
+
+		[Fact]
+		public void BoolBehaviourIsReadFromAnObjectImplementingItsInterface()
+		{
+			var metadata = new PropertyMetadata("value").WithOptionalAttribute(new BangBehaviour());
+
+			Assert.Equal(BoolBehaviour.Bang, metadata.GetBoolBehaviour());
+		}
+
 		[Fact]
 		public void TextWithCrLfLineEndsSplitsIntoItsLines()
 		{

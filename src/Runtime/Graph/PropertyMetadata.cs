@@ -34,9 +34,8 @@ namespace SeldaVik.Runtime.Graph
         {
             for (int i = 0; i < optionalAttributes.Count; i++)
             {
-                // Uses exact type equality, so neither a derived type nor an interface the stored
-                // object implements will match.
-                if (optionalAttributes[i].GetType() == attributeType) return true;
+                // Matches a stored object of that type or of one derived from it or implementing it.
+                if (attributeType.IsInstanceOfType(optionalAttributes[i])) return true;
             }
             return false;
         }
@@ -50,7 +49,7 @@ namespace SeldaVik.Runtime.Graph
         {
             for (int i = 0; i < optionalAttributes.Count; i++)
             {
-                if (optionalAttributes[i].GetType() == attributeType) return optionalAttributes[i];
+                if (attributeType.IsInstanceOfType(optionalAttributes[i])) return optionalAttributes[i];
             }
             return null;
         }
