@@ -96,6 +96,16 @@ namespace SeldaVik.Tests
 			Assert.Equal(new Vector3(3f, 0f, 0f), Vector3.TransformCoordinate(new Vector3(2f, 0f, 0f), m));
 		}
 
+		[Fact]
+		public void OctTreeConnectsPointsAwayFromTheZeroPlane()
+		{
+			var points = new[] { new Vector3(0f, 0f, 5f), new Vector3(0.01f, 0f, 5f) };
+
+			var links = SeldaVik.Library.Maths.Spatial.NTrees.ConnectOctTree3(SeldaVik.Library.Maths.Spatial.NTrees.FromPoints3(points, 1), points);
+
+			Assert.Contains(links, l => l.From == points[0] && l.To == points[1]);
+		}
+
 		private sealed class BangBehaviour : IBoolBehaviour
 		{
 			public BoolBehaviour Behaviour => BoolBehaviour.Bang;

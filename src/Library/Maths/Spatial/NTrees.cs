@@ -167,7 +167,7 @@ namespace SeldaVik.Library.Maths.Spatial
         }
         [Metadata("flt.automaton.generators.octtree.connectpoints", "Connect", "OctTree")]
         [Operator(false)]
-        public static List<LineSegment3> ConnectOctTree3(OctTreeNode input, IReadOnlyList<Vector2> positions, float radius = 5e-2f)
+        public static List<LineSegment3> ConnectOctTree3(OctTreeNode input, IReadOnlyList<Vector3> positions, float radius = 5e-2f)
         {
             var result = new List<LineSegment3>(128);
             if (input == null)
@@ -176,9 +176,7 @@ namespace SeldaVik.Library.Maths.Spatial
 
             foreach (var q in positions)
             {
-                // The 2D positions are turned into Vector3 so they can be tested against the 3D
-                // tree.
-                var position = (Vector3)q;
+                var position = q;
                 BoundingSphere bsp = new BoundingSphere(position, radius);
                 Action<Vector3> distanceCheck = v =>
                 {
