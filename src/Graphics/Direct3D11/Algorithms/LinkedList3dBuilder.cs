@@ -92,6 +92,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
                 .AttachBufferWriteViewCompute(linkWriteBuffer, 0, 0)
                 .AttachBufferWriteViewCompute(offsetWriteBuffer, 1, 0);
 
+            graphicsContext.SetComputeState(shaders.Structured());
+
             const int BlockSize = 128;
             // Dispatches enough groups of 128 threads to cover elementCount. This must match the
             // shader's thread group size.
