@@ -88,6 +88,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			int mip = cellCount;
 			// Reduction: each mip sums blocks of the finer mip, halving the size each step, e.g.
 			// 64, 32, 16 down to 1.
+			graphicsContext.SetComputeState(shaders.Count());
 			for (int i = 1; i < CountTexturesMipReadViews.Length; i++) {
 				mip /= 2;
 				graphicsContext.ResourceBindings.AttachComputeTextureWriteView(CountTexturesMipWriteViews[i], 0);
@@ -96,6 +97,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			}
 			// Offsets are built top-down from the coarser offset mip plus this mip's counts; mip
 			// starts at the coarsest size and doubles back.
+			graphicsContext.SetComputeState(shaders.Offsets());
 			for (int i = 1; i < CountTexturesMipReadViews.Length; i++) {
 				mip *= 2;
 				int imip = CountTexturesMipReadViews.Length - i - 1;
@@ -111,6 +113,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			graphicsContext.ResourceBindings.AttachBufferWriteViewToOutputMerger(offsetWriteBuffer, 1, 0);
 
 			// Second point pass writes each point into the output buffers using the mip 0 offsets.
+			graphicsContext.SetPipelineState(shaders.WriteIndices());
 			graphicsContext.DrawPoints(elementCount, 0);
 			graphicsContext.ResourceBindings.DetachResourceReadViews(0, 2, ResourceBindingStageFlags.Compute);
 
