@@ -105,8 +105,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             // note: index/vertex weight depper on write view
             graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(geoData.GetIndexWeightWriteView(WeightSlot), 0);
             
-            // This dispatch uses the per-vertex size even though the pass works on faces.
-            modifierContext.DispatchPerVertex();
+            modifierContext.DispatchPerFace(false);
             
             // detach
             graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Compute);
