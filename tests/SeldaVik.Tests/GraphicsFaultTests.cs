@@ -111,5 +111,14 @@ namespace SeldaVik.Tests
 				Assert.NotNull(combine.Apply(colour, colour, null, null));
 			}
 		}
+
+		[Fact]
+		public void RenderPassSetsTheClearColourOfTheGivenTarget()
+		{
+			var pass = new RenderPass();
+			pass.SetClearColor(new Color4(1f, 0f, 0f, 1f), 2);
+			Assert.Equal(new Color4(1f, 0f, 0f, 1f), pass.ClearColors.rt2);
+			Assert.Equal(default(Color4), pass.ClearColors.rt0);
+		}
 	}
 }

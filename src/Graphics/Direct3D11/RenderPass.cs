@@ -96,10 +96,13 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Set a clear color for a specified render target.
     /// </summary>
-    public void SetClearColor (Color4 clearColor, int location) 
+    public unsafe void SetClearColor (Color4 clearColor, int location) 
     {
-      // location is ignored; only rt0 is set, the same as the single-argument overload.
-      this.ClearColors.rt0 = clearColor;
+      if (location < 0 || location >= 8)
+        throw new ArgumentOutOfRangeException("location");
+
+      fixed (RenderPassClearColor* colors = &this.ClearColors)
+        ((Color4*)colors)[location] = clearColor;
     }
 
     /// <summary>
