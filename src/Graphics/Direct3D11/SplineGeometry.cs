@@ -38,8 +38,7 @@ namespace SeldaVik.Graphics.Direct3D11
     {
       get
       {
-        // Returns SplineCount, the same value as the property above.
-        return this.description.SplineCount;
+        return this.description.ControlPointPerSpline;
       }
     }
 
