@@ -318,6 +318,37 @@ namespace SeldaVik.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData(true, "1")]
+		[InlineData(false, "0")]
+		public void FogVolumeShaderIsBuiltWithTheSunSettingAskedFor(bool enableSun, string expected)
+		{
+			var shaders = new ShaderRecorder();
+			using (var device = new Direct3D11GraphicsDevice(shaders, DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			{
+				device.ResourceFactory.ResourceTracker.AttachListener(shaders);
+				var fog = device.ShaderCollectionFactory.CreateShaderCollection(() => new SeldaVik.Graphics.Direct3D11.SceneRenderer.FogShaders(device));
+				var pixelShader = fog.GetPipelineState_Volume(enableSun, SeldaVik.Graphics.Direct3D11.SceneRenderer.FogShaders.StepCount._8).pixelShader;
+				var shader = (DeviceChild)typeof(ShaderResource<PixelShader>).GetProperty("Shader", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pixelShader);
+
+				Assert.Equal(expected, shaders.Built[shader.NativePointer].Defines.First(d => d.Name == "ENABLE_SUN").Definition);
+			}
+		}
+
+		private class ShaderRecorder : BlankShaders, IShaderByteCodeBuilder, IResourceTrackerListener
+		{
+			public readonly Dictionary<IntPtr, ShaderDescriptor> Built = new Dictionary<IntPtr, ShaderDescriptor>();
+			ShaderDescriptor last;
+
+			ShaderByteCode IShaderByteCodeBuilder.GetByteCode(ShaderDescriptor shaderDescriptor) { last = shaderDescriptor; return GetByteCode(shaderDescriptor); }
+			public void ShaderAdded(DeviceChild resource) { Built[resource.NativePointer] = last; }
+			public void ShaderRemoved(DeviceChild resource) { }
+			public void ResourceAdded(Resource resource) { }
+			public void ResourceRemoved(Resource resource) { }
+			public void ResourceViewAdded(ResourceView resource) { }
+			public void ResourceViewRemoved(ResourceView resource) { }
+		}
+
 		private class RecordingEncoder : IGraphicsCommandEncoder
 		{
 			public readonly List<string> Log = new List<string>();

@@ -33,12 +33,12 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// that order.
         /// </summary>
         [ShaderDescriptor(baseEffectPath + "/Fog_Volume.fx", "PS", ShaderByteCodeType.PixelShader)]
-        [ShaderMacro("ENABLE_SUN", "0")]
+        [ShaderMacro("ENABLE_SUN", "1")]
         [ShaderEnumMacroRange("NB_STEPS", typeof(StepCount))]
         PixelShaderResource[] pixelShaders_Volume_Sun;
 
         [ShaderDescriptor(baseEffectPath + "/Fog_Volume.fx", "PS", ShaderByteCodeType.PixelShader)]
-        [ShaderMacro("ENABLE_SUN", "1")]
+        [ShaderMacro("ENABLE_SUN", "0")]
         [ShaderEnumMacroRange("NB_STEPS", typeof(StepCount))]
         PixelShaderResource[] pixelShaders_Volume_NoSun;
 
