@@ -150,11 +150,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer {
 
 				graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.Pixel);
 				graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.StencilTexture, 2, ResourceBindingStageFlags.Pixel);
+				// The stencil state limits the bright pass to pixels marked for glow.
+				graphicsContext.PushState(stencilStates.GlowPassEnabled);
+				graphicsContext.DrawPoints(3, 0);
+				graphicsContext.PopState();
 			}
-			// The stencil state limits the bright pass to pixels marked for glow.
-			graphicsContext.PushState(stencilStates.GlowPassEnabled);
-			graphicsContext.DrawPoints(3, 0);
-			graphicsContext.PopState();
 
 			graphicsContext.ResourceBindings.DetachResourceReadView(2, ResourceBindingStageFlags.Pixel);
 			// Slots 2 and 3 are freed before the buffer is sampled so no scene resource stays
