@@ -237,7 +237,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             else
             {
                 // Without post processors, the editor and overlay layers draw straight into the
-                // shaded texture. Under ForceUnlit this texture was not shaded this frame.
+                // shaded texture. Under ForceUnlit it was not shaded this frame, so it takes the
+                // unlit diffuse first.
+                if (renderOptions.ForceUnlit)
+                    graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Copy Unlit", ctx => ctx.Copy(renderer.GBuffers.DiffuseRoughView, renderer.ShadedTextureWriteView));
                 editorFrameBuffer.DepthView = (SharpDX.Direct3D11.DepthStencilView)renderer.GBuffers.DepthWriteView;
                 editorFrameBuffer.RenderTargets[0] = (SharpDX.Direct3D11.RenderTargetView)renderer.ShadedTextureWriteView;
                 overlayFrameBuffer.RenderTargets[0] = (SharpDX.Direct3D11.RenderTargetView)renderer.ShadedTextureWriteView;
