@@ -518,5 +518,25 @@ namespace SeldaVik.Tests
 				Assert.Same(camera, context.Camera);
 			}
 		}
+
+		[Fact]
+		public void RenderersGiveACameraBackTheAspectRatioItHadBefore()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var texture = new TextureRenderer(device))
+			using (var colorDepth = new ColorDepthRenderer(device))
+			using (var compute = new TextureRendererCompute(device))
+			using (var progressive = new TextureRendererProgressive(device))
+			{
+				var cameras = Enumerable.Range(0, 4).Select(i => new Camera { AspectRatio = 3f }).ToArray();
+				var layers = new Spread<RenderLayerItem>();
+				texture.RenderToTexture(layers, true, new Color4(0f), true, 8, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, cameras[0]);
+				colorDepth.Render2(layers, new Color4(0f), true, 8, 4, true, cameras[1], out _);
+				compute.RenderToTexture(layers, true, new Color4(0f), true, 8, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, cameras[2]);
+				progressive.RenderToTexture(layers, true, new Color4(0f), true, 8, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, cameras[3]);
+
+				Assert.All(cameras, c => Assert.Equal(3f, c.AspectRatio));
+			}
+		}
 	}
 }

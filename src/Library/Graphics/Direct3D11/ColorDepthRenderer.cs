@@ -118,11 +118,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // camera allow it; 1280x720 gives 1.777.
                     if (autoAspect == true && camera.AutoAspectRatio)
                     {
+                        // Saved before assignment, so the end pass writes back the camera's
+                        // previous ratio.
+                        aspect = camera.AspectRatio;
                         camera.AspectRatio = (float) width / height;
                         restoreAspect = true;
-                        // Saved after assignment, so the end pass writes back the value just
-                        // computed rather than the previous one.
-                        aspect = camera.AspectRatio;
                     }
                     this.layerContext.PushCamera(ctx, camera);
                 }

@@ -102,13 +102,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     if (autoAspect && camera.AutoAspectRatio)
                     {
+                        // Stores the ratio the camera had before, so the End command writes it
+                        // back.
+                        aspect = camera.AspectRatio;
                         // Aspect is width over height, for example 1280/720 gives about 1.778. A
                         // height of 0 gives infinity or NaN in float arithmetic.
                         camera.AspectRatio = ((float)width) / height;
                         restoreAspect = true;
-                        // Stores the value that was just assigned, so the End command writes back
-                        // the same ratio it set rather than the ratio the camera had before.
-                        aspect = camera.AspectRatio;
                     }
 
                     layerContext.PushCamera(ctx, camera);

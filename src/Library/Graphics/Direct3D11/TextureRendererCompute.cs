@@ -90,11 +90,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     if (autoAspect && camera.AutoAspectRatio)
                     {
+                        aspect = camera.AspectRatio;
                         // Same aspect handling as TextureRenderer, for example 1920/1080 gives
                         // about 1.778.
                         camera.AspectRatio = ((float)width) / height;
                         restoreAspect = true;
-                        aspect = camera.AspectRatio;
                     }
 
                     layerContext.PushCamera(ctx, camera);

@@ -94,11 +94,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     if (autoAspect && camera.AutoAspectRatio)
                     {
+                        aspect = camera.AspectRatio;
                         // Integer width and height are cast so the ratio stays fractional, for
                         // example 1280 by 720 gives about 1.778 rather than 1.
                         camera.AspectRatio = (float)width / height;
                         restoreAspect = true;
-                        aspect = camera.AspectRatio;
                     }
                     layerContext.PushCamera(ctx, camera);
                 }
@@ -168,7 +168,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 layerContext.PopCamera(ctx);
                 if (camera != null)
                 {
-                    // The camera's aspect ratio is written back to the value stored after it was
+                    // The camera's aspect ratio is written back to the value stored before it was
                     // set.
                     if (restoreAspect) { camera.AspectRatio = aspect; }
                 }
