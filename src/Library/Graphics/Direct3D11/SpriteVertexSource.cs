@@ -101,11 +101,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             ctx.ResourceBindings.AttachConstantBuffer(this.objectIdBuffer, 1, ResourceBindingStageFlags.Vertex);
 
             ctx.ResourceBindings.AttachBufferReadView(this.positionBuffer, 0, ResourceBindingStageFlags.Vertex);
-            // The colour buffer and the custom id buffer both use slot 1, so when both are given
-            // the custom id buffer replaces the colour buffer.
+            // Position, colour, radius and custom id take slots 0 to 3.
             if (this.colorBuffer != null) { ctx.ResourceBindings.AttachBufferReadView(this.colorBuffer, 1, ResourceBindingStageFlags.Vertex); }
             if (this.radiusBuffer != null) { ctx.ResourceBindings.AttachBufferReadView(this.radiusBuffer, 2, ResourceBindingStageFlags.Vertex); }
-            if (customId != null) { ctx.ResourceBindings.AttachBufferReadView(this.customId, 1, ResourceBindingStageFlags.Vertex); }
+            if (customId != null) { ctx.ResourceBindings.AttachBufferReadView(this.customId, 3, ResourceBindingStageFlags.Vertex); }
 
             // The shader variant depends on which optional buffers are present and on the options
             // filled in by CheckPixelMaterialOptions, so that check has to run first.
