@@ -155,10 +155,6 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     if (normalMapTexture[i] != null)
                         context.ResourceBindings.AttachTextureReadView(normalMapTexture[i], 3, ResourceBindingStageFlags.Pixel);
 
-                    // The binding context is taken before TexturingEnabled is set below, so it is
-                    // built with texturing off.
-                    var geometryBindingContext = vertexFetch.GetBindingContext(geometryRendererOptions);
-
 
                     TextureMapOptions textureOptions;
                     textureOptions.DiffuseEnabled = diffuseTexture[i] != null;
@@ -168,6 +164,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     textureOptions.SpecularMetalEnabled = specularTexture[i] != null;
                     geometryRendererOptions.TexturingEnabled = textureOptions.DiffuseEnabled || textureOptions.EmissiveEnabled || textureOptions.NormalMapEnabled || textureOptions.RoughnessEnabled || textureOptions.SpecularMetalEnabled;
 
+                    // Taken after TexturingEnabled is set, so the layout matches the vertex fetch
+                    // shader of the pipeline below.
+                    var geometryBindingContext = vertexFetch.GetBindingContext(geometryRendererOptions);
 
                     PipelineState pipelineState;
                     // Every phase other than Forward uses the G-buffer write shaders.
