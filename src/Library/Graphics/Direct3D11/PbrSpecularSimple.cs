@@ -136,6 +136,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // separate enable input.
                     geometryRendererOptions.NormalMappingEnabled = normalMapTexture[i] != null;
                     geometryRendererOptions.FlipNormals = flipNormals;
+                    geometryRendererOptions.FlatNormalsEnabled = flatNormals;
                     geometryRendererOptions.TesselationEnabled = tesselator != null && tesselator.Enabled;
                     geometryRendererOptions.ShadingModel = ShadingModel.PbrSpecular;
 
