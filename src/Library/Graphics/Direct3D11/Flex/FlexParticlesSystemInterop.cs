@@ -98,7 +98,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
 
 		/// <summary>
-		/// Same as the other ExtractPosition, but it also binds smoothTemp as a UAV at slot 1 and
+		/// Same as the other ExtractPosition, but it also binds smoothTemp as a UAV at slot 2 and
 		/// detaches it afterwards.
 		/// </summary>
 		public void ExtractPosition(ParticleBehaviourContext behaviourContext, ReadWriteStructuredBuffer posMassTemp, ReadWriteStructuredBuffer smoothTemp)
@@ -109,14 +109,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
 			var resScope = behaviourContext.ResourceBinder.BindForWrite(context, ParticleAttribute.Position, binderSlot: 1);
 
-			context.ResourceBindings.AttachBufferWriteViewCompute(smoothTemp.WriteView, slot: 1, initialCount: 0);
+			context.ResourceBindings.AttachBufferWriteViewCompute(smoothTemp.WriteView, slot: 2, initialCount: 0);
 			context.ResourceBindings.AttachBufferReadView(posMassTemp.ReadView, slot: 0, stageFlags: ResourceBindingStageFlags.Compute);
 
 			behaviourContext.DispatchAll(context);
 
 			resScope.Dispose();
 			
-			context.ResourceBindings.DetachComputeResourceWriteView(slot: 1);			
+			context.ResourceBindings.DetachComputeResourceWriteView(slot: 2);			
 			context.ResourceBindings.DetachResourceReadView(slot: 0, stageFlags: ResourceBindingStageFlags.Compute);
 		}
 	}
