@@ -65,19 +65,6 @@ namespace SeldaVik.Tests
 				Assert.Equal(new byte[] { 1, 2, 3 }, reader.Read(id));
 		}
 
-		private sealed class AnyLoader : IContentItemLoader
-		{
-			public bool CanLoad(ContentItem contentItem)
-			{
-				return true;
-			}
-
-			public object Load(ContentLoader contentLoader, ContentItem contentItem, ref ByteArrayRegion data)
-			{
-				return new object();
-			}
-		}
-
 		[Fact]
 		public void ReadingAContentRefsResourceTakesNoFurtherReference()
 		{
@@ -87,8 +74,8 @@ namespace SeldaVik.Tests
 			var item = new ContentItem(null, "/a.txt", Guid.NewGuid(), Guid.NewGuid(), new ContentItemOptions());
 			library.AddItem(item);
 			ContentPackageWriter.Write(fileSystem, item.GetConvertedPath(), Tuple.Create(item, new byte[] { 1 }));
-			var loader = new ContentLoader(library, new IContentItemLoader[] { new AnyLoader() });
-			var itemRef = new ContentItemRef<object>(loader, item.UniqueId);
+			var loader = new ContentLoader(library, new IContentItemLoader[] { new CoreContentTests.TextLoader() });
+			var itemRef = new ContentItemRef<CoreContentTests.TextAsset>(loader, item.UniqueId);
 			Assert.Same(itemRef.Resource, itemRef.Resource);
 
 			loader.ReleaseId(item.UniqueId);

@@ -233,7 +233,7 @@ namespace SeldaVik.Tests
 
 	public class CoreContentTests
 	{
-		private sealed class TextAsset : IDisposable
+		internal sealed class TextAsset : IDisposable
 		{
 			public string Text;
 			public bool Disposed;
@@ -244,7 +244,7 @@ namespace SeldaVik.Tests
 			}
 		}
 
-		private sealed class TextLoader : IContentItemLoader
+		internal sealed class TextLoader : IContentItemLoader
 		{
 			public bool CanLoad(ContentItem contentItem)
 			{
