@@ -174,9 +174,8 @@ namespace SeldaVik.Library.Maths.Spatial
                 return result;
             float rsq = radius * radius;
 
-            foreach (var q in positions)
+            foreach (var position in positions)
             {
-                var position = q;
                 BoundingSphere bsp = new BoundingSphere(position, radius);
                 Action<Vector3> distanceCheck = v =>
                 {
