@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Commands;
+using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.IO.Package;
@@ -148,6 +149,17 @@ namespace SeldaVik.Tests
 
 			Assert.Equal(3, quadPoints.Count);
 			Assert.Equal(3, octPoints.Count);
+		}
+
+		[Fact]
+		public void CameraSetToATargetHasItStraightAhead()
+		{
+			var camera = new Camera { Position = new Vector3(1, 2, -5) };
+			camera.SetInterest(new Vector3(4, -1, 3), Vector3.UnitY);
+
+			var seen = Vector3.TransformCoordinate(new Vector3(4, -1, 3), camera.ViewMatrix);
+
+			Assert.True(Vector3.NearEqual(new Vector3(0, 0, seen.Length()), seen, new Vector3(1e-4f)), seen.ToString());
 		}
 	}
 }

@@ -217,6 +217,8 @@ namespace SeldaVik.Core.Graphics
         {
             // Uses the current position, so set Position before calling this.
             Quaternion.LookAtLH(ref properties.position, ref target, ref upVector, out properties.orientation);
+            // LookAtLH gives the view's rotation; the camera's orientation is its inverse.
+            properties.orientation.Invert();
         }
 
         /// <summary>
