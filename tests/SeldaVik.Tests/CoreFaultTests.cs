@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using SeldaVik.API;
 using SeldaVik.Core;
+using SeldaVik.Core.Application;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Commands;
 using SeldaVik.Core.Graphics;
@@ -9,9 +11,20 @@ using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.IO.Package;
 using SeldaVik.Core.Library;
+using SeldaVik.Core.Logging;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Animation;
 using SeldaVik.Core.Maths.Spatial;
+using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Reflection;
+using SeldaVik.Core.Serialization.Graph;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Library.Maths;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.ControlLayout;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime.Timeliner;
 using SharpDX;
 using Xunit;
 using Zio.FileSystems;
@@ -160,6 +173,45 @@ namespace SeldaVik.Tests
 			var seen = Vector3.TransformCoordinate(new Vector3(4, -1, 3), camera.ViewMatrix);
 
 			Assert.True(Vector3.NearEqual(new Vector3(0, 0, seen.Length()), seen, new Vector3(1e-4f)), seen.ToString());
+		}
+
+		private sealed class AddLister : IGlobalNodeLister, INodeBuilder, IRootPatchFactory
+		{
+			public FlareApplicationContext Context;
+			public Type[] TypeArguments;
+
+			public bool TryFindBySystemName(string systemName, out INodeMetadata metadata)
+			{
+				metadata = new NodeMetadata(new RootPatchNodeAttribute { SystemName = systemName, Name = systemName }, typeof(RootPatch), this);
+				return true;
+			}
+
+			public object CreateNode(Guid id, NodeInstanceCreationArguments args)
+			{
+				TypeArguments = args.TypeArguments;
+				var node = new RootFunctionOperatorNode(new MethodOperatorGenerator(Context, new FriendlyDefaultFactory(new IFriendlyDefaultProvider[0])));
+				node.SetMethod(null, typeof(Arithmetic).GetMethod("Add"));
+				return node;
+			}
+
+			public RootPatch Create()
+			{
+				return new RootPatch();
+			}
+		}
+
+		[Fact]
+		public void MergedAssemblyResolvesAGenericClosedTypeWhole()
+		{
+			var context = new FlareApplicationContext(new NullLogger());
+			var lister = new AddLister { Context = context };
+			var project = new Project(new GlobalControlLayout(), context, new MainGraphFactory(context, lister, lister), new TimelineManagerBase(context), new ClipManagerBase());
+			var dto = new NodeDTO { Name = "add", SystemName = "add",
+				ClosedTypes = new[] { "SeldaVik.Core.Maths.Animation.GenericAnimationCurve`1[[System.Int32, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089]], SeldaVik.Core" } };
+
+			dto.LoadNode(project.MainGraph.RootPatch, project, lister, new MemoryFileSystem(), false, "SeldaVik.App");
+
+			Assert.Equal(typeof(GenericAnimationCurve<int>), Assert.Single(lister.TypeArguments));
 		}
 	}
 }

@@ -277,12 +277,14 @@ namespace SeldaVik.Core.Serialization.Graph
                     string typeName = dto.ClosedTypes[i];
                     Type type = null;
                     // With a merged assembly name, non-mscorlib types are redirected to that
-                    // assembly. E.g. "Foo.Bar, Lib" becomes "Foo.Bar, Merged". A name without a
-                    // comma makes names[1] throw.
+                    // assembly. E.g. "Foo.Bar, Lib" becomes "Foo.Bar, Merged"; the assembly name
+                    // is read after the generic arguments' brackets. A name without a comma makes
+                    // names[1] throw.
                     if(mergedAssemblyName != null)
                     {
-                        var names = typeName.Split(',');
-                        typeName = names[0].Trim();
+                        int nameEnd = typeName.LastIndexOf(']') + 1;
+                        var names = typeName.Substring(nameEnd).Split(',');
+                        typeName = typeName.Substring(0, nameEnd) + names[0].Trim();
                         if (names[1].Trim() != "mscorlib")
                         {
                             typeName = typeName + ", " + mergedAssemblyName;
