@@ -45,11 +45,21 @@ namespace SeldaVik.Graphics.Direct2D
 
             using (var geoSink = path.Open())
             {
-                for (int i = 0; i < geometries.Count; i++)
+                geoSink.Close();
+            }
+
+            // Combine reads a closed path, so each union is written into a new path that then
+            // takes the place of the one before it.
+            for (int i = 0; i < geometries.Count; i++)
+            {
+                var union = new PathGeometry(d2dFactory);
+                using (var geoSink = union.Open())
                 {
                     path.Combine(geometries[i], CombineMode.Union, geoSink);
+                    geoSink.Close();
                 }
-                geoSink.Close();
+                path.Dispose();
+                path = union;
             }
 
             return path;
