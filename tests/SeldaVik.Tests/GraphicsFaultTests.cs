@@ -120,5 +120,17 @@ namespace SeldaVik.Tests
 			Assert.Equal(new Color4(1f, 0f, 0f, 1f), pass.ClearColors.rt2);
 			Assert.Equal(default(Color4), pass.ClearColors.rt0);
 		}
+
+		[Fact]
+		public void TextOutlineUnderlineIsMovedOntoTheBaselineLikeItsGlyphs()
+		{
+			using (var factory = new SharpDX.Direct2D1.Factory1())
+			using (var builder = new SeldaVik.Graphics.Direct2D.TextOutlineGeometryBuilder(factory))
+			{
+				var underline = new SharpDX.DirectWrite.Underline { Width = 10, Thickness = 1, Offset = 2 };
+				builder.DrawUnderline(null, 5, 20, ref underline, null);
+				Assert.Equal(Matrix3x2.Translation(5, 20), (Matrix3x2)((SharpDX.Direct2D1.TransformedGeometry)builder.Geometries[0]).Transform);
+			}
+		}
 	}
 }

@@ -192,7 +192,7 @@ namespace SeldaVik.Graphics.Direct2D
                     sink.Close();
 
                     // Transform and store the rectangle for later use.
-                    var matrix = Matrix3x2.Translation(baselineOriginX, baselineOriginY) * Matrix3x2.Scaling(1, -1);
+                    var matrix = Matrix3x2.Translation(baselineOriginX, baselineOriginY);
                     var geo = new TransformedGeometry(d2dFactory, path, matrix);
                     // Only the transformed geometry is kept; the builder disposes it in Dispose.
                     geometries.Add(geo);
@@ -244,7 +244,7 @@ namespace SeldaVik.Graphics.Direct2D
                     sink.Close();
 
                     // Transform and store the rectangle for later use.
-                    var matrix = Matrix3x2.Translation(baselineOriginX, baselineOriginY) * Matrix3x2.Scaling(1, -1);
+                    var matrix = Matrix3x2.Translation(baselineOriginX, baselineOriginY);
                     var geo = new TransformedGeometry(d2dFactory, path, matrix);
                     geometries.Add(geo);
                 }
