@@ -248,7 +248,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex.Interop
         //FLEX_API void NvFlexGetAnisotropy(NvFlexSolver* solver, NvFlexBuffer* q1, NvFlexBuffer* q2, NvFlexBuffer* q3, const NvFlexCopyDesc* desc);
 
         [DllImport(FLEX_DLL)]
-        public static extern void NvFlexGetDeviceLatency(IntPtr solver, TriangleMeshId id);
+        public static extern void NvFlexGetDeviceLatency(IntPtr solver, out ulong begin, out ulong end, out ulong frequency);
         
         /// <summary>
         /// count is a buffer handle rather than an int, so the number written there is read back by
