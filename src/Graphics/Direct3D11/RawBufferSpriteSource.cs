@@ -150,7 +150,12 @@ namespace SeldaVik.Graphics.Direct3D11
         /// </summary>
         public void Draw(RenderLayerContext layerContext)
         {
-            layerContext.GraphicsContext.DrawPoints((int)this.Options.ParticleCount, 0);
+            var gcx = layerContext.GraphicsContext;
+            gcx.WriteConstantBuffer(this.cbuffer, ref this.OffsetBuffer);
+            gcx.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.Vertex);
+            gcx.ResourceBindings.AttachBufferReadView(this.Buffer, 0, ResourceBindingStageFlags.Vertex);
+            gcx.DrawPoints((int)this.Options.ParticleCount, 0);
+            gcx.ResourceBindings.DetachResourceReadViews(0, 1, ResourceBindingStageFlags.Vertex);
         }
     }
 }
