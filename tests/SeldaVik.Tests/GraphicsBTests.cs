@@ -335,6 +335,36 @@ namespace SeldaVik.Tests
 			}
 		}
 
+		[Fact]
+		public void ScreenOverlayAfterAProjectionOverlayUsesTheScreenCamera()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			{
+				var deferred = new SeldaVik.Graphics.Direct3D11.SceneRenderer.SceneDefferedRenderer(device);
+				var forward = new SeldaVik.Graphics.Direct3D11.SceneRenderer.SceneForwardRenderer(device);
+				var seen = new List<bool>();
+				var data = new SeldaVik.Graphics.Direct3D11.SceneRenderer.SceneRenderData
+				{
+					RenderSize = new Size2(8, 4), Camera = new Camera() { Orthographic = false },
+					lights = new List<Spread<SeldaVik.Core.Graphics.Lights.Light>>(),
+					postProcessors = new List<SeldaVik.Graphics.Direct3D11.SceneRenderer.ScenePostProcessorDelegate>(),
+					overlayLayers = new Spread<RenderLayerItem>(new[] { RenderLayerItem.Group("Overlay", c => seen.Add(c.Camera.Orthographic)) }),
+				};
+				foreach (var space in new[] { RenderSpace.Projection, RenderSpace.Screen })
+				{
+					data.overlayLayerRenderSpace = space;
+					deferred.RenderScene(data);
+				}
+				foreach (var space in new[] { RenderSpace.Projection, RenderSpace.ScreenWithAspect })
+				{
+					data.overlayLayerRenderSpace = space;
+					forward.RenderScene(data);
+				}
+
+				Assert.Equal(new[] { false, true, false, true }, seen);
+			}
+		}
+
 		private class ShaderRecorder : BlankShaders, IShaderByteCodeBuilder, IResourceTrackerListener
 		{
 			public readonly Dictionary<IntPtr, ShaderDescriptor> Built = new Dictionary<IntPtr, ShaderDescriptor>();

@@ -285,11 +285,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 }
                 else if (renderData.overlayLayerRenderSpace == RenderSpace.Projection)
                 {
-                    // Replaces the stored overlay camera, so later Screen and ScreenWithAspect
-                    // frames reuse this camera.
-                    overlayCamera = new Camera(camera.Properties, "");
-                    overlayCamera.SetCustomView(Matrix.Identity);
-                    overlayRenderCamera = overlayCamera;
+                    // A camera of its own, so the stored overlay camera stays the screen camera
+                    // for later Screen and ScreenWithAspect frames.
+                    overlayRenderCamera = new Camera(camera.Properties, "");
+                    overlayRenderCamera.SetCustomView(Matrix.Identity);
                 }
 
                 var overlayLayerPass = new LayerRenderPass(graphicsDevice,

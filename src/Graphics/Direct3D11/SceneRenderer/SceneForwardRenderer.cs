@@ -283,13 +283,12 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 }
                 else if (renderData.overlayLayerRenderSpace == RenderSpace.Projection)
                 {
-                    // A new Camera is created on every Projection-space frame, and it replaces the
-                    // stored overlay camera.
-                    overlayCamera = new Camera(camera.Properties, "");
+                    // A new Camera is created on every Projection-space frame; the stored overlay
+                    // camera is kept for later ScreenWithAspect frames.
+                    renderCamera = new Camera(camera.Properties, "");
 
-                    overlayCamera.SetCustomView(
+                    renderCamera.SetCustomView(
                         SharpDX.Matrix.Scaling(((float)width) / height, 1.0f, 1.0f));
-                    renderCamera = overlayCamera;
                 }
 
                 var overlayPass = new LayerRenderPass(
