@@ -129,6 +129,15 @@ namespace SeldaVik.Tests
 			Assert.Equal(m.M44, Transforms.GetElement(m, -1));
 			Assert.Equal(m.M11, Transforms.GetElement(m, 16));
 		}
+
+		[Fact]
+		public void PerspectiveOffCenterWithItsDefaultsIsASquareCenteredProjection()
+		{
+			var m = Transforms.PerpectiveOffCenter();
+			Assert.Equal(1f, m.M11);
+			Assert.Equal(1f, m.M22);
+			Assert.Equal(0f, m.M32);
+		}
 	}
 
 	public class LibraryVectorJoinTests

@@ -477,7 +477,7 @@ namespace SeldaVik.Library.Maths
            float left = -1,
            float top = 1,
            float right = 1,
-           float bottom = 1,
+           float bottom = -1,
            float relativeToDistance = 1,
            float nearPlane = -10,
            float farPlane = 10
