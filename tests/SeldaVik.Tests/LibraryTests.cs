@@ -516,15 +516,24 @@ namespace SeldaVik.Tests
 	public class LibraryRendererTests
 	{
 		[Fact]
-		public void ColorDepthRendererWithoutACameraPopsTheDefaultCameraItPushed()
+		public void RenderersWithoutACameraPopTheDefaultCameraTheyPushed()
 		{
 			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
-			using (var renderer = new ColorDepthRenderer(device))
+			using (var texture = new TextureRenderer(device))
+			using (var colorDepth = new ColorDepthRenderer(device))
+			using (var compute = new TextureRendererCompute(device))
+			using (var progressive = new TextureRendererProgressive(device))
 			{
-				var context = (RenderLayerContext)typeof(ColorDepthRenderer).GetField("layerContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(renderer);
-				var camera = context.Camera;
-				renderer.Render2(new Spread<RenderLayerItem>(), new Color4(0f), true, 4, 4, true, null, out _);
-				Assert.Same(camera, context.Camera);
+				var contexts = new object[] { texture, colorDepth, compute, progressive }.Select(r => (RenderLayerContext)r.GetType().GetField("layerContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(r)).ToArray();
+				var cameras = contexts.Select(c => c.Camera).ToArray();
+				var layers = new Spread<RenderLayerItem>();
+				texture.RenderToTexture(layers, true, new Color4(0f), true, 4, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, null);
+				colorDepth.Render2(layers, new Color4(0f), true, 4, 4, true, null, out _);
+				compute.RenderToTexture(layers, true, new Color4(0f), true, 4, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, null);
+				progressive.RenderToTexture(layers, true, new Color4(0f), true, 4, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, null);
+
+				for (int i = 0; i < contexts.Length; i++)
+					Assert.Same(cameras[i], contexts[i].Camera);
 			}
 		}
 
