@@ -538,6 +538,24 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void ForwardRendererDetachCameraPopsEveryCameraItsOpaquePassPushed()
+		{
+			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))
+			using (var context = new RenderLayerContext(device, device.GraphicsContext))
+			{
+				var renderer = new SeldaVik.Graphics.Direct3D11.SceneRenderer.ForwardRenderer(device);
+				var before = context.Camera;
+				var camera = new Camera();
+				renderer.SetTargetBuffer(new Size2(4, 4), MsaaSampleCount.One, SharpDX.DXGI.Format.R8G8B8A8_UNorm);
+				renderer.BeginOpaquePass(context, camera);
+				renderer.EndOpaquePass(context);
+				renderer.DetachCamera(context, camera);
+				renderer.Dispose();
+				Assert.Same(before, context.Camera);
+			}
+		}
+
+		[Fact]
 		public void RenderersGiveACameraBackTheAspectRatioItHadBefore()
 		{
 			using (var device = new Direct3D11GraphicsDevice(new GraphicsBTests.BlankShaders(), DeviceCreationFlags.BgraSupport, new GraphicsDeviceConfiguration()))

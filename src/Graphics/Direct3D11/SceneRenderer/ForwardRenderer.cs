@@ -102,6 +102,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
         public void DetachCamera(RenderLayerContext layerContext, Camera camera)
         {
+            layerContext.PopCamera(graphicsContext);
             cameraBinder.End(graphicsContext, layerContext, camera);
         }
 
