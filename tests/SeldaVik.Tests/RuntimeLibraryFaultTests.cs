@@ -5,10 +5,12 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using Autofac;
+using SeldaVik.API;
 using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Commands;
 using SeldaVik.Core.Logging;
 using SeldaVik.Core.Serialization.Graph;
 using SeldaVik.Graph.Interface;
@@ -17,6 +19,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Library.Maths;
 using SeldaVik.Library.Strings;
 using SeldaVik.Library.Timeline;
+using SeldaVik.Nodes.Automaton.UI;
 using SeldaVik.Player.Composition.Factories;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.ControlLayout;
@@ -211,6 +214,30 @@ namespace SeldaVik.Tests
 			((IRootNodeInstance)node.NodeInstance).Evaluate();
 
 			Assert.Equal(new[] { "Enabled", "Speed", "Reset", "Output" }, node.Pins.Select(p => p.Name));
+		}
+
+		[Fact]
+		public void ToggleRecordsAnUndoStepForItsOwnChangeAndNoneForShowName()
+		{
+			InteractionContext.TextProvider = new TextProvider(new SharpDX.DirectWrite.Factory());
+			var scope = new ContainerBuilder();
+			scope.RegisterType<ToggleNode>();
+			var lister = new AppNodeLister(new TypeRegistry(), new NodeInstanceFactory(scope.Build()), new NullLogger());
+			var patch = new RootPatch();
+			patch.Initialize(new FlareApplicationContext(new NullLogger()));
+			INodeMetadata metadata;
+			Assert.True(lister.TryFindBySystemName("flt.ui.toggle", out metadata));
+			var node = patch.CreateNode(CommandSource.FromFile, new NodeCreationArgs("flt.ui.toggle", 0, 0, Guid.NewGuid()), new NodeInstanceCreationArguments(metadata));
+			var toggle = (ToggleButton)((ToggleNode)node.NodeInstance).ContentElement;
+			var undo = new UndoRedoStack();
+			((ToggleNode)node.NodeInstance).AttachStack(undo);
+
+			((INodeParameter<bool>)((SeldaVik.Core.Model.Graph.Node)node).NodeContainer.GetParameter("Show Name")).Value = true;
+
+			Assert.Equal(0, undo.UndoStackSize);
+			toggle.Value = true;
+			undo.Undo();
+			Assert.False(toggle.Value);
 		}
 
 		/// <summary>

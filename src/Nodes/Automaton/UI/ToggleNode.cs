@@ -27,6 +27,7 @@ namespace SeldaVik.Nodes.Automaton.UI
             output = Container.CreateDataSource<bool>("Output");
             showname = Container.CreateParameter<bool>("Show Name", false);
             showname.ValueChanged += showname_ValueChanged;
+            control.ValueChanged += control_ValueChanged;
             Container.RegisterProperty(control, () =>control.Bounds );
             Container.RegisterProperty(control, () => control.PaddingRectangle,"Inner Padding");
             // Title may be absent, so the rename hook is only attached when there is one.
@@ -40,8 +41,11 @@ namespace SeldaVik.Nodes.Automaton.UI
         {
             control.ShowName = showname.Value;
             if (Container.Title != null) control.Name = Container.Title.Value;
+        }
 
-            // Each show-name or title change pushes an undo step that flips the toggle's value.
+        void control_ValueChanged(object source, ControlEventArgs<ToggleButton> args)
+        {
+            // Each change of the toggle's value pushes an undo step back to the other value.
             undoStack.ExecuteUndoAction(control.Value, !control.Value, f => { control.Value = f; });
         }
         public override void Evaluate()
