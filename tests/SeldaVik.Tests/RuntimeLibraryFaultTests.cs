@@ -162,6 +162,18 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void TrackAddedWithoutANodeTakesItsGroupIdFromTheGroup()
+		{
+			var id = Guid.NewGuid();
+			var group = new ClipManagerBase().Timeline.AddGroup(() => id, () => "group");
+
+			var track = TrackFactory.AddTrack(null, () => "track", group, NodeProperty.Unknown(typeof(float))).Track;
+
+			Assert.Equal(id, track.GroupId);
+			Assert.Equal(Guid.Empty, track.TrackId);
+		}
+
+		[Fact]
 		public void ClipGroupWithNoTrackOfTheTypeGivesNoSlicesAndIsNotValid()
 		{
 			var clips = new ClipManagerBase();

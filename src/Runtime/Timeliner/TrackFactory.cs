@@ -36,13 +36,13 @@ namespace SeldaVik.Runtime.Timeliner
         {
             string getNameFunc() => (node == null ? name() : (node.Title + "-" + nodeProperty.PropertyName));
             // The group and track ids are read through delegates on every access, so a node moved
-            // to another patch reports its current parent patch id; node must not be null by the
-            // time they are read.
+            // to another patch reports its current parent patch id; without a node the group id
+            // follows the group and the track id is empty.
             var constructionInfo = new TrackConstructionInfo
             {
-                groupIdFunc = () => node.ParentPatch.Id,
+                groupIdFunc = () => node == null ? group.GroupId : node.ParentPatch.Id,
                 property = nodeProperty,
-                trackIdFunc = () => (node.Id),
+                trackIdFunc = () => (node == null ? Guid.Empty : node.Id),
                 getNameFunc = getNameFunc
             };
 
