@@ -163,6 +163,9 @@ namespace SeldaVik.UIKit
                 var box = this.Bounds;
 
                 textCache = InteractionContext.TextProvider.GetTextLayout(value.ToString(), ref box, Hud.Base.Layout.Alignment.MiddleCenter);
+                // A limit set through MaxWidth or MaxHeight carries over to the new layout.
+                if (maxWidth != 0) textCache.MaxWidth = maxWidth;
+                if (maxHeight != 0) textCache.MaxHeight = maxHeight;
             }
 
             if (this.ValueChanged != null)

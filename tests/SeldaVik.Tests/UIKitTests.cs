@@ -403,6 +403,28 @@ namespace SeldaVik.Tests
 		}
 
 		[Fact]
+		public void SaveFileBangTakesAFileThatDoesNotExistYet()
+		{
+			var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+			var bang = new FileSelectDialogSaveBang();
+
+			bang.Path = path;
+
+			Assert.Equal(path, bang.Path);
+		}
+
+		[Fact]
+		public void SliderValueLabelKeepsTheMaxWidthSetBeforeTheValueChanged()
+		{
+			var slider = new Slider("s", 0, 0, 0.5f);
+			slider.MaxWidth = 50;
+
+			slider.Value = 0.25f;
+
+			Assert.Equal(50, slider.CachedText.MaxWidth);
+		}
+
+		[Fact]
 		public void NumericUpDownStartsAtItsDefaultWithinItsRange()
 		{
 			Assert.Equal(5, new NumericUpDown("", Vector2.Zero, 5).Value);
