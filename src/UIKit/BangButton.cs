@@ -94,6 +94,9 @@ namespace SeldaVik.UIKit
 			// The layout uses the bounds at rename time; later bound changes do not re-lay out the
 			// text.
 			this.textCache = InteractionContext.TextProvider.GetTextLayout(this.Name, ref bounds, Alignment.MiddleCenter);
+			// A limit set through MaxWidth or MaxHeight carries over to the new layout.
+			if (this.maxWidth != 0) this.textCache.MaxWidth = this.maxWidth;
+			if (this.maxHeight != 0) this.textCache.MaxHeight = this.maxHeight;
 		}
 
 		// Properties

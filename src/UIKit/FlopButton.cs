@@ -54,6 +54,9 @@ namespace SeldaVik.UIKit
                     // The layout is made for the bounds at the time of the change and is not
                     // rebuilt when the bounds change later.
                     this.textCache = InteractionContext.TextProvider.GetTextLayout(caption, ref bounds, Alignment.MiddleCenter);
+                    // A limit set through MaxWidth or MaxHeight carries over to the new layout.
+                    if (this.maxWidth != 0) this.textCache.MaxWidth = this.maxWidth;
+                    if (this.maxHeight != 0) this.textCache.MaxHeight = this.maxHeight;
                 }
             }
         }

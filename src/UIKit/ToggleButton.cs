@@ -81,6 +81,9 @@ namespace SeldaVik.UIKit
 
             var bounds = Bounds;
             textCache = InteractionContext.TextProvider.GetTextLayout(Name, ref bounds, Alignment.MiddleCenter);
+            // A limit set through MaxWidth or MaxHeight carries over to the new layout.
+            if (maxWidth != 0) textCache.MaxWidth = maxWidth;
+            if (maxHeight != 0) textCache.MaxHeight = maxHeight;
         }
 
         /// <summary>
