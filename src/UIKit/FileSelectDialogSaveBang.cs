@@ -13,7 +13,7 @@ namespace SeldaVik.UIKit
 		int index;
 		bool open;
 		
-		public bool MustExist =  true;
+		public bool MustExist =  false;
 		public string ProjectPath { get; set; }
 		public bool SetRelative { get; set; }
 		public string Filter { get; set; }
@@ -69,7 +69,7 @@ namespace SeldaVik.UIKit
 		}
 		public FileSelectDialogSaveBang(string name, Vector2 origin)
 		{
-			MustExist = true;
+			MustExist = false;
 			Name = name;
 			Clicked += ButtonClicked;
 		}
