@@ -526,11 +526,7 @@ namespace SeldaVik.Tests
 			{
 				var contexts = new object[] { texture, colorDepth, compute, progressive }.Select(r => (RenderLayerContext)r.GetType().GetField("layerContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(r)).ToArray();
 				var cameras = contexts.Select(c => c.Camera).ToArray();
-				var layers = new Spread<RenderLayerItem>();
-				texture.RenderToTexture(layers, true, new Color4(0f), true, 4, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, null);
-				colorDepth.Render2(layers, new Color4(0f), true, 4, 4, true, null, out _);
-				compute.RenderToTexture(layers, true, new Color4(0f), true, 4, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, null);
-				progressive.RenderToTexture(layers, true, new Color4(0f), true, 4, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, null);
+				RenderThroughEach(texture, colorDepth, compute, progressive, 4, new Camera[4]);
 
 				for (int i = 0; i < contexts.Length; i++)
 					Assert.Same(cameras[i], contexts[i].Camera);
@@ -565,14 +561,23 @@ namespace SeldaVik.Tests
 			using (var progressive = new TextureRendererProgressive(device))
 			{
 				var cameras = Enumerable.Range(0, 4).Select(i => new Camera { AspectRatio = 3f }).ToArray();
-				var layers = new Spread<RenderLayerItem>();
-				texture.RenderToTexture(layers, true, new Color4(0f), true, 8, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, cameras[0]);
-				colorDepth.Render2(layers, new Color4(0f), true, 8, 4, true, cameras[1], out _);
-				compute.RenderToTexture(layers, true, new Color4(0f), true, 8, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, cameras[2]);
-				progressive.RenderToTexture(layers, true, new Color4(0f), true, 8, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, cameras[3]);
+				RenderThroughEach(texture, colorDepth, compute, progressive, 8, cameras);
 
 				Assert.All(cameras, c => Assert.Equal(3f, c.AspectRatio));
 			}
+		}
+
+		/// <summary>
+		/// Renders an empty layer list width x 4 through each of the four texture renderers, the
+		/// i-th with cameras[i] (null for none).
+		/// </summary>
+		static void RenderThroughEach(TextureRenderer texture, ColorDepthRenderer colorDepth, TextureRendererCompute compute, TextureRendererProgressive progressive, int width, Camera[] cameras)
+		{
+			var layers = new Spread<RenderLayerItem>();
+			texture.RenderToTexture(layers, true, new Color4(0f), true, width, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, cameras[0]);
+			colorDepth.Render2(layers, new Color4(0f), true, width, 4, true, cameras[1], out _);
+			compute.RenderToTexture(layers, true, new Color4(0f), true, width, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, cameras[2]);
+			progressive.RenderToTexture(layers, true, new Color4(0f), true, width, 4, true, SharpDX.DXGI.Format.R8G8B8A8_UNorm, MsaaSampleCount.One, cameras[3]);
 		}
 	}
 }
